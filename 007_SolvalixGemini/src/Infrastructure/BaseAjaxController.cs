@@ -1,0 +1,16 @@
+using System.Web.Mvc;
+using Solvalix.Gemini.Commons.Constants;
+
+namespace Solvalix.Gemini.Infrastructure
+{
+    public class BaseAjaxController : BaseController
+    {
+        /// <summary>
+        /// Ajax callers get a JSON error in place of the base controller's GoAway result.
+        /// </summary>
+        public override ActionResult GoAway(string errorCode = null)
+        {
+            return JsonError();
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+using System.Web;
+using System.Web.Mvc;
+using Solvalix.Foundation.Commons.Extensions;
+using Solvalix.Gemini.Commons;
+using Solvalix.Gemini.Commons.Entity;
+using Solvalix.Gemini.Infrastructure;
+using Solvalix.Gemini.Infrastructure.Apps;
+using Solvalix.Gemini.Infrastructure.Managers;
+using Solvalix.Gemini.Infrastructure.Plugins.Advanced;
+using Solvalix.Gemini.Infrastructure.Security;
+using Solvalix.Gemini.Models.Admin.System;
+using Unity;
+using Resources = Solvalix.Gemini.Infrastructure.Resources;
+
+#pragma warning disable 1591
+
+namespace Solvalix.Gemini.Models.Admin
+{
+    /// <summary>
+    /// Which logo is shown: none, the built-in one, or a custom one.
+    /// </summary>
+    public class LogoModel
+    {
+        public enum LogoType
+        {
+            None,
+            Gemini,
+            Custom
+        }
+
+        public LogoType Type { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Solvalix.Gemini.Extensibility.Apps
+{
+    /// <summary>
+    /// Placement relative to a reference point; Before is the default value 0.
+    /// </summary>
+    public enum Position
+    {
+        Before = 0,
+        After = 1
+    }
+}
