@@ -1,0 +1,8 @@
+namespace Solvalix.Foundation.Commons.Enums
+{
+    public enum SortDirection
+    {
+        Ascending,
+        Descending
+    }
+}
