@@ -151,7 +151,7 @@ namespace Solvalix.Gemini.Commons.Breeze
         /// <summary>
         /// When was the email sent.
         /// </summary>
-        public System.DateTime Sent { get; set; }
+        public global::System.DateTime Sent { get; set; }
 
         /// <summary>
         /// List of attachments. 

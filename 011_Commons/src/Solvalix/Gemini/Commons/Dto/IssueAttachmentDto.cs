@@ -11,7 +11,7 @@ namespace Solvalix.Gemini.Commons.Dto
     /// <summary>
     /// Sortable by entity creation time, oldest first; a null sorts after any non-null attachment.
     /// </summary>
-    public class IssueAttachmentDto : BaseDto, IComparer<IssueAttachmentDto>, System.Collections.IComparer, IComparable<IssueAttachmentDto> , IComparable
+    public class IssueAttachmentDto : BaseDto, IComparer<IssueAttachmentDto>, global::System.Collections.IComparer, IComparable<IssueAttachmentDto> , IComparable
     {
         public string CreatedRelative { get; private set; }
     

@@ -10,7 +10,7 @@ namespace Solvalix.Gemini.Commons.Dto
     /// <summary>
     /// Sorts comments by entity creation time, ascending, nulls last.
     /// </summary>
-    public class IssueCommentDto : BaseDto, IComparer<IssueCommentDto>, System.Collections.IComparer, IComparable<IssueCommentDto>, IComparable
+    public class IssueCommentDto : BaseDto, IComparer<IssueCommentDto>, global::System.Collections.IComparer, IComparable<IssueCommentDto>, IComparable
     {   
         public string CreatedRelative { get; private set; }
 

@@ -2,16 +2,16 @@ namespace Solvalix.Gemini.Commons.Dto
 {
     using Solvalix.Foundation.Commons.Dto;
     using Solvalix.Foundation.Commons.Extensions;
-    using Solvalix.Gemini.Commons.Constants;
+    using static Solvalix.Gemini.Commons.Constants;
     using Solvalix.Gemini.Commons.Entity;
     using Solvalix.Gemini.Commons.Entity.SLA;
     using Solvalix.Gemini.Commons.Entity.Security;
     using Solvalix.Gemini.Commons.Utility;
     using Newtonsoft.Json;
-    using System;
-    using System.Collections.Generic;
-    using System.Linq;
-    using System.Runtime.Serialization;
+    using global::System;
+    using global::System.Collections.Generic;
+    using global::System.Linq;
+    using global::System.Runtime.Serialization;
 
     /// <summary>
     /// Read-only view over an Issue entity for display and serialization. Most members read through

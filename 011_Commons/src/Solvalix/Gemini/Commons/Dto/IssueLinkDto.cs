@@ -11,7 +11,7 @@ namespace Solvalix.Gemini.Commons.Dto
     /// <summary>
     /// Sorts links by entity creation time, oldest first, with nulls placed last.
     /// </summary>
-    public class IssueLinkDto : BaseDto, IComparer<IssueLinkDto>, System.Collections.IComparer, IComparable<IssueLinkDto>, IComparable
+    public class IssueLinkDto : BaseDto, IComparer<IssueLinkDto>, global::System.Collections.IComparer, IComparable<IssueLinkDto>, IComparable
     {
         public string CreatedRelative { get; private set; }
      

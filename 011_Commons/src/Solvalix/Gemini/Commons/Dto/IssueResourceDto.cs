@@ -10,7 +10,7 @@ namespace Solvalix.Gemini.Commons.Dto
     /// Sorts assigned users by full name, using the UserDto passed in rather than the public User
     /// copy.
     /// </summary>
-    public class IssueResourceDto : BaseDto, IComparer<IssueResourceDto>, System.Collections.IComparer, IComparable<IssueResourceDto>, IComparable
+    public class IssueResourceDto : BaseDto, IComparer<IssueResourceDto>, global::System.Collections.IComparer, IComparable<IssueResourceDto>, IComparable
     {
         /// <summary>
         /// Holds the caller's UserDto; Fullname and sorting read from it, not from User.

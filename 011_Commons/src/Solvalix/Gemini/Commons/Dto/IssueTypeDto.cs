@@ -10,7 +10,7 @@ namespace Solvalix.Gemini.Commons.Dto
     /// Orders by Sequence, then by Label; equality is by entity Id only, so two types that compare
     /// as unequal can still be Equals.
     /// </summary>
-    public class IssueTypeDto : IComparer<IssueTypeDto>, System.Collections.IComparer, IComparable<IssueTypeDto>, IComparable, IEquatable<IssueTypeDto>, IDto<IssueType>
+    public class IssueTypeDto : IComparer<IssueTypeDto>, global::System.Collections.IComparer, IComparable<IssueTypeDto>, IComparable, IEquatable<IssueTypeDto>, IDto<IssueType>
     {
         public IssueType Entity
         {

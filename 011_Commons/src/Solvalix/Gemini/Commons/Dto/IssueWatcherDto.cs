@@ -10,7 +10,7 @@ namespace Solvalix.Gemini.Commons.Dto
     /// <summary>
     /// Sorts watchers by Fullname, nulls last.
     /// </summary>
-    public class IssueWatcherDto : BaseDto, IComparer<IssueWatcherDto>, System.Collections.IComparer, IComparable<IssueWatcherDto>, IComparable
+    public class IssueWatcherDto : BaseDto, IComparer<IssueWatcherDto>, global::System.Collections.IComparer, IComparable<IssueWatcherDto>, IComparable
     {
        
         public string Fullname { get; set; }

@@ -10,7 +10,7 @@ namespace Solvalix.Gemini.Commons.Dto
     /// Wraps a Project entity for transfer. Sorting compares project names, and null entries sort
     /// after non-null ones.
     /// </summary>
-    public class ProjectDto : BaseDto, IComparer<ProjectDto>, System.Collections.IComparer, IComparable<ProjectDto>, IComparable
+    public class ProjectDto : BaseDto, IComparer<ProjectDto>, global::System.Collections.IComparer, IComparable<ProjectDto>, IComparable
     {
         /// <summary>
         /// Wrapped project entity.

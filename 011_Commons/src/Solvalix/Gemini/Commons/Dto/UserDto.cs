@@ -15,7 +15,7 @@ namespace Solvalix.Gemini.Commons.Dto
     /// Wraps a User entity. Culture, time zone and default organization are resolved lazily from
     /// the entity. Sorting compares Fullname.
     /// </summary>
-    public class UserDto : BaseDto, IComparer<UserDto>, System.Collections.IComparer, IComparable<UserDto>, IComparable
+    public class UserDto : BaseDto, IComparer<UserDto>, global::System.Collections.IComparer, IComparable<UserDto>, IComparable
     {
         private TimeZoneInfo _timeZone;
         private CultureInfo _cultureInfo;

@@ -1,8 +1,8 @@
 namespace Solvalix.Gemini.Commons.Dto
 {
-    using System;
-    using System.Collections;
-    using System.Collections.Generic;
+    using global::System;
+    using global::System.Collections;
+    using global::System.Collections.Generic;
     using Solvalix.Foundation.Commons.Dto;
     using Solvalix.Gemini.Commons.Entity;
     using Newtonsoft.Json;

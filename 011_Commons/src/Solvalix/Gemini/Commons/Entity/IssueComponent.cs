@@ -3,7 +3,7 @@ using Solvalix.Foundation.Commons.Extensions;
 
 namespace Solvalix.Gemini.Commons.Entity
 {
-    [System.Xml.Serialization.XmlInclude(typeof(IssueComponent))]
+    [global::System.Xml.Serialization.XmlInclude(typeof(IssueComponent))]
     [Serializable]
     public class IssueComponent : Solvalix.Foundation.Commons.Entity.BaseEntity
     {

@@ -3,7 +3,7 @@ using Solvalix.Foundation.Commons.Extensions;
 
 namespace Solvalix.Gemini.Commons.Entity
 {
-    [System.Xml.Serialization.XmlInclude(typeof(IssueResource))]
+    [global::System.Xml.Serialization.XmlInclude(typeof(IssueResource))]
     [Serializable]
     public class IssueResource : Solvalix.Foundation.Commons.Entity.BaseEntity
     {

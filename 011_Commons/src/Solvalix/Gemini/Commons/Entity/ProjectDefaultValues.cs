@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace Solvalix.Gemini.Commons.Entity
 {
-    [System.Xml.Serialization.XmlInclude(typeof(ProjectDefaultValues))]
+    [global::System.Xml.Serialization.XmlInclude(typeof(ProjectDefaultValues))]
     [Serializable]
     public class ProjectDefaultValues : Solvalix.Foundation.Commons.Entity.BaseEntity
     {

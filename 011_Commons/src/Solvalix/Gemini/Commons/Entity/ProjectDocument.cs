@@ -7,7 +7,7 @@ using Solvalix.Foundation.Commons.Extensions;
 
 namespace Solvalix.Gemini.Commons.Entity
 {
-    [System.Xml.Serialization.XmlInclude(typeof(ProjectDocument))]
+    [global::System.Xml.Serialization.XmlInclude(typeof(ProjectDocument))]
     [Serializable]
     public class ProjectDocument : Solvalix.Foundation.Commons.Entity.BaseEntity
     {

@@ -5,7 +5,7 @@ using Solvalix.Foundation.Commons.Extensions;
 
 namespace Solvalix.Gemini.Commons.Entity
 {
-    [System.Xml.Serialization.XmlInclude(typeof(ProjectIssueSequence))]
+    [global::System.Xml.Serialization.XmlInclude(typeof(ProjectIssueSequence))]
     [Serializable]
     public class ProjectIssueSequence : Solvalix.Foundation.Commons.Entity.BaseEntity
     {

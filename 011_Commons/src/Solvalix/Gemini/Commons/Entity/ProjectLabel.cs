@@ -10,7 +10,7 @@ namespace Solvalix.Gemini.Commons.Entity
     /// </summary>
     [Serializable]
     [XmlInclude(typeof(ProjectLabel))]
-    public class ProjectLabel : BaseEntity, IComparer<ProjectLabel>, System.Collections.IComparer, IComparable<ProjectLabel>, IComparable
+    public class ProjectLabel : BaseEntity, IComparer<ProjectLabel>, global::System.Collections.IComparer, IComparable<ProjectLabel>, IComparable
     {
         public ProjectLabel()
         {

@@ -3,7 +3,7 @@ using Solvalix.Foundation.Commons.Extensions;
 
 namespace Solvalix.Gemini.Commons.Entity
 {
-    [System.Xml.Serialization.XmlInclude(typeof(TestAudit))]
+    [global::System.Xml.Serialization.XmlInclude(typeof(TestAudit))]
     [Serializable]
     public class TestAudit : Solvalix.Foundation.Commons.Entity.BaseEntity
     {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Solvalix.Gemini.Commons.Entity
 {
-    [System.Xml.Serialization.XmlInclude(typeof(TestCaseFilter))]
+    [global::System.Xml.Serialization.XmlInclude(typeof(TestCaseFilter))]
     [Serializable]
     public class TestCaseFilter : Entity.BaseFilter
     {
@@ -75,7 +75,7 @@ namespace Solvalix.Gemini.Commons.Entity
         }
     }
 
-    [System.Xml.Serialization.XmlInclude(typeof(TestRunFilter))]
+    [global::System.Xml.Serialization.XmlInclude(typeof(TestRunFilter))]
     [Serializable]
     public class TestRunFilter : TestCaseFilter
     {

@@ -5,7 +5,7 @@ using Solvalix.Foundation.Commons.Extensions;
 
 namespace Solvalix.Gemini.Commons.Entity
 {
-    [System.Xml.Serialization.XmlInclude(typeof(TestRunStep))]
+    [global::System.Xml.Serialization.XmlInclude(typeof(TestRunStep))]
     [Serializable]
     public class TestRunStep : Solvalix.Foundation.Commons.Entity.BaseEntity
     {

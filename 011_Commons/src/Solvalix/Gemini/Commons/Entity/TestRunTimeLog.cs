@@ -3,7 +3,7 @@ using System;
 
 namespace Solvalix.Gemini.Commons.Entity
 {
-    [System.Xml.Serialization.XmlInclude(typeof(TestRunTimeLog))]
+    [global::System.Xml.Serialization.XmlInclude(typeof(TestRunTimeLog))]
     [Serializable]
     public class TestRunTimeLog : Solvalix.Foundation.Commons.Entity.BaseEntity
     {

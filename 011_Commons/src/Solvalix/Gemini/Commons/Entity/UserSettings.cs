@@ -7,7 +7,7 @@ using Solvalix.Foundation.Commons.Extensions;
 
 namespace Solvalix.Gemini.Commons.Entity
 {
-    [System.Xml.Serialization.XmlInclude(typeof(UserSettings))]
+    [global::System.Xml.Serialization.XmlInclude(typeof(UserSettings))]
     [Serializable]
     public class UserSettings : Foundation.Commons.Entity.BaseEntity
     {

@@ -48,7 +48,7 @@ namespace Solvalix.Gemini.Commons.Meta
     /// <summary>
     /// Resolutions sort by Sequence, then by Label.
     /// </summary>
-    public class IssueResolution : BaseMetaEntity, IComparer<IssueResolution>, System.Collections.IComparer, IComparable<IssueResolution>, IComparable, IDto<IssueResolution>
+    public class IssueResolution : BaseMetaEntity, IComparer<IssueResolution>, global::System.Collections.IComparer, IComparable<IssueResolution>, IComparable, IDto<IssueResolution>
     {
         public int Sequence { get; set; }
 

@@ -10,7 +10,7 @@ namespace Solvalix.Gemini.Commons.Entity.SLA
     /// A named rule set with its actions. The On flags select the events it runs on, and Sequence
     /// orders it among other rule sets.
     /// </summary>
-    [System.Serializable]
+    [global::System.Serializable]
     [XmlInclude(typeof(RulesActions))]
     public class RulesActions : BaseEntity
     {

@@ -2,7 +2,7 @@ using System;
 
 namespace Solvalix.Gemini.Commons.Entity.Security
 {
-    [System.Xml.Serialization.XmlInclude(typeof(ActiveDirectoryGroup))]
+    [global::System.Xml.Serialization.XmlInclude(typeof(ActiveDirectoryGroup))]
     [Serializable]
     public class ActiveDirectoryGroup : Solvalix.Foundation.Commons.Entity.BaseEntity
     {

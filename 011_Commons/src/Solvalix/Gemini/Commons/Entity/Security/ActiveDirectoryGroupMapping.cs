@@ -3,7 +3,7 @@ using Solvalix.Foundation.Commons.Extensions;
 
 namespace Solvalix.Gemini.Commons.Entity.Security
 {
-    [System.Xml.Serialization.XmlInclude(typeof(ActiveDirectoryGroupMapping))]
+    [global::System.Xml.Serialization.XmlInclude(typeof(ActiveDirectoryGroupMapping))]
     [Serializable]
     public class ActiveDirectoryGroupMapping : Solvalix.Foundation.Commons.Entity.BaseEntity
     {

@@ -2,7 +2,7 @@ using System;
 
 namespace Solvalix.Gemini.Commons.Entity.Security
 {
-    [System.Xml.Serialization.XmlInclude(typeof(PermissionRole))]
+    [global::System.Xml.Serialization.XmlInclude(typeof(PermissionRole))]
     [Serializable]
     public class PermissionRole : Solvalix.Foundation.Commons.Entity.BaseEntity
     {

@@ -4,7 +4,7 @@ using Solvalix.Foundation.Commons.Extensions;
 
 namespace Solvalix.Gemini.Commons.Entity.Security
 {
-    [System.Xml.Serialization.XmlInclude(typeof(PermissionSet))]
+    [global::System.Xml.Serialization.XmlInclude(typeof(PermissionSet))]
     [Serializable]
     public class PermissionSet : Solvalix.Foundation.Commons.Entity.BaseEntity 
     {

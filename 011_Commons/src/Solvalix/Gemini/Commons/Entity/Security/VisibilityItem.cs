@@ -3,7 +3,7 @@ using System.Xml.Serialization;
 
 namespace Solvalix.Gemini.Commons.Entity.Security
 {
-    [System.Xml.Serialization.XmlInclude(typeof(VisibilityItem))]
+    [global::System.Xml.Serialization.XmlInclude(typeof(VisibilityItem))]
     [Serializable]
     public class VisibilityItem
     {
