@@ -119,7 +119,33 @@ namespace Solvalix.Gemini.Commons
         SMTPOAuthClientSecret,
         SMTPOAuthScopes,
         SMTPOAuthTokenStore,
-        Enable2FA
+        Enable2FA,
+        ADFSEnabledByAdmin,
+        GeminiApiKey,
+        JobControl,
+        ActiveDirectoryAutomaticallyAddUsers = ActiveDirectoryAddNewUsers,
+        ActiveDirectorySync = SyncWithActiveDirectory,
+        ActiveDirectoryUsername = ActiveDirectoryUserName,
+        AdminEmail = GeminiAdmins,
+        Culture = DefaultCultureName,
+        DefaultWorkspaceID = DefaultWorkspaceId,
+        EmailAddress = SMTPFromEmailAddress,
+        EmailPassword = SMTPAuthenticationPassword,
+        EmailSenderName = SMTPFromDisplayName,
+        EmailServer = SMTPServer,
+        EmailServerPort = SMTPServerPort,
+        EmailUsername = SMTPAuthenticationUsername,
+        Licenses = LicenseKeys,
+        SetupNotFirstLogin = Firstlogin,
+        SMTPAuthMode = SMTPAuthenticationMode,
+        SmtpOAuthClientId = SMTPOAuthClientId,
+        SmtpOAuthClientSecret = SMTPOAuthClientSecret,
+        SmtpOAuthProvider = SMTPOAuthProvider,
+        SmtpOAuthScopes = SMTPOAuthScopes,
+        SmtpOAuthTenantId = SMTPOAuthTenantId,
+        SmtpTokenStore = SMTPOAuthTokenStore,
+        TimeZone = DefaultTimeZoneId,
+        WorkingHours = TimeInWorkingDay
     }
 
     /// <summary>
@@ -134,7 +160,11 @@ namespace Solvalix.Gemini.Commons
         Tls1,
         Tls11,
         Tls12,
-        TlsAuto
+        TlsAuto,
+        Tls = 8,
+        AutoTls = TlsAuto,
+        TLS1 = Tls1,
+        TLSAUTO = TlsAuto
     }
 
     /// <summary>
@@ -145,7 +175,11 @@ namespace Solvalix.Gemini.Commons
         None = 1,
         Auto = 2,
         NTLM = 3,
-        OAuth2 = 4
+        OAuth2 = 4,
+        ActiveDirectory = 5,
+        M365 = 6,
+        POP = 7,
+        SSL = 8
     }
 
     /// <summary>
@@ -166,6 +200,8 @@ namespace Solvalix.Gemini.Commons
         Always = 1,
         Never,
         WhenUnallocated,
+        Blank,
+        UserResetsAfterFirstLogin
     }
 
     public enum GeminiConfigurationOptionAlertEngine
@@ -205,7 +241,9 @@ namespace Solvalix.Gemini.Commons
         None = 0,
         Final = 1,
         Resourced = 2,
-        InProgress = 4
+        InProgress = 4,
+        Closed = Final,
+        Open = None
     }
 
     public enum IssueOriginatorType
@@ -216,7 +254,16 @@ namespace Solvalix.Gemini.Commons
         TestRun,
         Repeat,
         Api,
-        Breeze
+        Breeze,
+        App,
+        Enquiry,
+        Facebook,
+        Incident,
+        Plan,
+        Unknown,
+        User,
+        EmailClient = Email,
+        PublicApi = Api
     }
 
     public enum IssueOriginatorReply
@@ -224,7 +271,8 @@ namespace Solvalix.Gemini.Commons
         None,
         Acknowledge,
         Notify,
-        Breeze
+        Breeze,
+        AutoReplying
     }
 
     public enum AreaType
@@ -243,7 +291,21 @@ namespace Solvalix.Gemini.Commons
         BreezeReply,
         Generic,
         Updated,
-        PasswordReset
+        PasswordReset,
+        SummaryThread,
+        EmailAcknowledgement = Breeze,
+        EmailReply = BreezeReply,
+        FollowerNotification = Watchers,
+        IssueCreated = Created,
+        IssueResource = Resourced,
+        Nav = AppNavAlerts,
+        ResetPassword = PasswordReset,
+        RuleAction = Generic,
+        RuleEmail = Generic,
+        Watches = Watchers,
+        WhenCreated = Created,
+        WhenResourced = Resourced,
+        WhenUpdated = Updated
     }
 
     public enum SourceControlProvider
@@ -254,13 +316,17 @@ namespace Solvalix.Gemini.Commons
         Git,
         SVN,
         Mercurial,
-        Bitbucket
+        Bitbucket,
+        stash = 8,
+        bitbucket = Bitbucket
     }
     
     public enum LoadPattern
     {
         Partial = 1,
-        Full = 2
+        Full = 2,
+        None = 0,
+        Upload = 3
     }
 
     /// <summary>
@@ -270,26 +336,38 @@ namespace Solvalix.Gemini.Commons
     {
         Issues = 0,
         Time = 1,
-        Points = 2
+        Points = 2,
+        Count = Issues,
+        Hours = Time,
+        Issue = Issues,
+        IssueCount = Issues,
+        TimeTracking = Time
     }
 
     public enum LockEntityTypes
     {
         Generic,
-        ReportGeneration
+        ReportGeneration,
+        Card
     }
 
     public enum AssignmentMode
     {
         Single = 0,
-        Multiple = 1
+        Multiple = 1,
+        Component = 2,
+        Private = 3,
+        Resource = 4,
+        Smart = 5
     }
 
     public enum MemberType
     {
         User = 1,
         GlobalGroup = 2,
-        ProjectGroup = 3
+        ProjectGroup = 3,
+        Group = GlobalGroup,
+        Project = ProjectGroup
     }
 
     /// <summary>
@@ -320,6 +398,84 @@ namespace Solvalix.Gemini.Commons
         Timeline = 19,
         Calendar = 20,
         AllProjectsHome = 21,
-        Marketing = 99
+        Marketing = 99,
+        ActivityTimeline = 22,
+        All = 23,
+        AllProjects = 24,
+        Attachments = 25,
+        Board = 26,
+        BulkEdit = 27,
+        CardsEdit = 28,
+        Comments = 29,
+        Component = 30,
+        Contacts = 31,
+        Control = 32,
+        CustomProjectPage = 33,
+        Dashboard = 34,
+        Defects = 35,
+        EditItem = 36,
+        Execution = 37,
+        Favourites = 38,
+        Feedback = 39,
+        Form = 40,
+        Grid = 41,
+        Groups = 42,
+        History = 43,
+        Home = 44,
+        Issue = 45,
+        IssueDelete = 46,
+        IssueDetail = 47,
+        IssueEdit = 48,
+        IssueGrid = 49,
+        IssueList = 50,
+        ItemDetails = 51,
+        ItemPage = 52,
+        ItemsNew = 53,
+        Kanban = 54,
+        Link = 55,
+        List = 56,
+        Metrics = 57,
+        Progress = 58,
+        ProjectActivity = 59,
+        ProjectActivityClosed = 60,
+        ProjectActivityOpened = 61,
+        ProjectActivityOverdue = 62,
+        ProjectActivityToday = 63,
+        ProjectActivityTomorrow = 64,
+        ProjectCentral = 65,
+        ProjectDashboard = 66,
+        ProjectList = 67,
+        Projects = 68,
+        ProjectViewIssue = 69,
+        RelatedIssues = 70,
+        Report = 71,
+        Requirements = 72,
+        Resources = 73,
+        Schedule = 74,
+        Search = 75,
+        Strategy = 76,
+        Summary = 77,
+        Tasks = 78,
+        Test = 79,
+        TestCases = 80,
+        TimelineTimeTracking = 81,
+        TimeTracking = 82,
+        Versions = 83,
+        ViewItem = 84,
+        Wiki = 85,
+        Workload = 86,
+        Worklog = 87,
+        Workspace = 88,
+        WorkspaceHelp = 89,
+        ChangeLog = Changelog,
+        ClosedRecently = ActivityClosedRecently,
+        Docs = Documents,
+        DueToday = ActivityDueToday,
+        DueTomorrow = ActivityDueTomorrow,
+        Issues = Items,
+        OpenedRecently = ActivityOpenedRecently,
+        Overdue = ActivityOverdue,
+        RoadMap = Roadmap,
+        Tests = Testing
     }
 }

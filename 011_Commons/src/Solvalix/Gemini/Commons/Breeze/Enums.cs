@@ -6,7 +6,8 @@ namespace Solvalix.Gemini.Commons.Breeze
         Email = 1,
         Website = 2,
         Phone = 3,
-        Sms = 4
+        Sms = 4,
+        SMS = Sms
     }
 
     /// <summary>
@@ -22,7 +23,15 @@ namespace Solvalix.Gemini.Commons.Breeze
         Exchange2013,
         Exchange2016,
         Office365,
-        Office365_OAuth
+        Office365_OAuth,
+        Exchange2013_SP1,
+        Exchange2019,
+        Microsoft365,
+        Exchange2007SP1 = Exchange2007_SP1,
+        Exchange2010SP1 = Exchange2010_SP1,
+        Exchange2010SP2 = Exchange2010_SP2,
+        Exchange2013SP1 = Exchange2013_SP1,
+        EXCHANGE_2013_SP1 = Exchange2013_SP1
     }
 
     public enum IncomingAuthenticationMode
@@ -31,7 +40,14 @@ namespace Solvalix.Gemini.Commons.Breeze
         APOP = 2,
         REGULAR = 3,
         NONE = 4,
-        OAUTH2 = 5
+        OAUTH2 = 5,
+        NTLM = 6,
+        Auto = AUTO,
+        Encrypted = APOP,
+        OAuth = OAUTH2,
+        OAuth2 = OAUTH2,
+        Plain = REGULAR,
+        Standard = REGULAR
     }
 
     /// <summary>
@@ -52,7 +68,12 @@ namespace Solvalix.Gemini.Commons.Breeze
     {
         POP3 = 1,
         IMAP = 2,
-        Exchange = 3
+        Exchange = 3,
+        None = 0,
+        ImapFolders = 4,
+        Pop3OrImapEmails = 5,
+        Report = 6,
+        POP = POP3
     }
 
     public enum SmtpAuthenticationMode
@@ -60,7 +81,13 @@ namespace Solvalix.Gemini.Commons.Breeze
         None = 1,
         Auto = 2,
         NTLM = 3,
-        OAuth2 = 4
+        OAuth2 = 4,
+        Basic = 5,
+        Login = 6,
+        M365 = 7,
+        TwoFactor = 8,
+        Ntlm = NTLM,
+        OAuth = OAuth2
     }
 
     public enum SmtpEncodingType
@@ -69,7 +96,9 @@ namespace Solvalix.Gemini.Commons.Breeze
         ASCII = 2,
         Unicode = 3,
         UTF7 = 4,
-        UTF8 = 5
+        UTF8 = 5,
+        Base64 = 6,
+        UnicodeUTF8 = 7
     }
 
     /// <summary>
@@ -84,6 +113,14 @@ namespace Solvalix.Gemini.Commons.Breeze
         Tls1,
         Tls11,
         Tls12,
-        TlsAuto
+        TlsAuto,
+        all = 8,
+        Ssl = 9,
+        auto = Auto,
+        ssl2 = Ssl2,
+        ssl3 = Ssl3,
+        tls10 = Tls1,
+        tls11 = Tls11,
+        tls12 = Tls12
     }
 }

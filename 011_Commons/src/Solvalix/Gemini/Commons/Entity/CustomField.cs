@@ -14,7 +14,7 @@ namespace Solvalix.Gemini.Commons.Entity
     [XmlInclude(typeof(CustomField))]
     public class CustomField : BaseEntity
     {
-        public enum UsedInType { All, Issues, Tests, IssuesAndTests }
+        public enum UsedInType { All, Issues, Tests, IssuesAndTests, Project, Issue = Issues, Item = Issues, Items = Issues }
 
         public CustomField()
         {

@@ -239,7 +239,8 @@ namespace Solvalix.Gemini.Commons.Entity
             ReportedBy = 1 << 10,
             Visibility = 1 << 11,
             AffectedVersion = 1 << 12,
-            Organization = 1 << 13
+            Organization = 1 << 13,
+
         }
         #endregion
 
@@ -829,7 +830,7 @@ namespace Solvalix.Gemini.Commons.Entity
 
         public IssueOriginatorType? SourceType { get; set; }
 
-        public enum GridDisplayMode { Table, SplitViewItem }
+        public enum GridDisplayMode { Table, SplitViewItem, Issues }
         public GridDisplayMode DisplayMode { get; set; }
 
         // Helper to split a delimited string of values into a List<int>.
@@ -976,7 +977,53 @@ namespace Solvalix.Gemini.Commons.Entity
             RecentlyClosedIssues = 15,
             AssignedToMeIssues = 16,
             TimeLoggedByMeIssues = 17,
-            FollowedByMeIssues = 18
+            FollowedByMeIssues = 18,
+            ActiveTimers = 19,
+            AssignedToMyGroups = 20,
+            AssignedToUnassigned = 21,
+            ClosedByMe = 22,
+            CustomField = 23,
+            DueIn2WeekPlus = 24,
+            DueIn2Weeks = 25,
+            DueInTwoDays = 26,
+            Favorites = 27,
+            InitialClosedRecently = 28,
+            InitialCreatedRecently = 29,
+            InitialRevisedRecently = 30,
+            LoggedByMe = 31,
+            Mine = 32,
+            Public = 33,
+            ResolvedByMe = 34,
+            Simple = 35,
+            AllThatImWatching = FollowedByMeIssues,
+            Assigned = AssignedToMeIssues,
+            AssignedTo = AssignedToMeIssues,
+            AssignedToMe = AssignedToMeIssues,
+            ClearIssues = RecentlyClosedIssues,
+            Created = SubmittedByMeIssues,
+            CurrentlyWatching = FollowedByMeIssues,
+            Due7Days = DueNext7DaysIssuesAfterTomorrow,
+            DueNext14Days = DueNext14DaysIssues,
+            DueNext30Days = DueNext30DaysIssues,
+            DueNext7Days = DueNext7DaysIssues,
+            DueNextMonth = DueNext30DaysIssues,
+            DueNextWeek = DueNext7DaysIssues,
+            DueToday = DueTodayIssues,
+            DueTomorrow = DueTomorrowIssues,
+            DueYesterday = DueYesterdayIssues,
+            Following = FollowedByMeIssues,
+            NewIssues = RecentlyCreatedIssues,
+            None = NoType,
+            Opened = SubmittedByMeIssues,
+            Overdue = LateIssues,
+            ParticipatingIn = SubmittedByMeIssues,
+            RecentIssues = RecentlyCreatedIssues,
+            RecentlyClosed = RecentlyClosedIssues,
+            RecentlyRevisedIssues = RecentlyUpdatedIssues,
+            TimeLogged = TimeLoggedByMeIssues,
+            TimeLoggedByMe = TimeLoggedByMeIssues,
+            Updated = RecentlyUpdatedIssues,
+            Watching = FollowedByMeIssues
         }
 
         public enum TestFilterTypes

@@ -24,7 +24,8 @@ namespace Solvalix.Gemini.Commons.Entity
         public enum OptOutTypes
         {
             Alert = 0,
-            Report
+            Report,
+            ScheduledReports = Report
         }
 
         public override bool IsValidForCreate()

@@ -47,7 +47,8 @@ namespace Solvalix.Gemini.Commons.Entity
         public enum RunStatus
         {
             Idle = 0,
-            Running = 1
+            Running = 1,
+            NA = 2
         }
     }
 }

@@ -33,7 +33,15 @@ namespace Solvalix.Gemini.Commons.Entity
             SeenDependecies = 256,
             SeenCodeReview = 512,
             SeenLucidChart = 1024,
-            SeenTFSPicker = 2048
+            SeenTFSPicker = 2048,
+            CWClosed = 4096,
+            CWOpened = 8192,
+            Welcome = 16384,
+            AddedCoworker = AddCoWorker,
+            Created = AddItem,
+            CreatedIssue = AddItem,
+            CreatedProject = AddProject,
+            UsedWorkspaces = AddWorkspace
         }
 
         #endregion

@@ -191,7 +191,18 @@ namespace Solvalix.Gemini.Commons.Meta
         {
             Internal,
             CustomField,
-            App            
+            App,
+            CompoundCustom,
+            AppControl = App,
+            Attribute = Internal,
+            Base = Internal,
+            Core = Internal,
+            Custom = CustomField,
+            Field = Internal,
+            ItemAttribute = Internal,
+            Standard = Internal,
+            System = Internal,
+            Widget = App
         }
 
         public List<int> ProjectGroups { get; set; }

@@ -12,7 +12,9 @@ namespace Solvalix.Gemini.Commons.System
         All = 0,
         Description = 1,
         Comment = 2,
-        Breeze = 4
+        Breeze = 4,
+        Idea = 8,
+        Issue = 16
     }
 
     public interface IOAuthSettings

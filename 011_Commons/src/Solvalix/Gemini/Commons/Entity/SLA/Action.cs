@@ -19,7 +19,22 @@ namespace Solvalix.Gemini.Commons.Entity.SLA
             ResetClock,
             ResumeClock,
             VetoAction,
-            SwitchSLA
+            SwitchSLA,
+            AddTime,
+            AddWorkLog,
+            Attribute,
+            Custom,
+            Escalate,
+            ExecuteWorkflow,
+            MoveToResourceQueue,
+            RemoveTime,
+            RunCustomAction,
+            SendEmail,
+            SendNotification,
+            SLA,
+            StopProcessing,
+            StopSLA,
+            VetoSave
         }
 
         public ActionType Type { get; set; }
