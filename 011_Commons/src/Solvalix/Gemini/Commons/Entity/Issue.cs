@@ -5,7 +5,6 @@ using Solvalix.Foundation.Commons.Entity;
 using System.Xml.Serialization;
 using Solvalix.Foundation.Commons.Extensions;
 using Newtonsoft.Json;
-using Solvalix.Foundation.Commons.Serialization;
 
 namespace Solvalix.Gemini.Commons.Entity
 {

@@ -5,7 +5,6 @@ using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Permissions;
 using System.Xml.Serialization;
-using Solvalix.Gemini.Commons.Enums;
 
 namespace Solvalix.Gemini.Commons.Entity
 {

@@ -5,7 +5,6 @@ using System.Collections;
 using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 using Solvalix.Foundation.Commons.Extensions;
-using Solvalix.Foundation.Commons.Serialization;
 using Newtonsoft.Json;
 
 namespace Solvalix.Gemini.Commons.Entity

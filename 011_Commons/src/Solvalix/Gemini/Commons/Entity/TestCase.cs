@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Solvalix.Foundation.Commons.Entity;
 using System.Xml.Serialization;
 using Solvalix.Gemini.Commons.Dto;
-using Solvalix.Gemini.Commons.Extensions;
 
 namespace Solvalix.Gemini.Commons.Entity
 {

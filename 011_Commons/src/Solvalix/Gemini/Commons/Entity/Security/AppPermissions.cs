@@ -1,6 +1,5 @@
 using Solvalix.Foundation.Commons.Entity;
 using Solvalix.Foundation.Commons.Extensions;
-using Solvalix.Foundation.Commons.Serialization;
 using Solvalix.Gemini.Commons.Permissions;
 using System;
 using System.Collections.Generic;
