@@ -101,7 +101,7 @@ namespace SolvaLix.Gemini.WebServices
             return this.GeminiUrl + url;
         }
 
-        protected T GetResponse<T>(string url, object o, RestConstants.RequestType r)
+        protected T GetResponse<T>(string url, object o = null, RestConstants.RequestType r = RestConstants.RequestType.Get)
         {
             return ProcessResponse<T>(url, o, r);
         }

@@ -1,7 +1,5 @@
 using System;
 using SolvaLix.Gemini.Commons.Rest;
-using SolvaLix.Gemini.Commons.Rest.XMLHelpers;
-using SolvaLix.Gemini.Commons.Dto;
 using SolvaLix.Gemini.Commons.Entity;
 
 namespace SolvaLix.Gemini.WebServices
@@ -23,28 +21,28 @@ namespace SolvaLix.Gemini.WebServices
 
         public CustomFieldEN[] GetCustomFields()
         {
-            return GetResponse<CustomFieldEN[]>("/api/customfields.ashx/customfields", null, RestConstants.RequestType.GET);
+            return GetResponse<CustomFieldEN[]>("/api/customfields.ashx/customfields", null, RestConstants.RequestType.Get);
         }
 
         public CustomFieldEN GetCustomField(int id)
         {
             // The id is joined to the path directly, e.g. 12 gives "customfields/12".
-            return GetResponse<CustomFieldEN>("/api/customfields.ashx/customfields/" + id, null, RestConstants.RequestType.GET);
+            return GetResponse<CustomFieldEN>("/api/customfields.ashx/customfields/" + id, null, RestConstants.RequestType.Get);
         }
         public CustomFieldEN CreateCustomField(CustomFieldEN customField)
         {
-            return GetResponse<CustomFieldEN>("/api/customfields.ashx/customfields", customField, RestConstants.RequestType.POST);
+            return GetResponse<CustomFieldEN>("/api/customfields.ashx/customfields", customField, RestConstants.RequestType.Post);
         }
 
         public CustomFieldEN UpdateCustomField(CustomFieldEN customField)
         {
             // CustomFieldID on the passed field picks which field the PUT replaces.
-            return GetResponse<CustomFieldEN>("/api/customfields.ashx/customfields/" + customField.CustomFieldID, customField, RestConstants.RequestType.PUT);
+            return GetResponse<CustomFieldEN>("/api/customfields.ashx/customfields/" + customField.CustomFieldID, customField, RestConstants.RequestType.Put);
         }
 
         public void DeleteCustomField(int id)
         {
-            GetResponse<CustomFieldEN>("/api/customfields.ashx/customfields/" + id, null, RestConstants.RequestType.DELETE);
+            GetResponse<CustomFieldEN>("/api/customfields.ashx/customfields/" + id, null, RestConstants.RequestType.Delete);
         }
         
         /// <summary>
@@ -52,18 +50,18 @@ namespace SolvaLix.Gemini.WebServices
         /// </summary>
         public int CreateCustomFieldUsage(CustomFieldUsageEN customFieldUsage)
         {
-            return GetResponse<int>("/api/customfields.ashx/customfieldsusage", customFieldUsage, RestConstants.RequestType.POST);
+            return GetResponse<int>("/api/customfields.ashx/customfieldsusage", customFieldUsage, RestConstants.RequestType.Post);
         }
                         
         public IssueEN SaveCustomFieldData(CustomFieldDataEN customFieldData)
         {
             // Saving field data returns the affected issue, not the data record.
-            return GetResponse<IssueEN>("/api/customfields.ashx/customfielddata", customFieldData, RestConstants.RequestType.PUT);
+            return GetResponse<IssueEN>("/api/customfields.ashx/customfielddata", customFieldData, RestConstants.RequestType.Put);
         }
 
         public CustomFieldLookupEN CreateCustomFieldLookup(CustomFieldLookupEN lookup)
         {
-            return GetResponse<CustomFieldLookupEN>("/api/customfields.ashx/customfieldlookups", lookup, RestConstants.RequestType.POST);
+            return GetResponse<CustomFieldLookupEN>("/api/customfields.ashx/customfieldlookups", lookup, RestConstants.RequestType.Post);
         }
 
         /// <summary>
@@ -75,7 +73,7 @@ namespace SolvaLix.Gemini.WebServices
         {
             // The lookup's UniqueID goes into the path and the whole lookup is also sent as the
             // body, so UniqueID must be set before calling.
-            return GetResponse<CustomFieldLookupPopulateEN>(String.Format("/api/customfields.ashx/customfieldlookupspopulate/{0}", new object[] { lookup.UniqueID }), lookup, RestConstants.RequestType.POST);
+            return GetResponse<CustomFieldLookupPopulateEN>(String.Format("/api/customfields.ashx/customfieldlookupspopulate/{0}", new object[] { lookup.UniqueID }), lookup, RestConstants.RequestType.Post);
         }
 
         /// <summary>
@@ -84,7 +82,7 @@ namespace SolvaLix.Gemini.WebServices
         /// </summary>
         public Boolean CheckCustomFieldLookup(String lookupName)
         {
-            return GetResponse<Boolean>("/api/customfields.ashx/customfieldlookups/" + EncodeString(lookupName), null, RestConstants.RequestType.GET);
+            return GetResponse<Boolean>("/api/customfields.ashx/customfieldlookups/" + EncodeString(lookupName), null, RestConstants.RequestType.Get);
         }
         # endregion
     }

@@ -1,7 +1,5 @@
 using System;
 using SolvaLix.Gemini.Commons.Rest;
-using SolvaLix.Gemini.Commons.Rest.XMLHelpers;
-using SolvaLix.Gemini.Commons.Dto;
 using SolvaLix.Gemini.Commons;
 using SolvaLix.Gemini.Commons.Entity;
 
@@ -23,12 +21,12 @@ namespace SolvaLix.Gemini.WebServices
         public GlobalGroupEN CreateGlobalGroup(GlobalGroupEN group)
         {
             // String.Format gets no arguments here, so the path is sent exactly as written.
-            return GetResponse<GlobalGroupEN>(String.Format("/api/groups.ashx/globalgroups", new Object[] { }), group, RestConstants.RequestType.POST);
+            return GetResponse<GlobalGroupEN>(String.Format("/api/groups.ashx/globalgroups", new Object[] { }), group, RestConstants.RequestType.Post);
         }
 
         public GlobalGroupEN[] GetGlobalGroup()
         {
-            return GetResponse<GlobalGroupEN[]>(String.Format("/api/groups.ashx/globalgroups", new Object[] { }),null, RestConstants.RequestType.GET);
+            return GetResponse<GlobalGroupEN[]>(String.Format("/api/groups.ashx/globalgroups", new Object[] { }),null, RestConstants.RequestType.Get);
         }
 
         /// <summary>
@@ -36,60 +34,60 @@ namespace SolvaLix.Gemini.WebServices
         /// </summary>
         public GlobalGroupEN[] GetGlobalGroup(GeminiConstant.EntityLoadPattern loadPattern)
         {
-            string loadPatternQuery = loadPattern == GeminiConstant.EntityLoadPattern.PARTIAL ? "?loadpattern=partial" : "?loadpattern=full";
-            return GetResponse<GlobalGroupEN[]>(String.Format("/api/groups.ashx/globalgroups{0}", new Object[] { loadPatternQuery }), null, RestConstants.RequestType.GET);
+            string loadPatternQuery = loadPattern == GeminiConstant.EntityLoadPattern.Partial ? "?loadpattern=partial" : "?loadpattern=full";
+            return GetResponse<GlobalGroupEN[]>(String.Format("/api/groups.ashx/globalgroups{0}", new Object[] { loadPatternQuery }), null, RestConstants.RequestType.Get);
         }
 
         public GlobalGroupEN GetGlobalGroup(int groupId)
         {
-            return GetResponse<GlobalGroupEN>(String.Format("/api/groups.ashx/globalgroups/{0}", new Object[] { groupId }), null, RestConstants.RequestType.GET);
+            return GetResponse<GlobalGroupEN>(String.Format("/api/groups.ashx/globalgroups/{0}", new Object[] { groupId }), null, RestConstants.RequestType.Get);
         }
 
         public GlobalGroupEN UpdateGlobalGroup(GlobalGroupEN group)
         {
             // The target id comes from the group itself, so GlobalGroupID must already be set to
             // the group being changed.
-            return GetResponse<GlobalGroupEN>(String.Format("/api/groups.ashx/globalgroups/{0}", new Object[] { group.GlobalGroupID }), group, RestConstants.RequestType.PUT);
+            return GetResponse<GlobalGroupEN>(String.Format("/api/groups.ashx/globalgroups/{0}", new Object[] { group.GlobalGroupID }), group, RestConstants.RequestType.Put);
         }
 
         public void DeleteGlobalGroup(int groupId)
         {
             // The response is requested as a GlobalGroupEN but dropped, so callers get nothing
             // back from a delete.
-            GetResponse<GlobalGroupEN>(String.Format("/api/groups.ashx/globalgroups/{0}", new Object[] { groupId }), null, RestConstants.RequestType.DELETE);
+            GetResponse<GlobalGroupEN>(String.Format("/api/groups.ashx/globalgroups/{0}", new Object[] { groupId }), null, RestConstants.RequestType.Delete);
         }
 
 
         public ProjectGroupEN CreateProjectGroup(ProjectGroupEN group)
         {
-            return GetResponse<ProjectGroupEN>(String.Format("/api/groups.ashx/projectgroups", new Object[] { }), group, RestConstants.RequestType.POST);
+            return GetResponse<ProjectGroupEN>(String.Format("/api/groups.ashx/projectgroups", new Object[] { }), group, RestConstants.RequestType.Post);
         }
 
         public ProjectGroupEN[] GetProjectGroup()
         {
-            return GetResponse<ProjectGroupEN[]>(String.Format("/api/groups.ashx/projectgroups", new Object[] { }), null, RestConstants.RequestType.GET);
+            return GetResponse<ProjectGroupEN[]>(String.Format("/api/groups.ashx/projectgroups", new Object[] { }), null, RestConstants.RequestType.Get);
         }
 
         public ProjectGroupEN[] GetProjectGroup(GeminiConstant.EntityLoadPattern loadPattern)
         {
-            string loadPatternQuery = loadPattern == GeminiConstant.EntityLoadPattern.PARTIAL ? "?loadpattern=partial" : "?loadpattern=full";
-            return GetResponse<ProjectGroupEN[]>(String.Format("/api/groups.ashx/projectgroups{0}", new Object[] { loadPatternQuery }), null, RestConstants.RequestType.GET);
+            string loadPatternQuery = loadPattern == GeminiConstant.EntityLoadPattern.Partial ? "?loadpattern=partial" : "?loadpattern=full";
+            return GetResponse<ProjectGroupEN[]>(String.Format("/api/groups.ashx/projectgroups{0}", new Object[] { loadPatternQuery }), null, RestConstants.RequestType.Get);
         }
 
         public ProjectGroupEN GetProjectGroup(int groupId)
         {
-            return GetResponse<ProjectGroupEN>(String.Format("/api/groups.ashx/projectgroups/{0}", new Object[] { groupId }), null, RestConstants.RequestType.GET);
+            return GetResponse<ProjectGroupEN>(String.Format("/api/groups.ashx/projectgroups/{0}", new Object[] { groupId }), null, RestConstants.RequestType.Get);
         }
 
         public ProjectGroupEN UpdateProjectGroup(ProjectGroupEN group)
         {
             // As with global groups, ProjectGroupID in the body picks the group that gets updated.
-            return GetResponse<ProjectGroupEN>(String.Format("/api/groups.ashx/projectgroups/{0}", new Object[] { group.ProjectGroupID }), group, RestConstants.RequestType.PUT);
+            return GetResponse<ProjectGroupEN>(String.Format("/api/groups.ashx/projectgroups/{0}", new Object[] { group.ProjectGroupID }), group, RestConstants.RequestType.Put);
         }
 
         public void DeleteProjectGroup(int groupId)
         {
-            GetResponse<ProjectGroupEN>(String.Format("/api/groups.ashx/projectgroups/{0}", new Object[] { groupId }), null, RestConstants.RequestType.DELETE);
+            GetResponse<ProjectGroupEN>(String.Format("/api/groups.ashx/projectgroups/{0}", new Object[] { groupId }), null, RestConstants.RequestType.Delete);
         }
         #endregion
 
@@ -99,7 +97,7 @@ namespace SolvaLix.Gemini.WebServices
         /// </summary>
         public GlobalGroupMembershipEN AddGlobalGroupMembership(int globalGroupId, int userId)
         {
-            return GetResponse<GlobalGroupMembershipEN>(String.Format("/api/groups.ashx/globalgroups/{0}/users/{1}/membership", new Object[] { globalGroupId, userId }), null, RestConstants.RequestType.POST);
+            return GetResponse<GlobalGroupMembershipEN>(String.Format("/api/groups.ashx/globalgroups/{0}/users/{1}/membership", new Object[] { globalGroupId, userId }), null, RestConstants.RequestType.Post);
         }
 
         /// <summary>
@@ -108,18 +106,18 @@ namespace SolvaLix.Gemini.WebServices
         /// </summary>
         public ProjectGroupMembershipEN AddProjectGroupMembership(int projectGroupId, int projectId, int userId)
         {
-            return GetResponse<ProjectGroupMembershipEN>(String.Format("/api/groups.ashx/projectgroups/{0}/projects/{1}/users/{2}/membership", new Object[] { projectGroupId, projectId, userId }), null, RestConstants.RequestType.POST);
+            return GetResponse<ProjectGroupMembershipEN>(String.Format("/api/groups.ashx/projectgroups/{0}/projects/{1}/users/{2}/membership", new Object[] { projectGroupId, projectId, userId }), null, RestConstants.RequestType.Post);
         }
 
         public void RemoveGlobalGroupMembership(int globalGroupId, int userId)
         {
-            GetResponse<GlobalGroupMembershipEN>(String.Format("/api/groups.ashx/globalgroups/{0}/users/{1}/membership", new Object[] { globalGroupId, userId }), null, RestConstants.RequestType.DELETE);
+            GetResponse<GlobalGroupMembershipEN>(String.Format("/api/groups.ashx/globalgroups/{0}/users/{1}/membership", new Object[] { globalGroupId, userId }), null, RestConstants.RequestType.Delete);
         }
 
         public void RemoveProjectGroupMembership(int projectGroupId, int projectId, int userId)
         {
             // This uses the same three-part path as the add call, with DELETE in place of POST.
-            GetResponse<ProjectGroupMembershipEN>(String.Format("/api/groups.ashx/projectgroups/{0}/projects/{1}/users/{2}/membership", new Object[] { projectGroupId, projectId, userId }), null, RestConstants.RequestType.DELETE);
+            GetResponse<ProjectGroupMembershipEN>(String.Format("/api/groups.ashx/projectgroups/{0}/projects/{1}/users/{2}/membership", new Object[] { projectGroupId, projectId, userId }), null, RestConstants.RequestType.Delete);
         }
 
         /// <summary>
@@ -128,12 +126,12 @@ namespace SolvaLix.Gemini.WebServices
         /// </summary>
         public UserEN[] GetProjectGroupMembers(int projectId, int projectGroupId)
         {
-            return GetResponse<UserEN[]>(String.Format("/api/groups.ashx/projectgroups/{0}/projects/{1}/members", new Object[] { projectGroupId, projectId }), null, RestConstants.RequestType.GET);
+            return GetResponse<UserEN[]>(String.Format("/api/groups.ashx/projectgroups/{0}/projects/{1}/members", new Object[] { projectGroupId, projectId }), null, RestConstants.RequestType.Get);
         }
 
         public UserEN[] GetGlobalGroupMembers(int groupId)
         {
-            return GetResponse<UserEN[]>(String.Format("/api/groups.ashx/globalgroups/{0}/members", new Object[] { groupId }), null, RestConstants.RequestType.GET);
+            return GetResponse<UserEN[]>(String.Format("/api/groups.ashx/globalgroups/{0}/members", new Object[] { groupId }), null, RestConstants.RequestType.Get);
         }
 
         /// <summary>
@@ -142,12 +140,12 @@ namespace SolvaLix.Gemini.WebServices
         /// </summary>
         public UserEN[] GetProjectGroupNonMembers(int projectId, int projectGroupId)
         {
-            return GetResponse<UserEN[]>(String.Format("/api/groups.ashx/projectgroups/{0}/projects/{1}/nonmembers", new Object[] { projectGroupId, projectId }), null, RestConstants.RequestType.GET);
+            return GetResponse<UserEN[]>(String.Format("/api/groups.ashx/projectgroups/{0}/projects/{1}/nonmembers", new Object[] { projectGroupId, projectId }), null, RestConstants.RequestType.Get);
         }
 
         public UserEN[] GetGlobalGroupNonMembers(int groupId)
         {
-            return GetResponse<UserEN[]>(String.Format("/api/groups.ashx/globalgroups/{0}/nonmembers", new Object[] { groupId }), null, RestConstants.RequestType.GET);
+            return GetResponse<UserEN[]>(String.Format("/api/groups.ashx/globalgroups/{0}/nonmembers", new Object[] { groupId }), null, RestConstants.RequestType.Get);
         }
         #endregion
     }

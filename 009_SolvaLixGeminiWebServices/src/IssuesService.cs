@@ -37,7 +37,7 @@ namespace SolvaLix.Gemini.WebServices
 
         public IssueEN CreateIssue(IssueEN issue)
         {
-            return GetResponse<IssueEN>("/api/issues.ashx/issues", issue, RestConstants.RequestType.POST);
+            return GetResponse<IssueEN>("/api/issues.ashx/issues", issue, RestConstants.RequestType.Post);
         }
 
         /// <summary>
@@ -57,14 +57,14 @@ namespace SolvaLix.Gemini.WebServices
         {
             // Posts to the partial endpoint, so only the fields shown in the example need to be
             // set.
-            return GetResponse<IssueEN>("/api/issues.ashx/issuespartial", issue, RestConstants.RequestType.POST);
+            return GetResponse<IssueEN>("/api/issues.ashx/issuespartial", issue, RestConstants.RequestType.Post);
         }
 
         public IssueEN UpdateIssue(IssueEN issue)
         {
             // The route id comes from issue.IssueID, so that id must be set on the object. A null
             // issue throws before the request.
-            return GetResponse<IssueEN>("/api/issues.ashx/issues/" + issue.IssueID, issue, RestConstants.RequestType.PUT);
+            return GetResponse<IssueEN>("/api/issues.ashx/issues/" + issue.IssueID, issue, RestConstants.RequestType.Put);
         }
 
         /// <summary>
@@ -79,14 +79,14 @@ namespace SolvaLix.Gemini.WebServices
             // example, issue 42 with forceUpdate true becomes
             // "/api/issues.ashx/issuesfull/42/force/1". The route keys on issue.IssueID, so a null
             // issue throws before any request is sent.
-            return GetResponse<IssueEN>(string.Format("/api/issues.ashx/issuesfull/{0}/force/{1}", issue.IssueID, forceUpdate ? 1 : 0), issue, RestConstants.RequestType.PUT);
+            return GetResponse<IssueEN>(string.Format("/api/issues.ashx/issuesfull/{0}/force/{1}", issue.IssueID, forceUpdate ? 1 : 0), issue, RestConstants.RequestType.Put);
         }
 
         public void DeleteIssue(int issueId)
         {
             // The typed response is ignored. The IssueEN type argument only satisfies the generic
             // call and carries no result.
-            GetResponse<IssueEN>("/api/issues.ashx/issues/" + issueId, null, RestConstants.RequestType.DELETE);
+            GetResponse<IssueEN>("/api/issues.ashx/issues/" + issueId, null, RestConstants.RequestType.Delete);
         }
 
         public IssueEN CopyIssue(int issueId, IssueComponentEN[] components, int linkType)
@@ -94,14 +94,14 @@ namespace SolvaLix.Gemini.WebServices
             // The link type goes in the path while the components are the PUT body, so the copy
             // options travel in two places. A null components array is passed to GetResponse as it
             // stands.
-            return GetResponse<IssueEN>(string.Format("/api/issues.ashx/issues/{0}/linktype/{1}/copyissue", issueId, linkType), components, RestConstants.RequestType.PUT);
+            return GetResponse<IssueEN>(string.Format("/api/issues.ashx/issues/{0}/linktype/{1}/copyissue", issueId, linkType), components, RestConstants.RequestType.Put);
         }
 
         public void MoveIssue(int issueId, int toProjectId, IssueComponentEN[] components, bool resetHistory)
         {
              // resetHistory is encoded as 1 or 0 in the path. The component array is the PUT body,
              // and the typed response is discarded, so the caller gets no moved issue back.
-             GetResponse<IssueEN>(string.Format("/api/issues.ashx/issues/{0}/project/{1}/resethistory/{2}/moveissue", issueId, toProjectId, resetHistory ? 1: 0), components, RestConstants.RequestType.PUT);
+             GetResponse<IssueEN>(string.Format("/api/issues.ashx/issues/{0}/project/{1}/resethistory/{2}/moveissue", issueId, toProjectId, resetHistory ? 1: 0), components, RestConstants.RequestType.Put);
         }
 
         public IssueEN[] GetMyWork()
@@ -124,7 +124,7 @@ namespace SolvaLix.Gemini.WebServices
         {
             // The filter is the POST body. Per the summary, matches over the limit come back
             // paged.
-            return GetResponse<IssueEN[]>("/api/issues.ashx/issues/filters", filter, RestConstants.RequestType.POST);
+            return GetResponse<IssueEN[]>("/api/issues.ashx/issues/filters", filter, RestConstants.RequestType.Post);
         }
 
         /// <summary>
@@ -143,7 +143,7 @@ namespace SolvaLix.Gemini.WebServices
         public IssueEN[] GetFilteredIssues(int filterId)
         {
             // POST with a null body; only the filter id in the path selects the issues.
-            return GetResponse<IssueEN[]>("/api/issues.ashx/issues/filters/" + filterId, null, RestConstants.RequestType.POST);
+            return GetResponse<IssueEN[]>("/api/issues.ashx/issues/filters/" + filterId, null, RestConstants.RequestType.Post);
         }
 
         /// <summary>
@@ -160,7 +160,7 @@ namespace SolvaLix.Gemini.WebServices
             // Paging options travel in the query string and the filter travels in the POST body.
             // includeAttachments is sent as 1 or 0. For example, page 2 with size 50 and no
             // attachments gives "?startpage=2&pagesize=50&includeattachments=0".
-            return GetResponse<PagedIssuesResultBag>(string.Format("/api/issues.ashx/paged?startpage={0}&pagesize={1}&includeattachments={2}", startpage, pageSize, includeAttachments ? 1 : 0), filter, RestConstants.RequestType.POST);
+            return GetResponse<PagedIssuesResultBag>(string.Format("/api/issues.ashx/paged?startpage={0}&pagesize={1}&includeattachments={2}", startpage, pageSize, includeAttachments ? 1 : 0), filter, RestConstants.RequestType.Post);
         }
 
         public IssueCommentEN GetComment(int issueId, int commentId)
@@ -175,20 +175,20 @@ namespace SolvaLix.Gemini.WebServices
 
         public IssueCommentEN CreateComment(int issueId, IssueCommentEN comment)
         {
-            return GetResponse<IssueCommentEN>(string.Format("/api/issues.ashx/issues/{0}/comments", issueId), comment, RestConstants.RequestType.POST);
+            return GetResponse<IssueCommentEN>(string.Format("/api/issues.ashx/issues/{0}/comments", issueId), comment, RestConstants.RequestType.Post);
         }
 
         public IssueCommentEN UpdateComment(int issueId, IssueCommentEN comment)
         {
             // The route id is taken from comment.CommentID, so the comment object must carry its
             // own id alongside issueId.
-            return GetResponse<IssueCommentEN>(string.Format("/api/issues.ashx/issues/{0}/comments/{1}", issueId, comment.CommentID), comment, RestConstants.RequestType.PUT);
+            return GetResponse<IssueCommentEN>(string.Format("/api/issues.ashx/issues/{0}/comments/{1}", issueId, comment.CommentID), comment, RestConstants.RequestType.Put);
         }
 
         public void DeleteComment(int issueId, int commentId)
         {
             // The IssueEN type argument is unrelated to comments; the response is discarded.
-            GetResponse<IssueEN>(string.Format("/api/issues.ashx/issues/{0}/comments/{1}", issueId, commentId), null, RestConstants.RequestType.DELETE);
+            GetResponse<IssueEN>(string.Format("/api/issues.ashx/issues/{0}/comments/{1}", issueId, commentId), null, RestConstants.RequestType.Delete);
         }
 
         /// <summary>
@@ -219,7 +219,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <returns></returns>
         public IssueTimeEntryEN CreateTimeLog(int issueId, IssueTimeEntryEN time)
         {
-            return GetResponse<IssueTimeEntryEN>(string.Format("/api/issues.ashx/issues/{0}/time", issueId), time, RestConstants.RequestType.POST);
+            return GetResponse<IssueTimeEntryEN>(string.Format("/api/issues.ashx/issues/{0}/time", issueId), time, RestConstants.RequestType.Post);
         }
 
         /// <summary>
@@ -238,13 +238,13 @@ namespace SolvaLix.Gemini.WebServices
         {
             // The route id comes from time.EntryID. TimeSpent is in hours, so 1.5 means ninety
             // minutes.
-            return GetResponse<IssueTimeEntryEN>(string.Format("/api/issues.ashx/issues/{0}/time/{1}", issueId, time.EntryID), time, RestConstants.RequestType.PUT);
+            return GetResponse<IssueTimeEntryEN>(string.Format("/api/issues.ashx/issues/{0}/time/{1}", issueId, time.EntryID), time, RestConstants.RequestType.Put);
         }
 
         public void DeleteTimeLogged(int issueId, int timeEntryId)
         {
             // The response is discarded; the type argument only fills the generic call.
-            GetResponse<IssueTimeEntryEN>(string.Format("/api/issues.ashx/issues/{0}/time/{1}", issueId, timeEntryId), null, RestConstants.RequestType.DELETE);
+            GetResponse<IssueTimeEntryEN>(string.Format("/api/issues.ashx/issues/{0}/time/{1}", issueId, timeEntryId), null, RestConstants.RequestType.Delete);
         }
 
 
@@ -271,19 +271,19 @@ namespace SolvaLix.Gemini.WebServices
         /// <param name="sourceControlFile"></param>
         public SourceControlEN CreateSourceControlFile(int issueId, SourceControlEN sourceControlFile)
         {
-            return GetResponse<SourceControlEN>(string.Format("/api/issues.ashx/issues/{0}/sourcecontrol", issueId), sourceControlFile, RestConstants.RequestType.POST);
+            return GetResponse<SourceControlEN>(string.Format("/api/issues.ashx/issues/{0}/sourcecontrol", issueId), sourceControlFile, RestConstants.RequestType.Post);
         }
         
         public SourceControlEN UpdateSourceControlFile(int issueId, SourceControlEN sourceControlFile)
         {
             // The route id is sourceControlFile.FileID, so the object must already hold the id of
             // an existing entry.
-            return GetResponse<SourceControlEN>(string.Format("/api/issues.ashx/issues/{0}/sourcecontrol/{1}", issueId, sourceControlFile.FileID), sourceControlFile, RestConstants.RequestType.PUT);
+            return GetResponse<SourceControlEN>(string.Format("/api/issues.ashx/issues/{0}/sourcecontrol/{1}", issueId, sourceControlFile.FileID), sourceControlFile, RestConstants.RequestType.Put);
         }
 
         public void DeleteSourceControlFile(int issueId, int sourceControlFileId)
         {
-            GetResponse<SourceControlEN>(string.Format("/api/issues.ashx/issues/{0}/sourcecontrol/{1}", issueId, sourceControlFileId), null, RestConstants.RequestType.DELETE);
+            GetResponse<SourceControlEN>(string.Format("/api/issues.ashx/issues/{0}/sourcecontrol/{1}", issueId, sourceControlFileId), null, RestConstants.RequestType.Delete);
         }
                 
 
@@ -307,19 +307,19 @@ namespace SolvaLix.Gemini.WebServices
 
         public FileEN CreateAttachment(int issueId, FileEN file)
         {
-            return GetResponse<FileEN>(string.Format("/api/issues.ashx/issues/{0}/attachments", issueId), file, RestConstants.RequestType.POST);
+            return GetResponse<FileEN>(string.Format("/api/issues.ashx/issues/{0}/attachments", issueId), file, RestConstants.RequestType.Post);
         }
 
         public FileEN UpdateAttachment(int issueId, FileEN file)
         {
             // The route id is file.FileID, taken from the body object rather than a separate
             // argument.
-            return GetResponse<FileEN>(string.Format("/api/issues.ashx/issues/{0}/attachments/{1}", issueId, file.FileID), file, RestConstants.RequestType.PUT);
+            return GetResponse<FileEN>(string.Format("/api/issues.ashx/issues/{0}/attachments/{1}", issueId, file.FileID), file, RestConstants.RequestType.Put);
         }
 
         public void DeleteAttachment(int issueId, int fileId)
         {
-            GetResponse<FileEN>(string.Format("/api/issues.ashx/issues/{0}/attachments/{1}", issueId, fileId), null, RestConstants.RequestType.DELETE);
+            GetResponse<FileEN>(string.Format("/api/issues.ashx/issues/{0}/attachments/{1}", issueId, fileId), null, RestConstants.RequestType.Delete);
         }
 
 
@@ -345,19 +345,19 @@ namespace SolvaLix.Gemini.WebServices
         /// <param name="link"></param>
         public IssueLinkEN CreateLink(int issueId, IssueLinkEN link)
         {
-            return GetResponse<IssueLinkEN>(string.Format("/api/issues.ashx/issues/{0}/links", issueId), link, RestConstants.RequestType.POST);
+            return GetResponse<IssueLinkEN>(string.Format("/api/issues.ashx/issues/{0}/links", issueId), link, RestConstants.RequestType.Post);
         }
         
         public IssueLinkEN UpdateLink(int issueId, IssueLinkEN link)
         {
             // The route id is link.IssueLinkID. Note the contrast with CreateLink's example, where
             // IssueID names the target issue.
-            return GetResponse<IssueLinkEN>(string.Format("/api/issues.ashx/issues/{0}/links/{1}", issueId, link.IssueLinkID), link, RestConstants.RequestType.PUT);
+            return GetResponse<IssueLinkEN>(string.Format("/api/issues.ashx/issues/{0}/links/{1}", issueId, link.IssueLinkID), link, RestConstants.RequestType.Put);
         }
 
         public void DeleteLink(int issueId, int linkId)
         {
-            GetResponse<IssueLinkEN>(string.Format("/api/issues.ashx/issues/{0}/links/{1}", issueId, linkId), null, RestConstants.RequestType.DELETE);
+            GetResponse<IssueLinkEN>(string.Format("/api/issues.ashx/issues/{0}/links/{1}", issueId, linkId), null, RestConstants.RequestType.Delete);
         }
 
 
@@ -406,7 +406,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <param name="subIssue"></param>
         public IssueEN CreateSubIssue(int issueId, IssueEN subIssue)
         {
-            return GetResponse<IssueEN>(string.Format("/api/issues.ashx/issues/{0}/subissues", issueId), subIssue, RestConstants.RequestType.POST);
+            return GetResponse<IssueEN>(string.Format("/api/issues.ashx/issues/{0}/subissues", issueId), subIssue, RestConstants.RequestType.Post);
         }
 
         /// <summary>
@@ -423,13 +423,13 @@ namespace SolvaLix.Gemini.WebServices
         {
             // The route id is subIssue.IssueID, under parent issueId. Date fields the server
             // manages may be ignored unless ManagerOverride is set.
-            return GetResponse<IssueEN>(string.Format("/api/issues.ashx/issues/{0}/subissues/{1}", issueId, subIssue.IssueID), subIssue, RestConstants.RequestType.PUT);
+            return GetResponse<IssueEN>(string.Format("/api/issues.ashx/issues/{0}/subissues/{1}", issueId, subIssue.IssueID), subIssue, RestConstants.RequestType.Put);
         }
 
         public void DeleteSubIssue(int issueId, int subIssueId)
         {
             // Deletes through the parent's subissues route, so both ids must match that relation.
-            GetResponse<IssueEN>(string.Format("/api/issues.ashx/issues/{0}/subissues/{1}", issueId, subIssueId), null, RestConstants.RequestType.DELETE);
+            GetResponse<IssueEN>(string.Format("/api/issues.ashx/issues/{0}/subissues/{1}", issueId, subIssueId), null, RestConstants.RequestType.Delete);
         }
                
         public IssueExtraEN GetIssueHistory(int issueId, int issueHistoryId)
@@ -454,7 +454,7 @@ namespace SolvaLix.Gemini.WebServices
         {
             // The server records the logged-in user as the author, whatever user id the body
             // holds.
-            return GetResponse<IssueExtraEN>(string.Format("/api/issues.ashx/issues/{0}/history", issueId), issueHistory, RestConstants.RequestType.POST);
+            return GetResponse<IssueExtraEN>(string.Format("/api/issues.ashx/issues/{0}/history", issueId), issueHistory, RestConstants.RequestType.Post);
         }
 
 
@@ -486,12 +486,12 @@ namespace SolvaLix.Gemini.WebServices
 
         public IssueWatcherEN CreateWatcher(int issueId, IssueWatcherEN watcher)
         {
-                return GetResponse<IssueWatcherEN>(string.Format("/api/issues.ashx/issues/{0}/watchers", issueId), watcher, RestConstants.RequestType.POST);
+                return GetResponse<IssueWatcherEN>(string.Format("/api/issues.ashx/issues/{0}/watchers", issueId), watcher, RestConstants.RequestType.Post);
         }
 
         public void DeleteWatcher(int issueId, int watcherId)
         {
-            GetResponse<IssueWatcherEN>(string.Format("/api/issues.ashx/issues/{0}/watchers/{1}", issueId, watcherId), null, RestConstants.RequestType.DELETE);
+            GetResponse<IssueWatcherEN>(string.Format("/api/issues.ashx/issues/{0}/watchers/{1}", issueId, watcherId), null, RestConstants.RequestType.Delete);
         }
 
         /// <summary>
@@ -531,7 +531,7 @@ namespace SolvaLix.Gemini.WebServices
         {
             // Sent to a fixed path with no issue id. The schema object alone identifies the
             // column, and the response is discarded.
-            GetResponse<SchemaColumnEN>("/api/issues.ashx/schemacolumn", schemaData, RestConstants.RequestType.PUT);
+            GetResponse<SchemaColumnEN>("/api/issues.ashx/schemacolumn", schemaData, RestConstants.RequestType.Put);
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using SolvaLix.Gemini.Commons.Entity;
 using SolvaLix.Gemini.Commons.Rest;
-using SolvaLix.Gemini.Commons.Utility;
 
 namespace SolvaLix.Gemini.WebServices
 {
@@ -38,7 +37,7 @@ namespace SolvaLix.Gemini.WebServices
             // Every call in this class goes through the base GetResponse, which combines the
             // relative path with the base address given to the constructor. Each path therefore
             // starts with a slash and assumes that address has no trailing slash.
-            return GetResponse<ProjectEN[]>("/api/projects.ashx/projects", null, RestConstants.RequestType.GET);
+            return GetResponse<ProjectEN[]>("/api/projects.ashx/projects", null, RestConstants.RequestType.Get);
         }
         /// <summary>
         /// Gets a specific project based on its id
@@ -48,7 +47,7 @@ namespace SolvaLix.Gemini.WebServices
         {
             // The ID is written with the current culture's integer format. Values are expected to
             // be positive, since a negative ID would put a minus sign into the path.
-            return GetResponse<ProjectEN>("/api/projects.ashx/projects/" + id.ToString(), null, RestConstants.RequestType.GET);
+            return GetResponse<ProjectEN>("/api/projects.ashx/projects/" + id.ToString(), null, RestConstants.RequestType.Get);
         }
         /// <summary>
         /// Creates a new project and adds the user to the project team
@@ -57,7 +56,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <returns>ProjectEN</returns>
         public ProjectEN CreateProject(ProjectEN project)
         {
-            return GetResponse<ProjectEN>("/api/projects.ashx/projects", project, RestConstants.RequestType.POST);
+            return GetResponse<ProjectEN>("/api/projects.ashx/projects", project, RestConstants.RequestType.Post);
         }
         /// <summary>
         /// Updates an existing project
@@ -68,7 +67,7 @@ namespace SolvaLix.Gemini.WebServices
         {
             // The route ID comes from project.ProjectID, not from a separate argument. The project
             // must already exist and carry its ID, or the PUT targets ID 0.
-            return GetResponse<ProjectEN>("/api/projects.ashx/projects/" + project.ProjectID, project, RestConstants.RequestType.PUT);
+            return GetResponse<ProjectEN>("/api/projects.ashx/projects/" + project.ProjectID, project, RestConstants.RequestType.Put);
         }
         /// <summary>
         /// Deletes an existing project
@@ -77,7 +76,7 @@ namespace SolvaLix.Gemini.WebServices
         public void DeleteProject(int id)
         {
             // The return value is discarded. Failures only surface if GetResponse throws on them.
-            GetResponse<ProjectEN>("/api/projects.ashx/projects/" + id, null, RestConstants.RequestType.DELETE);
+            GetResponse<ProjectEN>("/api/projects.ashx/projects/" + id, null, RestConstants.RequestType.Delete);
         }
         /// <summary>
         /// Returns true if the code is already in use by a project
@@ -88,7 +87,7 @@ namespace SolvaLix.Gemini.WebServices
         {
             // The code is encoded because it becomes a path segment. A raw slash or reserved
             // character in it would change the route.
-            ProjectEN project = GetResponse<ProjectEN>("/api/projects.ashx/projects/code/" + EncodeString(projectCode), null, RestConstants.RequestType.GET);
+            ProjectEN project = GetResponse<ProjectEN>("/api/projects.ashx/projects/code/" + EncodeString(projectCode), null, RestConstants.RequestType.Get);
 
             // A project ID of 0 is taken to mean that no project matched the code. The server is
             // expected to return an empty project rather than null. A null result would throw here
@@ -106,7 +105,7 @@ namespace SolvaLix.Gemini.WebServices
         {
             // Uses the same route as ProjectCodeExists. An unknown code may come back as a project
             // with ID 0 rather than as null.
-            return GetResponse<ProjectEN>("/api/projects.ashx/projects/code/" + EncodeString(projectCode), null, RestConstants.RequestType.GET);
+            return GetResponse<ProjectEN>("/api/projects.ashx/projects/code/" + EncodeString(projectCode), null, RestConstants.RequestType.Get);
         }
 
         /// <summary>
@@ -119,7 +118,7 @@ namespace SolvaLix.Gemini.WebServices
         {
             // The parent project comes from projectId, not from any field of the component. The
             // two are not checked against each other here.
-            return GetResponse<ComponentEN>("/api/projects.ashx/projects/" + projectId + "/components", component, RestConstants.RequestType.POST);
+            return GetResponse<ComponentEN>("/api/projects.ashx/projects/" + projectId + "/components", component, RestConstants.RequestType.Post);
         }
         /// <summary>
         /// Returns list of project components
@@ -128,7 +127,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <returns>ComponentEN[]</returns>
         public ComponentEN[] GetComponents(int projectId)
         {
-            return GetResponse<ComponentEN[]>("/api/projects.ashx/projects/" + projectId + "/components", null, RestConstants.RequestType.GET);
+            return GetResponse<ComponentEN[]>("/api/projects.ashx/projects/" + projectId + "/components", null, RestConstants.RequestType.Get);
         }
         /// <summary>
         /// Returns a component
@@ -138,7 +137,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <returns>ComponentEN</returns>
         public ComponentEN GetComponent(int projectId, int componentId)
         {
-            return GetResponse<ComponentEN>("/api/projects.ashx/projects/" + projectId + "/components/" + componentId, null, RestConstants.RequestType.GET);
+            return GetResponse<ComponentEN>("/api/projects.ashx/projects/" + projectId + "/components/" + componentId, null, RestConstants.RequestType.Get);
         }
         /// <summary>
         /// Updates an existing project component
@@ -150,7 +149,7 @@ namespace SolvaLix.Gemini.WebServices
         {
             // The component ID in the route is read from the component itself. Only projectId
             // comes from the separate argument.
-            return GetResponse<ComponentEN>("/api/projects.ashx/projects/" + projectId + "/components/" + component.ComponentID, component, RestConstants.RequestType.PUT);
+            return GetResponse<ComponentEN>("/api/projects.ashx/projects/" + projectId + "/components/" + component.ComponentID, component, RestConstants.RequestType.Put);
         }
         /// <summary>
         /// Deletes a project component
@@ -159,7 +158,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <param name="componentId"></param>
         public void DeleteComponent(int projectId, int componentId)
         {
-            GetResponse<ComponentEN>("/api/projects.ashx/projects/" + projectId + "/components/" + componentId, null, RestConstants.RequestType.DELETE);
+            GetResponse<ComponentEN>("/api/projects.ashx/projects/" + projectId + "/components/" + componentId, null, RestConstants.RequestType.Delete);
         }
         /// <summary>
         /// Creates a project version
@@ -169,7 +168,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <returns>VersionEN</returns>
         public VersionEN CreateVersion(int projectId, VersionEN version)
         {
-            return GetResponse<VersionEN>("/api/projects.ashx/projects/" + projectId + "/versions", version, RestConstants.RequestType.POST);
+            return GetResponse<VersionEN>("/api/projects.ashx/projects/" + projectId + "/versions", version, RestConstants.RequestType.Post);
         }
         /// <summary>
         /// Returns list of project versions
@@ -178,7 +177,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <returns>VersionEN[]</returns>
         public VersionEN[] GetVersions(int projectId)
         {
-            return GetResponse<VersionEN[]>("/api/projects.ashx/projects/" + projectId + "/versions", null, RestConstants.RequestType.GET);
+            return GetResponse<VersionEN[]>("/api/projects.ashx/projects/" + projectId + "/versions", null, RestConstants.RequestType.Get);
         }
         /// <summary>
         /// Returns a version
@@ -188,7 +187,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <returns>VersionEN</returns>
         public VersionEN GetVersion(int projectId, int versionId)
         {
-            return GetResponse<VersionEN>("/api/projects.ashx/projects/" + projectId + "/versions/" + versionId, null, RestConstants.RequestType.GET);
+            return GetResponse<VersionEN>("/api/projects.ashx/projects/" + projectId + "/versions/" + versionId, null, RestConstants.RequestType.Get);
         }
         /// <summary>
         /// Updates a project version
@@ -200,7 +199,7 @@ namespace SolvaLix.Gemini.WebServices
         {
             // As with components, the version's own VersionID picks the target. A version that was
             // never created would address ID 0.
-            return GetResponse<VersionEN>("/api/projects.ashx/projects/" + projectId + "/versions/" + version.VersionID, version, RestConstants.RequestType.PUT);
+            return GetResponse<VersionEN>("/api/projects.ashx/projects/" + projectId + "/versions/" + version.VersionID, version, RestConstants.RequestType.Put);
         }
         /// <summary>
         /// Deletes a project version.
@@ -209,7 +208,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <param name="versionId"></param>
         public void DeleteVersion(int projectId, int versionId)
         {
-            GetResponse<VersionEN>("/api/projects.ashx/projects/" + projectId + "/versions/" + versionId, null, RestConstants.RequestType.DELETE);
+            GetResponse<VersionEN>("/api/projects.ashx/projects/" + projectId + "/versions/" + versionId, null, RestConstants.RequestType.Delete);
         }
 
         /// <summary>
@@ -220,7 +219,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <returns>ProjectAttributeEN</returns>
         public ProjectAttributeEN CreateProjectAttribute(int projectId, ProjectAttributeEN attribute)
         {
-            return GetResponse<ProjectAttributeEN>("/api/projects.ashx/projects/" + projectId + "/attributes", attribute, RestConstants.RequestType.POST);
+            return GetResponse<ProjectAttributeEN>("/api/projects.ashx/projects/" + projectId + "/attributes", attribute, RestConstants.RequestType.Post);
         }
         /// <summary>
         /// Returns the list of attribute values for the project
@@ -229,7 +228,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <returns>ProjectAttributeEN[]</returns>
         public ProjectAttributeEN[] GetProjectAttributes(int projectId)
         {
-            return GetResponse<ProjectAttributeEN[]>("/api/projects.ashx/projects/" + projectId + "/attributes", null, RestConstants.RequestType.GET);
+            return GetResponse<ProjectAttributeEN[]>("/api/projects.ashx/projects/" + projectId + "/attributes", null, RestConstants.RequestType.Get);
         }
         /// <summary>
         /// Returns a specifc project attribute value
@@ -239,7 +238,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <returns>ProjectAttributeEN</returns>
         public ProjectAttributeEN GetProjectAttribute(int projectId, int attributeId)
         {
-            return GetResponse<ProjectAttributeEN>("/api/projects.ashx/projects/" + projectId + "/attributes/" + attributeId, null, RestConstants.RequestType.GET);
+            return GetResponse<ProjectAttributeEN>("/api/projects.ashx/projects/" + projectId + "/attributes/" + attributeId, null, RestConstants.RequestType.Get);
         }
         /// <summary>
         /// Updates a specified project attribute
@@ -251,7 +250,7 @@ namespace SolvaLix.Gemini.WebServices
         {
             // The route uses attribute.AttributeID. Keep that ID unchanged between read and
             // update, or the PUT hits a different attribute.
-            return GetResponse<ProjectAttributeEN>("/api/projects.ashx/projects/" + projectId + "/attributes/" + attribute.AttributeID, attribute, RestConstants.RequestType.PUT);
+            return GetResponse<ProjectAttributeEN>("/api/projects.ashx/projects/" + projectId + "/attributes/" + attribute.AttributeID, attribute, RestConstants.RequestType.Put);
         }
         /// <summary>
         /// Deletes a project attribute
@@ -260,7 +259,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <param name="attributeId"></param>
         public void DeleteProjectAttribute(int projectId, int attributeId)
         {
-            GetResponse<ProjectAttributeEN>("/api/projects.ashx/projects/" + projectId + "/attributes/" + attributeId, null, RestConstants.RequestType.DELETE);
+            GetResponse<ProjectAttributeEN>("/api/projects.ashx/projects/" + projectId + "/attributes/" + attributeId, null, RestConstants.RequestType.Delete);
         }
 
         /// <summary>
@@ -273,7 +272,7 @@ namespace SolvaLix.Gemini.WebServices
         {
             // Version attributes live under their own "versionattributes" route. That route is
             // separate from the per-version values handled further down.
-            return GetResponse<ProjectVersionAttributeEN>("/api/projects.ashx/projects/" + projectId + "/versionattributes", attribute, RestConstants.RequestType.POST);
+            return GetResponse<ProjectVersionAttributeEN>("/api/projects.ashx/projects/" + projectId + "/versionattributes", attribute, RestConstants.RequestType.Post);
         }
         /// <summary>
         /// Returns a list of version attribute values
@@ -282,7 +281,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <returns>ProjectVersionAttributeEN[]</returns>
         public ProjectVersionAttributeEN[] GetProjectVersionAttributes(int projectId)
         {
-            return GetResponse<ProjectVersionAttributeEN[]>("/api/projects.ashx/projects/" + projectId + "/versionattributes", null, RestConstants.RequestType.GET);
+            return GetResponse<ProjectVersionAttributeEN[]>("/api/projects.ashx/projects/" + projectId + "/versionattributes", null, RestConstants.RequestType.Get);
         }
         /// <summary>
         /// Returns a specific version attribute value
@@ -292,7 +291,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <returns>ProjectVersionAttributeEN</returns>
         public ProjectVersionAttributeEN GetProjectVersionAttribute(int projectId, int attributeId)
         {
-            return GetResponse<ProjectVersionAttributeEN>("/api/projects.ashx/projects/" + projectId + "/versionattributes/" + attributeId, null, RestConstants.RequestType.GET);
+            return GetResponse<ProjectVersionAttributeEN>("/api/projects.ashx/projects/" + projectId + "/versionattributes/" + attributeId, null, RestConstants.RequestType.Get);
         }
         /// <summary>
         /// Updates a version attribute value
@@ -303,7 +302,7 @@ namespace SolvaLix.Gemini.WebServices
         public ProjectVersionAttributeEN UpdateProjectVersionAttribute(int projectId, ProjectVersionAttributeEN attribute)
         {
             // The route uses attribute.AttributeID, as the project attribute update does.
-            return GetResponse<ProjectVersionAttributeEN>("/api/projects.ashx/projects/" + projectId + "/versionattributes/" + attribute.AttributeID, attribute, RestConstants.RequestType.PUT);
+            return GetResponse<ProjectVersionAttributeEN>("/api/projects.ashx/projects/" + projectId + "/versionattributes/" + attribute.AttributeID, attribute, RestConstants.RequestType.Put);
         }
         /// <summary>
         /// Deletes a version attribute value
@@ -312,7 +311,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <param name="attributeId"></param>
         public void DeleteProjectVersionAttribute(int projectId, int attributeId)
         {
-            GetResponse<ProjectVersionAttributeEN>("/api/projects.ashx/projects/" + projectId + "/versionattributes/" + attributeId, null, RestConstants.RequestType.DELETE);
+            GetResponse<ProjectVersionAttributeEN>("/api/projects.ashx/projects/" + projectId + "/versionattributes/" + attributeId, null, RestConstants.RequestType.Delete);
         }
 
         /// <summary>
@@ -326,7 +325,7 @@ namespace SolvaLix.Gemini.WebServices
         {
             // Values hang under a specific version. Both the project ID and the version ID must
             // match on the server.
-            return GetResponse<VersionAttributeValueEN>("/api/projects.ashx/projects/" + projectId + "/versions/" + versionId + "/versionattributevalues", attribute, RestConstants.RequestType.POST);
+            return GetResponse<VersionAttributeValueEN>("/api/projects.ashx/projects/" + projectId + "/versions/" + versionId + "/versionattributevalues", attribute, RestConstants.RequestType.Post);
         }
         /// <summary>
         /// Returns a list of version attribute values for a specified project
@@ -336,7 +335,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <returns>VersionAttributeValueEN[]</returns>
         public VersionAttributeValueEN[] GetProjectVersionAttributeValues(int projectId, int versionId)
         {
-            return GetResponse<VersionAttributeValueEN[]>("/api/projects.ashx/projects/" + projectId + "/versions/" + versionId + "/versionattributevalues", null, RestConstants.RequestType.GET);
+            return GetResponse<VersionAttributeValueEN[]>("/api/projects.ashx/projects/" + projectId + "/versions/" + versionId + "/versionattributevalues", null, RestConstants.RequestType.Get);
         }
         /// <summary>
         /// Return a specified project version attribute value
@@ -347,7 +346,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <returns>VersionAttributeValueEN</returns>
         public VersionAttributeValueEN GetProjectVersionAttributeValue(int projectId, int versionId, int attributeId)
         {
-            return GetResponse<VersionAttributeValueEN>("/api/projects.ashx/projects/" + projectId + "/versions/" + versionId + "/versionattributevalues/" + attributeId, null, RestConstants.RequestType.GET);
+            return GetResponse<VersionAttributeValueEN>("/api/projects.ashx/projects/" + projectId + "/versions/" + versionId + "/versionattributevalues/" + attributeId, null, RestConstants.RequestType.Get);
         }
         /// <summary>
         /// Updates a specified project version attribute value
@@ -360,7 +359,7 @@ namespace SolvaLix.Gemini.WebServices
         {
             // The attribute ID in the route is read from the value object. The version ID comes
             // from the argument.
-            return GetResponse<VersionAttributeValueEN>("/api/projects.ashx/projects/" + projectId + "/versions/" + versionId + "/versionattributevalues/" + attribute.AttributeID, attribute, RestConstants.RequestType.PUT);
+            return GetResponse<VersionAttributeValueEN>("/api/projects.ashx/projects/" + projectId + "/versions/" + versionId + "/versionattributevalues/" + attribute.AttributeID, attribute, RestConstants.RequestType.Put);
         }
         /// <summary>
         /// Deletes a specified version attribute value
@@ -370,7 +369,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <param name="attributeId"></param>
         public void DeleteProjectVersionAttributeValue(int projectId, int versionId, int attributeId)
         {
-            GetResponse<VersionAttributeValueEN>("/api/projects.ashx/projects/" + projectId + "/versions/" + versionId + "/versionattributevalues/" + attributeId, null, RestConstants.RequestType.DELETE);
+            GetResponse<VersionAttributeValueEN>("/api/projects.ashx/projects/" + projectId + "/versions/" + versionId + "/versionattributevalues/" + attributeId, null, RestConstants.RequestType.Delete);
         }
         /// <summary>
         /// Gets the list of Project Default Values
@@ -379,7 +378,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <returns>ProjectDefaultValueEN[]</returns>
         public ProjectDefaultValueEN[] GetProjectDefaultValues(int projectId)
         {
-            return GetResponse<ProjectDefaultValueEN[]>("/api/projects.ashx/projects/" + projectId + "/defaults", null, RestConstants.RequestType.GET);
+            return GetResponse<ProjectDefaultValueEN[]>("/api/projects.ashx/projects/" + projectId + "/defaults", null, RestConstants.RequestType.Get);
         }
         /// <summary>
         /// Gets a list of custom fields that are displayed on the current project
@@ -388,7 +387,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <returns>CustomFieldEN[]</returns>
         public CustomFieldEN[] GetProjectCustomFields(int projectId)
         {
-            return GetResponse<CustomFieldEN[]>("/api/projects.ashx/projects/"+projectId+"/customfields", null, RestConstants.RequestType.GET);
+            return GetResponse<CustomFieldEN[]>("/api/projects.ashx/projects/"+projectId+"/customfields", null, RestConstants.RequestType.Get);
         }
 
         /// <summary>
@@ -398,7 +397,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <returns>UserEN[]</returns>
         public UserEN[] GetProjectResources(int projectId)
         {
-            return GetResponse<UserEN[]>("/api/projects.ashx/projects/" + projectId + "/resources", null, RestConstants.RequestType.GET);
+            return GetResponse<UserEN[]>("/api/projects.ashx/projects/" + projectId + "/resources", null, RestConstants.RequestType.Get);
         }
         /// <summary>
         /// Gets the project's road map
@@ -407,7 +406,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <returns>IssueEN[]</returns>
         public IssueEN[] GetProjectRoadMap(int projectId)
         {
-            return GetResponse<IssueEN[]>("/api/projects.ashx/projects/" + projectId + "/roadmap", null, RestConstants.RequestType.GET);
+            return GetResponse<IssueEN[]>("/api/projects.ashx/projects/" + projectId + "/roadmap", null, RestConstants.RequestType.Get);
         }
         /// <summary>
         /// Gets the project changelog
@@ -416,7 +415,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <returns>IssueEN[]</returns>
         public IssueEN[] GetProjectChangeLog(int projectId)
         {
-            return GetResponse<IssueEN[]>("/api/projects.ashx/projects/" + projectId + "/changelog", null, RestConstants.RequestType.GET);
+            return GetResponse<IssueEN[]>("/api/projects.ashx/projects/" + projectId + "/changelog", null, RestConstants.RequestType.Get);
         }
         /// <summary>
         /// Creates a new document
@@ -426,7 +425,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <returns>DocumentEN</returns>
         public DocumentEN CreateDocument(int projectId, DocumentEN document)
         {
-            return GetResponse<DocumentEN>("/api/projects.ashx/projects/" + projectId + "/documents", document, RestConstants.RequestType.POST);
+            return GetResponse<DocumentEN>("/api/projects.ashx/projects/" + projectId + "/documents", document, RestConstants.RequestType.Post);
         }
         /// <summary>
         /// Return a list of a project's documents
@@ -435,7 +434,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <returns>DocumentEN[]</returns>
         public DocumentEN[] GetDocuments(int projectId)
         {
-            return GetResponse<DocumentEN[]>("/api/projects.ashx/projects/" + projectId + "/documents", null, RestConstants.RequestType.GET);
+            return GetResponse<DocumentEN[]>("/api/projects.ashx/projects/" + projectId + "/documents", null, RestConstants.RequestType.Get);
         }
         /// <summary>
         /// Returns a document
@@ -445,7 +444,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <returns>DocumentEN</returns>
         public DocumentEN GetDocument(int projectId, int documentId)
         {
-            return GetResponse<DocumentEN>("/api/projects.ashx/projects/" + projectId + "/documents/" + documentId, null, RestConstants.RequestType.GET);
+            return GetResponse<DocumentEN>("/api/projects.ashx/projects/" + projectId + "/documents/" + documentId, null, RestConstants.RequestType.Get);
         }
         /// <summary>
         /// Updates a project document
@@ -457,7 +456,7 @@ namespace SolvaLix.Gemini.WebServices
         {
             // This type exposes DocumentId rather than DocumentID. The ID in the route comes from
             // the document being sent.
-            return GetResponse<DocumentEN>("/api/projects.ashx/projects/" + projectId + "/documents/" + document.DocumentId, document, RestConstants.RequestType.PUT);
+            return GetResponse<DocumentEN>("/api/projects.ashx/projects/" + projectId + "/documents/" + document.DocumentId, document, RestConstants.RequestType.Put);
         }
         /// <summary>
         /// Deletes a project document
@@ -466,7 +465,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <param name="documentId"></param>
         public void DeleteDocument(int projectId, int documentId)
         {
-            GetResponse<DocumentEN>("/api/projects.ashx/projects/" + projectId + "/documents/" + documentId, null, RestConstants.RequestType.DELETE);
+            GetResponse<DocumentEN>("/api/projects.ashx/projects/" + projectId + "/documents/" + documentId, null, RestConstants.RequestType.Delete);
         }
         /// <summary>
         /// Creates a new appointment
@@ -476,7 +475,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <returns>AppointmentEN</returns>
         public AppointmentEN CreateAppointment(int projectId, AppointmentEN appointment)
         {
-            return GetResponse<AppointmentEN>("/api/projects.ashx/projects/" + projectId + "/schedule", appointment, RestConstants.RequestType.POST);
+            return GetResponse<AppointmentEN>("/api/projects.ashx/projects/" + projectId + "/schedule", appointment, RestConstants.RequestType.Post);
         }
         /// <summary>
         /// Gets a list of appointments for a specific user
@@ -490,7 +489,7 @@ namespace SolvaLix.Gemini.WebServices
             // Both dates are turned into path segments by the base GetDate. Their format must stay
             // one the server's route can parse, and it must not contain slashes. The start date is
             // expected not to be later than the end date; nothing here enforces that.
-            return GetResponse<AppointmentEN[]>("/api/projects.ashx/projects/" + projectId + "/user/" + userId + "/startdate/" + GetDate(start) + "/enddate/" + GetDate(end) + "/schedule", null, RestConstants.RequestType.GET);
+            return GetResponse<AppointmentEN[]>("/api/projects.ashx/projects/" + projectId + "/user/" + userId + "/startdate/" + GetDate(start) + "/enddate/" + GetDate(end) + "/schedule", null, RestConstants.RequestType.Get);
         }
         /// <summary>
         /// Gets an appointment based on the appointment id
@@ -499,7 +498,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <param name="appointmentId"></param>
         public AppointmentEN GetAppointment(int projectId, int appointmentId)
         {
-            return GetResponse<AppointmentEN>("/api/projects.ashx/projects/" + projectId+"/schedule/" + appointmentId, null, RestConstants.RequestType.GET);
+            return GetResponse<AppointmentEN>("/api/projects.ashx/projects/" + projectId+"/schedule/" + appointmentId, null, RestConstants.RequestType.Get);
         }
         /// <summary>
         /// Updates an existing appointment
@@ -510,7 +509,7 @@ namespace SolvaLix.Gemini.WebServices
         {
             // The appointment's own AppointmentId addresses the update. It must be set from a
             // prior create or get.
-            return GetResponse<AppointmentEN>("/api/projects.ashx/projects/" + projectId + "/schedule/" + appointment.AppointmentId, appointment, RestConstants.RequestType.PUT);
+            return GetResponse<AppointmentEN>("/api/projects.ashx/projects/" + projectId + "/schedule/" + appointment.AppointmentId, appointment, RestConstants.RequestType.Put);
         }
         /// <summary>
         /// Deletes an appointment
@@ -519,7 +518,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <param name="appointmentId"></param>
         public void DeleteAppointment(int projectId, int appointmentId)
         {
-            GetResponse<AppointmentEN>("/api/projects.ashx/projects/" + projectId + "/schedule/" + appointmentId, null, RestConstants.RequestType.DELETE);
+            GetResponse<AppointmentEN>("/api/projects.ashx/projects/" + projectId + "/schedule/" + appointmentId, null, RestConstants.RequestType.Delete);
         }
 
         #region Structures
@@ -530,7 +529,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <returns>IssueWorkflowEN</returns>
         public IssueWorkflowEN GetWorkflow(int projectId)
         {
-            return GetResponse<IssueWorkflowEN>("/api/projects.ashx/projects/" + projectId + "/workflow", null, RestConstants.RequestType.GET);
+            return GetResponse<IssueWorkflowEN>("/api/projects.ashx/projects/" + projectId + "/workflow", null, RestConstants.RequestType.Get);
         }
         /// <summary>
         /// Gets the field visibility scheme for the project
@@ -539,7 +538,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <returns>FieldVisibilitySchemeEN</returns>
         public FieldVisibilitySchemeEN GetFieldVisibilityScheme(int projectId)
         {
-            return GetResponse<FieldVisibilitySchemeEN>("/api/projects.ashx/projects/" + projectId + "/fieldvisibility", null, RestConstants.RequestType.GET);
+            return GetResponse<FieldVisibilitySchemeEN>("/api/projects.ashx/projects/" + projectId + "/fieldvisibility", null, RestConstants.RequestType.Get);
         }
         /// <summary>
         /// Returns the priority levels for the project
@@ -548,7 +547,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <returns>IssuePriorityEN[]</returns>
         public IssuePriorityEN[] GetPriorities(int projectId)
         {
-            return GetResponse<IssuePriorityEN[]>("/api/projects.ashx/projects/" + projectId + "/priorities", null, RestConstants.RequestType.GET);
+            return GetResponse<IssuePriorityEN[]>("/api/projects.ashx/projects/" + projectId + "/priorities", null, RestConstants.RequestType.Get);
         }
         /// <summary>
         /// Returns the severity levels for the project
@@ -557,7 +556,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <returns>IssueSeverityEN[]</returns>
         public IssueSeverityEN[] GetSeverities(int projectId)
         {
-            return GetResponse<IssueSeverityEN[]>("/api/projects.ashx/projects/" + projectId + "/severities", null, RestConstants.RequestType.GET);
+            return GetResponse<IssueSeverityEN[]>("/api/projects.ashx/projects/" + projectId + "/severities", null, RestConstants.RequestType.Get);
         }
         /// <summary>
         /// Returns the issue types for the project
@@ -566,7 +565,7 @@ namespace SolvaLix.Gemini.WebServices
         /// <returns>IssueTypeEN[]</returns>
         public IssueTypeEN[] GetTypes(int projectId)
         {
-            return GetResponse<IssueTypeEN[]>("/api/projects.ashx/projects/" + projectId + "/types", null, RestConstants.RequestType.GET);
+            return GetResponse<IssueTypeEN[]>("/api/projects.ashx/projects/" + projectId + "/types", null, RestConstants.RequestType.Get);
         }
         #endregion
 
@@ -581,7 +580,7 @@ namespace SolvaLix.Gemini.WebServices
         {
             // The result is an integer rather than an entity. Per the summary, it is the sum of
             // the user's alert events taken as one code.
-            return GetResponse<int>("/api/projects.ashx/projects/" + projectId + "/users/" + userId + "/alerts", null, RestConstants.RequestType.GET);
+            return GetResponse<int>("/api/projects.ashx/projects/" + projectId + "/users/" + userId + "/alerts", null, RestConstants.RequestType.Get);
         }
         /// <summary>
         /// Update user's alert code for the current project
@@ -593,7 +592,7 @@ namespace SolvaLix.Gemini.WebServices
         {
             // The new code is sent in the path, not in a body. The server's reply, rather than the
             // input, is returned.
-            return GetResponse<int>("/api/projects.ashx/projects/" + projectId + "/users/" + userId + "/alerts/"+alertCode, null, RestConstants.RequestType.PUT);
+            return GetResponse<int>("/api/projects.ashx/projects/" + projectId + "/users/" + userId + "/alerts/"+alertCode, null, RestConstants.RequestType.Put);
         }
         #endregion
     }

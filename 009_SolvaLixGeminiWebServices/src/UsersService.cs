@@ -1,9 +1,7 @@
 using System;
 using SolvaLix.Gemini.Commons.Entity;
-using SolvaLix.Gemini.Commons.GeminiConstant;
+using static SolvaLix.Gemini.Commons.GeminiConstant;
 using SolvaLix.Gemini.Commons.Rest;
-using SolvaLix.Gemini.Commons.Rest.Exceptions;
-using SolvaLix.Gemini.Commons.Dto;
 
 namespace SolvaLix.Gemini.WebServices
 {

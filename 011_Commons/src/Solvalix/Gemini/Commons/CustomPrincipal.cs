@@ -29,7 +29,7 @@ namespace SolvaLix.Gemini.Commons
 		public bool IsInRole(string strRole)
 		{
 			// Any role check throws rather than returning false.
-			throw new Exception("IsInRole not implemented.");
+			throw new global::System.Exception("IsInRole not implemented.");
 		}
 		#endregion
 	}

@@ -503,6 +503,7 @@ namespace SolvaLix.Gemini.Commons
             /// Starts at 1, so 0 is never a valid attribute; later members number on in order, so
             /// insert new ones only before CustomField or give them explicit values.
             /// </summary>
+            Unknown = 0,
             IssueID = 1,
             IssueKey,
             ProjectID,
@@ -577,6 +578,11 @@ namespace SolvaLix.Gemini.Commons
             Links,
             History,
             TotalLogged,
+            DateCreatedString,
+            DateRevisedString,
+            FixedInVersionOrder,
+            FixedInVersionArchived,
+            FixedInVersionReleased,
             /// <summary>
             /// CustomField and CommentVisibility have fixed values apart from the running sequence,
             /// so adding members above them does not shift these two.

@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using System.Web.Script.Serialization;
-using SolvaLix.Gemini.Commons.Dto;
 
 namespace SolvaLix.Gemini.Commons.Entity
 {

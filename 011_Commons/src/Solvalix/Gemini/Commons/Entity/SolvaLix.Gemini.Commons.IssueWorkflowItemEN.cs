@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using System.Web.Script.Serialization;
-using SolvaLix.Gemini.Commons.Dto;
 using Newtonsoft.Json;
 
 namespace SolvaLix.Gemini.Commons.Entity
