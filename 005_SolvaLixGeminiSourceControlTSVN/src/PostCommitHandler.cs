@@ -24,9 +24,9 @@ namespace SolvaLix.Gemini.SourceControl.TSVN
         {
             try
             {
-                // Trailing backslash is appended because the template name below is concatenated
+                // A trailing separator is appended because the template name below is concatenated
                 // directly onto this directory.
-                string ourDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\";
+                string ourDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + Path.DirectorySeparatorChar;
 
                 // Parse the comment to find the Gemini Issue ID
                 string commitComment = File.ReadAllText(messageFile);

@@ -9,7 +9,7 @@ using SolvaLix.Gemini.Logging;
 namespace SolvaLix.Gemini.SourceControl.TSVN
 {
     /// <summary>
-    /// Wraps the svn.exe that sits beside this assembly and parses its plain-text output by line
+    /// Wraps the svn command-line client (svn on the PATH) and parses its plain-text output by line
     /// position.
     /// </summary>
     static class SvnCaller
@@ -32,9 +32,9 @@ namespace SolvaLix.Gemini.SourceControl.TSVN
             string output = CallSvn(string.Format("log --incremental -v -r {0} {1}", revisionNumber, QuoteArgument(localSvnRoot))); // put it all on one line
             if (output == "")
                 throw new ApplicationException("SVN failed to get log of commit. Check your SVN configuration (config).");
-            // CRLF is collapsed to one separator character so the split gives one entry per line;
-            // any literal '?' in the log splits lines too.
-            output = output.Replace("\r\n", "?");
+            // Line breaks are collapsed to one separator character so the split gives one entry per
+            // line; any literal '?' in the log splits lines too.
+            output = output.Replace(Environment.NewLine, "?");
 
             var entries = output.Split("?".ToCharArray());
             var authorLine = entries[1].Split("|".ToCharArray());
@@ -140,11 +140,10 @@ namespace SolvaLix.Gemini.SourceControl.TSVN
         internal static string GetRepositoryPath(string localSvnRoot)
         {
             string output = CallSvn("info " + QuoteArgument(localSvnRoot));
-            output = output.Replace("\r\n", "?");
+            output = output.Replace(Environment.NewLine, "?");
             var info = output.Split("?".ToCharArray());
-            // Takes line 2 of svn info from character 16 on; this depends on that line's label
-            // being 16 characters long in the client's output.
-            var repo = info[2].Substring(16).Trim();
+            // Takes the "Repository Root:" line of svn info from character 16 on, past its label.
+            var repo = Array.Find(info, line => line.StartsWith("Repository Root:")).Substring(16).Trim();
             return repo;
         }
 
@@ -173,7 +172,7 @@ namespace SolvaLix.Gemini.SourceControl.TSVN
             Process proc = new Process();
             proc.StartInfo.UseShellExecute = false;
             proc.StartInfo.RedirectStandardOutput = true;
-            proc.StartInfo.FileName = ourDir + "\\svn.exe";
+            proc.StartInfo.FileName = "svn";
             proc.StartInfo.WorkingDirectory = ourDir;
             proc.StartInfo.Arguments = argument;
 
