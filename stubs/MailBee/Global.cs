@@ -22,7 +22,7 @@ namespace MailBee
     {
         public static string GetXOAuthKeyStatic(string userEmail, string accessToken)
         {
-            var text = "user=" + userEmail + "\x01auth=Bearer " + accessToken + "\x01\x01";
+            var text = "user=" + userEmail + "\u0001auth=Bearer " + accessToken + "\u0001\u0001";
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
         }
 
@@ -34,7 +34,7 @@ namespace MailBee
             userEmail = null;
             accessToken = null;
             var text = Encoding.UTF8.GetString(Convert.FromBase64String(key ?? string.Empty));
-            foreach (var part in text.Split('\x01'))
+            foreach (var part in text.Split('\u0001'))
             {
                 if (part.StartsWith("user=", StringComparison.Ordinal))
                     userEmail = part.Substring(5);

@@ -107,7 +107,7 @@ namespace MailBee.SmtpMail
         {
             using (var pop = new Pop3Client())
             {
-                pop.Connect(server.Name, 110, TlsSettings.ToSocketOptions(server.SslMode, 110));
+                pop.Connect(server.Name, 0, TlsSettings.ToSocketOptions(server.SslMode, 0));
                 pop.Authenticate(server.AccountName ?? string.Empty, server.Password ?? string.Empty);
                 pop.Disconnect(true);
             }

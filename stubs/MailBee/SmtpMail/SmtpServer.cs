@@ -38,7 +38,10 @@ namespace MailBee.SmtpMail
 
         public AuthenticationOptions AuthOptions { get; set; }
 
-        /// <summary>Sign in to the POP3 server of the same host (port 110) before sending.</summary>
+        /// <summary>
+        /// Sign in to the POP3 server of the same host (port 110, or 995 with SSL on connect) before
+        /// sending.
+        /// </summary>
         public bool AuthPopBeforeSmtp { get; set; }
 
         /// <summary>When signing in fails, send without it instead of failing.</summary>
