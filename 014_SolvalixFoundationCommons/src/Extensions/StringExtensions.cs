@@ -149,14 +149,6 @@ namespace Solvalix.Foundation.Commons.Extensions
         }
 
         /// <summary>
-        /// Puts the text behind numberOfSpaces non-breaking spaces, to indent it in a list.
-        /// </summary>
-        public static string GetStringWithSpaces(this string value, int numberOfSpaces)
-        {
-            return new string('\u00A0', Math.Max(0, numberOfSpaces)) + value;
-        }
-
-        /// <summary>
         /// Splits a camel-cased name into words: "StatusIsEqual" gives "Status Is Equal".
         /// </summary>
         public static string FromCamel(this string value)
