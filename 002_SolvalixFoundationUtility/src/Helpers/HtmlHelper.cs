@@ -11,7 +11,7 @@ namespace Solvalix.Foundation.Utility.Helpers
     /// <summary>
     /// HTML screening, context-specific output encoding and HTML-to-text conversion.
     /// </summary>
-    public class HtmlHelper
+    public static class HtmlHelper
     {
         /// <summary>
         /// Checks to see if html contains possible malicious script, use this as an extra check, the html should be validated by the client before submission
@@ -614,7 +614,7 @@ namespace Solvalix.Foundation.Utility.Helpers
             return Encoder.JavaScriptEncode(input);
         }
 
-        public static string ConvertHtmlToText2(string html)
+        public static string ConvertHtmlToText2(this string html)
         {
             // Parses with HtmlAgilityPack and walks the node tree, writing only text and the
             // separators chosen in ConvertTo.
