@@ -7,10 +7,19 @@ namespace Solvalix.Foundation.Contracts
     /// </summary>
     public interface ICacheManager : IDisposable
     {
+        /// <summary>
+        /// The value kept under key, or default(T) when there is none.
+        /// </summary>
         T Get<T>(string key);
 
-        void Set<T>(string key, T value);
+        /// <summary>
+        /// Keeps value under key, replacing what was there; true when it was stored.
+        /// </summary>
+        bool Set<T>(string key, T value);
 
-        void Remove(string key);
+        /// <summary>
+        /// Drops the value under key; true when the call succeeded (a missing key is no failure).
+        /// </summary>
+        bool Remove(string key);
     }
 }
