@@ -28,5 +28,14 @@ namespace Solvalix.Foundation.Commons.Extensions
 
             return false;
         }
+
+        /// <summary>
+        /// The member of T that the text names or numbers (any casing); other text throws
+        /// ArgumentException.
+        /// </summary>
+        public static T Parse(string value)
+        {
+            return (T)System.Enum.Parse(typeof(T), value, true);
+        }
     }
 }
