@@ -16,6 +16,14 @@ namespace Solvalix.Gemini.Commons.Entity.Security
     [XmlInclude(typeof(ProjectGroup))]
     public class ProjectGroup : BaseEntity
     {
+        /// <summary>
+        /// Item visibility values besides a group id: the Everyone group, anyone (anonymous
+        /// users too), and only the item's reporter, creator and resources.
+        /// </summary>
+        public const int EVERYONE = Constants.GlobalGroupEveryone;
+        public const int ANONYMOUS = 0;
+        public const int ASSIGNEECREATOR = -2;
+
         public String Name { get; set; }
         public String Description { get; set; }
 
