@@ -11,6 +11,24 @@ namespace Solvalix.Gemini.Commons
         }
 
         /// <summary>
+        /// Kinds of link to the site handed to listeners together with a url.
+        /// </summary>
+        public enum UrlType
+        {
+            Home
+        }
+
+        /// <summary>
+        /// Planner date ranges by the values the planner options offer and store.
+        /// </summary>
+        public static class PlannerDateRanges
+        {
+            public const string DAILY = "Daily";
+            public const string WEEKLY = "Weekly";
+            public const string MONTHLY = "Monthly";
+        }
+
+        /// <summary>
         /// These reserved user ids are negative and distinct from each other.
         /// </summary>
         public const int AnonymousUserId = -1;

@@ -27,6 +27,15 @@ namespace Solvalix.Gemini.Commons.Dto
         public string TranslatedDescription { get; set; }
         public string TranslatedTooltip { get; set; }
 
+        /// <summary>
+        /// Offered on the item create screen: every field but those used in tests only.
+        /// </summary>
+        [JsonIgnore]
+        public bool ShowOnCreate
+        {
+            get { return Entity.UsedIn != Gemini.Commons.Entity.CustomField.UsedInType.Tests; }
+        }
+
         public CustomFieldDto(Entity.CustomField CustomField)
         {
             this.Entity = CustomField;

@@ -16,6 +16,16 @@ namespace Solvalix.Gemini.Commons.Dto
 
         public string FullImagePath { get; set; }
 
+        /// <summary>
+        /// The entity's image path, as the inline grid reads and edits it.
+        /// </summary>
+        [JsonIgnore]
+        public string Image
+        {
+            get { return Entity.Image; }
+            set { Entity.Image = value; }
+        }
+
         public IssueSeverityDto(IssueSeverity entity)
         {
             Entity = entity;

@@ -16,6 +16,50 @@ namespace Solvalix.Gemini.Commons.Entity
     {
         public enum UsedInType { All, Issues, Tests, IssuesAndTests, Project, Issue = Issues, Item = Issues, Items = Issues }
 
+        /// <summary>
+        /// The type codes of Constants (CUSTOM_FIELD_TYPE_*) under the names the screens use. The
+        /// two multi-select names stand for the component (M) and version (V) lookups, so the
+        /// lookup cases cover every lookup code (C, L, U, M, V); multi-select itself is the
+        /// CanMultiSelect flag.
+        /// </summary>
+        public const string TYPE_SINGLELINE = Constants.CUSTOM_FIELD_TYPE_TEXT;
+        public const string TYPE_MULTILINE = Constants.CUSTOM_FIELD_TYPE_RICHTEXT;
+        public const string TYPE_DROPDWON = Constants.CUSTOM_FIELD_TYPE_COMBO;
+        public const string TYPE_LISTBOX = Constants.CUSTOM_FIELD_TYPE_LIST;
+        public const string TYPE_CHECKBOX = Constants.CUSTOM_FIELD_TYPE_CHECK;
+        public const string TYPE_DATE = Constants.CUSTOM_FIELD_TYPE_DATE;
+        public const string TYPE_ATTACHMENT = Constants.CUSTOM_FIELD_TYPE_ATTACHMENT;
+        public const string TYPE_NUMERIC = Constants.CUSTOM_FIELD_TYPE_NUMERIC;
+        public const string TYPE_USER = Constants.CUSTOM_FIELD_TYPE_USER;
+        public const string TYPE_MULTI_SELECT = Constants.CUSTOM_FIELD_TYPE_COMPONENT;
+        public const string TYPE_USER_MULTI_SELECT = Constants.CUSTOM_FIELD_TYPE_VERSION;
+
+        /// <summary>
+        /// Type codes under the names the item filters use. Attachment fields, which hold a link to
+        /// their file, filter as text (Link).
+        /// </summary>
+        public static class CustomFieldType
+        {
+            public const string Text = Constants.CUSTOM_FIELD_TYPE_TEXT;
+            public const string TextArea = Constants.CUSTOM_FIELD_TYPE_RICHTEXT;
+            public const string Link = Constants.CUSTOM_FIELD_TYPE_ATTACHMENT;
+            public const string Multichoice = Constants.CUSTOM_FIELD_TYPE_COMBO;
+            public const string List = Constants.CUSTOM_FIELD_TYPE_LIST;
+            public const string User = Constants.CUSTOM_FIELD_TYPE_USER;
+            public const string Version = Constants.CUSTOM_FIELD_TYPE_VERSION;
+            public const string Component = Constants.CUSTOM_FIELD_TYPE_COMPONENT;
+            public const string Date = Constants.CUSTOM_FIELD_TYPE_DATE;
+            public const string Numeric = Constants.CUSTOM_FIELD_TYPE_NUMERIC;
+            public const string CheckBox = Constants.CUSTOM_FIELD_TYPE_CHECK;
+        }
+
+        public static class Types
+        {
+            public const string Numeric = Constants.CUSTOM_FIELD_TYPE_NUMERIC;
+            public const string Date = Constants.CUSTOM_FIELD_TYPE_DATE;
+            public const string Attachment = Constants.CUSTOM_FIELD_TYPE_ATTACHMENT;
+        }
+
         public CustomField()
         {
             Name = string.Empty;

@@ -1,4 +1,5 @@
 using System;
+using Newtonsoft.Json;
 
 namespace Solvalix.Gemini.Commons.Entity
 {
@@ -12,6 +13,15 @@ namespace Solvalix.Gemini.Commons.Entity
         public K Key { get; set; }
 
         public V Value { get; set; }
+
+        /// <summary>
+        /// Key and Value under their positional names; written to JSON once, as Key and Value.
+        /// </summary>
+        [JsonIgnore]
+        public K First { get { return Key; } set { Key = value; } }
+
+        [JsonIgnore]
+        public V Second { get { return Value; } set { Value = value; } }
 
         public Pair(K key, V value)
         {

@@ -29,6 +29,16 @@ namespace Solvalix.Gemini.Commons.Entity
 
         public ProjectTemplatePageType ViewType { get; set; }
 
+        /// <summary>
+        /// Not stored: while the grid edits a view, a column the user took out, a column the system
+        /// put in rather than the user, and a column kept in the saved view.
+        /// </summary>
+        public bool Removed { get; set; }
+
+        public bool Forced { get; set; }
+
+        public bool Saved { get; set; }
+
         public override bool IsValidForCreate()
         {
             return true;

@@ -72,6 +72,15 @@ namespace Solvalix.Gemini.Commons.System
             return associatedAreas.Cast<ETemplateAssociatedAreas>().ToList();
         }
 
+        /// <summary>
+        /// The stored areas as one flags value (All when none is stored); a template stored for one
+        /// area gives exactly that area.
+        /// </summary>
+        public ETemplateAssociatedAreas AssociatedArea
+        {
+            get { return GetAssociatedAreas().Aggregate(ETemplateAssociatedAreas.All, (all, area) => all | area); }
+        }
+
         public void SetAssociatedAreas(IEnumerable<ETemplateAssociatedAreas> areas)
         {
             AssociatedAreas = areas.Cast<int>().ToDelimited("|");
