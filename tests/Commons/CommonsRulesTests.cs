@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+using Solvalix.Foundation.Commons.Enums;
+using Solvalix.Foundation.Commons.Extensions;
+using Solvalix.Gemini.Commons.Entity;
+using Solvalix.Gemini.Commons.System;
+using Xunit;
+
+namespace Gemini.Tests.Commons
+{
+    public class CommonsRulesTests
+    {
+        [Fact]
+        public void A_saved_filter_keeps_its_negations_and_system_filter_and_drops_any_markers()
+        {
+            var filter = new IssuesFilter { Projects = "0|4|7", Components = "-1|12|", SystemFilter = IssuesFilter.SystemFilterTypes.ClearIssues };
+            filter.ComponentsNot = true;
+
+            var saved = filter.ToJson().FromJson<IssuesFilter>();
+
+            Assert.True(saved.ComponentsNot);
+            Assert.False(saved.ProjectsNot);
+            Assert.Equal(new List<int> { 4, 7 }, saved.GetProjects());
+            Assert.Equal(new List<int> { 12 }, saved.GetComponents());
+            // The repository reads ClearIssues; the stored number is RecentlyClosedIssues' (15).
+            Assert.Equal(15, (int)saved.SystemFilter);
+        }
+
+        [Fact]
+        public void Secrets_decrypt_with_their_key_only_and_encrypt_the_same_way_each_time()
+        {
+            var stored = SecretsHelper.Encrypt("mail-password", SecretsHelper.EncryptionKey);
+
+            Assert.Equal(stored, SecretsHelper.Encrypt("mail-password", SecretsHelper.EncryptionKey));
+            Assert.NotEqual("mail-password", stored);
+            Assert.Equal("mail-password", SecretsHelper.Decrypt(stored, SecretsHelper.EncryptionKey));
+            Assert.ThrowsAny<Exception>(() => SecretsHelper.Decrypt(stored, "another key"));
+            Assert.Equal(10, SecretsHelper.GeneratePassword().Length);
+        }
+
+        [Fact]
+        public void Without_a_key_the_free_edition_has_no_help_desk()
+        {
+            var free = new LicenseSummary { IsFree = true, MaxUsersAllowed = 1 };
+            Assert.True(free.IsGeminiPersonal());
+            Assert.False(free.HasBreeze());
+
+            var trial = new LicenseSummary { MaxUsersAllowed = 10 };
+            trial.CoreProducts.Add(new LicensedProduct { Product = ProductName.HelpDesk, IsTrial = true });
+            Assert.True(trial.HasBreeze());
+            Assert.True(trial.IsGeminiTrial());
+            Assert.False(trial.IsGeminiPersonal());
+        }
+    }
+}
