@@ -42,7 +42,7 @@ using Solvalix.Gemini.Contracts.Business;
 using Solvalix.Gemini.Contracts;
 using Solvalix.Gemini.Enums;
 using Solvalix.Foundation.Commons.Extensions;
-using Solvalix.Gemini.Commons.Constants;
+using static Solvalix.Gemini.Commons.Constants;
 using Solvalix.Gemini.Infrastructure.Cards;
 using Solvalix.Gemini.Infrastructure.Api;
 using Solvalix.Gemini.Infrastructure.Filters;

@@ -13,7 +13,7 @@ using System.Collections.Generic;
 using System.Linq;
 using NHibernate.Linq;
 using Solvalix.Gemini.Commons.Meta;
-using Solvalix.Gemini.Commons.Constants;
+using static Solvalix.Gemini.Commons.Constants;
 
 namespace Solvalix.Gemini.Data.Projects
 {

@@ -4,7 +4,7 @@ using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Foundation.Commons.Helpers;
 using Solvalix.Foundation.Web.Mvc;
 using Solvalix.Gemini.Commons;
-using Solvalix.Gemini.Commons.Constants;
+using static Solvalix.Gemini.Commons.Constants;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Entity.SavedMessages;

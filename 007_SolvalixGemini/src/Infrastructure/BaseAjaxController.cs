@@ -1,5 +1,5 @@
 using System.Web.Mvc;
-using Solvalix.Gemini.Commons.Constants;
+using static Solvalix.Gemini.Commons.Constants;
 
 namespace Solvalix.Gemini.Infrastructure
 {

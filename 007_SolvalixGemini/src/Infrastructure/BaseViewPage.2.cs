@@ -3,7 +3,7 @@ using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Entity.Config;
 using Solvalix.Gemini.Commons.Entity.Portal;
-using Solvalix.Gemini.Commons.Entity.Project;
+using static Solvalix.Gemini.Commons.Entity.Project;
 using Solvalix.Gemini.Commons.Permissions;
 using Solvalix.Gemini.Contracts.Services;
 using Solvalix.Gemini.Data.Auth;

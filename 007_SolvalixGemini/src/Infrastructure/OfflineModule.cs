@@ -2,7 +2,7 @@ using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Foundation.Utility.Helpers;
 using Solvalix.Gemini;
 using Solvalix.Gemini.Commons;
-using Solvalix.Gemini.Commons.Constants;
+using static Solvalix.Gemini.Commons.Constants;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Contracts.Business;
 using Solvalix.Gemini.Infrastructure.Logic;

@@ -4,7 +4,7 @@ namespace Solvalix.Gemini.Infrastructure.Formatters
     using Solvalix.Foundation.Commons.Extensions;
     using Solvalix.Gemini.Commons.Dto;
     using Solvalix.Gemini.Commons.Entity;
-    using Solvalix.Gemini.Commons.Constants;
+    using static Solvalix.Gemini.Commons.Constants;
     using Solvalix.Gemini.Commons.Permissions;
     using Solvalix.Gemini.Models;
     using System;

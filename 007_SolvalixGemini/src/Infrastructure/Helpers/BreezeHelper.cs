@@ -4,7 +4,7 @@ using Solvalix.Foundation.Web.Mvc.Html;
 using Solvalix.Foundation.Web.Mvc.Razor;
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Breeze;
-using Solvalix.Gemini.Commons.Constants;
+using static Solvalix.Gemini.Commons.Constants;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Extensions;

@@ -1,7 +1,7 @@
 using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Foundation.Web.Mvc.Razor;
 using Solvalix.Gemini.Commons;
-using Solvalix.Gemini.Commons.Constants;
+using static Solvalix.Gemini.Commons.Constants;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Entity.Admin;
 using Solvalix.Gemini.Commons.Entity.Security;

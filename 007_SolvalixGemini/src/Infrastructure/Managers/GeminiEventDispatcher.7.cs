@@ -4,7 +4,7 @@ using Solvalix.Gemini.Extensibility.Events;
 using System.Web;
 using System.Web.SessionState;
 using Solvalix.Gemini.Contracts.Dto.Entity;
-using Solvalix.Gemini.Commons.Constants;
+using static Solvalix.Gemini.Commons.Constants;
 using Solvalix.Gemini.Commons.Utility;
 using Solvalix.Gemini.Extensibility;
 using Solvalix.Gemini.Contracts;

@@ -6,7 +6,7 @@ using Solvalix.Foundation.Ajax.PagingFilteringSorting;
 using Solvalix.Foundation.Commons.Entity;
 using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Gemini.Commons;
-using Solvalix.Gemini.Commons.Constants;
+using static Solvalix.Gemini.Commons.Constants;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Meta;

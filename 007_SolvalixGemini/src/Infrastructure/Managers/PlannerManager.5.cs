@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Foundation.Commons.Helpers;
-using Solvalix.Gemini.Commons.Constants;
+using static Solvalix.Gemini.Commons.Constants;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Models;

@@ -11,7 +11,7 @@ using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Foundation.Data;
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Audit;
-using Solvalix.Gemini.Commons.Constants;
+using static Solvalix.Gemini.Commons.Constants;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Dto.Plugins;
 using Solvalix.Gemini.Commons.Dto.System;

@@ -5,7 +5,7 @@ using System.Web.Mvc;
 using Solvalix.Foundation.Commons.Caching;
 using Solvalix.Foundation.Commons.Entity;
 using Solvalix.Foundation.Commons.Extensions;
-using Solvalix.Gemini.Commons.Constants;
+using static Solvalix.Gemini.Commons.Constants;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Extensibility.Emails;
 using Solvalix.Gemini.Commons.Meta;

@@ -1,7 +1,7 @@
 namespace Solvalix.Gemini.Models.Admin
 {
     using Solvalix.Foundation.Commons.Extensions;
-    using Solvalix.Gemini.Commons.Constants;
+    using static Solvalix.Gemini.Commons.Constants;
     using Solvalix.Gemini.Commons.Dto;
     using Solvalix.Gemini.Commons.Entity;
     using Solvalix.Gemini.Commons.Entity.Security;

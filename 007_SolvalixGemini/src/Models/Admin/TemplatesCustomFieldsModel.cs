@@ -12,7 +12,7 @@ using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Models;
 using Solvalix.Foundation.Commons;
-using Solvalix.Gemini.Commons.Constants;
+using static Solvalix.Gemini.Commons.Constants;
 using Solvalix.Gemini.Infrastructure.Helpers;
 
 namespace Solvalix.Gemini.Models.Admin

@@ -5,7 +5,7 @@ namespace Solvalix.Gemini.Models.Admin
 {
     using Commons.Dto;
     using Commons.Meta;
-    using Commons.Meta.ItemWorkflow;
+    using static Commons.Meta.ItemWorkflow;
     using Foundation.Contracts;
     using Infrastructure.Caching;
     using System.Linq;
