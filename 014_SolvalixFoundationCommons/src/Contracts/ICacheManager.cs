@@ -9,8 +9,14 @@ namespace Solvalix.Foundation.Contracts
     {
         T Get<T>(string key);
 
-        void Set<T>(string key, T value);
+        /// <summary>
+        /// Stores the value under the key, replacing what was there; true once it is stored
+        /// </summary>
+        bool Set<T>(string key, T value);
 
-        void Remove(string key);
+        /// <summary>
+        /// Drops the key; true if a value was stored under it
+        /// </summary>
+        bool Remove(string key);
     }
 }

@@ -1,0 +1,9 @@
+using System;
+using Solvalix.Gemini.Commons.Entity.Security;
+
+namespace Solvalix.Gemini.Contracts.Caching
+{
+    public interface IOrganizationCache : IBaseCache<Organization>, IDisposable
+    {
+    }
+}

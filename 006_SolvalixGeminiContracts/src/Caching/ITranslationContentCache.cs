@@ -1,0 +1,9 @@
+using System;
+using Solvalix.Gemini.Commons.Entity.System;
+
+namespace Solvalix.Gemini.Contracts.Caching
+{
+    public interface ITranslationContentCache : IBaseCache<TranslationContent>, IDisposable
+    {
+    }
+}
