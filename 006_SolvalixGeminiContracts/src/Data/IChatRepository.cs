@@ -3,8 +3,8 @@ namespace Solvalix.Gemini.Contracts.Data
     using Solvalix.Foundation.Contracts;
     using Solvalix.Gemini.Commons;
     using Solvalix.Gemini.Commons.Entity;
-    using System;
-    using System.Collections.Generic;
+    using global::System;
+    using global::System.Collections.Generic;
 
     /// <summary>
     /// Chats can be read per card, for many cards or by chat ids.

@@ -1,6 +1,6 @@
 namespace Solvalix.Gemini.Contracts.Data
 {
-    using System.Collections.Generic;
+    using global::System.Collections.Generic;
 
     using Solvalix.Foundation.Contracts;
     using Solvalix.Gemini.Commons;

@@ -1,15 +1,10 @@
 using System.Collections.Generic;
-using Solvalix.Gemini.Commons.Das;
 using Solvalix.Gemini.Commons;
 using Solvalix.Foundation.Commons;
-using Solvalix.Foundation.Commons.Context;
 using Solvalix.Foundation.Commons.Extensions;
-using Solvalix.Foundation.Commons.Web;
 using Solvalix.Foundation.Contracts;
-using Solvalix.Gemini.Commons.Extensions;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Entity.Security;
-using Solvalix.Foundation.Commons.Serialization;
 
 namespace Solvalix.Gemini.Contracts.Data
 {
