@@ -2,7 +2,6 @@ using Solvalix.Foundation.Contracts;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Entity.System;
-using Solvalix.Gemini.Commons.Translation;
 using Solvalix.Gemini.Contracts.Business;
 using Solvalix.Gemini.Contracts.Caching;
 

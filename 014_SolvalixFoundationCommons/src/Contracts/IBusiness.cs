@@ -9,7 +9,7 @@ namespace Solvalix.Foundation.Contracts
     /// <summary>
     /// Business operations on entities of one type, over a repository
     /// </summary>
-    public interface IBusiness<T, C> where T : BaseEntity
+    public interface IBusiness<T, C> where T : Base
     {
         List<T> GetAll();
 
