@@ -50,6 +50,19 @@ namespace Solvalix.Gemini.Commons.System
             return Encoding.Unicode.GetString(Transform(Convert.FromBase64String(text), password, false));
         }
 
+        /// <summary>
+        /// The same for binary secrets such as stored OAuth token caches.
+        /// </summary>
+        public static byte[] Encrypt(byte[] data, string password)
+        {
+            return Transform(data ?? new byte[0], password, true);
+        }
+
+        public static byte[] Decrypt(byte[] data, string password)
+        {
+            return data == null || data.Length == 0 ? new byte[0] : Transform(data, password, false);
+        }
+
         private static byte[] Transform(byte[] data, string password, bool encrypt)
         {
             using (var derived = new Rfc2898DeriveBytes(password ?? string.Empty, Salt, 1000))
