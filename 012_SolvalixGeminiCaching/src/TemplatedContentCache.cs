@@ -32,8 +32,8 @@ namespace Solvalix.Gemini.Caching
             if (type.Length == 0)
                 return items;
 
-            // Keeps an item when one of its associated areas matches any of the areas passed.
-            return items.FindAll(a => a.GetAssociatedAreas().Any(type.Contains));
+            // Keeps an item when its AssociatedArea matches any of the areas passed.
+            return items.FindAll(a => type.Contains(a.AssociatedArea));
         }
     }
 }
