@@ -55,6 +55,7 @@ namespace Solvalix.Gemini.Contracts
         public ICalendars Calendars { get; set; }
         public ILanguages Languages { get; set; }
         public ITranslationContents TranslationContents { get; set; }
+        public IScreens Screens { get; set; }
         /// <summary>
         /// Config is a GeminiConfiguration value rather than a service, so callers read settings
         /// straight off it.

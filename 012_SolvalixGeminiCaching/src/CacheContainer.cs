@@ -38,6 +38,7 @@ namespace Solvalix.Gemini.Caching
         public ICalendarCache Calendars { get; set; }
         public ILanguageCache Languages { get; set; }
         public ITranslationContentCache TranslationContents { get; set; }
+        public IScreenCache Screens { get; set; }
         public IRulesActionsCache RulesActions { get; set; }
 
         public INavigationCardCache NavigationCards { get; set; }

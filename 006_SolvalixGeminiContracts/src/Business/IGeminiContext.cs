@@ -52,6 +52,7 @@ namespace Solvalix.Gemini.Contracts.Business
         ICalendars Calendars { get; set; }
         ILanguages Languages { get; set; }
         ITranslationContents TranslationContents { get; set; }
+        IScreens Screens { get; set; }
         /// <summary>
         /// Configuration data, not a service, so it is set once the settings are loaded.
         /// </summary>

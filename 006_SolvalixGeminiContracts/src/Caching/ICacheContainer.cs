@@ -62,5 +62,7 @@ namespace Solvalix.Gemini.Contracts.Caching
 		IHtmlTemplateCache HtmlTemplates { get; set; }
 
 		ITemplateContentCache TemplateContentCache { get; set; }
+
+		IScreenCache Screens { get; set; }
 	}
 }

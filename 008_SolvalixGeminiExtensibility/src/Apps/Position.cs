@@ -6,6 +6,8 @@ namespace Solvalix.Gemini.Extensibility.Apps
     public enum Position
     {
         Before = 0,
-        After = 1
+        After = 1,
+        // Beside the reference point, as the app manager places widgets it has no place for.
+        Right = 2
     }
 }

@@ -13,14 +13,14 @@ namespace Solvalix.Gemini.Extensibility.Apps
         }
     }
 
-    public class ViewWidgetItemContentAtrribute : ViewWidgetItemAttribute
+    public class ViewWidgetItemContentAttribute : ViewWidgetItemAttribute
     {
         /// <summary>
         /// Buttons shown with the content widget; the constructor leaves this null.
         /// </summary>
         public List<AppButton> Buttons { get; set; }
 
-        public ViewWidgetItemContentAtrribute()
+        public ViewWidgetItemContentAttribute()
         {
         }
     }
