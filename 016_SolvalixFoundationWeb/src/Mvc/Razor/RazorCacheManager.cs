@@ -20,7 +20,7 @@ namespace Solvalix.Foundation.Web.Mvc.Razor
     /// </summary>
     public class RazorCacheManager
     {
-        private const string GeneratedNamespace = "Solvalix.Foundation.Web.Mvc.Razor.Generated";
+        private const string GeneratedNamespace = "RazorGenerated";
 
         private static readonly RazorCacheManager _instance = new RazorCacheManager();
 
