@@ -21,6 +21,9 @@ CREATE FUNCTION isnull(anycompatible, anycompatible) RETURNS anycompatible LANGU
 CREATE FUNCTION getdate() RETURNS timestamp LANGUAGE sql STABLE AS 'SELECT localtimestamp';
 CREATE FUNCTION getutcdate() RETURNS timestamp LANGUAGE sql STABLE AS $$SELECT (now() AT TIME ZONE 'utc')$$;
 
+-- Lock expiries are written in UTC and compared with GETDATE(), so sessions of this database run in UTC
+DO $$BEGIN EXECUTE format('ALTER DATABASE %I SET timezone TO %L', current_database(), 'UTC'); END$$;
+
 -- Dapper sends a list as one integer[] to Npgsql, so "issueid in (@ids)" compares integer = integer[]
 CREATE FUNCTION int_eq_any(integer, integer[]) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1 = ANY($2)';
 CREATE OPERATOR = (LEFTARG = integer, RIGHTARG = integer[], FUNCTION = int_eq_any);
