@@ -41,7 +41,6 @@ using System.Security.Principal;
 using System.Web;
 using System.Web.Helpers;
 using System.Web.Mvc;
-using System.Web.Security;
 using System.Web.UI;
 using Solvalix.Gemini.Models.Content;
 

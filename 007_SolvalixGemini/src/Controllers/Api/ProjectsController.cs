@@ -81,7 +81,7 @@ namespace Solvalix.Gemini.Controllers.Api
         #region Components
 
         [AuthorizeApi]
-        [HttpGet]
+        [System.Web.Http.HttpGet]
         public List<ComponentDto> GetProjectComponents(int projectId)
         {
             var project = ProjectManager.Get(projectId);
@@ -95,7 +95,7 @@ namespace Solvalix.Gemini.Controllers.Api
         }
 
         [AuthorizeApi]
-        [HttpGet]
+        [System.Web.Http.HttpGet]
         public ComponentDto ComponentGet(int projectId, int id)
         {
             var component = ComponentManager.Get(id);
@@ -113,7 +113,7 @@ namespace Solvalix.Gemini.Controllers.Api
             return component;
         }
 
-        [HttpPost]
+        [System.Web.Http.HttpPost]
         [AuthorizeApi]
         [Transactionable]
         public ComponentDto PostComponent(int projectId, Component Component)
@@ -128,7 +128,7 @@ namespace Solvalix.Gemini.Controllers.Api
             return ComponentManager.Create(Component);
         }
 
-        [HttpPut]
+        [System.Web.Http.HttpPut]
         [Transactionable]
         [AuthorizeApi]
         public ComponentDto PutComponent(int projectId, Component Component)
@@ -145,7 +145,7 @@ namespace Solvalix.Gemini.Controllers.Api
 
         [Transactionable]
         [AuthorizeApi]
-        [HttpDelete]
+        [System.Web.Http.HttpDelete]
         public void ComponentDelete(int projectId, int id)
         {
             var component = ComponentManager.Get(id);
@@ -163,7 +163,7 @@ namespace Solvalix.Gemini.Controllers.Api
         #region Versions
 
         [AuthorizeApi]
-        [HttpGet]
+        [System.Web.Http.HttpGet]
         public List<VersionDto> GetProjectVersions(int projectId)
         {
             var project = ProjectManager.Get(projectId);
@@ -180,7 +180,7 @@ namespace Solvalix.Gemini.Controllers.Api
             return VersionManager.GetProjectsVersions(projectId, false, false);
         }
 
-        [HttpGet]
+        [System.Web.Http.HttpGet]
         [AuthorizeApi]
         public VersionDto VersionGet(int projectId, int id)
         {
@@ -199,7 +199,7 @@ namespace Solvalix.Gemini.Controllers.Api
         }
 
         [AuthorizeApi]
-        [HttpPost]
+        [System.Web.Http.HttpPost]
         [Transactionable]
         public VersionDto PostVersion(int projectId, Version Version)
         {
@@ -216,7 +216,7 @@ namespace Solvalix.Gemini.Controllers.Api
             return VersionManager.Create(Version);
         }
 
-        [HttpPut]
+        [System.Web.Http.HttpPut]
         [AuthorizeApi]
         [Transactionable]
         public VersionDto PutVersion(int projectId, Version Version)
@@ -235,7 +235,7 @@ namespace Solvalix.Gemini.Controllers.Api
             return VersionManager.Update(Version);
         }
 
-        [HttpDelete]
+        [System.Web.Http.HttpDelete]
         [Transactionable]
         [AuthorizeApi]
         public void VersionDelete(int projectId, int id)
@@ -258,7 +258,7 @@ namespace Solvalix.Gemini.Controllers.Api
         #region Resources
 
         [AuthorizeApi]
-        [HttpGet]
+        [System.Web.Http.HttpGet]
         public List<UserDto> GetProjectResources(int projectId)
         {
             var projectIds = new List<int>();

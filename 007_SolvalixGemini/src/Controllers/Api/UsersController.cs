@@ -62,7 +62,7 @@ namespace Solvalix.Gemini.Controllers.Api
         }
 
 		[AuthorizeApi]
-		[HttpGet]
+		[System.Web.Http.HttpGet]
 		public UserDto GetUsername(string username)
 		{
 			username = username.Replace("!", "\\"); // HTTP VERB = GET replace \ with ! as webapi/iis ignore slahes
@@ -75,7 +75,7 @@ namespace Solvalix.Gemini.Controllers.Api
 		}
 
 		[AuthorizeApi]
-		[HttpPost]
+		[System.Web.Http.HttpPost]
 		public UserDto WindowsUsername([FromBody]string username)
 		{
 			username = username.Replace("!", "\\");
@@ -109,7 +109,7 @@ namespace Solvalix.Gemini.Controllers.Api
             return UserManager.RemoveSensitiveData(UserManager.Update(User), false);
         }
 
-        [HttpDelete]
+        [System.Web.Http.HttpDelete]
         [AuthorizeApi]
         [Transactionable]
         public void Delete(int id)
@@ -122,7 +122,7 @@ namespace Solvalix.Gemini.Controllers.Api
             UserManager.Delete(id);
         }
 
-		[HttpGet]
+		[System.Web.Http.HttpGet]
 		[AuthorizeApi]
 		public List<Organization> GetOrganizations(int id)
 		{

@@ -18,7 +18,7 @@ namespace Solvalix.Gemini.Controllers.Api
     public class VersionsController : BaseApiController
     {
         [AuthorizeApi]
-        [HttpPost]
+        [System.Web.Http.HttpPost]
         public List<VersionDto> GetProjectVersions(List<int> projectId)
         {
             var projects = ProjectManager.Get(projectId);
@@ -55,7 +55,7 @@ namespace Solvalix.Gemini.Controllers.Api
         }
 
         [AuthorizeApi]
-        [HttpPost]
+        [System.Web.Http.HttpPost]
         [Transactionable]
         public VersionDto PostVersion(Version Version)
         {

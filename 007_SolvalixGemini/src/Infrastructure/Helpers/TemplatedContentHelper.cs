@@ -5,6 +5,7 @@ using System.Security;
 using System.Web.Mvc;
 
 using Solvalix.Foundation.Commons.Core;
+using GroupType = Solvalix.Gemini.Commons.Permissions.GroupType;
 using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Foundation.Web.Mvc.Razor;
 

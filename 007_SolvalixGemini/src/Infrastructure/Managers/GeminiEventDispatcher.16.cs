@@ -178,12 +178,12 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         /// </summary>
         public void AfterCreated(User user, User entity)
         {
-            RaiseAfter(AfterCreatedUser, user, entity, entity);
+            RaiseAfter(AfterUserCreatedEvent, user, entity, entity);
         }
 
         public void AfterUpdated(User user, User entity, User previous)
         {
-            RaiseAfter(AfterUpdatedUser, user, entity, previous);
+            RaiseAfter(AfterUserUpdatedEvent, user, entity, previous);
         }
 
         /// <summary>
@@ -191,7 +191,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         /// </summary>
         public void AfterDeleted(User user, User entity)
         {
-            RaiseAfter(AfterDeletedUser, user, entity, entity);
+            RaiseAfter(AfterUserDeletedEvent, user, entity, entity);
         }
 
         /// <summary>
@@ -236,12 +236,12 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         /// </summary>
         public User BeforeCreated(User user, User entity)
         {
-            return RaiseBefore(user, entity, entity, BeforeCreatedUser);
+            return RaiseBefore(user, entity, entity, BeforeUserCreatedEvent);
         }
 
         public User BeforeUpdated(User user, User entity, User previous )
         {
-            return RaiseBefore(user, entity, previous, BeforeUpdatedUser);
+            return RaiseBefore(user, entity, previous, BeforeUserUpdatedEvent);
         }
 
         /// <summary>
@@ -250,7 +250,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         /// </summary>
         public User BeforeDeleted(User user, User entity)
         {
-            return RaiseBefore(user, entity, entity, BeforeDeletedUser);
+            return RaiseBefore(user, entity, entity, BeforeUserDeletedEvent);
         }
 
         #endregion
@@ -272,17 +272,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterCreated(User user, CustomField entity)
         {
-            RaiseAfter(AfterCreatedCustomField, user, entity, entity);
+            RaiseAfter(bvn, user, entity, entity);
         }
 
         public void AfterUpdated(User user, CustomField entity, CustomField previous)
         {
-            RaiseAfter(AfterUpdatedCustomField, user, entity, previous);
+            RaiseAfter(bvo, user, entity, previous);
         }
 
         public void AfterDeleted(User user, CustomField entity)
         {
-            RaiseAfter(AfterDeletedCustomField, user, entity, entity);
+            RaiseAfter(bvp, user, entity, entity);
         }
 
         /// <summary>
@@ -314,17 +314,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public CustomField BeforeCreated(User user, CustomField entity)
         {
-            return RaiseBefore(user, entity, entity, BeforeCreatedCustomField);
+            return RaiseBefore(user, entity, entity, bvq);
         }
 
         public CustomField BeforeUpdated(User user, CustomField entity, CustomField previous)
         {
-            return RaiseBefore(user, entity, previous, BeforeUpdatedCustomField);
+            return RaiseBefore(user, entity, previous, bvr);
         }
 
         public CustomField BeforeDeleted(User user, CustomField entity)
         {
-            return RaiseBefore(user, entity, entity, BeforeDeletedCustomField);
+            return RaiseBefore(user, entity, entity, bvs);
         }
 
         #endregion
@@ -347,17 +347,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterCreated(User user, NavigationCard entity)
         {
-            RaiseAfter(AfterCreatedNavigationCard, user, entity, entity);
+            RaiseAfter(bwl, user, entity, entity);
         }
 
         public void AfterUpdated(User user, NavigationCard entity, NavigationCard previous)
         {
-            RaiseAfter(AfterUpdatedNavigationCard, user, entity, previous);
+            RaiseAfter(bwm, user, entity, previous);
         }
 
         public void AfterDeleted(User user, NavigationCard entity)
         {
-            RaiseAfter(AfterDeletedNavigationCard, user, entity, entity);
+            RaiseAfter(bwn, user, entity, entity);
         }
 
         /// <summary>
@@ -389,17 +389,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public NavigationCard BeforeCreated(User user, NavigationCard entity)
         {
-            return RaiseBefore(user, entity, entity, BeforeCreatedNavigationCard);
+            return RaiseBefore(user, entity, entity, bwo);
         }
 
         public NavigationCard BeforeUpdated(User user, NavigationCard entity, NavigationCard previous)
         {
-            return RaiseBefore(user, entity, previous, BeforeUpdatedNavigationCard);
+            return RaiseBefore(user, entity, previous, bwp);
         }
 
         public NavigationCard BeforeDeleted(User user, NavigationCard entity)
         {
-            return RaiseBefore(user, entity, entity, BeforeDeletedNavigationCard);
+            return RaiseBefore(user, entity, entity, bwq);
         }
 
         #endregion
@@ -421,17 +421,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterCreated(User user, Project entity)
         {
-            RaiseAfter(AfterCreatedProject, user, entity, entity);
+            RaiseAfter(bvt, user, entity, entity);
         }
 
         public void AfterUpdated(User user, Project entity, Project previous)
         {
-            RaiseAfter(AfterUpdatedProject, user, entity, previous);
+            RaiseAfter(bvu, user, entity, previous);
         }
 
         public void AfterDeleted(User user, Project entity)
         {
-            RaiseAfter(AfterDeletedProject, user, entity, entity);
+            RaiseAfter(bvv, user, entity, entity);
         }
 
         /// <summary>
@@ -463,17 +463,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public Project BeforeCreated(User user, Project entity)
         {
-            return RaiseBefore(user, entity, entity, BeforeCreatedProject);
+            return RaiseBefore(user, entity, entity, bvw);
         }
 
         public Project BeforeUpdated(User user, Project entity, Project previous)
         {
-            return RaiseBefore(user, entity, previous, BeforeUpdatedProject);
+            return RaiseBefore(user, entity, previous, bvx);
         }
 
         public Project BeforeDeleted(User user, Project entity)
         {
-            return RaiseBefore(user, entity, entity, BeforeDeletedProject);
+            return RaiseBefore(user, entity, entity, bvy);
         }
 
         #endregion
@@ -496,17 +496,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterCreated(User user, ProjectLabel entity)
         {
-            RaiseAfter(AfterCreatedProjectLabel, user, entity, entity);
+            RaiseAfter(bwr, user, entity, entity);
         }
 
         public void AfterUpdated(User user, ProjectLabel entity, ProjectLabel previous)
         {
-            RaiseAfter(AfterUpdatedProjectLabel, user, entity, previous);
+            RaiseAfter(bws, user, entity, previous);
         }
 
         public void AfterDeleted(User user, ProjectLabel entity)
         {
-            RaiseAfter(AfterDeletedProjectLabel, user, entity, entity);
+            RaiseAfter(bwt, user, entity, entity);
         }
 
         /// <summary>
@@ -538,17 +538,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public ProjectLabel BeforeCreated(User user, ProjectLabel entity)
         {
-            return RaiseBefore(user, entity, entity, BeforeCreatedProjectLabel);
+            return RaiseBefore(user, entity, entity, bwu);
         }
 
         public ProjectLabel BeforeUpdated(User user, ProjectLabel entity, ProjectLabel previous)
         {
-            return RaiseBefore(user, entity, previous, BeforeUpdatedProjectLabel);
+            return RaiseBefore(user, entity, previous, bwv);
         }
 
         public ProjectLabel BeforeDeleted(User user, ProjectLabel entity)
         {
-            return RaiseBefore(user, entity, entity, BeforeDeletedProjectLabel);
+            return RaiseBefore(user, entity, entity, bww);
         }
 
         #endregion
@@ -570,17 +570,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterCreated(User user, ProjectDocument entity)
         {
-            RaiseAfter(AfterCreatedProjectDocument, user, entity, entity);
+            RaiseAfter(byz, user, entity, entity);
         }
 
         public void AfterUpdated(User user, ProjectDocument entity, ProjectDocument previous)
         {
-            RaiseAfter(AfterUpdatedProjectDocument, user, entity, previous);
+            RaiseAfter(bza, user, entity, previous);
         }
 
         public void AfterDeleted(User user, ProjectDocument entity)
         {
-            RaiseAfter(AfterDeletedProjectDocument, user, entity, entity);
+            RaiseAfter(bzb, user, entity, entity);
         }
         #endregion
     }

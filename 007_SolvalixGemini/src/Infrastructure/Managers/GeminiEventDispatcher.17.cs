@@ -57,7 +57,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         {
             // On create there is no earlier state, so the new entity is passed as both entity and
             // previous.
-            return RaiseBefore(user, entity, entity, BeforeProjectDocumentCreated);
+            return RaiseBefore(user, entity, entity, bzc);
 
         }
 
@@ -65,14 +65,14 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         {
             // Only updates pass a distinct previous, so handlers can compare the old and new
             // values.
-            return RaiseBefore(user, entity, previous, BeforeProjectDocumentUpdated);
+            return RaiseBefore(user, entity, previous, bzd);
 
         }
 
         public ProjectDocument BeforeDeleted(User user, ProjectDocument entity)
         {
             // On delete the entity being removed is also passed as previous.
-            return RaiseBefore(user, entity, entity, BeforeProjectDocumentDeleted);
+            return RaiseBefore(user, entity, entity, bze);
         }
 
         /// <summary>
@@ -109,19 +109,19 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public InstalledProjectTemplate BeforeCreated(User user, InstalledProjectTemplate entity)
         {
-            return RaiseBefore(user, entity, entity, BeforeProjectTemplateCreated);
+            return RaiseBefore(user, entity, entity, byw);
 
         }
 
         public InstalledProjectTemplate BeforeUpdated(User user, InstalledProjectTemplate entity, InstalledProjectTemplate previous)
         {
-            return RaiseBefore(user, entity, previous, BeforeProjectTemplateUpdated);
+            return RaiseBefore(user, entity, previous, byx);
 
         }
 
         public InstalledProjectTemplate BeforeDeleted(User user, InstalledProjectTemplate entity)
         {
-            return RaiseBefore(user, entity, entity, BeforeProjectTemplateDeleted);
+            return RaiseBefore(user, entity, entity, byy);
         }
 
         /// <summary>
@@ -153,21 +153,21 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         public void AfterCreated(User user, InstalledProjectTemplate entity)
         {
             // On create, entity and previous are the same object.
-            RaiseAfter(AfterProjectTemplateCreated,
+            RaiseAfter(byt,
                 user, entity, entity);
         }
 
         public void AfterUpdated(User user, InstalledProjectTemplate entity, InstalledProjectTemplate previous)
         {
             // Only updates pass a distinct previous.
-            RaiseAfter(AfterProjectTemplateUpdated,
+            RaiseAfter(byu,
                 user, entity, previous);
         }
 
         public void AfterDeleted(User user, InstalledProjectTemplate entity)
         {
             // On delete, entity and previous are the same object.
-            RaiseAfter(AfterProjectTemplateDeleted,
+            RaiseAfter(byv,
                 user, entity, entity);
         }
 
@@ -204,19 +204,19 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public IssueType BeforeCreated(User user, IssueType entity)
         {
-            return RaiseBefore(user, entity, entity, BeforeIssueTypeCreated);
+            return RaiseBefore(user, entity, entity, BeforeIssueTypeCreatedEvent);
 
         }
 
         public IssueType BeforeUpdated(User user, IssueType entity, IssueType previous)
         {
-            return RaiseBefore(user, entity, previous, BeforeIssueTypeUpdated);
+            return RaiseBefore(user, entity, previous, BeforeIssueTypeUpdatedEvent);
 
         }
 
         public IssueType BeforeDeleted(User user, IssueType entity)
         {
-            return RaiseBefore(user, entity, entity, BeforeIssueTypeDeleted);
+            return RaiseBefore(user, entity, entity, BeforeIssueTypeDeletedEvent);
         }
 
         /// <summary>
@@ -243,19 +243,19 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterCreated(User user, IssueType entity)
         {
-            RaiseAfter(AfterIssueTypeCreated,
+            RaiseAfter(AfterIssueTypeCreatedEvent,
                 user, entity, entity);
         }
 
         public void AfterUpdated(User user, IssueType entity, IssueType previous)
         {
-            RaiseAfter(AfterIssueTypeUpdated,
+            RaiseAfter(AfterIssueTypeUpdatedEvent,
                 user, entity, previous);
         }
 
         public void AfterDeleted(User user, IssueType entity)
         {
-            RaiseAfter(AfterIssueTypeDeleted,
+            RaiseAfter(AfterIssueTypeDeletedEvent,
                 user, entity, entity);
         }
 
@@ -291,19 +291,19 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public IssuePriority BeforeCreated(User user, IssuePriority entity)
         {
-            return RaiseBefore(user, entity, entity, BeforeIssuePriorityCreated);
+            return RaiseBefore(user, entity, entity, BeforeIssuePriorityCreatedEvent);
 
         }
 
         public IssuePriority BeforeUpdated(User user, IssuePriority entity, IssuePriority previous)
         {
-            return RaiseBefore(user, entity, previous, BeforeIssuePriorityUpdated);
+            return RaiseBefore(user, entity, previous, BeforeIssuePriorityUpdatedEvent);
 
         }
 
         public IssuePriority BeforeDeleted(User user, IssuePriority entity)
         {
-            return RaiseBefore(user, entity, entity, BeforeIssuePriorityDeleted);
+            return RaiseBefore(user, entity, entity, BeforeIssuePriorityDeletedEvent);
         }
 
         /// <summary>
@@ -331,19 +331,19 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterCreated(User user, IssuePriority entity)
         {
-            RaiseAfter(AfterIssuePriorityCreated,
+            RaiseAfter(AfterIssuePriorityCreatedEvent,
                 user, entity, entity);
         }
 
         public void AfterUpdated(User user, IssuePriority entity, IssuePriority previous)
         {
-            RaiseAfter(AfterIssuePriorityUpdated,
+            RaiseAfter(AfterIssuePriorityUpdatedEvent,
                 user, entity, previous);
         }
 
         public void AfterDeleted(User user, IssuePriority entity)
         {
-            RaiseAfter(AfterIssuePriorityDeleted,
+            RaiseAfter(AfterIssuePriorityDeletedEvent,
                 user, entity, entity);
         }
 
@@ -379,19 +379,19 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public IssueStatus BeforeCreated(User user, IssueStatus entity)
         {
-            return RaiseBefore(user, entity, entity, BeforeIssueStatusCreated);
+            return RaiseBefore(user, entity, entity, BeforeIssueStatusCreatedEvent);
 
         }
 
         public IssueStatus BeforeUpdated(User user, IssueStatus entity, IssueStatus previous)
         {
-            return RaiseBefore(user, entity, previous, BeforeIssueStatusUpdated);
+            return RaiseBefore(user, entity, previous, BeforeIssueStatusUpdatedEvent);
 
         }
 
         public IssueStatus BeforeDeleted(User user, IssueStatus entity)
         {
-            return RaiseBefore(user, entity, entity, BeforeIssueStatusDeleted);
+            return RaiseBefore(user, entity, entity, BeforeIssueStatusDeletedEvent);
         }
 
         /// <summary>
@@ -419,19 +419,19 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterCreated(User user, IssueStatus entity)
         {
-            RaiseAfter(AfterIssueStatusCreated,
+            RaiseAfter(AfterIssueStatusCreatedEvent,
                 user, entity, entity);
         }
 
         public void AfterUpdated(User user, IssueStatus entity, IssueStatus previous)
         {
-            RaiseAfter(AfterIssueStatusUpdated,
+            RaiseAfter(AfterIssueStatusUpdatedEvent,
                 user, entity, previous);
         }
 
         public void AfterDeleted(User user, IssueStatus entity)
         {
-            RaiseAfter(AfterIssueStatusDeleted,
+            RaiseAfter(AfterIssueStatusDeletedEvent,
                 user, entity, entity);
         }
 
@@ -467,19 +467,19 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public IssueSeverity BeforeCreated(User user, IssueSeverity entity)
         {
-            return RaiseBefore(user, entity, entity, BeforeIssueSeverityCreated);
+            return RaiseBefore(user, entity, entity, BeforeIssueSeverityCreatedEvent);
 
         }
 
         public IssueSeverity BeforeUpdated(User user, IssueSeverity entity, IssueSeverity previous)
         {
-            return RaiseBefore(user, entity, previous, BeforeIssueSeverityUpdated);
+            return RaiseBefore(user, entity, previous, BeforeIssueSeverityUpdatedEvent);
 
         }
 
         public IssueSeverity BeforeDeleted(User user, IssueSeverity entity)
         {
-            return RaiseBefore(user, entity, entity, BeforeIssueSeverityDeleted);
+            return RaiseBefore(user, entity, entity, BeforeIssueSeverityDeletedEvent);
         }
 
         /// <summary>
@@ -507,19 +507,19 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterCreated(User user, IssueSeverity entity)
         {
-            RaiseAfter(AfterIssueSeverityCreated,
+            RaiseAfter(AfterIssueSeverityCreatedEvent,
                 user, entity, entity);
         }
 
         public void AfterUpdated(User user, IssueSeverity entity, IssueSeverity previous)
         {
-            RaiseAfter(AfterIssueSeverityUpdated,
+            RaiseAfter(AfterIssueSeverityUpdatedEvent,
                 user, entity, previous);
         }
 
         public void AfterDeleted(User user, IssueSeverity entity)
         {
-            RaiseAfter(AfterIssueSeverityDeleted,
+            RaiseAfter(AfterIssueSeverityDeletedEvent,
                 user, entity, entity);
         }
 
@@ -555,19 +555,19 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public IssueResolution BeforeCreated(User user, IssueResolution entity)
         {
-            return RaiseBefore(user, entity, entity, BeforeIssueResolutionCreated);
+            return RaiseBefore(user, entity, entity, BeforeIssueResolutionCreatedEvent);
 
         }
 
         public IssueResolution BeforeUpdated(User user, IssueResolution entity, IssueResolution previous)
         {
-            return RaiseBefore(user, entity, previous, BeforeIssueResolutionUpdated);
+            return RaiseBefore(user, entity, previous, BeforeIssueResolutionUpdatedEvent);
 
         }
 
         public IssueResolution BeforeDeleted(User user, IssueResolution entity)
         {
-            return RaiseBefore(user, entity, entity, BeforeIssueResolutionDeleted);
+            return RaiseBefore(user, entity, entity, BeforeIssueResolutionDeletedEvent);
         }
 
         /// <summary>
@@ -595,19 +595,19 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterCreated(User user, IssueResolution entity)
         {
-            RaiseAfter(AfterIssueResolutionCreated,
+            RaiseAfter(AfterIssueResolutionCreatedEvent,
                 user, entity, entity);
         }
 
         public void AfterUpdated(User user, IssueResolution entity, IssueResolution previous)
         {
-            RaiseAfter(AfterIssueResolutionUpdated,
+            RaiseAfter(AfterIssueResolutionUpdatedEvent,
                 user, entity, previous);
         }
 
         public void AfterDeleted(User user, IssueResolution entity)
         {
-            RaiseAfter(AfterIssueResolutionDeleted,
+            RaiseAfter(AfterIssueResolutionDeletedEvent,
                 user, entity, entity);
         }
 
@@ -639,7 +639,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         /// </summary>
         public void AfterCreated(User user, TestTypeOLD entity)
         {
-            RaiseAfter(AfterTestTypeCreated,
+            RaiseAfter(AfterTestTypeCreatedEvent,
                 user, entity, entity);
         }
 
@@ -648,7 +648,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         /// </summary>
         public void AfterUpdated(User user, TestTypeOLD entity, TestTypeOLD previous)
         {
-            RaiseAfter(AfterTestTypeUpdated,
+            RaiseAfter(AfterTestTypeUpdatedEvent,
                 user, entity, previous);
         }
 
@@ -657,7 +657,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         /// </summary>
         public void AfterDeleted(User user, TestTypeOLD entity)
         {
-            RaiseAfter(AfterTestTypeDeleted,
+            RaiseAfter(AfterTestTypeDeletedEvent,
                 user, entity, entity);
         }
     }

@@ -57,20 +57,20 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         {
             // A create has no earlier state, so the new record is passed as both current and
             // previous.
-            return RaiseBefore(user, entity, entity, beforeTestTypeCreated);
+            return RaiseBefore(user, entity, entity, BeforeTestTypeCreatedEvent);
         }
 
         public TestTypeOLD BeforeUpdated(User user, TestTypeOLD entity, TestTypeOLD previous)
         {
             // Only an update supplies a separate previous record, so handlers can compare old and
             // new values.
-            return RaiseBefore(user, entity, previous, beforeTestTypeUpdated);
+            return RaiseBefore(user, entity, previous, BeforeTestTypeUpdatedEvent);
         }
 
         public TestTypeOLD BeforeDeleted(User user, TestTypeOLD entity)
         {
             // On delete, the record being removed is passed as both current and previous.
-            return RaiseBefore(user, entity, entity, beforeTestTypeDeleted);
+            return RaiseBefore(user, entity, entity, BeforeTestTypeDeletedEvent);
         }
 
         /// <summary>
@@ -104,19 +104,19 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         public void AfterCreated(User user, IssueLinkType entity)
         {
             // A create passes the record as both current and previous.
-            RaiseAfter(afterLinkTypeCreated, user, entity, entity);
+            RaiseAfter(AfterLinkTypeCreatedEvent, user, entity, entity);
         }
 
         public void AfterUpdated(User user, IssueLinkType entity, IssueLinkType previous)
         {
             // Only updates pass a distinct previous record.
-            RaiseAfter(afterLinkTypeUpdated, user, entity, previous);
+            RaiseAfter(AfterLinkTypeUpdatedEvent, user, entity, previous);
         }
 
         public void AfterDeleted(User user, IssueLinkType entity)
         {
             // A delete passes the removed record as both current and previous.
-            RaiseAfter(afterLinkTypeDeleted, user, entity, entity);
+            RaiseAfter(AfterLinkTypeDeletedEvent, user, entity, entity);
         }
       
         /// <summary>
@@ -153,17 +153,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public IssueLinkType BeforeCreated(User user, IssueLinkType entity)
         {
-            return RaiseBefore(user, entity, entity, beforeLinkTypeCreated);
+            return RaiseBefore(user, entity, entity, BeforeLinkTypeCreatedEvent);
         }
 
         public IssueLinkType BeforeUpdated(User user, IssueLinkType entity, IssueLinkType previous)
         {
-            return RaiseBefore(user, entity, previous, beforeLinkTypeUpdated);
+            return RaiseBefore(user, entity, previous, BeforeLinkTypeUpdatedEvent);
         }
 
         public IssueLinkType BeforeDeleted(User user, IssueLinkType entity)
         {
-            return RaiseBefore(user, entity, entity, beforeLinkTypeDeleted);
+            return RaiseBefore(user, entity, entity, BeforeLinkTypeDeletedEvent);
         }
 
         /// <summary>
@@ -190,17 +190,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterCreated(User user, TimeType entity)
         {
-            RaiseAfter(afterTimeTypeCreated, user, entity, entity);
+            RaiseAfter(AfterTimeTypeCreatedEvent, user, entity, entity);
         }
 
         public void AfterUpdated(User user, TimeType entity, TimeType previous)
         {
-            RaiseAfter(afterTimeTypeUpdated, user, entity, previous);
+            RaiseAfter(AfterTimeTypeUpdatedEvent, user, entity, previous);
         }
 
         public void AfterDeleted(User user, TimeType entity)
         {
-            RaiseAfter(afterTimeTypeDeleted, user, entity, entity);
+            RaiseAfter(AfterTimeTypeDeletedEvent, user, entity, entity);
         }
       
         /// <summary>
@@ -237,17 +237,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public TimeType BeforeCreated(User user, TimeType entity)
         {
-            return RaiseBefore(user, entity, entity, beforeTimeTypeCreated);
+            return RaiseBefore(user, entity, entity, BeforeTimeTypeCreatedEvent);
         }
 
         public TimeType BeforeUpdated(User user, TimeType entity, TimeType previous)
         {
-            return RaiseBefore(user, entity, previous, beforeTimeTypeUpdated);
+            return RaiseBefore(user, entity, previous, BeforeTimeTypeUpdatedEvent);
         }
 
         public TimeType BeforeDeleted(User user, TimeType entity)
         {
-            return RaiseBefore(user, entity, entity, beforeTimeTypeDeleted);
+            return RaiseBefore(user, entity, entity, BeforeTimeTypeDeletedEvent);
         }
 
         /// <summary>
@@ -274,17 +274,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterCreated(User user, SharedView entity)
         {
-            RaiseAfter(afterSharedViewCreated, user, entity, entity);
+            RaiseAfter(bzf, user, entity, entity);
         }
 
         public void AfterUpdated(User user, SharedView entity, SharedView previous)
         {
-            RaiseAfter(afterSharedViewUpdated, user, entity, previous);
+            RaiseAfter(bzg, user, entity, previous);
         }
 
         public void AfterDeleted(User user, SharedView entity)
         {
-            RaiseAfter(afterSharedViewDeleted, user, entity, entity);
+            RaiseAfter(bzh, user, entity, entity);
         }
       
         /// <summary>
@@ -319,17 +319,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public SharedView BeforeCreated(User user, SharedView entity)
         {
-            return RaiseBefore(user, entity, entity, beforeSharedViewCreated);
+            return RaiseBefore(user, entity, entity, bzi);
         }
 
         public SharedView BeforeUpdated(User user, SharedView entity, SharedView previous)
         {
-            return RaiseBefore(user, entity, previous, beforeSharedViewUpdated);
+            return RaiseBefore(user, entity, previous, bzj);
         }
 
         public SharedView BeforeDeleted(User user, SharedView entity)
         {
-            return RaiseBefore(user, entity, entity, beforeSharedViewDeleted);
+            return RaiseBefore(user, entity, entity, bzk);
         }
 
         /// <summary>
@@ -356,17 +356,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterCreated(User user, IssueTimeTracking entity)
         {
-            RaiseAfter(afterIssueTimeTrackingCreated, user, entity, entity);
+            RaiseAfter(AfterIssueTimeTrackingCreatedEvent, user, entity, entity);
         }
 
         public void AfterUpdated(User user, IssueTimeTracking entity, IssueTimeTracking previous)
         {
-            RaiseAfter(afterIssueTimeTrackingUpdated, user, entity, previous);
+            RaiseAfter(AfterIssueTimeTrackingUpdatedEvent, user, entity, previous);
         }
 
         public void AfterDeleted(User user, IssueTimeTracking entity)
         {
-            RaiseAfter(afterIssueTimeTrackingDeleted, user, entity, entity);
+            RaiseAfter(AfterIssueTimeTrackingDeletedEvent, user, entity, entity);
         }
       
         /// <summary>
@@ -401,17 +401,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public IssueTimeTracking BeforeCreated(User user, IssueTimeTracking entity)
         {
-            return RaiseBefore(user, entity, entity, beforeIssueTimeTrackingCreated);
+            return RaiseBefore(user, entity, entity, BeforeIssueTimeTrackingCreatedEvent);
         }
 
         public IssueTimeTracking BeforeUpdated(User user, IssueTimeTracking entity, IssueTimeTracking previous)
         {
-            return RaiseBefore(user, entity, previous, beforeIssueTimeTrackingUpdated);
+            return RaiseBefore(user, entity, previous, BeforeIssueTimeTrackingUpdatedEvent);
         }
 
         public IssueTimeTracking BeforeDeleted(User user, IssueTimeTracking entity)
         {
-            return RaiseBefore(user, entity, entity, beforeIssueTimeTrackingDeleted);
+            return RaiseBefore(user, entity, entity, BeforeIssueTimeTrackingDeletedEvent);
         }
 
         /// <summary>
@@ -438,17 +438,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterCreated(User user, Solvalix.Gemini.Commons.Entity.Version entity)
         {
-            RaiseAfter(afterVersionCreated, user, entity, entity);
+            RaiseAfter(bvz, user, entity, entity);
         }
 
         public void AfterUpdated(User user, Solvalix.Gemini.Commons.Entity.Version entity, Solvalix.Gemini.Commons.Entity.Version previous)
         {
-            RaiseAfter(afterVersionUpdated, user, entity, previous);
+            RaiseAfter(bwa, user, entity, previous);
         }
 
         public void AfterDeleted(User user, Solvalix.Gemini.Commons.Entity.Version entity)
         {
-            RaiseAfter(afterVersionDeleted, user, entity, entity);
+            RaiseAfter(bwb, user, entity, entity);
         }
       
         /// <summary>
@@ -483,17 +483,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public Solvalix.Gemini.Commons.Entity.Version BeforeCreated(User user, Solvalix.Gemini.Commons.Entity.Version entity)
         {
-            return RaiseBefore(user, entity, entity, beforeVersionCreated);
+            return RaiseBefore(user, entity, entity, bwc);
         }
 
         public Solvalix.Gemini.Commons.Entity.Version BeforeUpdated(User user, Solvalix.Gemini.Commons.Entity.Version entity, Solvalix.Gemini.Commons.Entity.Version previous)
         {
-            return RaiseBefore(user, entity, previous, beforeVersionUpdated);
+            return RaiseBefore(user, entity, previous, bwd);
         }
 
         public Solvalix.Gemini.Commons.Entity.Version BeforeDeleted(User user, Solvalix.Gemini.Commons.Entity.Version entity)
         {
-            return RaiseBefore(user, entity, entity, beforeVersionDeleted);
+            return RaiseBefore(user, entity, entity, bwe);
         }
 
         /// <summary>
@@ -519,17 +519,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterCreated(User user, Component entity)
         {
-            RaiseAfter(afterComponentCreated, user, entity, entity);
+            RaiseAfter(bwf, user, entity, entity);
         }
 
         public void AfterUpdated(User user, Component entity, Component previous)
         {
-            RaiseAfter(afterComponentUpdated, user, entity, previous);
+            RaiseAfter(bwg, user, entity, previous);
         }
 
         public void AfterDeleted(User user, Component entity)
         {
-            RaiseAfter(afterComponentDeleted, user, entity, entity);
+            RaiseAfter(bwh, user, entity, entity);
         }
       
         /// <summary>
@@ -564,17 +564,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public Component BeforeCreated(User user, Component entity)
         {
-            return RaiseBefore(user, entity, entity, beforeComponentCreated);
+            return RaiseBefore(user, entity, entity, bwi);
         }
 
         public Component BeforeUpdated(User user, Component entity, Component previous)
         {
-            return RaiseBefore(user, entity, previous, beforeComponentUpdated);
+            return RaiseBefore(user, entity, previous, bwj);
         }
 
         public Component BeforeDeleted(User user, Component entity)
         {
-            return RaiseBefore(user, entity, entity, beforeComponentDeleted);
+            return RaiseBefore(user, entity, entity, bwk);
         }
 
         /// <summary>
@@ -600,17 +600,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterCreated(User user, Solvalix.Gemini.Commons.Entity.Security.ProjectGroup entity)
         {
-            RaiseAfter(afterProjectGroupCreated, user, entity, entity);
+            RaiseAfter(AfterProjectGroupCreatedEvent, user, entity, entity);
         }
 
         public void AfterUpdated(User user, Solvalix.Gemini.Commons.Entity.Security.ProjectGroup entity, Solvalix.Gemini.Commons.Entity.Security.ProjectGroup previous)
         {
-            RaiseAfter(afterProjectGroupUpdated, user, entity, previous);
+            RaiseAfter(AfterProjectGroupUpdatedEvent, user, entity, previous);
         }
 
         public void AfterDeleted(User user, Solvalix.Gemini.Commons.Entity.Security.ProjectGroup entity)
         {
-            RaiseAfter(afterProjectGroupDeleted, user, entity, entity);
+            RaiseAfter(AfterProjectGroupDeletedEvent, user, entity, entity);
         }
       
         /// <summary>

@@ -9,13 +9,13 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
         public Solvalix.Gemini.Commons.Entity.Security.ProjectGroup BeforeCreated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.Security.ProjectGroup entity) {
             // The delegate is called only when a handler is attached. With no enabled handler, the
             // group passed in comes back unchanged.
-            return this.RaiseBefore (user, entity, entity, this.BeforeProjectGroupCreated);
+            return this.RaiseBefore (user, entity, entity, this.BeforeProjectGroupCreatedEvent);
         }
         public Solvalix.Gemini.Commons.Entity.Security.ProjectGroup BeforeUpdated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.Security.ProjectGroup entity, Solvalix.Gemini.Commons.Entity.Security.ProjectGroup previous) {
-            return this.RaiseBefore (user, entity, previous, this.BeforeProjectGroupUpdated);
+            return this.RaiseBefore (user, entity, previous, this.BeforeProjectGroupUpdatedEvent);
         }
         public Solvalix.Gemini.Commons.Entity.Security.ProjectGroup BeforeDeleted (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.Security.ProjectGroup entity) {
-            return this.RaiseBefore (user, entity, entity, this.BeforeProjectGroupDeleted);
+            return this.RaiseBefore (user, entity, entity, this.BeforeProjectGroupDeletedEvent);
         }
         /// <summary>
         /// Notifies the enabled "after" handlers once the organization change has happened. One
@@ -43,20 +43,20 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
         /// Handlers cannot tell a create from a no-op update by comparing the two.
         /// </summary>
         public void AfterCreated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.Security.Organization entity) {
-            this.RaiseAfter (this.AfterOrganizationCreated, user, entity, entity);
+            this.RaiseAfter (this.AfterOrganizationCreatedEvent, user, entity, entity);
         }
         /// <summary>
         /// Only updates carry a separate earlier state. Handlers can compare entity with previous
         /// to find what changed.
         /// </summary>
         public void AfterUpdated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.Security.Organization entity, Solvalix.Gemini.Commons.Entity.Security.Organization previous) {
-            this.RaiseAfter (this.AfterOrganizationUpdated, user, entity, previous);
+            this.RaiseAfter (this.AfterOrganizationUpdatedEvent, user, entity, previous);
         }
         /// <summary>
         /// On delete the removed entity fills both slots, for the same reason as on create.
         /// </summary>
         public void AfterDeleted (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.Security.Organization entity) {
-            this.RaiseAfter (this.AfterOrganizationDeleted, user, entity, entity);
+            this.RaiseAfter (this.AfterOrganizationDeletedEvent, user, entity, entity);
         }
         /// <summary>
         /// Runs the enabled "before" handlers one after another. Each handler gets the result of
@@ -100,17 +100,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
         /// from the one passed in. It throws OperationCanceledException when a handler cancels.
         /// </summary>
         public Solvalix.Gemini.Commons.Entity.Security.Organization BeforeCreated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.Security.Organization entity) {
-            return this.RaiseBefore (user, entity, entity, this.BeforeOrganizationCreated);
+            return this.RaiseBefore (user, entity, entity, this.BeforeOrganizationCreatedEvent);
         }
         /// <summary>
         /// "previous" goes into the args only. The chain starts from the new entity, which is the
         /// one handlers may change.
         /// </summary>
         public Solvalix.Gemini.Commons.Entity.Security.Organization BeforeUpdated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.Security.Organization entity, Solvalix.Gemini.Commons.Entity.Security.Organization previous) {
-            return this.RaiseBefore (user, entity, previous, this.BeforeOrganizationUpdated);
+            return this.RaiseBefore (user, entity, previous, this.BeforeOrganizationUpdatedEvent);
         }
         public Solvalix.Gemini.Commons.Entity.Security.Organization BeforeDeleted (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.Security.Organization entity) {
-            return this.RaiseBefore (user, entity, entity, this.BeforeOrganizationDeleted);
+            return this.RaiseBefore (user, entity, entity, this.ccr);
         }
         /// <summary>
         /// Notifies the enabled handlers after a rules-and-actions change. They share one args
@@ -129,13 +129,13 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
             }
         }
         public void AfterCreated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.RulesActions entity) {
-            this.RaiseAfter (this.AfterRulesActionsCreated, user, entity, entity);
+            this.RaiseAfter (this.ccy, user, entity, entity);
         }
         public void AfterUpdated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.RulesActions entity, Solvalix.Gemini.Commons.Entity.SLA.RulesActions previous) {
-            this.RaiseAfter (this.AfterRulesActionsUpdated, user, entity, previous);
+            this.RaiseAfter (this.ccz, user, entity, previous);
         }
         public void AfterDeleted (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.RulesActions entity) {
-            this.RaiseAfter (this.AfterRulesActionsDeleted, user, entity, entity);
+            this.RaiseAfter (this.cda, user, entity, entity);
         }
         /// <summary>
         /// Same chain as the organization overload. Each enabled handler sees the previous
@@ -163,13 +163,13 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
             return entity;
         }
         public Solvalix.Gemini.Commons.Entity.SLA.RulesActions BeforeCreated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.RulesActions entity) {
-            return this.RaiseBefore (user, entity, entity, this.BeforeRulesActionsCreated);
+            return this.RaiseBefore (user, entity, entity, this.cdb);
         }
         public Solvalix.Gemini.Commons.Entity.SLA.RulesActions BeforeUpdated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.RulesActions entity, Solvalix.Gemini.Commons.Entity.SLA.RulesActions previous) {
-            return this.RaiseBefore (user, entity, previous, this.BeforeRulesActionsUpdated);
+            return this.RaiseBefore (user, entity, previous, this.cdc);
         }
         public Solvalix.Gemini.Commons.Entity.SLA.RulesActions BeforeDeleted (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.RulesActions entity) {
-            return this.RaiseBefore (user, entity, entity, this.BeforeRulesActionsDeleted);
+            return this.RaiseBefore (user, entity, entity, this.cdd);
         }
         /// <summary>
         /// Notifies the enabled handlers after an SLA change through PluginDelegateInvoker.
@@ -187,13 +187,13 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
             }
         }
         public void AfterCreated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.SLAData entity) {
-            this.RaiseAfter (this.AfterSLACreated, user, entity, entity);
+            this.RaiseAfter (this.cde, user, entity, entity);
         }
         public void AfterUpdated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.SLAData entity, Solvalix.Gemini.Commons.Entity.SLA.SLAData previous) {
-            this.RaiseAfter (this.AfterSLAUpdated, user, entity, previous);
+            this.RaiseAfter (this.cdf, user, entity, previous);
         }
         public void AfterDeleted (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.SLAData entity) {
-            this.RaiseAfter (this.AfterSLADeleted, user, entity, entity);
+            this.RaiseAfter (this.cdg, user, entity, entity);
         }
         /// <summary>
         /// Chain of "before" handlers for service level agreements. The returned SLA is the one to
@@ -219,13 +219,13 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
             return sla;
         }
         public Solvalix.Gemini.Commons.Entity.SLA.SLAData BeforeCreated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.SLAData entity) {
-            return this.RaiseBefore (user, entity, entity, this.BeforeSLACreated);
+            return this.RaiseBefore (user, entity, entity, this.cdh);
         }
         public Solvalix.Gemini.Commons.Entity.SLA.SLAData BeforeUpdated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.SLAData entity, Solvalix.Gemini.Commons.Entity.SLA.SLAData previous) {
-            return this.RaiseBefore (user, entity, previous, this.BeforeSLAUpdated);
+            return this.RaiseBefore (user, entity, previous, this.cdi);
         }
         public Solvalix.Gemini.Commons.Entity.SLA.SLAData BeforeDeleted (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.SLAData entity) {
-            return this.RaiseBefore (user, entity, entity, this.BeforeSLADeleted);
+            return this.RaiseBefore (user, entity, entity, this.cdj);
         }
         /// <summary>
         /// Notifies the enabled handlers after a calendar change, with one args object shared by
@@ -244,13 +244,13 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
             }
         }
         public void AfterCreated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.WorkingDayCalendar entity) {
-            this.RaiseAfter (this.AfterWorkingDayCalendarCreated, user, entity, entity);
+            this.RaiseAfter (this.cdk, user, entity, entity);
         }
         public void AfterUpdated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.WorkingDayCalendar entity, Solvalix.Gemini.Commons.Entity.SLA.WorkingDayCalendar previous) {
-            this.RaiseAfter (this.AfterWorkingDayCalendarUpdated, user, entity, previous);
+            this.RaiseAfter (this.cdl, user, entity, previous);
         }
         public void AfterDeleted (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.WorkingDayCalendar entity) {
-            this.RaiseAfter (this.AfterWorkingDayCalendarDeleted, user, entity, entity);
+            this.RaiseAfter (this.AfterWorkingDayCalendarDeletedEvent, user, entity, entity);
         }
         /// <summary>
         /// Chain of "before" handlers for working-day calendars. Each handler refines the calendar
@@ -275,13 +275,13 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
             return calendar;
         }
         public Solvalix.Gemini.Commons.Entity.SLA.WorkingDayCalendar BeforeCreated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.WorkingDayCalendar entity) {
-            return this.RaiseBefore (user, entity, entity, this.BeforeWorkingDayCalendarCreated);
+            return this.RaiseBefore (user, entity, entity, this.BeforeWorkingDayCalendarCreatedEvent);
         }
         public Solvalix.Gemini.Commons.Entity.SLA.WorkingDayCalendar BeforeUpdated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.WorkingDayCalendar entity, Solvalix.Gemini.Commons.Entity.SLA.WorkingDayCalendar previous) {
-            return this.RaiseBefore (user, entity, previous, this.BeforeWorkingDayCalendarUpdated);
+            return this.RaiseBefore (user, entity, previous, this.BeforeWorkingDayCalendarUpdatedEvent);
         }
         public Solvalix.Gemini.Commons.Entity.SLA.WorkingDayCalendar BeforeDeleted (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.WorkingDayCalendar entity) {
-            return this.RaiseBefore (user, entity, entity, this.BeforeWorkingDayCalendarDeleted);
+            return this.RaiseBefore (user, entity, entity, this.BeforeWorkingDayCalendarDeletedEvent);
         }
         /// <summary>
         /// Notifies the enabled handlers after a permission set change.
@@ -299,13 +299,13 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
             }
         }
         public void AfterCreated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.Security.PermissionSet entity) {
-            this.RaiseAfter (this.AfterPermissionSetCreated, user, entity, entity);
+            this.RaiseAfter (this.AfterPermissionSetCreatedEvent, user, entity, entity);
         }
         public void AfterUpdated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.Security.PermissionSet entity, Solvalix.Gemini.Commons.Entity.Security.PermissionSet previous) {
-            this.RaiseAfter (this.AfterPermissionSetUpdated, user, entity, previous);
+            this.RaiseAfter (this.AfterPermissionSetUpdatedEvent, user, entity, previous);
         }
         public void AfterDeleted (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.Security.PermissionSet entity) {
-            this.RaiseAfter (this.AfterPermissionSetDeleted, user, entity, entity);
+            this.RaiseAfter (this.AfterPermissionSetDeletedEvent, user, entity, entity);
         }
         /// <summary>
         /// Chain of "before" handlers for permission sets. The parameter named PermissionSet is
@@ -330,13 +330,13 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
             return PermissionSet;
         }
         public Solvalix.Gemini.Commons.Entity.Security.PermissionSet BeforeCreated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.Security.PermissionSet entity) {
-            return this.RaiseBefore (user, entity, entity, this.BeforePermissionSetCreated);
+            return this.RaiseBefore (user, entity, entity, this.BeforePermissionSetCreatedEvent);
         }
         public Solvalix.Gemini.Commons.Entity.Security.PermissionSet BeforeUpdated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.Security.PermissionSet entity, Solvalix.Gemini.Commons.Entity.Security.PermissionSet previous) {
-            return this.RaiseBefore (user, entity, previous, this.BeforePermissionSetUpdated);
+            return this.RaiseBefore (user, entity, previous, this.BeforePermissionSetUpdatedEvent);
         }
         public Solvalix.Gemini.Commons.Entity.Security.PermissionSet BeforeDeleted (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.Security.PermissionSet entity) {
-            return this.RaiseBefore (user, entity, entity, this.BeforePermissionSetDeleted);
+            return this.RaiseBefore (user, entity, entity, this.BeforePermissionSetDeletedEvent);
         }
         /// <summary>
         /// Notifies the enabled handlers after a report permission change.
@@ -354,13 +354,13 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
             }
         }
         public void AfterCreated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.Security.ReportPermission entity) {
-            this.RaiseAfter (this.AfterReportPermissionCreated, user, entity, entity);
+            this.RaiseAfter (this.AfterReportPermissionCreatedEvent, user, entity, entity);
         }
         public void AfterUpdated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.Security.ReportPermission entity, Solvalix.Gemini.Commons.Entity.Security.ReportPermission previous) {
-            this.RaiseAfter (this.AfterReportPermissionUpdated, user, entity, previous);
+            this.RaiseAfter (this.AfterReportPermissionUpdatedEvent, user, entity, previous);
         }
         public void AfterDeleted (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.Security.ReportPermission entity) {
-            this.RaiseAfter (this.AfterReportPermissionDeleted, user, entity, entity);
+            this.RaiseAfter (this.AfterReportPermissionDeletedEvent, user, entity, entity);
         }
         /// <summary>
         /// Chain of "before" handlers for report permissions, following the same rules as the other
@@ -385,13 +385,13 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
             return reportPermission;
         }
         public Solvalix.Gemini.Commons.Entity.Security.ReportPermission BeforeCreated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.Security.ReportPermission entity) {
-            return this.RaiseBefore (user, entity, entity, this.BeforeReportPermissionCreated);
+            return this.RaiseBefore (user, entity, entity, this.BeforeReportPermissionCreatedEvent);
         }
         public Solvalix.Gemini.Commons.Entity.Security.ReportPermission BeforeUpdated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.Security.ReportPermission entity, Solvalix.Gemini.Commons.Entity.Security.ReportPermission previous) {
-            return this.RaiseBefore (user, entity, previous, this.BeforeReportPermissionUpdated);
+            return this.RaiseBefore (user, entity, previous, this.BeforeReportPermissionUpdatedEvent);
         }
         public Solvalix.Gemini.Commons.Entity.Security.ReportPermission BeforeDeleted (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.Security.ReportPermission entity) {
-            return this.RaiseBefore (user, entity, entity, this.BeforeReportPermissionDeleted);
+            return this.RaiseBefore (user, entity, entity, this.BeforeReportPermissionDeletedEvent);
         }
         /// <summary>
         /// The issue form takes a UserContext rather than a User. user.User.Entity and user.Url are
@@ -420,13 +420,13 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
         /// entity overloads, which repeat the entity as "previous".
         /// </summary>
         public void AfterIssueCreatedDispatcher (Solvalix.Gemini.Commons.UserContext user, Solvalix.Gemini.Commons.Dto.IssueDto issue) {
-            this.RaiseAfterIssue (user, issue, this.AfterIssueCreated, null);
+            this.RaiseAfterIssue (user, issue, this.bzl, null);
         }
         /// <summary>
         /// For updates, previous lets handlers compare the old issue with the new one.
         /// </summary>
         public void AfterIssueUpdatedDispatcher (Solvalix.Gemini.Commons.UserContext user, Solvalix.Gemini.Commons.Dto.IssueDto issue, Solvalix.Gemini.Commons.Dto.IssueDto previous) {
-            this.RaiseAfterIssue (user, issue, this.AfterIssueUpdated, previous);
+            this.RaiseAfterIssue (user, issue, this.bzm, previous);
         }
         /// <summary>
         /// Chain of "before" handlers for issues. Each enabled handler gets the issue returned by

@@ -12,22 +12,6 @@ namespace Solvalix.Gemini.Infrastructure.Managers
     {
         #region Fields
 
-        #region Delegates
-
-        /// <summary>
-        /// "Before" handlers take the args ahead of the change, so they can act before it is saved;
-        /// "after" handlers are plain Actions run once it is done.
-        /// </summary>
-        public delegate void BeforeCustomFieldDelegate(CustomFieldEventArgs args);
-
-        public delegate void BeforeProjectDelegate(ProjectEventArgs args);
-
-        public delegate void BeforeVersionDelegate(VersionEventArgs args);
-
-        public delegate void BeforeComponentDelegate(ComponentEventArgs args);
-
-        #endregion
-
         #region Events
 
         public event Action<CustomFieldEventArgs> AfterCustomFieldCreatedEvent

@@ -11,22 +11,22 @@ namespace Solvalix.Gemini.Infrastructure.Managers
     {
         public IssueDto BeforeIssueCreatedDispatcher(UserContext user,IssueDto issue)
         {
-            return RaiseBeforeIssue(user, issue, BeforeIssueDtoCreated, (IssueDto)null);
+            return RaiseBeforeIssue(user, issue, cag, (IssueDto)null);
         }
 
         public IssueDto BeforeIssueUpdatedDispatcher(UserContext user, IssueDto issue, IssueDto previous)
         {
-            return RaiseBeforeIssue(user, issue, BeforeIssueDtoUpdated, previous);
+            return RaiseBeforeIssue(user, issue, cah, previous);
         }
 
         public IssueDto BeforeIssueCopyDispatcher(UserContext user, IssueDto issue)
         {
-            return RaiseBeforeIssue(user, issue, BeforeIssueCopy, (IssueDto)null);
+            return RaiseBeforeIssue(user, issue, cai, (IssueDto)null);
         }
 
         public IssueDto CopyIssueCompleteDispatcher(UserContext user, IssueDto previous, IssueDto newIssue)
         {
-            return RaiseBeforeIssue(user, newIssue, IssueCopyComplete, previous);
+            return RaiseBeforeIssue(user, newIssue, caj, previous);
         }
 
         /// <summary>
@@ -62,39 +62,39 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterIssueCreatedDispatcher(UserContext user, Issue issue, Issue previous)
         {
-            RaiseAfterIssue(user, issue, previous, IssueCreated);
+            RaiseAfterIssue(user, issue, previous, bzl);
         }
 
         public void AfterIssueCopyDispatcher(UserContext user, IssueDto previous, IssueDto newIssue)
         {
-            RaiseAfterIssue(user, newIssue, IssueCopy, previous);
+            RaiseAfterIssue(user, newIssue, bzw, previous);
         }
 
         public void AfterIssueUpdatedDispatcher(UserContext user, Issue issue, Issue previous)
         {
-            RaiseAfterIssue(user, issue, previous, IssueUpdated);
+            RaiseAfterIssue(user, issue, previous, bzm);
         }
 
         public void AfterIssueDeletedDispatcher(UserContext user,Issue issue)
         {
             // A deleted issue has no later state, so the issue is passed as both the current and
             // the previous value.
-            RaiseAfterIssue(user, issue, issue, IssueDeleted);
+            RaiseAfterIssue(user, issue, issue, bzn);
         }
 
         public void AfterIssueStatusChangeDispatcher(UserContext user, Issue issue, Issue previous)
         {
-            RaiseAfterIssue(user, issue, previous, IssueStatusChange);
+            RaiseAfterIssue(user, issue, previous, bzo);
         }
 
         public void AfterIssueResolutionChangeDispatcher(UserContext user, Issue issue, Issue previous)
         {
-            RaiseAfterIssue(user, issue, previous, IssueResolutionChange);
+            RaiseAfterIssue(user, issue, previous, bzp);
         }
 
         public void AfterIssueCommentedDispatcher(UserContext user, IssueComment comment, IssueDto issue)
         {
-            var del = IssueCommented;
+            var del = bzq;
 
             if (del != null && del.GetInvocationList().Length > 0)
             {
@@ -120,12 +120,12 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterIssueAssignedDispatcher(UserContext user, Issue issue, Issue previous)
         {
-            RaiseAfterIssue(user, issue, previous, IssueAssigned);
+            RaiseAfterIssue(user, issue, previous, bzr);
         }
 
         public void AfterIssueClosedDispatcher(UserContext user, Issue issue, Issue previous)
         {
-            RaiseAfterIssue(user, issue, previous, IssueClosed);
+            RaiseAfterIssue(user, issue, previous, bzs);
         }
 
         public void AfterIssueWatcherDispatcher(UserContext user, int iWatcherUserID, Issue issue, Issue previous)
@@ -185,29 +185,29 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public Issue BeforeIssueCreatedDispatcher(UserContext user, Issue issue, Issue previous)
         {
-            return RaiseBeforeIssue(user, issue, previous, BeforeIssueCreated);
+            return RaiseBeforeIssue(user, issue, previous, bzx);
         }
 
         public Issue BeforeIssueUpdatedDispatcher(UserContext user, Issue issue, Issue previous)
         {
-            return RaiseBeforeIssue(user, issue, previous, BeforeIssueUpdated);
+            return RaiseBeforeIssue(user, issue, previous, bzy);
         }
 
         public Issue BeforeIssueDeletedDispatcher(UserContext user, Issue issue)
         {
             // As with the "after" delete event, the issue stands for both the current and the
             // previous value.
-            return RaiseBeforeIssue(user, issue, issue, BeforeIssueDeleted);
+            return RaiseBeforeIssue(user, issue, issue, bzz);
         }
 
         public Issue BeforeIssueStatusChangeDispatcher(UserContext user, Issue issue, Issue previous)
         {
-            return RaiseBeforeIssue(user, issue, previous, BeforeIssueStatusChange);
+            return RaiseBeforeIssue(user, issue, previous, caa);
         }
 
         public Issue BeforeIssueResolutionChangeDispatcher(UserContext user, Issue issue, Issue previous)
         {
-            return RaiseBeforeIssue(user, issue, previous, BeforeIssueResolutionChange);
+            return RaiseBeforeIssue(user, issue, previous, cab);
         }
 
         /// <summary>
@@ -216,7 +216,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         /// </summary>
         public IssueComment BeforeIssueCommentedDispatcher(UserContext user, IssueComment comment, IssueDto issue)
         {
-            var del = BeforeIssueCommented;
+            var del = caf;
 
             if (del != null && del.GetInvocationList().Length > 0)
             {
@@ -252,17 +252,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public Issue BeforeIssueAssignedDispatcher(UserContext user, Issue issue, Issue previous)
         {
-            return RaiseBeforeIssue(user, issue, previous, BeforeIssueAssigned);
+            return RaiseBeforeIssue(user, issue, previous, cac);
         }
 
         public Issue BeforeIssueClosedDispatcher(UserContext user, Issue issue, Issue previous)
         {
-            return RaiseBeforeIssue(user, issue, previous, BeforeIssueClosed);
+            return RaiseBeforeIssue(user, issue, previous, cad);
         }
 
         public Issue BeforeIssueWatcherDispatcher(UserContext user, int iWatcherUserID, Issue issue, Issue previous)
         {
-            return RaiseBeforeIssue(user, issue, previous, BeforeIssueWatcher);
+            return RaiseBeforeIssue(user, issue, previous, cae);
         }
         
         /// <summary>
@@ -294,17 +294,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         {
             // On creation there is no earlier state, so the new queue is given as its own previous
             // value. The delete events below do the same.
-            RaiseAfter(EnquiryQueueCreated, user, entity, entity);
+            RaiseAfter(bwx, user, entity, entity);
         }
 
         public void AfterUpdated(Solvalix.Gemini.Commons.Entity.User user, EnquiryQueue entity, EnquiryQueue previous)
         {
-            RaiseAfter(EnquiryQueueUpdated, user, entity, previous);
+            RaiseAfter(bwy, user, entity, previous);
         }
 
         public void AfterDeleted(Solvalix.Gemini.Commons.Entity.User user, EnquiryQueue entity)
         {
-            RaiseAfter(EnquiryQueueDeleted, user, entity, entity);
+            RaiseAfter(bwz, user, entity, entity);
         }
 
         /// <summary>
@@ -345,17 +345,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         {
             // The entity is passed as both current and previous because a new queue has no earlier
             // state.
-            return RaiseBefore(user, entity, entity, BeforeEnquiryQueueCreated);
+            return RaiseBefore(user, entity, entity, bxa);
         }
 
         public EnquiryQueue BeforeUpdated(Solvalix.Gemini.Commons.Entity.User user, EnquiryQueue entity, EnquiryQueue previous)
         {
-            return RaiseBefore(user, entity, previous, BeforeEnquiryQueueUpdated);
+            return RaiseBefore(user, entity, previous, bxb);
         }
 
         public EnquiryQueue BeforeDeleted(Solvalix.Gemini.Commons.Entity.User user, EnquiryQueue entity)
         {
-            return RaiseBefore(user, entity, entity, BeforeEnquiryQueueDeleted);
+            return RaiseBefore(user, entity, entity, bxc);
         }
         private void RaiseAfter(Action<EnquirySmtpServerEventArgs> del, Solvalix.Gemini.Commons.Entity.User user, EnquirySmtpServer entity, EnquirySmtpServer previous)
         {
@@ -380,17 +380,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterCreated(Solvalix.Gemini.Commons.Entity.User user, EnquirySmtpServer entity)
         {
-            RaiseAfter(EnquirySmtpServerCreated, user, entity, entity);
+            RaiseAfter(bxd, user, entity, entity);
         }
 
         public void AfterUpdated(Solvalix.Gemini.Commons.Entity.User user, EnquirySmtpServer entity, EnquirySmtpServer previous)
         {
-            RaiseAfter(EnquirySmtpServerUpdated, user, entity, previous);
+            RaiseAfter(AfterEnquirySmtpServerUpdatedEvent, user, entity, previous);
         }
 
         public void AfterDeleted(Solvalix.Gemini.Commons.Entity.User user, EnquirySmtpServer entity)
         {
-            RaiseAfter(EnquirySmtpServerDeleted, user, entity, entity);
+            RaiseAfter(AfterEnquirySmtpServerDeletedEvent, user, entity, entity);
         }
 
         /// <summary>
@@ -427,17 +427,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public EnquirySmtpServer BeforeCreated(Solvalix.Gemini.Commons.Entity.User user, EnquirySmtpServer entity)
         {
-            return RaiseBefore(user, entity, entity, BeforeEnquirySmtpServerCreated);
+            return RaiseBefore(user, entity, entity, BeforeEnquirySmtpServerCreatedEvent);
         }
 
         public EnquirySmtpServer BeforeUpdated(Solvalix.Gemini.Commons.Entity.User user, EnquirySmtpServer entity, EnquirySmtpServer previous)
         {
-            return RaiseBefore(user, entity, previous, BeforeEnquirySmtpServerUpdated);
+            return RaiseBefore(user, entity, previous, BeforeEnquirySmtpServerUpdatedEvent);
         }
 
         public EnquirySmtpServer BeforeDeleted(Solvalix.Gemini.Commons.Entity.User user, EnquirySmtpServer entity)
         {
-            return RaiseBefore(user, entity, entity, BeforeEnquirySmtpServerDeleted);
+            return RaiseBefore(user, entity, entity, BeforeEnquirySmtpServerDeletedEvent);
         }
 
         private void RaiseAfter(Action<EnquiryMailboxEventArgs> del, Solvalix.Gemini.Commons.Entity.User user, EnquiryMailbox entity, EnquiryMailbox previous)
@@ -463,17 +463,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterCreated(Solvalix.Gemini.Commons.Entity.User user, EnquiryMailbox entity)
         {
-            RaiseAfter(EnquiryMailboxCreated, user, entity, entity);
+            RaiseAfter(AfterEnquiryMailboxCreatedEvent, user, entity, entity);
         }
 
         public void AfterUpdated(Solvalix.Gemini.Commons.Entity.User user, EnquiryMailbox entity, EnquiryMailbox previous)
         {
-            RaiseAfter(EnquiryMailboxUpdated, user, entity, previous);
+            RaiseAfter(AfterEnquiryMailboxUpdatedEvent, user, entity, previous);
         }
 
         public void AfterDeleted(Solvalix.Gemini.Commons.Entity.User user, EnquiryMailbox entity)
         {
-            RaiseAfter(EnquiryMailboxDeleted, user, entity, entity);
+            RaiseAfter(AfterEnquiryMailboxDeletedEvent, user, entity, entity);
         }
 
         /// <summary>
@@ -511,17 +511,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public EnquiryMailbox BeforeCreated(Solvalix.Gemini.Commons.Entity.User user, EnquiryMailbox entity)
         {
-            return RaiseBefore(user, entity, entity, BeforeEnquiryMailboxCreated);
+            return RaiseBefore(user, entity, entity, BeforeEnquiryMailboxCreatedEvent);
         }
 
         public EnquiryMailbox BeforeUpdated(Solvalix.Gemini.Commons.Entity.User user, EnquiryMailbox entity, EnquiryMailbox previous)
         {
-            return RaiseBefore(user, entity, previous, BeforeEnquiryMailboxUpdated);
+            return RaiseBefore(user, entity, previous, BeforeEnquiryMailboxUpdatedEvent);
         }
 
         public EnquiryMailbox BeforeDeleted(Solvalix.Gemini.Commons.Entity.User user, EnquiryMailbox entity)
         {
-            return RaiseBefore(user, entity, entity, BeforeEnquiryMailboxDeleted);
+            return RaiseBefore(user, entity, entity, BeforeEnquiryMailboxDeletedEvent);
         }
         private void RaiseAfter(Action<MatchExpressionEventArgs> del, Solvalix.Gemini.Commons.Entity.User user, MatchExpression entity, MatchExpression previous)
         {
@@ -546,17 +546,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterCreated(Solvalix.Gemini.Commons.Entity.User user, MatchExpression entity)
         {
-            RaiseAfter(MatchExpressionCreated, user, entity, entity);
+            RaiseAfter(AfterMatchExpressionCreatedEvent, user, entity, entity);
         }
 
         public void AfterUpdated(Solvalix.Gemini.Commons.Entity.User user, MatchExpression entity, MatchExpression previous)
         {
-            RaiseAfter(MatchExpressionUpdated, user, entity, previous);
+            RaiseAfter(AfterMatchExpressionUpdatedEvent, user, entity, previous);
         }
 
         public void AfterDeleted(Solvalix.Gemini.Commons.Entity.User user, MatchExpression entity)
         {
-            RaiseAfter(MatchExpressionDeleted, user, entity, entity);
+            RaiseAfter(AfterMatchExpressionDeletedEvent, user, entity, entity);
         }
 
         /// <summary>
@@ -596,17 +596,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public MatchExpression BeforeCreated(Solvalix.Gemini.Commons.Entity.User user, MatchExpression entity)
         {
-            return RaiseBefore(user, entity, entity, BeforeMatchExpressionCreated);
+            return RaiseBefore(user, entity, entity, BeforeMatchExpressionCreatedEvent);
         }
 
         public MatchExpression BeforeUpdated(Solvalix.Gemini.Commons.Entity.User user, MatchExpression entity, MatchExpression previous)
         {
-            return RaiseBefore(user, entity, previous, BeforeMatchExpressionUpdated);
+            return RaiseBefore(user, entity, previous, BeforeMatchExpressionUpdatedEvent);
         }
 
         public MatchExpression BeforeDeleted(Solvalix.Gemini.Commons.Entity.User user, MatchExpression entity)
         {
-            return RaiseBefore(user, entity, entity, BeforeMatchExpressionDeleted);
+            return RaiseBefore(user, entity, entity, BeforeMatchExpressionDeletedEvent);
         }
     }
 }

@@ -108,17 +108,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 		/// </summary>
 		public void AfterCreated(User user, BreezeReplyOptions.BreezeEmailProjects entity)
 		{
-			RaiseAfter(AfterBreezeReplyOptionsCreated, user, entity, entity);
+			RaiseAfter(AfterBreezeReplyOptionsCreatedEvent, user, entity, entity);
 		}
 
 		public void AfterUpdated(User user, BreezeReplyOptions.BreezeEmailProjects entity, BreezeReplyOptions.BreezeEmailProjects previous)
 		{
-			RaiseAfter(AfterBreezeReplyOptionsUpdated, user, entity, previous);
+			RaiseAfter(AfterBreezeReplyOptionsUpdatedEvent, user, entity, previous);
 		}
 
 		public void AfterDeleted(User user, BreezeReplyOptions.BreezeEmailProjects entity)
 		{
-			RaiseAfter(AfterBreezeReplyOptionsDeleted, user, entity, entity);
+			RaiseAfter(AfterBreezeReplyOptionsDeletedEvent, user, entity, entity);
 		}
 
 		/// <summary>
@@ -168,19 +168,19 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 		/// </summary>
 		public BreezeReplyOptions.BreezeEmailProjects BeforeCreated(User user, BreezeReplyOptions.BreezeEmailProjects entity)
 		{
-			return RaiseBefore(user, entity, entity, BeforeBreezeReplyOptionsCreated);
+			return RaiseBefore(user, entity, entity, BeforeBreezeReplyOptionsCreatedEvent);
 		}
 
 		public BreezeReplyOptions.BreezeEmailProjects BeforeUpdated(User user, BreezeReplyOptions.BreezeEmailProjects entity, BreezeReplyOptions.BreezeEmailProjects previous)
 		{
-			return RaiseBefore(user, entity, previous, BeforeBreezeReplyOptionsUpdated);
+			return RaiseBefore(user, entity, previous, BeforeBreezeReplyOptionsUpdatedEvent);
 		}
 
 		public BreezeReplyOptions.BreezeEmailProjects BeforeDeleted(User user, BreezeReplyOptions.BreezeEmailProjects entity)
 		{
 			// On delete the entity is passed as both current and previous, so listeners can read
 			// what is about to be removed.
-			return RaiseBefore(user, entity, entity, BeforeBreezeReplyOptionsDeleted);
+			return RaiseBefore(user, entity, entity, BeforeBreezeReplyOptionsDeletedEvent);
 		}
 
 		#endregion Breeze Queue
@@ -209,17 +209,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
 		public void AfterDeleted(User user, GeminiConfiguration entity)
 		{
-			RaiseAfter(AfterGeminiConfigurationDeleted, user, entity, entity);
+			RaiseAfter(AfterGeminiConfigurationDeletedEvent, user, entity, entity);
 		}
 
 		public void AfterCreated(User user, GeminiConfiguration entity)
 		{
-			RaiseAfter(AfterGeminiConfigurationCreated, user, entity, entity);
+			RaiseAfter(AfterGeminiConfigurationCreatedEvent, user, entity, entity);
 		}
 
 		public void AfterUpdated(User user, GeminiConfiguration entity, GeminiConfiguration previous)
 		{
-			RaiseAfter(AfterGeminiConfigurationUpdated, user, entity, previous);
+			RaiseAfter(AfterGeminiConfigurationUpdatedEvent, user, entity, previous);
 		}
 
 		/// <summary>
@@ -256,17 +256,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
 		public GeminiConfiguration BeforeCreated(User user, GeminiConfiguration entity)
 		{
-			return RaiseBefore(user, entity, entity, BeforeGeminiConfigurationCreated);
+			return RaiseBefore(user, entity, entity, BeforeGeminiConfigurationCreatedEvent);
 		}
 
 		public GeminiConfiguration BeforeUpdated(User user, GeminiConfiguration entity, GeminiConfiguration previous)
 		{
-			return RaiseBefore(user, entity, previous, BeforeGeminiConfigurationUpdated);
+			return RaiseBefore(user, entity, previous, BeforeGeminiConfigurationUpdatedEvent);
 		}
 
 		public GeminiConfiguration BeforeDeleted(User user, GeminiConfiguration entity)
 		{
-			return RaiseBefore(user, entity, entity, BeforeGeminiConfigurationDeleted);
+			return RaiseBefore(user, entity, entity, BeforeGeminiConfigurationDeletedEvent);
 		}
 
 		#endregion General Configuration
@@ -295,17 +295,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
 		public void AfterCreated(User user, AlertTemplate entity)
 		{
-			RaiseAfter(AfterAlertTemplateCreated, user, entity, entity);
+			RaiseAfter(AfterAlertTemplateCreatedEvent, user, entity, entity);
 		}
 
 		public void AfterUpdated(User user, AlertTemplate entity, AlertTemplate previous)
 		{
-			RaiseAfter(AfterAlertTemplateUpdated, user, entity, previous);
+			RaiseAfter(AfterAlertTemplateUpdatedEvent, user, entity, previous);
 		}
 
 		public void AfterDeleted(User user, AlertTemplate entity)
 		{
-			RaiseAfter(AfterAlertTemplateDeleted, user, entity, entity);
+			RaiseAfter(AfterAlertTemplateDeletedEvent, user, entity, entity);
 		}
 
 		/// <summary>
@@ -342,17 +342,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
 		public AlertTemplate BeforeCreated(User user, AlertTemplate entity)
 		{
-			return RaiseBefore(user, entity, entity, BeforeAlertTemplateCreated);
+			return RaiseBefore(user, entity, entity, BeforeAlertTemplateCreatedEvent);
 		}
 
 		public AlertTemplate BeforeUpdated(User user, AlertTemplate entity, AlertTemplate previous)
 		{
-			return RaiseBefore(user, entity, previous, BeforeAlertTemplateUpdated);
+			return RaiseBefore(user, entity, previous, BeforeAlertTemplateUpdatedEvent);
 		}
 
 		public AlertTemplate BeforeDeleted(User user, AlertTemplate entity)
 		{
-			return RaiseBefore(user, entity, entity, BeforeAlertTemplateDeleted);
+			return RaiseBefore(user, entity, entity, BeforeAlertTemplateDeletedEvent);
 		}
 
 		#endregion Mail Template
@@ -381,17 +381,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
 		public void AfterCreated(User user, TemplatedContent entity)
 		{
-			RaiseAfter(AfterTemplatedContentCreated, user, entity, entity);
+			RaiseAfter(AfterTemplatedContentCreatedEvent, user, entity, entity);
 		}
 
 		public void AfterUpdated(User user, TemplatedContent entity, TemplatedContent previous)
 		{
-			RaiseAfter(AfterTemplatedContentUpdated, user, entity, previous);
+			RaiseAfter(AfterTemplatedContentUpdatedEvent, user, entity, previous);
 		}
 
 		public void AfterDeleted(User user, TemplatedContent entity)
 		{
-			RaiseAfter(AfterTemplatedContentDeleted, user, entity, entity);
+			RaiseAfter(AfterTemplatedContentDeletedEvent, user, entity, entity);
 		}
 
 		/// <summary>
@@ -429,17 +429,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
 		public TemplatedContent BeforeCreated(User user, TemplatedContent entity)
 		{
-			return RaiseBefore(user, entity, entity, BeforeTemplatedContentCreated);
+			return RaiseBefore(user, entity, entity, BeforeTemplatedContentCreatedEvent);
 		}
 
 		public TemplatedContent BeforeUpdated(User user, TemplatedContent entity, TemplatedContent previous)
 		{
-			return RaiseBefore(user, entity, previous, BeforeTemplatedContentUpdated);
+			return RaiseBefore(user, entity, previous, BeforeTemplatedContentUpdatedEvent);
 		}
 
 		public TemplatedContent BeforeDeleted(User user, TemplatedContent entity)
 		{
-			return RaiseBefore(user, entity, entity, BeforeTemplatedContentDeleted);
+			return RaiseBefore(user, entity, entity, BeforeTemplatedContentDeletedEvent);
 		}
 
 		#endregion Templated Content
@@ -476,17 +476,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
 		public void AfterCreated(User user, Base entity)
 		{
-			RaiseAfter(AfterBaseEntityCreated, user, entity, entity);
+			RaiseAfter(AfterCreatedEvent, user, entity, entity);
 		}
 
 		public void AfterUpdated(User user, Base entity, Base previous)
 		{
-			RaiseAfter(AfterBaseEntityUpdated, user, entity, previous);
+			RaiseAfter(AfterUpdatedEvent, user, entity, previous);
 		}
 
 		public void AfterDeleted(User user, Base entity)
 		{
-			RaiseAfter(AfterBaseEntityDeleted, user, entity, entity);
+			RaiseAfter(AfterDeletedEvent, user, entity, entity);
 		}
 
 		/// <summary>
@@ -532,17 +532,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
 		public Base BeforeCreated(User user, Base entity)
 		{
-			return RaiseBefore(user, entity, entity, BeforeBaseEntityCreated);
+			return RaiseBefore(user, entity, entity, BeforeCreatedEvent);
 		}
 
 		public Base BeforeUpdated(User user, Base entity, Base previous)
 		{
-			return RaiseBefore(user, entity, previous, BeforeBaseEntityUpdated);
+			return RaiseBefore(user, entity, previous, BeforeUpdatedEvent);
 		}
 
 		public Base BeforeDeleted(User user, Base entity)
 		{
-			return RaiseBefore(user, entity, entity, BeforeBaseEntityDeleted);
+			return RaiseBefore(user, entity, entity, BeforeDeletedEvent);
 		}
 
 		#endregion Base Entity

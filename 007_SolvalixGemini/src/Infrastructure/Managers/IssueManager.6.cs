@@ -54,7 +54,7 @@ using User = Solvalix.Gemini.Commons.Entity.User;
 
 namespace Solvalix.Gemini.Infrastructure.Managers
 {
-    public class IssueManager : BaseManager
+    public partial class IssueManager : BaseManager
     {
         /// <summary>
         /// Builds the input model for one screen field of an item. Core fields are built here from
