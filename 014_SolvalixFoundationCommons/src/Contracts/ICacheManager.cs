@@ -7,15 +7,18 @@ namespace Solvalix.Foundation.Contracts
     /// </summary>
     public interface ICacheManager : IDisposable
     {
+        /// <summary>
+        /// The value kept under key, or default(T) when there is none.
+        /// </summary>
         T Get<T>(string key);
 
         /// <summary>
-        /// Stores the value under the key, replacing what was there; true once it is stored
+        /// Keeps value under key, replacing what was there; true when it was stored.
         /// </summary>
         bool Set<T>(string key, T value);
 
         /// <summary>
-        /// Drops the key; true if a value was stored under it
+        /// Drops the value under key; true when the call succeeded (a missing key is no failure).
         /// </summary>
         bool Remove(string key);
     }
