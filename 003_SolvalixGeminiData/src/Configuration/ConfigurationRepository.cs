@@ -32,6 +32,17 @@ namespace Solvalix.Gemini.Data.Configuration
             return _version;
         }
 
+        public int GetSqlProductVersion()
+        {
+            // The database is PostgreSQL, not SQL Server: there is no SQL Server version, and 0 keeps temporal reads off.
+            return 0;
+        }
+
+        public string GetSqlEdition()
+        {
+            return "PostgreSQL";
+        }
+
         protected override void EvictRelated(ConfigurationItem entity)
         {
         }

@@ -11,8 +11,6 @@ using NHibernate;
 using NHibernate.Criterion;
 using NHibernate.SqlCommand;
 using Solvalix.Foundation.Commons.Exceptions;
-using Solvalix.Foundation.Commons.FilterDialect;
-using Solvalix.Foundation.Commons.Models;
 using Solvalix.Gemini.Commons.Dto;
 using NHibernate.Linq;
 using Solvalix.Foundation.Commons.Extensions;
@@ -565,6 +563,12 @@ namespace Solvalix.Gemini.Data.CustomFields
                         .Future<CustomFieldData>();
         }
 
+        public IEnumerable<CustomFieldData> GetAllIssueCustomFieldsLazy(int issueId, DateTime asOf)
+        {
+            // Past states come from SQL Server temporal tables; the PostgreSQL schema keeps no history, so asOf is ignored and the current rows are returned.
+            return GetAllIssueCustomFieldsLazy(issueId);
+        }
+
         public List<CustomFieldData> GetAllIssueCustomFields(int issueId)
         {
             return _customFieldData.FindAll(Order.Asc("CustomFieldId"), Restrictions.Eq("IssueId", issueId));
@@ -573,6 +577,12 @@ namespace Solvalix.Gemini.Data.CustomFields
         public IEnumerable<CustomFieldData> GetAllIssueCustomFieldsLazy(List<int> issueIds)
         {
             return Session.QueryOver<CustomFieldData>().Where(c => c.IssueId.IsIn(issueIds)).OrderBy(c => c.IssueId).Asc.Future<CustomFieldData>();
+        }
+
+        public IEnumerable<CustomFieldData> GetAllIssueCustomFieldsLazy(List<int> issueIds, DateTime? asOf)
+        {
+            // Past states come from SQL Server temporal tables; the PostgreSQL schema keeps no history, so asOf is ignored and the current rows are returned.
+            return GetAllIssueCustomFieldsLazy(issueIds);
         }
 
         public AttachmentCustomFieldData GetAttachmentCustomField(int customFieldId, int issueId)
@@ -672,7 +682,7 @@ namespace Solvalix.Gemini.Data.CustomFields
 
             string sql = string.Format("select count(*) from  {2}{0}{3} where {2}{1}{3} = @idval", cust.LookupName, cust.LookupValueField, SessionManager.Syntax.ColumnEscpeStart, SessionManager.Syntax.ColumnEscpeEnd);
 
-            IDbCommand command = Session.Connection.CreateCommand();
+            var command = Session.Connection.CreateCommand();
             command.CommandType = CommandType.Text;
             command.CommandText = sql;
 
@@ -711,7 +721,7 @@ namespace Solvalix.Gemini.Data.CustomFields
 
             SqlString limitQuery = new SessionManager().GetSession().GetSessionImplementation().Factory.Dialect.GetLimitString(new SqlString(sql), null, new SqlString("1"));
 
-            IDbCommand command = Session.Connection.CreateCommand();
+            var command = Session.Connection.CreateCommand();
             command.CommandText = limitQuery.ToString();
             command.CommandType = CommandType.Text;
             if (Session.Transaction != null && Session.Transaction.IsActive)
@@ -748,7 +758,7 @@ namespace Solvalix.Gemini.Data.CustomFields
 
             string sql = string.Format("update {3}{0}{4} set {3}{1}{4} = @newval where {3}{2}{4} = @idval", cust.LookupName, column, cust.LookupValueField, SessionManager.Syntax.ColumnEscpeStart, SessionManager.Syntax.ColumnEscpeEnd);
 
-            IDbCommand command = Session.Connection.CreateCommand();
+            var command = Session.Connection.CreateCommand();
             command.CommandType = CommandType.Text;
             command.CommandText = sql;
 
@@ -833,7 +843,7 @@ namespace Solvalix.Gemini.Data.CustomFields
                 }
             }
 
-            IDbCommand command = Session.Connection.CreateCommand();
+            var command = Session.Connection.CreateCommand();
             command.CommandType = CommandType.Text;
             command.CommandText = sql;
 
@@ -891,7 +901,7 @@ namespace Solvalix.Gemini.Data.CustomFields
 
             string sql = string.Format("delete from {2}{0}{3} where {2}{1}{3} = @idval", cust.LookupName, cust.LookupValueField, SessionManager.Syntax.ColumnEscpeStart, SessionManager.Syntax.ColumnEscpeEnd);
 
-            IDbCommand command = Session.Connection.CreateCommand();
+            var command = Session.Connection.CreateCommand();
             command.CommandType = CommandType.Text;
             command.CommandText = sql;
 
@@ -935,7 +945,7 @@ namespace Solvalix.Gemini.Data.CustomFields
                 }
             }
 
-            IDbCommand command = Session.Connection.CreateCommand();
+            var command = Session.Connection.CreateCommand();
             command.CommandType = CommandType.Text;
             command.CommandText = sql;
             if (Session.Transaction != null && Session.Transaction.IsActive)

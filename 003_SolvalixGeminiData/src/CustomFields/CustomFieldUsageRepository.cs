@@ -1,11 +1,8 @@
 using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Foundation.Data;
 using Solvalix.Gemini.Commons;
-using Solvalix.Gemini.Commons.DTO;
 using Solvalix.Gemini.Contracts.Data;
 using NHibernate.Criterion;
-using Solvalix.Gemini.Commons.Constants;
-using Solvalix.Gemini.Commons.Enumeration;
 using Solvalix.Gemini.Commons.Entity;
 namespace Solvalix.Gemini.Data.CustomFields
 {

@@ -10,7 +10,7 @@ namespace Solvalix.Gemini.Data.Issues
 
     using NHibernate.Criterion;
 
-    using System.Collections.Generic;
+    using global::System.Collections.Generic;
 
     public class CodeCommitRepository : Repository<CodeCommit, UserContext>, ICodeCommitRepository
 

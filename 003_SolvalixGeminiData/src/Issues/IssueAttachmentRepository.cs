@@ -12,7 +12,6 @@ using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Gemini.Contracts;
 using Solvalix.Gemini.Contracts.Data;
-using Solvalix.Gemini.Contracts.Data.Meta;
 using NHibernate.Mapping;
 using NHibernate;
 
@@ -69,6 +68,12 @@ namespace Solvalix.Gemini.Data.Issues
             // The rows are detached from the session before they are returned, so later changes to
             // them are not flushed back.
             return Evict(attachments);
+        }
+
+        public List<IssueAttachment> GetCommentAttachment(int issueId, DateTime asOf)
+        {
+            // Past states come from SQL Server temporal tables; the PostgreSQL schema keeps no history, so asOf is ignored and the current rows are returned.
+            return GetCommentAttachment(issueId);
         }
 
         /// <summary>
@@ -144,6 +149,12 @@ namespace Solvalix.Gemini.Data.Issues
             return fut1;
         }
 
+        public IEnumerable<IssueAttachment> GetAllIssueAttachmentsLazy(int issueId, DateTime asOf)
+        {
+            // Past states come from SQL Server temporal tables; the PostgreSQL schema keeps no history, so asOf is ignored and the current rows are returned.
+            return GetAllIssueAttachmentsLazy(issueId);
+        }
+
         public IEnumerable<IssueAttachment> GetAllIssueAttachmentsLazy(List<int> issueIds)
         {
             // A future query, not run until the returned sequence is enumerated. The issue ids are
@@ -168,6 +179,12 @@ namespace Solvalix.Gemini.Data.Issues
             .Future<IssueAttachment>();
 
             return fut1;
+        }
+
+        public IEnumerable<IssueAttachment> GetAllIssueAttachmentsLazy(List<int> issueIds, DateTime? asOf)
+        {
+            // Past states come from SQL Server temporal tables; the PostgreSQL schema keeps no history, so asOf is ignored and the current rows are returned.
+            return GetAllIssueAttachmentsLazy(issueIds);
         }
 
         /// <summary>

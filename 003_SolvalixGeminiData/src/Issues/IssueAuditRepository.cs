@@ -5,7 +5,7 @@ namespace Solvalix.Gemini.Data.Issues
     using Solvalix.Gemini.Commons.Entity;
     using Solvalix.Gemini.Contracts.Data;
     using NHibernate.Criterion;
-    using System.Collections.Generic;
+    using global::System.Collections.Generic;
 
     public class IssueAuditRepository : Repository<IssueAudit, UserContext>, IIssueAuditRepository
     {
@@ -14,6 +14,12 @@ namespace Solvalix.Gemini.Data.Issues
             // Newest entries come first, and Id breaks ties between entries that share the same
             // Created value so their order stays stable.
             return FindAll(new[] { Order.Desc("Created"), Order.Desc("Id") }, Restrictions.Eq("IssueId", issueId));
+        }
+
+        public List<IssueAudit> GetAll(int issueId, global::System.DateTime asOf)
+        {
+            // Past states come from SQL Server temporal tables; the PostgreSQL schema keeps no history, so asOf is ignored and the current rows are returned.
+            return GetAll(issueId);
         }
 
         public IEnumerable<IssueAudit> GetAllLazy(int issueId)

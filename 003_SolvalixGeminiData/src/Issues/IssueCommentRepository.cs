@@ -42,6 +42,12 @@ namespace Solvalix.Gemini.Data.Issues
             return Session.QueryOver<IssueComment>().Where(c => c.IssueId == issueId).OrderBy(c => c.IssueId).Asc.OrderBy(c => c.Created).Desc.Future<IssueComment>();
         }
 
+        public IEnumerable<IssueComment> GetAllLazy(int issueId, DateTime asOf)
+        {
+            // Past states come from SQL Server temporal tables; the PostgreSQL schema keeps no history, so asOf is ignored and the current rows are returned.
+            return GetAllLazy(issueId);
+        }
+
         /// <summary>
         /// Get all Lazy for a list of Issues, not firing a Database query until enumerated.
         /// </summary>
@@ -52,6 +58,12 @@ namespace Solvalix.Gemini.Data.Issues
             // Ordering by IssueId first keeps each issue's comments together, newest first within
             // each issue. An empty issueIds list still builds an IN restriction.
             return Session.QueryOver<IssueComment>().WhereRestrictionOn(c => c.IssueId).IsIn(issueIds).OrderBy(c => c.IssueId).Asc.OrderBy(c => c.Created).Desc.Future<IssueComment>();
+        }
+
+        public IEnumerable<IssueComment> GetAllLazy(List<int> issueIds, DateTime? asOf)
+        {
+            // Past states come from SQL Server temporal tables; the PostgreSQL schema keeps no history, so asOf is ignored and the current rows are returned.
+            return GetAllLazy(issueIds);
         }
 
         public int GetCount()

@@ -9,8 +9,8 @@ namespace Solvalix.Gemini.Data.Issues
     using NHibernate;
     using NHibernate.Criterion;
     using NHibernate.Linq;
-    using System.Collections.Generic;
-    using System.Linq;
+    using global::System.Collections.Generic;
+    using global::System.Linq;
 
     public class IssueLinkRepository : Repository<IssueLink, UserContext>, IIssueLinkRepository
     {
@@ -25,6 +25,12 @@ namespace Solvalix.Gemini.Data.Issues
             // links where it is the target. The results are evicted, which means later changes to
             // them are not tracked by the session.
             return Evict(ToList(Session.QueryOver<IssueLink>().Where(l=> l.IssueId == issueId || l.OtherIssueId == issueId).OrderBy(l => l.Created).Asc));
+        }
+
+        public List<IssueLink> GetByIssueId(int issueId, global::System.DateTime asOf)
+        {
+            // Past states come from SQL Server temporal tables; the PostgreSQL schema keeps no history, so asOf is ignored and the current rows are returned.
+            return GetByIssueId(issueId);
         }
 
         public void MoveType(BaseMetaEntity relation, int newLinkTypeId)

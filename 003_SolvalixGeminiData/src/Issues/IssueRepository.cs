@@ -20,6 +20,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using TimeType = Solvalix.Gemini.Commons.Meta.TimeType;
 
 namespace Solvalix.Gemini.Data.Issues
 {
@@ -33,6 +34,12 @@ namespace Solvalix.Gemini.Data.Issues
                                         .Add(!Restrictions.Eq("Repeated", string.Empty));
             var entity = FindFirst(criteria, Order.Asc("Id"));
             return entity != null;
+        }
+
+        public Issue Get(int id, DateTime asOf)
+        {
+            // Past states come from SQL Server temporal tables; the PostgreSQL schema keeps no history, so asOf is ignored and the current rows are returned.
+            return Get(id);
         }
 
         public List<Issue> GetRepeated()
@@ -638,7 +645,7 @@ namespace Solvalix.Gemini.Data.Issues
             q.ExecuteUpdate();
         }
 
-        public void UpdateRelation(TimeType relation, int newId)
+        public void UpdateRelation(Solvalix.Gemini.Commons.Meta.TimeType relation, int newId)
         {
             IQuery q = Session.CreateQuery("UPDATE Solvalix.Gemini.Commons.Entity.IssueTimeTracking SET TimeTypeId = :newId WHERE TimeTypeId = :oldId");
             q.SetInt32("newId", newId);
@@ -1281,7 +1288,7 @@ namespace Solvalix.Gemini.Data.Issues
                     {
                         if (kv.Key.StartsWith("LIST", StringComparison.InvariantCulture))
                         {
-                            query.SetParameterList(kv.Key, kv.Value as System.Collections.IEnumerable);
+                            query.SetParameterList(kv.Key, kv.Value as global::System.Collections.IEnumerable);
                         }
                         else
                         {
@@ -1342,7 +1349,7 @@ namespace Solvalix.Gemini.Data.Issues
                 {
                     if (p.Key.StartsWith("LIST", StringComparison.InvariantCulture))
                     {
-                        query.SetParameterList(p.Key, p.Value as System.Collections.IEnumerable);
+                        query.SetParameterList(p.Key, p.Value as global::System.Collections.IEnumerable);
                     }
                     else
                     {

@@ -8,7 +8,7 @@ namespace Solvalix.Gemini.Data.Issues
     using NHibernate;
     using NHibernate.Criterion;
     using NHibernate.Linq;
-    using System.Collections.Generic;
+    using global::System.Collections.Generic;
 
     public class IssueTimeTrackingRepository : Repository<IssueTimeTracking, UserContext>, IIssueTimeTrackingRepository
     {
@@ -31,11 +31,23 @@ namespace Solvalix.Gemini.Data.Issues
             return Session.QueryOver<IssueTimeTracking>().Where(t => t.IssueId == issueId).OrderBy(t => t.EntryDate).Asc.Future<IssueTimeTracking>();
         }
 
+        public IEnumerable<IssueTimeTracking> GetAllIssueTimesLazy(int issueId, global::System.DateTime asOf)
+        {
+            // Past states come from SQL Server temporal tables; the PostgreSQL schema keeps no history, so asOf is ignored and the current rows are returned.
+            return GetAllIssueTimesLazy(issueId);
+        }
+
         public IEnumerable<IssueTimeTracking> GetAllIssueTimesLazy(List<int> issueIds)
         {
             // An empty issueIds list turns into an empty IN clause, and how that behaves depends
             // on NHibernate and the database dialect.
             return Session.QueryOver<IssueTimeTracking>().WhereRestrictionOn(r => r.IssueId).IsIn(issueIds).OrderBy(t => t.EntryDate).Asc.Future<IssueTimeTracking>();
+        }
+
+        public IEnumerable<IssueTimeTracking> GetAllIssueTimesLazy(List<int> issueIds, global::System.DateTime? asOf)
+        {
+            // Past states come from SQL Server temporal tables; the PostgreSQL schema keeps no history, so asOf is ignored and the current rows are returned.
+            return GetAllIssueTimesLazy(issueIds);
         }
 
         public int GetCount()

@@ -5,7 +5,7 @@ namespace Solvalix.Gemini.Data.Issues
     using Solvalix.Gemini.Commons.Entity;
     using Solvalix.Gemini.Contracts.Data;
     using NHibernate.Criterion;
-    using System.Collections.Generic;
+    using global::System.Collections.Generic;
 
     public class IssueWatcherRepository : Repository<IssueWatcher, UserContext>, IIssueWatcherRepository
     {

@@ -7,8 +7,8 @@ namespace Solvalix.Gemini.Data.Issues
     using NHibernate;
     using NHibernate.Criterion;
     using NHibernate.Linq;
-    using System.Collections.Generic;
-    using System.Linq;
+    using global::System.Collections.Generic;
+    using global::System.Linq;
 
     public class SourceControlFileRepository : Repository<SourceControlFile, UserContext>, ISourceControlFileRepository
     {

@@ -1,6 +1,4 @@
-using Solvalix.Foundation.Commons.Caching;
 using Solvalix.Foundation.Commons.Extensions;
-using Solvalix.Foundation.Commons.Settings;
 using Solvalix.Foundation.Data;
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Entity;
@@ -13,7 +11,7 @@ using System.Collections.Generic;
 using System.Linq;
 using NHibernate.Linq;
 using Solvalix.Gemini.Commons.Meta;
-using Solvalix.Gemini.Commons.Constants;
+using Solvalix.Gemini.Commons.Permissions;
 
 namespace Solvalix.Gemini.Data.Projects
 {
@@ -60,12 +58,12 @@ namespace Solvalix.Gemini.Data.Projects
         }
 
         /// <summary>
-        /// Counts Visited actions per Area, busiest first, returned as a list of VP behind an
+        /// Counts View actions (visits) per Area, busiest first, returned as a list of VP behind an
         /// object.
         /// </summary>
         public object GetVisitedSummary()
         {
-            var query = Session.QueryOver<ProjectAudit>().Where(a => a.Action == ActionType.Visited).Select(Projections.Group<ProjectAudit>(p => p.Area), Projections.Count<ProjectAudit>(pa => pa.Area));
+            var query = Session.QueryOver<ProjectAudit>().Where(a => a.Action == UserAction.View).Select(Projections.Group<ProjectAudit>(p => p.Area), Projections.Count<ProjectAudit>(pa => pa.Area));
               
             IList<Object[]> result = query.OrderBy(Projections.Count<ProjectAudit>(x => x.Area)).Desc.List<Object[]>();
                                     

@@ -1,11 +1,8 @@
-using Solvalix.Foundation.Commons.Caching;
 using Solvalix.Foundation.Commons.Extensions;
-using Solvalix.Foundation.Commons.Settings;
 using Solvalix.Foundation.Data;
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
-using Solvalix.Gemini.Commons.Entity.Projections;
 using Solvalix.Gemini.Contracts.Data;
 using NHibernate.Criterion;
 using System.Collections.Generic;

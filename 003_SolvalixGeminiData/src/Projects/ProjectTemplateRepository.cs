@@ -1,6 +1,4 @@
-using Solvalix.Foundation.Commons.Caching;
 using Solvalix.Foundation.Commons.Extensions;
-using Solvalix.Foundation.Commons.Settings;
 using Solvalix.Foundation.Data;
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Entity;

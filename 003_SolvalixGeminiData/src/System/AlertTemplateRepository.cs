@@ -1,7 +1,6 @@
 using Solvalix.Foundation.Data;
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Entity;
-using Solvalix.Gemini.Commons.Entity.Query;
 using Solvalix.Gemini.Contracts.Data;
 
 namespace Solvalix.Gemini.Data.System

@@ -112,7 +112,7 @@ namespace Solvalix.Gemini.Data.System
 
         public List<SystemMessage> GetErrors(int max)
         {
-            return ToList(Session.QueryOver<SystemMessage>().Where(s => s.Type == SystemMessageType.Error).OrderBy(x => x.Id).Desc.Take(max).List());
+            return ToList(Session.QueryOver<SystemMessage>().Where(s => s.Type == SystemMessage.SystemMessageType.Error).OrderBy(x => x.Id).Desc.Take(max).List());
         }
 
         protected override void EvictRelated(SystemMessage entity)

@@ -2,19 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Solvalix.Foundation.Data;
-using Solvalix.Foundation.Commons.DynamicFields;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Entity.Security;
 using Solvalix.Gemini.Contracts.Data;
-using Solvalix.Gemini.Extensibility.Apps.Security;
 using NHibernate;
 using NHibernate.Criterion;
 using Solvalix.Gemini.Commons;
-using Solvalix.Gemini.Commons.Dto.Rules;
 using Solvalix.Gemini.Commons.Meta;
-using Solvalix.Gemini.Commons.Entity.Rules;
-using Solvalix.Gemini.Commons.Entity.Projects;
 
 namespace Solvalix.Gemini.Data.Users
 {
