@@ -2,8 +2,11 @@ using Dapper;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.Common;
 using System.Data.SqlClient;
 using System.Transactions;
+using NHibernate.Engine;
+using Solvalix.Foundation.Data;
 
 namespace Solvalix.Gemini.Extensibility
 {
@@ -46,10 +49,22 @@ namespace Solvalix.Gemini.Extensibility
             }
         }
 
+        /// <summary>
+        /// A new connection of the database NHibernate is configured for (the session's driver), not
+        /// necessarily SQL Server; the caller opens and disposes it.
+        /// </summary>
+        internal static DbConnection CreateConnection(string connectionString)
+        {
+            var factory = (ISessionFactoryImplementor)new SessionManager().GetSession().SessionFactory;
+            var conn = factory.ConnectionProvider.Driver.CreateConnection();
+            conn.ConnectionString = connectionString;
+            return conn;
+        }
+
         public IEnumerable<T> RunQuery<T>(string sql, Object param = null)
         {
             IEnumerable<T> result;
-            using (var conn = new SqlConnection(ConnectionString))
+            using (var conn = CreateConnection(ConnectionString))
             {
                 conn.Open();
                 // Dapper buffers results by default, so the rows are already read before the
@@ -62,7 +77,7 @@ namespace Solvalix.Gemini.Extensibility
         public IEnumerable<dynamic> RunQuery(string sql, Object param = null)
         {
             IEnumerable<dynamic> result;
-            using (var conn = new SqlConnection(ConnectionString))
+            using (var conn = CreateConnection(ConnectionString))
             {
                 conn.Open();
                 result = conn.Query(sql, param);
@@ -73,7 +88,7 @@ namespace Solvalix.Gemini.Extensibility
         public int ExecuteQuery(string sql, Object param = null)
         {
             int result;
-            using (var conn = new SqlConnection(ConnectionString))
+            using (var conn = CreateConnection(ConnectionString))
             {
                 conn.Open();
                 result = conn.Execute(sql, param);

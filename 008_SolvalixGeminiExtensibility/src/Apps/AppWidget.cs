@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using System.Data.SqlClient;
 using Dapper;
 
 namespace Solvalix.Gemini.Extensibility.Apps
@@ -45,7 +44,7 @@ namespace Solvalix.Gemini.Extensibility.Apps
 	    {
 		    IEnumerable<T> result;
 
-			using(var connection = new SqlConnection(_connectionString))
+			using(var connection = SQLService.CreateConnection(_connectionString))
 			{
 				connection.Open();
 
@@ -63,7 +62,7 @@ namespace Solvalix.Gemini.Extensibility.Apps
 	    {
 		    IEnumerable<dynamic> result;
 
-		    using (var connection = new SqlConnection(_connectionString))
+		    using (var connection = SQLService.CreateConnection(_connectionString))
 		    {
 			    connection.Open();
 
@@ -81,7 +80,7 @@ namespace Solvalix.Gemini.Extensibility.Apps
 	    {
 		    int result;
 
-		    using (var connection = new SqlConnection(_connectionString))
+		    using (var connection = SQLService.CreateConnection(_connectionString))
 		    {
 			    connection.Open();
 
