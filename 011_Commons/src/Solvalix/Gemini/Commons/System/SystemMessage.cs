@@ -1,17 +1,17 @@
 using System;
-
 using Solvalix.Foundation.Commons.Entity;
 
 namespace Solvalix.Gemini.Commons.System
 {
     /// <summary>
-    /// One entry of the system log: its type, the text, where it came from and who was signed in.
+    /// One entry of the system log. New messages are Information from the Gemini source, with an
+    /// empty user and text.
     /// </summary>
     [Serializable]
     public class SystemMessage : BaseEntity
     {
         /// <summary>
-        /// Error is pinned to 0, so Debug is 1 and Information is 2.
+        /// Stored by number: Error is 0, Debug 1, Information 2.
         /// </summary>
         public enum SystemMessageType
         {
@@ -20,9 +20,22 @@ namespace Solvalix.Gemini.Commons.System
             Information
         }
 
+        public const string MessageSourceGemini = "Gemini";
+
+        public SystemMessage()
+        {
+            Type = SystemMessageType.Information;
+            Source = MessageSourceGemini;
+            Username = string.Empty;
+            Message = string.Empty;
+        }
+
         public SystemMessageType Type { get; set; }
+
         public string Message { get; set; }
+
         public string Source { get; set; }
+
         public string Username { get; set; }
     }
 }
