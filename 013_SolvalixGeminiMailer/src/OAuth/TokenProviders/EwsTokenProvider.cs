@@ -28,7 +28,7 @@ namespace Solvalix.Gemini.Mailer.OAuth.TokenProviders
         {
             // Blocks on the async call; a failed request surfaces as an AggregateException from
             // Result.
-            var result = publicClient.AcquireTokenByUsernamePassword(Scopes, username, SecretsHelper.Decrypt(settings.Password, SecretsHelper.EncryptionKey))
+            var result = publicClient.AcquireTokenByUsernamePassword(Scopes, username, BuildPassword(settings.Password))
                 .ExecuteAsync().Result.AccessToken;
 
             return result;
