@@ -4,15 +4,9 @@ namespace Solvalix.Gemini.Business
     using Commons;
     using Commons.Dto;
     using Commons.Entity;
-    using Commons.Enums;
-    using Commons.Query;
     using Solvalix.Foundation.Commons;
     using Solvalix.Gemini.Contracts.Business;
     using Solvalix.Gemini.Contracts.Data;
-    using Solvalix.Gemini.Contracts.Enum;
-    using Exceptions;
-    using Infrastructure.Business;
-    using Localization;
     using Newtonsoft.Json;
     using System;
     using System.Collections.Generic;

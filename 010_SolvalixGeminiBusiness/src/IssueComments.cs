@@ -1,13 +1,10 @@
 namespace Solvalix.Gemini.Business
 {
-    using Infrastructure.Business;
     using Commons;
     using Commons.Entity;
-    using Commons.Membership;
     using Solvalix.Foundation.Business;
     using Solvalix.Gemini.Contracts.Business;
     using Solvalix.Gemini.Contracts.Data;
-    using Infrastructure;
     using System;
     using System.Collections.Generic;
 

@@ -4,10 +4,6 @@ namespace Solvalix.Gemini.Business
     using Commons.Entity;
     using Solvalix.Foundation.Business;
     using Foundation.Commons.Entity;
-    using Infrastructure;
-    using Infrastructure.Business;
-    using Infrastructure.Managers;
-    using Infrastructure.Managers.Interfaces;
     using Newtonsoft.Json;
     using Solvalix.Gemini.Commons.Meta;
     using System;

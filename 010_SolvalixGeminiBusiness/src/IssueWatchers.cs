@@ -6,7 +6,6 @@ namespace Solvalix.Gemini.Business
     using Solvalix.Gemini.Contracts;
     using Solvalix.Gemini.Contracts.Business;
     using Solvalix.Gemini.Contracts.Data;
-    using Infrastructure.Business;
     using System.Collections.Generic;
     using System.Net.Mail;
 

@@ -4,15 +4,11 @@ namespace Solvalix.Gemini.Business
     using Commons;
     using Commons.Dto;
     using Commons.Entity;
-    using Commons.Enums;
     using Commons.Meta;
     using Solvalix.Foundation.Business;
     using Solvalix.Gemini.Contracts;
     using Solvalix.Gemini.Contracts.Data;
     using Solvalix.Gemini.Extensibility;
-    using Infrastructure;
-    using Infrastructure.Business;
-    using Infrastructure.Extensions;
     using System.Collections.Generic;
     using System.Linq;
 

@@ -6,7 +6,6 @@ namespace Solvalix.Gemini.Business
     using Solvalix.Gemini.Contracts;
     using Solvalix.Gemini.Contracts.Business;
     using Solvalix.Gemini.Contracts.Data;
-    using Infrastructure;
     using System.Collections.Generic;
 
     /// <summary>

@@ -2,13 +2,11 @@ namespace Solvalix.Gemini.Business
 {
     using Commons;
     using Commons.Entity;
-    using Commons.Membership;
     using Solvalix.Foundation.Business;
     using Solvalix.Gemini.Commons.Entity.Security;
     using Solvalix.Gemini.Contracts;
     using Solvalix.Gemini.Contracts.Business;
     using Solvalix.Gemini.Contracts.Data;
-    using Gemini.Infrastructure.Security;
     using System.Collections.Generic;
     using System.Linq;
 

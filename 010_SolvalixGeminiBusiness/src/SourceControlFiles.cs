@@ -6,8 +6,6 @@ namespace Solvalix.Gemini.Business
     using Commons.Entity;
     using Solvalix.Foundation.Commons;
     using Solvalix.Gemini.Contracts.Data;
-    using Infrastructure.Synchronization;
-    using Localization;
     using Microsoft.Exchange.WebServices.Data;
     using System.Collections.Generic;
 

@@ -6,7 +6,6 @@ namespace Solvalix.Gemini.Business
     using Solvalix.Gemini.Contracts;
     using Solvalix.Gemini.Contracts.Business;
     using Commons.System;
-    using Infrastructure;
     using System;
     using System.Collections.Generic;
 

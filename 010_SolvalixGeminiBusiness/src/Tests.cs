@@ -1,16 +1,12 @@
 using Solvalix.Foundation.Business;
 using Solvalix.Foundation.Commons.Extensions;
-using Solvalix.Foundation.Commons.Utils;
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
-using Solvalix.Gemini.Commons.Enums;
 using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Gemini.Contracts.Business;
 using Solvalix.Gemini.Contracts.Data;
-using Solvalix.Gemini.Infrastructure;
 using Solvalix.Gemini.Mailer;
-using Solvalix.Gemini.Mailer.Models;
 using Microsoft.Exchange.WebServices.Data;
 using System.Collections.Generic;
 using System.Linq;

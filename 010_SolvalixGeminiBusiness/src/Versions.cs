@@ -6,7 +6,6 @@ namespace Solvalix.Gemini.Business
     using Solvalix.Foundation.Business;
     using Solvalix.Gemini.Contracts.Business;
     using Solvalix.Gemini.Contracts.Data;
-    using Infrastructure;
     using System;
     using System.Collections.Generic;
 

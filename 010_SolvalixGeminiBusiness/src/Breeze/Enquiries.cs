@@ -1,13 +1,8 @@
 using Solvalix.Foundation.Business;
 using Solvalix.Foundation.Commons.Extensions;
-using Solvalix.Foundation.Commons.Helpers;
-using Solvalix.Foundation.Commons.Serialization;
-using Solvalix.Gemini.Commons.Extensions;
-using Solvalix.Gemini.Commons.Entity.Structs;
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Contracts;
 using Solvalix.Gemini.Contracts.Breeze;
-using Solvalix.Gemini.Infrastructure;
 using Solvalix.Gemini.Commons.Breeze;
 using System.Collections.Generic;
 

@@ -1,17 +1,9 @@
-using Solvalix.Gemini.Commons.Dto.Client;
-using Solvalix.Gemini.Commons.Entity.Breeze;
-using Solvalix.Gemini.Commons.Entity.Helpers;
-using Solvalix.Gemini.Commons.Entity.Responses;
+using Solvalix.Gemini.Commons.Breeze;
 using Solvalix.Gemini.Commons.Meta;
-using Solvalix.Gemini.Commons.Repository.Breeze;
 using Solvalix.Gemini.Contracts.Breeze;
-using Solvalix.Gemini.Contracts.Extensibility;
-using Solvalix.Gemini.Infrastructure.Apps;
-using Solvalix.Gemini.Infrastructure.Services;
 using Microsoft.Exchange.WebServices.Data;
 using System.Collections.Generic;
 using Solvalix.Foundation.Commons.Extensions;
-using Solvalix.Gemini.Commons.Entity.Operations;
 
 namespace Solvalix.Gemini.Business.Breeze
 {

@@ -551,9 +551,9 @@ namespace Solvalix.Gemini.Business.Breeze
             var filter = new Microsoft.Exchange.WebServices.Data.SearchFilter.SearchFilterCollection(LogicalOperator.And, 
                 new Microsoft.Exchange.WebServices.Data.SearchFilter.IsEqualTo(EmailMessageSchema.IsRead, false));
 
+            FindItemsResults<Item> findResults;
             do
             {
-                FindItemsResults<Item> findResults;
 
                 if (mailbox.OnlyProcessUnread)
                 {

@@ -3,7 +3,6 @@ using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Breeze;
 using Solvalix.Gemini.Contracts.Breeze;
 using Solvalix.Gemini.Data;
-using Solvalix.Gemini.Infrastructure;
 using System.Collections.Generic;
 
 namespace Solvalix.Gemini.Business.Breeze

@@ -1,5 +1,3 @@
-using Solvalix.Gemini.Commons.Entity.Breeze;
-using Solvalix.Gemini.Extensions;
 using Microsoft.Exchange.WebServices.Data;
 
 namespace Solvalix.Gemini.Business.Breeze
