@@ -1,9 +1,7 @@
 using Solvalix.Foundation.Commons.Entity;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
-using Solvalix.Gemini.Commons.Extensions;
 using Solvalix.Gemini.Commons.Meta;
-using Solvalix.Gemini.Extensions;
 using Solvalix.Gemini.Infrastructure;
 using System;
 using System.Collections.Generic;
@@ -12,7 +10,6 @@ using System.Linq;
 using System.Web.Mvc;
 using Solvalix.Foundation.Commons.Enums;
 using Solvalix.Foundation.Commons.Extensions;
-using Solvalix.Gemini.Resx;
 
 namespace Solvalix.Gemini.Models.Admin
 {

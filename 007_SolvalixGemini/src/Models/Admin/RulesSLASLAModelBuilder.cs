@@ -9,8 +9,6 @@ using Solvalix.Gemini.Commons.Entity.SLA;
 using Solvalix.Gemini.Infrastructure;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Solvalix.Gemini.Infrastructure.Managers;
-using Solvalix.Gemini.Resx;
-using Solvalix.Gemini.Commons.Extensions;
 
 namespace Solvalix.Gemini.Models.Admin
 {

@@ -7,7 +7,6 @@ using System.Web.Mvc;
 using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.System;
-using Solvalix.Gemini.Controllers;
 using Solvalix.Gemini.Infrastructure;
 using Solvalix.Gemini.Infrastructure.Managers;
 using Solvalix.Gemini.Mailer;

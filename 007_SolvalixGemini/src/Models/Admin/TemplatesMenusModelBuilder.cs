@@ -11,7 +11,6 @@ using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Infrastructure;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Solvalix.Gemini.Infrastructure.Apps;
-using Solvalix.Gemini.Controllers;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Infrastructure.Managers;
 using Solvalix.Gemini.Business;

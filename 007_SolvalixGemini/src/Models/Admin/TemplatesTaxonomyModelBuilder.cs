@@ -14,7 +14,6 @@ using Solvalix.Gemini.Commons.Dto.System;
 using Solvalix.Gemini.Infrastructure;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Solvalix.Gemini.Infrastructure.Apps;
-using Solvalix.Gemini.Controllers;
 using System.IO;
 using System.Xml;
 using Solvalix.Gemini.Commons.Entity;
