@@ -8,6 +8,7 @@ using Solvalix.Gemini.Commons.Permissions;
 using Solvalix.Gemini.Commons.Entity;
 using System.Web;
 using Solvalix.Gemini.Infrastructure;
+using Solvalix.Foundation.Commons.Extensions;
 
 namespace Solvalix.Gemini.Models
 {
@@ -177,6 +178,14 @@ namespace Solvalix.Gemini.Models
         public string ItemText { get; set; }
 
         public string ItemLabel { get; set; }
+
+        /// <summary>
+        /// The attribute number in ItemId; 0 when ItemId holds no number, as a "cf_" custom field id.
+        /// </summary>
+        public int Id
+        {
+            get { return ItemId.ToInt(); }
+        }
 
         public bool IsSelected { get; set; }
 

@@ -67,7 +67,7 @@ namespace Solvalix.Gemini.Models.Admin
             model.SmtpServers = new SelectList(servers, "Id", "Name");
 
             var templateBus = GeminiApp.Container.Resolve<Contracts.Business.IAlertTemplates>();
-            var templates = templateBus.FindWhere(c => c.AlertType == Commons.AlertType.BreezeReply).ToList();
+            var templates = templateBus.FindWhere(c => c.AlertType == Commons.AlertTemplateType.BreezeReply).ToList();
             // Placeholder template goes first; SaveData clears AlertTemplateId unless the posted
             // id is non-zero.
             templates.Insert(0, new Gemini.Commons.Entity.AlertTemplate("Do Not Respond"));
@@ -258,10 +258,10 @@ namespace Solvalix.Gemini.Models.Admin
             mailbox.OnlyProcessUnread = Controller.Request["OnlyProcessUnread"].ToBool();
             mailbox.Domain = Controller.Request["Domain"];
             mailbox.ExchangeVersion = (ExchangeVersion)Enum.Parse(typeof(ExchangeVersion), Controller.Request["ExchangeVersion"], true);
-            mailbox.SubjectLikeExpressions = Controller.Request.Form["SubjectLikeExpressions"].FormValueAsDelimitedOptions();
-            mailbox.SubjectNotLikeExpressions = Controller.Request.Form["SubjectNotLikeExpressions"].FormValueAsDelimitedOptions();
-            mailbox.TruncateExpressions = Controller.Request.Form["TruncateExpressions"].FormValueAsDelimitedOptions();
-            mailbox.ReplaceExpressions = Controller.Request.Form["ReplaceExpressions"].FormValueAsDelimitedOptions();
+            mailbox.SubjectLikeExpressions = FormHelper.FormValueAsDelimitedOptions(Controller.Request.Form["SubjectLikeExpressions"]);
+            mailbox.SubjectNotLikeExpressions = FormHelper.FormValueAsDelimitedOptions(Controller.Request.Form["SubjectNotLikeExpressions"]);
+            mailbox.TruncateExpressions = FormHelper.FormValueAsDelimitedOptions(Controller.Request.Form["TruncateExpressions"]);
+            mailbox.ReplaceExpressions = FormHelper.FormValueAsDelimitedOptions(Controller.Request.Form["ReplaceExpressions"]);
             mailbox.StripSignature = Controller.Request["StripSignature"].ToBool();
             mailbox.Options.AddNewUsers = Controller.Request["AddNewUsers"].ToBool();
             mailbox.UseSenderAsSubmitter = Controller.Request["UseSenderAsSubmitter"].ToBool();

@@ -10,6 +10,7 @@ using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Gemini.Extensibility.Apps;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Breeze;
+using Solvalix.Gemini.Infrastructure;
 
 namespace Solvalix.Gemini.Models.Admin
 {
@@ -42,9 +43,9 @@ namespace Solvalix.Gemini.Models.Admin
             if (string.Compare(property, "Enabled", true) == 0)
             {
                 if (!entity.Enabled)
-                    return Controller.GetResource(Resx.ResourceKeys.No);
+                    return Controller.GetResource(ResourceKeys.No);
 
-                return Controller.GetResource(Resx.ResourceKeys.Yes);
+                return Controller.GetResource(ResourceKeys.Yes);
             }
 
             return base.GetValue(entity, property);

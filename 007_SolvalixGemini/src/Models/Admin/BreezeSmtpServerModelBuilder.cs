@@ -134,7 +134,7 @@ namespace Solvalix.Gemini.Models.Admin
                         Controller.SmtpServerManager.Update(server);
                     }
                     OAuthTokenManager oAuthTokenManager = new OAuthTokenManager(GeminiApp.Config.Url);
-                    ITokenProvider provider = oAuthTokenManager.Create(server);
+                    ITokenProvider provider = oAuthTokenManager.Create(server, null);
                     return provider.GetAuthorizationUrl();
                 }
                 catch (Exception ex)

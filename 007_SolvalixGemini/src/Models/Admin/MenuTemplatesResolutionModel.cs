@@ -10,6 +10,7 @@ using System.Linq;
 using System.Web.Mvc;
 using Solvalix.Foundation.Commons.Enums;
 using Solvalix.Foundation.Commons.Extensions;
+using Solvalix.Gemini.Extensions;
 
 namespace Solvalix.Gemini.Models.Admin
 {

@@ -58,7 +58,7 @@ namespace Solvalix.Gemini.Models.Admin
 
         public override string Add()
         {
-            return BaseController.RenderPartialViewToString(Controller, "~/Views/Admin/Menu/People/Editors/PermissionsAdd.cshtml");
+            return BaseController.RenderPartialViewToString(Controller, "~/Views/Admin/Menu/People/Editors/PermissionsAdd.cshtml", null);
         }
 
         public override object SaveData()

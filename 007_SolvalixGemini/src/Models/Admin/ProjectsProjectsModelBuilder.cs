@@ -89,7 +89,7 @@ namespace Solvalix.Gemini.Models.Admin
             {
                 Project = dto,
                 PermissionList = new SelectList(Controller.PermissionSetManager.GetAll(), "Entity.Id", "Entity.Name"),
-                LabelList = new SelectList(Controller.ProjectLabelManager.GetAll().AddEmptyLabel(Controller.GetResource(ResourceKeys.None)).Select(l => l.Entity), "Id", "Name"),
+                LabelList = new SelectList(ProjectHelper.AddEmptyLabel(Controller.ProjectLabelManager.GetAll(), Controller.GetResource(ResourceKeys.None)).Select(l => l.Entity), "Id", "Name"),
                 Templates = new SelectList(Controller.ProjectTemplateManager.GetAll(), "Id", "Name")
             };
 
@@ -186,7 +186,7 @@ namespace Solvalix.Gemini.Models.Admin
                 PermissionList = new SelectList(Controller.PermissionSetManager.GetAll(),
                     "Entity.Id", "Entity.Name", project.Entity.PermissionId).OrderBy("Text"),
 
-                LabelList = new SelectList(Controller.ProjectLabelManager.GetAll().AddEmptyLabel(Controller.GetResource(ResourceKeys.None)).Select(l => l.Entity), "Id", "Name", project.Entity.LabelId),
+                LabelList = new SelectList(ProjectHelper.AddEmptyLabel(Controller.ProjectLabelManager.GetAll(), Controller.GetResource(ResourceKeys.None)).Select(l => l.Entity), "Id", "Name", project.Entity.LabelId),
                 Templates = new SelectList(Controller.ProjectTemplateManager.GetAll(), "Id", "Name", project.Entity.TemplateId).OrderBy("Text")
             };
 

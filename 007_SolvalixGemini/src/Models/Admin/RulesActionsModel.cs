@@ -290,7 +290,7 @@ namespace Solvalix.Gemini.Models.Admin
                                 case "M":
                                 case "C":
 
-                                    var data = GeminiApp.GeminiContext().CustomFields.LoadLookup(customField);
+                                    var data = GeminiApp.GeminiContext().CustomFields.LoadLookup(customField, null);
 
                                     StringBuilder buffer = new StringBuilder();
 

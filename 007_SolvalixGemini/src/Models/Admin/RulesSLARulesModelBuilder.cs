@@ -537,7 +537,7 @@ namespace Solvalix.Gemini.Models.Admin
                             // placeholder, and it is sorted in by name with the others.
                             var users = Controller.Cache.Users.FindAll(u => u.Active && u.Id > 0);
                             users.Add(new User() { Id = -3, Firstname = "{Current User}" });
-                            var us = users.Select(p => new hn<int, string>(p.Id, p.Fullname)).Distinct().OrderBy(p => p.Name);
+                            var us = users.Select(p => new { Id = p.Id, Name = p.Fullname }).Distinct().OrderBy(p => p.Name);
                             return BaseController.RenderPartialViewToString(Controller, "~/Views/Admin/Menu/RulesSLA/Editors/RulesFieldValues.cshtml", new SelectList(us, "Id", "Name"));
                         case "source":
                         case "commentsource":
@@ -558,10 +558,10 @@ namespace Solvalix.Gemini.Models.Admin
                             // The SLA time fields get a masked text input rather than a list.
                             return "<input type='text' id='rule-value' class='input-size5 rtxt valign-top masked' />";
                         case "user":
-                            var userGroups = Controller.Cache.ProjectGroups.GetAll().Select(p => new hn<int, string>(p.Id, p.Name)).Distinct().OrderBy(p => p.Name);
+                            var userGroups = Controller.Cache.ProjectGroups.GetAll().Select(p => new { Id = p.Id, Name = p.Name }).Distinct().OrderBy(p => p.Name);
                             return BaseController.RenderPartialViewToString(Controller, "~/Views/Admin/Menu/RulesSLA/Editors/RulesFieldValues.cshtml", new SelectList(userGroups, "Id", "Name"));
                         case "organization":
-                            var org = Controller.Cache.Organizations.GetAll().Select(p => new hn<int, string>(p.Id, p.Name)).Distinct().OrderBy(p => p.Name);
+                            var org = Controller.Cache.Organizations.GetAll().Select(p => new { Id = p.Id, Name = p.Name }).Distinct().OrderBy(p => p.Name);
                             return BaseController.RenderPartialViewToString(Controller, "~/Views/Admin/Menu/RulesSLA/Editors/RulesFieldValues.cshtml", new SelectList(org, "Id", "Name"));
                     }
                     // Custom fields are addressed as "cf_<name>". The 3-character prefix is cut
@@ -584,7 +584,7 @@ namespace Solvalix.Gemini.Models.Admin
                                 // the first entry for each value case-insensitively.
                                 if (!cf.Entity.IsStaticLookup)
                                 {
-                                    availableValues = Controller.GeminiContext.CustomFields.LoadLookup(cf.Entity);
+                                    availableValues = Controller.GeminiContext.CustomFields.LoadLookup(cf.Entity, null);
                                 }
                                 else
                                 {
@@ -648,7 +648,7 @@ namespace Solvalix.Gemini.Models.Admin
                             // The key is "cf_" plus the field name with '&' written as %26, so the
                             // name can travel back as a request value without the '&' splitting
                             // it. Distinct then collapses fields that share a name.
-                            var cf = Controller.CustomFieldManager.GetAll().Select(c=> new hn<string, string>("cf_" + c.Entity.Name.Replace("&", "%26"), c.Entity.Name)).Distinct().OrderBy(c => c.Name);
+                            var cf = Controller.CustomFieldManager.GetAll().Select(c=> new { Id = "cf_" + c.Entity.Name.Replace("&", "%26"), Name = c.Entity.Name }).Distinct().OrderBy(c => c.Name);
                             return BaseController.RenderPartialViewToString(Controller, "~/Views/Admin/Menu/RulesSLA/Editors/ActionSetField.cshtml", new SelectList(cf, "Id","Name"));
                         default:
                             return string.Empty;
@@ -687,7 +687,7 @@ namespace Solvalix.Gemini.Models.Admin
                                 // Static values are merged across all same-name fields.
                                 if (!cf[0].Entity.IsStaticLookup)
                                 {
-                                    availableValues = Controller.GeminiContext.CustomFields.LoadLookup(cf[0].Entity);
+                                    availableValues = Controller.GeminiContext.CustomFields.LoadLookup(cf[0].Entity, null);
                                 }
                                 else
                                 {                                  

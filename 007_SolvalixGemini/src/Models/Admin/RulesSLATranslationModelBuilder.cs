@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Solvalix.Foundation.Commons.Extensions;
 
 using Solvalix.Gemini.Commons.Entity.SLA;
 using Solvalix.Gemini.Commons.Permissions;

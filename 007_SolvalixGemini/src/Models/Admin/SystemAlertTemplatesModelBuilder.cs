@@ -3,6 +3,7 @@ using Solvalix.Foundation.Utility.Helpers;
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Breeze;
 using Solvalix.Gemini.Commons.Dto;
+using Solvalix.Gemini.Commons.Dto.System;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Entity.System;
 using Solvalix.Gemini.Commons.Meta;
@@ -18,6 +19,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Web.Mvc;
+using Unity;
 
 namespace Solvalix.Gemini.Models.Admin
 {
@@ -234,7 +236,7 @@ namespace Solvalix.Gemini.Models.Admin
                     // have one; the Breeze case below reads Comments[0] and relies on this.
                     theissue.Comments.Add(new IssueCommentDto(comment));
                     theissue.History = Controller.IssueManager.GetHistory(theissue);
-                    theissue.ChangeLog = Controller.IssueManager.GetChangeLog(theissue, Controller.UserContext.User, Controller.UserContext.User);
+                    theissue.ChangeLog = Controller.IssueManager.GetChangeLog(theissue, Controller.UserContext.User, Controller.UserContext.User, DateTime.MinValue);
 
                     var contentKeyValue = new Pair<string, string>();
 

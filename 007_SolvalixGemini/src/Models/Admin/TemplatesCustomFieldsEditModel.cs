@@ -191,7 +191,7 @@ namespace Solvalix.Gemini.Models.Admin
 
             // User limits are offered by project group, with the field's limiter selecting the
             // matching group.
-            UserRestrictions = limiter.GetGroupDropDown(_controller.ProjectGroupManager.GetAll());
+            UserRestrictions = GroupsHelper.GetGroupDropDown(limiter, _controller.ProjectGroupManager.GetAll());
 
             ComponentRestrictions = new List<SelectListItem>
                                          {new SelectListItem

@@ -4,6 +4,7 @@ using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Permissions;
 using Solvalix.Gemini.Infrastructure;
+using static Solvalix.Gemini.Infrastructure.BaseController;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -37,7 +38,7 @@ namespace Solvalix.Gemini.Models.Admin
             if (property == null)
             {
                 var customField = Controller.CustomFieldManager.Get(Controller.Request["customfieldid"].ToInt());
-                customField.Entity.LookupData = Controller.CustomFieldManager.LoadLookup(customField.Entity);
+                customField.Entity.LookupData = Controller.CustomFieldManager.LoadLookup(customField.Entity, null);
 
                 var result = string.Empty;
                 var data = customField.Entity.LookupData.Find(c => c.Key == id.ToString());
@@ -176,7 +177,7 @@ namespace Solvalix.Gemini.Models.Admin
                 if (model.CascadingParentLookupData != null)
                     model.CascadingLookupFieldName = Controller.CustomFieldManager.Get(cf.Entity.CascadingParentField.Value).Entity.Name;
 
-                var lookUps = model.HideProjects ? Controller.CustomFieldManager.LoadLookup(customField.Entity, model.SelectedProject) : Controller.CustomFieldManager.LoadLookup(customField.Entity);
+                var lookUps = model.HideProjects ? Controller.CustomFieldManager.LoadLookup(customField.Entity, model.SelectedProject) : Controller.CustomFieldManager.LoadLookup(customField.Entity, null);
                 model.DataRows = new List<LocalCustomFieldLookupData>();
 
                 foreach (var row in lookUps)
@@ -236,7 +237,7 @@ namespace Solvalix.Gemini.Models.Admin
 
             var projects = Controller.ProjectManager.GetAll();
             model2.Projects = new SelectList(projects.Select(p => p.Entity), "Id", "Name", projects.Count > 0 ? projects.First().Entity.Id : 0);
-            customField.Entity.LookupData = model2.HideProjects ? Controller.CustomFieldManager.LoadLookup(customField.Entity, model2.SelectedProject) : Controller.CustomFieldManager.LoadLookup(customField.Entity);
+            customField.Entity.LookupData = model2.HideProjects ? Controller.CustomFieldManager.LoadLookup(customField.Entity, model2.SelectedProject) : Controller.CustomFieldManager.LoadLookup(customField.Entity, null);
 
             var data = customField.Entity.LookupData;
             
@@ -278,7 +279,7 @@ namespace Solvalix.Gemini.Models.Admin
                 if (cfP.Entity.UseStaticData)
                     return cfP.Entity.LookupData;
                 else
-                    return Controller.GeminiContext.CustomFields.LoadLookup(cfP.Entity);
+                    return Controller.GeminiContext.CustomFields.LoadLookup(cfP.Entity, null);
             }
 
             return null;

@@ -1,6 +1,7 @@
 using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Gemini.Models.Admin;
+using static Solvalix.Gemini.Infrastructure.BaseController;
 
 namespace Solvalix.Gemini.Models.Admin
 {

@@ -15,6 +15,8 @@ using static Solvalix.Gemini.Commons.Meta.ScreenField;
 
 namespace Solvalix.Gemini.Models.Admin
 {
+    using FieldType = Solvalix.Gemini.Commons.Meta.ScreenField.FieldType;
+
     public class TemplatesProcessModelBuilder : BaseAdminModelBuilder
     {
         public override BaseAdminModel GetModel()

@@ -1,5 +1,6 @@
 using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Gemini.Models.Admin;
+using static Solvalix.Gemini.Infrastructure.BaseController;
 
 namespace Solvalix.Gemini.Models.Admin
 {

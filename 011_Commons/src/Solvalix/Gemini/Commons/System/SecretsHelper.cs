@@ -32,7 +32,7 @@ namespace Solvalix.Gemini.Commons.System
             }
         }
 
-        public static string Encrypt(string text, string password)
+        public static string Encrypt(this string text, string password)
         {
             return Convert.ToBase64String(Transform(Encoding.Unicode.GetBytes(text ?? string.Empty), password, true));
         }
