@@ -5,7 +5,6 @@ using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Foundation.Contracts;
 using Solvalix.Foundation.Data;
 using Solvalix.Foundation.Utility;
-using Solvalix.Foundation.Utility.Admin;
 using Solvalix.Foundation.Utility.Helpers;
 using Solvalix.Foundation.Utility.Logging;
 using Solvalix.Foundation.Web.Mvc;
@@ -224,17 +223,17 @@ namespace Solvalix.Gemini.Infrastructure
                     string data = ((FormsIdentity)User.Identity).Ticket.UserData;
                     user = new User();
                     user.FromString(data);
-                    int id = user.Id;
+                    int userId = user.Id;
                     if (Cache != null)
                     {
-                        user = Cache.Users.Get(id);
+                        user = Cache.Users.Get(userId);
                     }
 
                     // Falls back to the store when the cache has no entry for this id or when
                     // there is no cache at all.
                     if (user == null || Cache == null)
                     {
-                        user = GeminiContext.Users.Get(id);
+                        user = GeminiContext.Users.Get(userId);
                     }
                 }
                 else if (User.Identity is System.Security.Principal.WindowsIdentity)

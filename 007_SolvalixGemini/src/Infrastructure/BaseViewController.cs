@@ -1,9 +1,10 @@
 using Solvalix.Foundation.Commons.Enums;
 using Solvalix.Foundation.Commons.Extensions;
-using Solvalix.Foundation.Commons.Web;
 using Solvalix.Gemini.Api;
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Dto;
+using Solvalix.Gemini.Commons.Entity;
+using Solvalix.Gemini.Commons.System;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Solvalix.Gemini.Models;
 using Solvalix.Gemini.Resx;
@@ -14,6 +15,7 @@ using System.Text;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
+using Unity;
 
 namespace Solvalix.Gemini.Infrastructure
 {

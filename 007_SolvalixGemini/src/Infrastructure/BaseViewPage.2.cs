@@ -1,12 +1,8 @@
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
-using Solvalix.Gemini.Commons.Entity.Config;
-using Solvalix.Gemini.Commons.Entity.Portal;
 using static Solvalix.Gemini.Commons.Entity.Project;
 using Solvalix.Gemini.Commons.Permissions;
-using Solvalix.Gemini.Contracts.Services;
-using Solvalix.Gemini.Data.Auth;
 using Solvalix.Gemini.Infrastructure.Apps;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using NHibernate.Criterion;

@@ -1,11 +1,8 @@
-using Solvalix.Foundation.Commons.Collections;
 using Solvalix.Foundation.Commons.Enums;
 using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Entity;
-using Solvalix.Gemini.Commons.Extensibility;
 using Solvalix.Gemini.Commons.Permissions;
-using Solvalix.Gemini.Commons.Util;
 using Solvalix.Gemini.Infrastructure.Apps;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Rhino.Licensing;
@@ -13,7 +10,6 @@ using System.Web.Mvc;
 using Solvalix.Gemini.Extensibility.Apps;
 using Solvalix.Gemini.Extensibility;
 using Solvalix.Gemini.Commons.Dto;
-using Solvalix.Foundation.Commons.Web;
 
 namespace Solvalix.Gemini.Infrastructure
 {

@@ -1,4 +1,3 @@
-using Solvalix.Gemini.Infrastructure.Extensibility;
 using Solvalix.Gemini.Infrastructure.Managers;
 using Elmah;
 using System;

@@ -5,7 +5,6 @@ using Solvalix.Gemini.Commons;
 using static Solvalix.Gemini.Commons.Constants;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Contracts.Business;
-using Solvalix.Gemini.Infrastructure.Logic;
 
 using System.Web;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Meta;
-using Solvalix.Gemini.Commons.Extensibility;
 using Solvalix.Gemini.Infrastructure.Apps;
 
 namespace Solvalix.Gemini.Models

@@ -7,9 +7,6 @@ using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Permissions;
 using Solvalix.Gemini.Commons.Entity;
 using System.Web;
-using Solvalix.Gemini.Infrastructure.Controls;
-using Solvalix.Gemini.Infrastructure.Commands;
-using Solvalix.Gemini.Infrastructure.Apis;
 using Solvalix.Gemini.Infrastructure;
 
 namespace Solvalix.Gemini.Models

@@ -8,7 +8,6 @@ using Solvalix.Gemini.Commons.Permissions;
 using Solvalix.Gemini.Contracts.Business;
 using Solvalix.Gemini.Extensions;
 using Solvalix.Gemini.Infrastructure.Api;
-using Solvalix.Gemini.Infrastructure.Controls.Api;
 using Solvalix.Gemini.Infrastructure.Managers;
 
 namespace Solvalix.Gemini.Controllers.Api

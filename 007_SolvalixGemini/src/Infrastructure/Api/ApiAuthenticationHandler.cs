@@ -1,4 +1,3 @@
-using Solvalix.Foundation.Commons.Encryption;
 using Solvalix.Foundation.Commons.Extensions;
 using System.Net;
 using System.Net.Http;

@@ -1,5 +1,4 @@
 using Solvalix.Foundation.Commons.Extensions;
-using Solvalix.Foundation.Commons.Logging;
 using Solvalix.Foundation.Data;
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Dto;
@@ -8,10 +7,8 @@ using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Gemini.Commons.Permissions;
 using Solvalix.Gemini.Commons.Utility;
 using Solvalix.Gemini.Extensibility.Apps;
-using Solvalix.Gemini.Gateways;
 using Solvalix.Gemini.Infrastructure.Managers;
 using Solvalix.Gemini.Infrastructure.Managers.Breeze;
-using Solvalix.Gemini.Infrastructure.WebExtensions;
 using Solvalix.Gemini.Models;
 using Solvalix.Gemini.Commons.Breeze;
 using Solvalix.Foundation.Utility.Helpers;

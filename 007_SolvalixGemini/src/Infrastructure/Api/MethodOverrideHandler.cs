@@ -1,5 +1,4 @@
 using Solvalix.Gemini.Infrastructure.Api;
-using Solvalix.Gemini.Infrastructure.App;
 using System;
 using System.Linq;
 using System.Web;

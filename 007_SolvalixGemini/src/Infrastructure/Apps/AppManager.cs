@@ -1,4 +1,3 @@
-using Solvalix.Foundation.Commons.Caching;
 using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Foundation.Utility.Helpers;
 using Solvalix.Gemini.Commons;
@@ -9,10 +8,8 @@ using Solvalix.Gemini.Commons.Permissions;
 using Solvalix.Gemini.Contracts;
 using Solvalix.Gemini.Contracts.Breeze;
 using Solvalix.Gemini.Contracts.Business;
-using Solvalix.Gemini.Contracts.BusObj;
 using Solvalix.Gemini.Contracts.Caching;
 using Solvalix.Gemini.Extensibility.Apps;
-using Solvalix.Gemini.Infrastructure.Apps.AppServices;
 using Solvalix.Gemini.Infrastructure.Managers;
 using Solvalix.Gemini.Models.Admin;
 using Elmah;
@@ -40,7 +37,6 @@ using System.Web.Mvc.Filters;
 using System.Web.Routing;
 using WebActivatorEx;
 using System.Xml;
-using Solvalix.Gemini.Extensibility.BusObj;
 using Solvalix.Gemini.Extensibility;
 using Swashbuckle.Application;
 using System.Drawing;
@@ -51,13 +47,10 @@ using Solvalix.Gemini.Infrastructure.TimerJobs;
 using Unity;
 using Unity.Lifetime;
 using Ionic.Zip;
-using Solvalix.Gemini.Core;
-using Solvalix.Foundation.Utility.Extensions;
 using System.Threading;
 using Quartz.Impl.Matchers;
 using Unity.Resolution;
 using Solvalix.Gemini.Commons.System;
-using Solvalix.Gemini.Infrastructure.Services;
 using Solvalix.Foundation.Commons;
 
 namespace Solvalix.Gemini.Infrastructure.Apps

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Web.Routing;
 using Solvalix.Gemini.Commons.Dto;
-using Solvalix.Gemini.Commons.Extensions;
 using Solvalix.Gemini.Extensibility.Apps;
 using Solvalix.Gemini.Infrastructure.Api;
 using Solvalix.Gemini.Infrastructure.Helpers;

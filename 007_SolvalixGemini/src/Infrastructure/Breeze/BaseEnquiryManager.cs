@@ -4,16 +4,12 @@ using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Permissions;
 using Solvalix.Gemini.Contracts.Breeze;
-using Solvalix.Gemini.Infrastructure.Handlers;
 using Solvalix.Gemini.Infrastructure.Managers;
 using Solvalix.Gemini.Infrastructure.Managers.Breeze;
-using Solvalix.Gemini.Infrastructure.Managers.Authentication;
 using System;
 using System.Collections.Generic;
 using System.Web;
 using System.IdentityModel.Services;
-using Solvalix.Gemini.Commons.Util.Mail;
-using Solvalix.Foundation.Utility.Extensions;
 using Solvalix.Gemini.Contracts.Caching;
 using Solvalix.Gemini.Contracts.Business;
 

@@ -23,7 +23,6 @@ using Solvalix.Gemini.Extensibility.Apps;
 using Solvalix.Gemini.Extensibility;
 using Solvalix.Gemini.Contracts;
 using Solvalix.Gemini.Contracts.Business;
-using Solvalix.Foundation.Web.Mvc.Extensions;
 
 namespace Solvalix.Gemini.Infrastructure.Breeze
 {

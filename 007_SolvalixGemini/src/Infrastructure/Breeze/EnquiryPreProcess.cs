@@ -4,7 +4,6 @@ using Solvalix.Gemini.Commons.Breeze;
 using Solvalix.Gemini.Contracts.Breeze;
 using System;
 using System.Text.RegularExpressions;
-using Solvalix.Gemini.Commons.Enums;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Solvalix.Gemini.Infrastructure.Apps;
 using Solvalix.Foundation.Data;

@@ -4,7 +4,6 @@ using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Contracts.Business;
 using Solvalix.Gemini.Contracts.Caching;
-using Solvalix.Gemini.Infrastructure.Context;
 using Solvalix.Gemini.Infrastructure.Managers;
 using System;
 

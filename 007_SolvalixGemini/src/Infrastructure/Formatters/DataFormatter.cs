@@ -6,7 +6,6 @@ using ResourceKeys = Solvalix.Gemini.Resx.ResourceKeys;
 using Solvalix.Gemini.Commons.Permissions;
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Models;
-using Solvalix.Gemini.Commons.Extensions;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Extensibility.Apps;

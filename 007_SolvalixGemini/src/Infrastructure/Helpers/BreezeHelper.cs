@@ -1,18 +1,14 @@
 using Solvalix.Foundation.Commons.Extensions;
-using Solvalix.Foundation.Web.Mvc.Controls;
-using Solvalix.Foundation.Web.Mvc.Html;
 using Solvalix.Foundation.Web.Mvc.Razor;
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Breeze;
 using static Solvalix.Gemini.Commons.Constants;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
-using Solvalix.Gemini.Commons.Extensions;
 using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Gemini.Commons.System;
 using Solvalix.Gemini.Contracts.Breeze;
 using Solvalix.Gemini.Extensibility.Apps;
-using Solvalix.Gemini.Infrastructure.Exceptions;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Solvalix.Gemini.Mailer;
 using HtmlAgilityPack;

@@ -1,5 +1,4 @@
 using Solvalix.Gemini.Infrastructure.Apps;
-using Solvalix.Gemini.Infrastructure.Handlers;
 using System;
 using System.Collections.Generic;
 using System.IO;

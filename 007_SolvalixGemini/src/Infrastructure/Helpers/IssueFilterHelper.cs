@@ -7,10 +7,8 @@ namespace Solvalix.Gemini.Infrastructure.Helpers
     using System.Text;
     using System.Web;
     using Commons.Dto;
-    using Extensions;
     using Commons.Entity;
     using Commons;
-    using Commons.Extensions;
     using Commons.Meta;
     using Commons.Permissions;
     using Gemini.Models;

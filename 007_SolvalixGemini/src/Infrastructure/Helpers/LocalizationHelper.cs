@@ -5,7 +5,6 @@ using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Gemini.Commons.Permissions;
 using Solvalix.Foundation.Commons.Enums;
 using Solvalix.Foundation.Commons.Extensions;
-using Solvalix.Foundation.Commons.Helpers;
 using System;
 using System.Collections.Generic;
 using System.IO;

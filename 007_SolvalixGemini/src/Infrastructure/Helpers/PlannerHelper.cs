@@ -4,7 +4,6 @@ using Solvalix.Foundation.Commons.Enums;
 using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Dto;
-using Solvalix.Gemini.Commons.Enums;
 using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Gemini.Commons.Permissions;
 using Solvalix.Gemini.Contracts.Business;

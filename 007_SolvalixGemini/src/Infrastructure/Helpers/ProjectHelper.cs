@@ -1,6 +1,5 @@
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
-using Solvalix.Gemini.Infrastructure.Apis;
 using Solvalix.Gemini.Resx;
 using System.Collections.Generic;
 

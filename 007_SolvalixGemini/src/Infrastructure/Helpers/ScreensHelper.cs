@@ -1,5 +1,4 @@
 using Solvalix.Gemini.Commons.Permissions;
-using Solvalix.Gemini.Infrastructure.Apis;
 
 namespace Solvalix.Gemini.Infrastructure.Helpers
 {

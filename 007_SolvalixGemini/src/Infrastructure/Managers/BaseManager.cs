@@ -12,7 +12,6 @@ using Solvalix.Gemini.Caching;
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
-using Solvalix.Gemini.Commons.Enum;
 using Solvalix.Gemini.Commons.Permissions;
 using Solvalix.Gemini.Contracts.Business;
 using Solvalix.Gemini.Contracts.Caching;
@@ -23,7 +22,6 @@ using System.Web.Hosting;
 using Solvalix.Foundation.Commons.Entity;
 using Solvalix.Foundation.Commons.Enums;
 using Solvalix.Foundation.Commons.Core;
-using Solvalix.Gemini.Commons.Enums;
 using System.Web.Mvc;
 
 

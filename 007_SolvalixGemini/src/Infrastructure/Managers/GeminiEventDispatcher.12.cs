@@ -1,5 +1,4 @@
 using Solvalix.Foundation.Commons.Extensions;
-using Solvalix.Gemini.Extensibility.Apps.GlobalObjectModel;
 using Solvalix.Gemini.Extensibility.Events;
 using System;
 using System.Diagnostics.CodeAnalysis;

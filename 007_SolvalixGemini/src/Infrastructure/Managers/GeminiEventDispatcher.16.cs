@@ -3,7 +3,6 @@ using Solvalix.Foundation.Web.Mvc.Razor;
 using Solvalix.Gemini.Commons;
 using static Solvalix.Gemini.Commons.Constants;
 using Solvalix.Gemini.Commons.Entity;
-using Solvalix.Gemini.Commons.Entity.Admin;
 using Solvalix.Gemini.Commons.Entity.Security;
 using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Gemini.Commons.System;
@@ -12,15 +11,9 @@ using Solvalix.Gemini.Contracts.Data;
 using Solvalix.Gemini.Extensibility;
 using Solvalix.Gemini.Extensibility.Events;
 using Solvalix.Gemini.Infrastructure;
-using Solvalix.Gemini.Infrastructure.RestApi;
-using Solvalix.Gemini.Infrastructure.Security;
-using Solvalix.Gemini.Infrastructure.Validators;
 using System;
 using System.Security.Cryptography;
 using System.Web;
-using Solvalix.Foundation.Commons.Authorization;
-using Solvalix.Gemini.Commons.Dto.Notifications;
-using Solvalix.Foundation.Commons.Templating;
 using Unity;
 
 namespace Solvalix.Gemini.Infrastructure.Managers

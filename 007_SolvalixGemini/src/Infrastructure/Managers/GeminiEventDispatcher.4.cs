@@ -3,16 +3,11 @@ using System;
 using System.Collections.Concurrent;
 using Solvalix.Gemini.Caching;
 using Solvalix.Gemini.Commons;
-using Solvalix.Gemini.Commons.Dto.Reporting;
 using Solvalix.Gemini.Commons.Entity;
-using Solvalix.Gemini.Commons.Migration;
-using Solvalix.Gemini.Commons.Model;
 using Solvalix.Gemini.Contracts;
 using Solvalix.Gemini.Contracts.Managers;
 using Solvalix.Gemini.Extensibility;
 using Solvalix.Gemini.Extensibility.Apps;
-using Solvalix.Gemini.Extensibility.Migration;
-using Solvalix.Gemini.Extensibility.Reporting;
 using Solvalix.Gemini.Infrastructure.Apps;
 
 namespace Solvalix.Gemini.Infrastructure.Managers

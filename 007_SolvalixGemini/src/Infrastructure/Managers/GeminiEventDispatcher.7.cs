@@ -3,7 +3,6 @@ using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Extensibility.Events;
 using System.Web;
 using System.Web.SessionState;
-using Solvalix.Gemini.Contracts.Dto.Entity;
 using static Solvalix.Gemini.Commons.Constants;
 using Solvalix.Gemini.Commons.Utility;
 using Solvalix.Gemini.Extensibility;

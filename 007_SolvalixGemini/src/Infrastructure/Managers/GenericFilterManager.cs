@@ -9,7 +9,6 @@ using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Gemini.Contracts;
 using Solvalix.Gemini.Contracts.Managers;
 using Solvalix.Gemini.Extensibility.Apps;
-using Solvalix.Gemini.Infrastructure.Commands;
 using Solvalix.Gemini.Models;
 using System.Reflection;
 using Solvalix.Gemini.Infrastructure.Helpers;

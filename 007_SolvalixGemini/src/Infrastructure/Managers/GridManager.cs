@@ -14,9 +14,7 @@ using Solvalix.Gemini.Contracts.Caching;
 
 using Solvalix.Gemini.Extensibility.Apps;
 using Solvalix.Gemini.Infrastructure.Helpers;
-using Solvalix.Gemini.Infrastructure.Emails;
 using Solvalix.Gemini.Infrastructure.Formatters;
-using Solvalix.Gemini.Commons.Extensions;
 using Solvalix.Foundation.Data;
 using Solvalix.Gemini.Models;
 

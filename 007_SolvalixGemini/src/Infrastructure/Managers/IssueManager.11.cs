@@ -14,7 +14,6 @@ using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Permissions;
 
-using Solvalix.Gemini.Commons.Indexing;
 
 using Solvalix.Foundation.Commons;
 using IEntity = Solvalix.Foundation.Commons.Entity;
@@ -24,21 +23,14 @@ using Solvalix.Gemini.Extensibility.Events;
 
 using HtmlAgilityPack;
 using Solvalix.Gemini.Models;
-using Solvalix.Gemini.Infrastructure.Apis;
 using Solvalix.Gemini.Mailer;
-using Solvalix.Gemini.Mailer.Templates;
-using Solvalix.Gemini.Models.Issue;
 using static Solvalix.Gemini.Commons.Constants;
-using Solvalix.Gemini.Commons.Entity.Joins;
-using Solvalix.Gemini.Infrastructure.Managers.Interfaces;
 using Solvalix.Foundation.Contracts;
 using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Gemini.Models.Admin;
 using System.Web.UI;
 using static Solvalix.Gemini.Commons.Meta.ItemWorkflow;
-using Solvalix.Gemini.Infrastructure.Apis.Responses.Item.ListIssue;
 using Solvalix.Gemini.Infrastructure.Api;
-using Solvalix.Gemini.Infrastructure.Apis.Requests.Item.ListIssue;
 
 namespace Solvalix.Gemini.Infrastructure.Managers
 {

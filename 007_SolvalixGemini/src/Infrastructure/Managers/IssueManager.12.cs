@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Solvalix.Foundation.Ajax.PagingFilteringSorting;
 using Solvalix.Foundation.Commons.Entity;
 using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Gemini.Commons;

@@ -5,30 +5,19 @@ using System.Text;
 using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Foundation.Data;
 using Solvalix.Foundation.Data.Entity;
-using Solvalix.Foundation.Logging;
 using Solvalix.Foundation.Utility.Helpers;
 using Solvalix.Gemini.Business;
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
-using Solvalix.Gemini.Commons.Enums;
-using Solvalix.Gemini.Commons.Extensions;
 using Solvalix.Gemini.Commons.Permissions;
 using Solvalix.Gemini.Contracts.Business;
 using Solvalix.Gemini.Contracts.Data;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Solvalix.Gemini.Infrastructure.Managers;
-using Solvalix.Gemini.Infrastructure.Security;
-using Solvalix.Gemini.Infrastructure.ImportExport;
-using Solvalix.Gemini.Infrastructure.Mail;
-using Solvalix.Gemini.Infrastructure.TaskScheduling;
-using Solvalix.Gemini.ScheduledJobs.ImportExport;
 using HistoryLinkConfig = Solvalix.Gemini.Commons.Entity.HistoryLinkConfig;
 using Notifications = Solvalix.Gemini.Infrastructure.Mail.Notifications;
 using Solvalix.Foundation.Commons.Enums;
-using Solvalix.Gemini.Contracts.Trigger;
-using Solvalix.Foundation.BackgroundJobsDefinition;
-using Solvalix.Foundation.Commons.Utility;
 
 namespace Solvalix.Gemini.Infrastructure.Managers
 {

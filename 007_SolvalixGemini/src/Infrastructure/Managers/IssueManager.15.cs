@@ -9,15 +9,12 @@ using Solvalix.Gemini.Commons.Breeze;
 using static Solvalix.Gemini.Commons.Constants;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
-using Solvalix.Gemini.Commons.Enums;
 using Solvalix.Gemini.Commons.Permissions;
-using Solvalix.Gemini.Contracts.Security;
 using Solvalix.Gemini.Extensions;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Solvalix.Gemini.Models;
 using MvcMiniProfiler;
 using Solvalix.Gemini.Contracts.Caching;
-using Solvalix.Gemini.Infrastructure.Apps.Api;
 using Solvalix.Foundation.Utility;
 
 namespace Solvalix.Gemini.Infrastructure.Managers

@@ -5,28 +5,18 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Text;
 
-using Solvalix.Foundation.Commons.Templating;
 using Solvalix.Foundation.Commons.Enums;
-using Solvalix.Foundation.Commons.FileManagement;
-using Solvalix.Foundation.Commons.Web;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Dto;
-using Solvalix.Gemini.Commons.Extensibility;
 using Solvalix.Gemini.Commons.Entity.Security;
-using Solvalix.Gemini.Commons.Services.Security;
 using Solvalix.Gemini.Data;
 using Solvalix.Gemini.Mailer;
 using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Gemini.Commons.Permissions;
 using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Foundation.Commons.Core;
-using Solvalix.Foundation.Commons.Serialization;
 using Solvalix.Gemini.Commons;
 
-using Solvalix.Foundation.Commons.Models;
-using Solvalix.Gemini.Commons.Notifications;
-using Solvalix.Gemini.Commons.UI;
-using Solvalix.Gemini.Infrastructure.Extensions;
 using Microsoft.Win32;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Solvalix.Foundation.Utility;

@@ -1,23 +1,16 @@
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
-using Solvalix.Gemini.Commons.Entity.Query;
-using Solvalix.Gemini.Commons.Lucene;
 using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Gemini.Commons.Permissions;
 using Solvalix.Gemini.Commons.Search;
 using Solvalix.Gemini.Extensibility.Apps;
 using Solvalix.Gemini.Extensibility.Events;
 using Solvalix.Gemini.Infrastructure.Apps;
-using Solvalix.Gemini.Infrastructure.Context;
 using Solvalix.Gemini.Infrastructure.Helpers;
-using Solvalix.Gemini.Infrastructure.Services;
 using Solvalix.Gemini.Models;
-using Solvalix.Gemini.Resources;
 
 using Solvalix.Foundation.Commons.Extensions;
-using Solvalix.Foundation.Commons.Helpers;
-using Solvalix.Foundation.Commons.Linq.Dynamic;
 
 using DotNetOpenAuth.OAuth2;
 

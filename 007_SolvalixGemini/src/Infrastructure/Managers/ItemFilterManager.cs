@@ -8,24 +8,16 @@ using Solvalix.Foundation.Commons.Entity;
 using Solvalix.Foundation.Commons.Enums;
 using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Foundation.Data;
-using Solvalix.Foundation.Web.Mvc.Controls;
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
-using Solvalix.Gemini.Commons.Extensions;
 using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Gemini.Commons.Permissions;
-using Solvalix.Gemini.Commons.Queries;
-using Solvalix.Gemini.Commons.UserProfile;
-using Solvalix.Gemini.Commons.Visibility;
 using Solvalix.Gemini.Contracts.Business;
-using Solvalix.Gemini.Infrastructure.Commands;
-using Solvalix.Gemini.Infrastructure.Context;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Solvalix.Gemini.Models;
 using Solvalix.Gemini.Contracts.Caching;
 using Solvalix.Foundation.Commons.Dto;
-using Solvalix.Gemini.Infrastructure.Extensions;
 using Solvalix.Gemini.Commons.Entity.Security;
 
 namespace Solvalix.Gemini.Infrastructure.Managers

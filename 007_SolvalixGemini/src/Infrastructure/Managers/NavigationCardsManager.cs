@@ -9,18 +9,15 @@ using System.Threading;
 using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Gemini.Extensibility.Events;
 using System.Web;
-using Solvalix.Foundation.Commons.Serialization;
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Entity.Security;
-using Solvalix.Gemini.Commons.Extensions;
 using Solvalix.Gemini.Contracts.Business;
 using Solvalix.Gemini.Contracts.Caching;
 using Solvalix.Gemini.Infrastructure.Apps;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Solvalix.Gemini.Models;
-using Solvalix.Gemini.Models.Filters;
 using Newtonsoft.Json;
 
 namespace Solvalix.Gemini.Infrastructure.Managers

@@ -7,7 +7,6 @@ using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Gemini.Data;
 using Solvalix.Foundation.Commons.Extensions;
-using Solvalix.Gemini.Infrastructure.Security;
 using Solvalix.Gemini.Models;
 using MvcMiniProfiler;
 

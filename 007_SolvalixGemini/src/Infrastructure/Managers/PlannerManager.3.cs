@@ -2,7 +2,6 @@ using Solvalix.Foundation.Commons.Entity;
 using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
-using Solvalix.Gemini.Commons.Entity.Utilitybelt;
 using Solvalix.Gemini.Models;
 using MvcMiniProfiler;
 using System;

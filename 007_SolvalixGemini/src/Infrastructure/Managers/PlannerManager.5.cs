@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Solvalix.Foundation.Commons.Extensions;
-using Solvalix.Foundation.Commons.Helpers;
 using static Solvalix.Gemini.Commons.Constants;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Models;
-using Solvalix.Gemini.Commons.Enumerations;
 using Solvalix.Gemini.Commons.Permissions;
 
 namespace Solvalix.Gemini.Infrastructure.Managers

@@ -4,7 +4,6 @@ using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Gemini.Contracts.Business;
-using Solvalix.Gemini.Infrastructure.Dto;
 using Solvalix.Gemini.Models;
 using Solvalix.Gemini.Resx;
 using System;

@@ -133,7 +133,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         }
         public PlannerManager(BaseManager manager) : this(manager.Cache, manager.UserContext, manager.GeminiContext, null){}
         MiniProfiler _profiler = MiniProfilerHelper.Current;
-        public PlannerManager(ICacheContainer cache, UserContext userContext, IGeminiContext geminiContext, PlannerModel model) : base(cache, userContext, geminiContext)
+        public PlannerManager(ICacheContainer cache, UserContext userContext, IGeminiContext geminiContext, PlannerModel model = null) : base(cache, userContext, geminiContext)
         {
             this._metaManager = new MetaManager(this);
             this._issueManager = new IssueManager(this);

@@ -1,5 +1,4 @@
 using Solvalix.Gemini.Commons;
-using Solvalix.Gemini.Commons.Dto.Admin;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Entity.Security;
 using Solvalix.Gemini.Contracts.Business;

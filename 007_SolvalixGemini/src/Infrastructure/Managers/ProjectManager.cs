@@ -13,7 +13,6 @@ using Solvalix.Gemini.Commons.Search;
 using Solvalix.Gemini.Contracts.Caching;
 using Solvalix.Gemini.Infrastructure.Apps;
 using Solvalix.Gemini.Infrastructure.Helpers;
-using Solvalix.Gemini.Infrastructure.Streams;
 using Solvalix.Gemini.Models;
 #endregion
 

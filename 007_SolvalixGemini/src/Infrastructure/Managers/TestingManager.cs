@@ -6,10 +6,7 @@ using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Gemini.Commons.Search;
-using Solvalix.Gemini.Infrastructure.Filters;
 using Solvalix.Gemini.Infrastructure.Helpers;
-using Solvalix.Gemini.Infrastructure.Services;
-using Solvalix.Gemini.Infrastructure.Streams;
 
 #endregion
 

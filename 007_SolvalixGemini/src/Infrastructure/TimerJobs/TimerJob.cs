@@ -6,7 +6,6 @@ using Solvalix.Gemini.Commons.Permissions;
 using Solvalix.Gemini.Extensibility.Apps;
 using Solvalix.Gemini.Infrastructure.Apps;
 using Solvalix.Gemini.Infrastructure.Helpers;
-using Solvalix.Gemini.Infrastructure.Licensing;
 using Solvalix.Gemini.Infrastructure.Managers;
 using NHibernate;
 using Quartz;

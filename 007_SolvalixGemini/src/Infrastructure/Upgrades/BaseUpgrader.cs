@@ -7,7 +7,6 @@ using System.Data.SqlClient;
 
 using Solvalix.Gemini;
 using Solvalix.Gemini.Data.Issues;
-using Solvalix.Gemini.Data.Auth;
 using Solvalix.Foundation.Utility.Logging;
 using Solvalix.Gemini.Commons;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Gemini.Infrastructure.Managers;
 using Solvalix.Gemini.Infrastructure.Upgrades._693;
-using Solvalix.Gemini.Infrastructure.Managers.Projects;
 using MvcMiniProfiler.Helpers.Dapper;
 
 namespace Solvalix.Gemini.Infrastructure.Upgrades

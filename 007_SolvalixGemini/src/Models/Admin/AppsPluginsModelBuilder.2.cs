@@ -1,12 +1,8 @@
 using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Gemini.Infrastructure;
 using Solvalix.Gemini.Infrastructure.Apps;
-using Solvalix.Gemini.Infrastructure.Plugins.Advanced;
-using GeminiRules;
 using System.Linq;
 using System;
-using Solvalix.Gemini.Commons.Dto.Rules;
-using Solvalix.Gemini.Business.Querying;
 using Solvalix.Gemini.Extensibility.Apps;
 using Solvalix.Gemini.Commons.Dto;
 using Unity;

@@ -2,17 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Web.Mvc;
-using Solvalix.Foundation.Commons.Caching;
 using Solvalix.Foundation.Commons.Entity;
 using Solvalix.Foundation.Commons.Extensions;
 using static Solvalix.Gemini.Commons.Constants;
 using Solvalix.Gemini.Commons.Entity;
-using Solvalix.Gemini.Commons.Extensibility.Emails;
 using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Gemini.Infrastructure.Managers;
-using Solvalix.Gemini.Infrastructure.Managers.Cache;
-using Solvalix.Gemini.Infrastructure.Managers.Core;
-using Foundation.Caching;
 
 namespace Solvalix.Gemini.Models.Admin
 {

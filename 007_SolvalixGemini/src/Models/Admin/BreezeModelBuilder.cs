@@ -9,7 +9,6 @@ using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Gemini.Extensibility.Apps;
 using Solvalix.Gemini.Commons.Dto;
-using Solvalix.Foundation.Contracts.Query;
 using Solvalix.Gemini.Commons.Breeze;
 
 namespace Solvalix.Gemini.Models.Admin

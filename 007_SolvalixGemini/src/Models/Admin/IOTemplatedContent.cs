@@ -6,10 +6,7 @@ using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Infrastructure;
 using Solvalix.Gemini.Commons.Dto.System;
 using Solvalix.Gemini.Commons.System;
-using Solvalix.Gemini.Infrastructure.ApiCore;
 using Solvalix.Gemini.Infrastructure.Helpers;
-using Solvalix.Gemini.Infrastructure.Plugins.Advanced;
-using Solvalix.Gemini.Infrastructure.Security;
 
 #pragma warning disable 1591
 namespace Solvalix.Gemini.Models.Admin

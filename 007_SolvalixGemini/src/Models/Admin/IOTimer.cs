@@ -4,7 +4,6 @@ using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Gemini.Infrastructure;
 using Solvalix.Gemini.Infrastructure.Apps;
 using Solvalix.Gemini.Infrastructure.Helpers;
-using Solvalix.Gemini.Infrastructure.Plugins.Advanced;
 using Solvalix.Gemini.Infrastructure.TimerJobs;
 using Solvalix.Gemini.Commons.Entity;
 using Unity;

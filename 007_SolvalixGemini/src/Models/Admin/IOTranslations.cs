@@ -8,8 +8,6 @@ using Solvalix.Gemini.Infrastructure;
 using Solvalix.Gemini.Infrastructure.Apps;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Solvalix.Gemini.Infrastructure.Managers;
-using Solvalix.Gemini.Infrastructure.Plugins.Advanced;
-using GeminiRules;
 using Unity;
 
 #pragma warning disable 1591

@@ -7,9 +7,6 @@ using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Infrastructure;
 using Solvalix.Gemini.Infrastructure.Apps;
 using Solvalix.Gemini.Infrastructure.Managers;
-using Solvalix.Gemini.Infrastructure.Plugins.Advanced;
-using Solvalix.Gemini.Infrastructure.Security;
-using Solvalix.Gemini.Models.Admin.System;
 using Unity;
 using Resources = Solvalix.Gemini.Infrastructure.Resources;
 

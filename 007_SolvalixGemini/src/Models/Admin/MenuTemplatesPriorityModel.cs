@@ -1,7 +1,6 @@
 using Solvalix.Foundation.Commons.Entity;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
-using Solvalix.Gemini.Commons.Extensions;
 using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Gemini.Extensions;
 using Solvalix.Gemini.Infrastructure;

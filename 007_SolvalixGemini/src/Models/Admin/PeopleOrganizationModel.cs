@@ -1,6 +1,5 @@
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
-using Solvalix.Gemini.Commons.Entity.JumpIn;
 using Solvalix.Gemini.Commons.Entity.Security;
 using Solvalix.Gemini.Infrastructure;
 using Solvalix.Gemini.Infrastructure.Managers;

@@ -1,4 +1,3 @@
-using Solvalix.Foundation.Commons.Collections;
 using Solvalix.Foundation.Commons.Entity;
 
 using Solvalix.Gemini.Commons.Entity;

@@ -4,8 +4,6 @@ using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Infrastructure;
 using Solvalix.Gemini.Infrastructure.Managers;
-using Solvalix.Gemini.Infrastructure.Plugins.Advanced;
-using Solvalix.Gemini.Models.Reporting;
 
 #pragma warning disable 1591
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Meta;
-using Solvalix.Gemini.Models.Projects;
 using Solvalix.Gemini.Commons.Dto;
 
 namespace Solvalix.Gemini.Models.Admin

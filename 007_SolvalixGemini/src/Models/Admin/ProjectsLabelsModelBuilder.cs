@@ -6,7 +6,6 @@ using System.Web.Mvc;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Gemini.Infrastructure;
-using Solvalix.Gemini.Models.Projects;
 using Solvalix.Gemini.Commons.Dto;
 using System.IO;
 using System.Web;

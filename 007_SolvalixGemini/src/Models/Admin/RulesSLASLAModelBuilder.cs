@@ -10,7 +10,6 @@ using Solvalix.Gemini.Infrastructure;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Solvalix.Gemini.Infrastructure.Managers;
 using Solvalix.Gemini.Resx;
-using Solvalix.Gemini.Commons.Extensions;
 
 namespace Solvalix.Gemini.Models.Admin
 {

@@ -6,7 +6,6 @@ using Solvalix.Gemini.Commons.Entity.SLA;
 using Solvalix.Gemini.Commons.Permissions;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Solvalix.Gemini.Infrastructure.Managers;
-using Solvalix.Gemini.Infrastructure.Plugins.Advanced;
 using Action = Solvalix.Gemini.Commons.Entity.SLA.Action;
 
 namespace Solvalix.Gemini.Models.Admin

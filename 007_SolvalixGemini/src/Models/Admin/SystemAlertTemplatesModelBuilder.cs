@@ -11,8 +11,6 @@ using Solvalix.Gemini.Infrastructure;
 using Solvalix.Gemini.Infrastructure.Apps;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Solvalix.Gemini.Infrastructure.Managers;
-using Solvalix.Gemini.Infrastructure.Mapping;
-using Solvalix.Gemini.Infrastructure.Presenters;
 using Solvalix.Gemini.Mailer;
 using System;
 using System.Collections.Generic;

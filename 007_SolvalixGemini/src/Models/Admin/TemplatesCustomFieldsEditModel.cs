@@ -6,7 +6,6 @@ using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Infrastructure;
-using Solvalix.Gemini.Resources;
 using System;
 using System.Collections;
 using System.Globalization;

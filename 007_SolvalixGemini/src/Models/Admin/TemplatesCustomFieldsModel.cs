@@ -6,8 +6,6 @@ using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Infrastructure;
 using Solvalix.Gemini.Infrastructure.Api;
 using Solvalix.Gemini.Infrastructure.Managers;
-using Solvalix.Gemini.Infrastructure.Managers.Admin;
-using Solvalix.Gemini.Resources;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Models;

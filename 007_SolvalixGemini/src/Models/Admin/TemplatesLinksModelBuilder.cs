@@ -1,6 +1,5 @@
 using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Gemini.Commons.Meta;
-using Solvalix.Gemini.Infrastructure.Controls;
 using Solvalix.Gemini.Models.Admin;
 
 namespace Solvalix.Gemini.Models.Admin

@@ -1,5 +1,4 @@
 using Solvalix.Gemini.Commons.Meta;
-using Solvalix.Gemini.Infrastructure.Controls;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using System.Collections.Generic;
 using System.Linq;

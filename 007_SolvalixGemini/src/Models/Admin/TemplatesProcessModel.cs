@@ -1,5 +1,4 @@
 using Solvalix.Gemini.Commons.Dto;
-using Solvalix.Gemini.Infrastructure.Controls;
 
 namespace Solvalix.Gemini.Models.Admin
 {

@@ -7,7 +7,6 @@ namespace Solvalix.Gemini.Models.Admin
     using Commons.Meta;
     using static Commons.Meta.ItemWorkflow;
     using Foundation.Contracts;
-    using Infrastructure.Caching;
     using System.Linq;
     using System.Web.Mvc;
 

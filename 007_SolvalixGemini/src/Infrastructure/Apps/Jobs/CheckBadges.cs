@@ -4,7 +4,6 @@ using Solvalix.Gemini.Business;
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
-using Solvalix.Gemini.Contracts.TimerJobs;
 using Solvalix.Gemini.Data.System;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Solvalix.Gemini.Infrastructure.TimerJobs;
@@ -12,7 +11,6 @@ using Solvalix.Gemini.Models;
 using Solvalix.Foundation.Commons.Extensions;
 
 using Solvalix.Gemini.Infrastructure.Managers;
-using Solvalix.Gemini.Rules;
 using System;
 
 namespace Solvalix.Gemini.Infrastructure.Apps.Jobs

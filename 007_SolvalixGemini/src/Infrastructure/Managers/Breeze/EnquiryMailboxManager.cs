@@ -5,7 +5,6 @@ using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Gemini.Contracts.Business;
 using Solvalix.Gemini.Contracts.Caching;
 using Solvalix.Gemini.Extensibility.Apps;
-using Solvalix.Gemini.Infrastructure.Context;
 using Solvalix.Gemini.Mailer.OAuth;
 using System;
 using System.Collections.Generic;

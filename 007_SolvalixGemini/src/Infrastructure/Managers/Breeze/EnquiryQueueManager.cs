@@ -1,7 +1,6 @@
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Breeze;
-using Solvalix.Gemini.Commons.Enumeration;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -59,6 +59,11 @@ namespace Solvalix.Gemini.Commons.Entity
         public int? ParentId { get; set; }
 
         /// <summary>
+        /// Archived versions stay on their items but drop out of the lists that offer versions.
+        /// </summary>
+        public bool Archived { get; set; }
+
+        /// <summary>
         /// Is this a child milestone, i.e. has a ParentId
         /// </summary>
         public bool IsChild
