@@ -12,6 +12,7 @@ using System.Linq;
 using NHibernate.Linq;
 using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Gemini.Commons.Permissions;
+using static Solvalix.Gemini.Commons.Constants;
 
 namespace Solvalix.Gemini.Data.Projects
 {
