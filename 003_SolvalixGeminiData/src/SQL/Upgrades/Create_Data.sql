@@ -88,7 +88,9 @@ CREATE TABLE gemini_issues (
     resolveddate        timestamp,
     closeddate          timestamp,
     created             timestamp NOT NULL,
-    revised             timestamp NOT NULL
+    revised             timestamp NOT NULL,
+    datecreated         timestamp GENERATED ALWAYS AS (created) STORED,  -- sort name "DateCreated" of the item lists
+    daterevised         timestamp GENERATED ALWAYS AS (revised) STORED  -- sort name "DateRevised" (the default sort)
 );
 
 -- IssueComment
