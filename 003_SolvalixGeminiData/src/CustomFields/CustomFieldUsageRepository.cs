@@ -3,6 +3,7 @@ using Solvalix.Foundation.Data;
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Contracts.Data;
 using NHibernate.Criterion;
+using static Solvalix.Gemini.Commons.Constants;
 using Solvalix.Gemini.Commons.Entity;
 namespace Solvalix.Gemini.Data.CustomFields
 {
