@@ -120,9 +120,10 @@ namespace Solvalix.Gemini
 
         protected void Application_Start()
         {
-            // Only the Razor engine is kept, so view lookup skips the WebForms engine.
+            // Only the Razor engine is kept, so view lookup skips the WebForms engine. It finds views
+            // in any letter case: the code names them both ways, and Mono's file system tells case apart.
             ViewEngines.Engines.Clear();
-            ViewEngines.Engines.Add(new RazorViewEngine());
+            ViewEngines.Engines.Add(new CaseInsensitiveRazorViewEngine());
 
 			// A new id is made each time the application domain starts, identifying this process's
 			// web node until Application_End.
