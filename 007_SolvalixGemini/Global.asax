@@ -1,0 +1,1 @@
+<%@ Application Inherits="Solvalix.Gemini.GeminiApp" Language="C#" %>
