@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Security.Cryptography;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Gemini.Tests.Site
+{
+    /// <summary>
+    /// Requests to the running site, as a browser makes them: scripts/start must have started it at
+    /// http://127.0.0.1:8080/ (database "gemini", administrator "admin" with the first password "admin").
+    /// </summary>
+    public class SignInTests
+    {
+        private static readonly Uri Site = new Uri("http://127.0.0.1:8080/");
+
+        private const string Admin = "admin";
+
+        private const string AdminPassword = "admin";
+
+        private static HttpClient Browser()
+        {
+            return new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = true }) { BaseAddress = Site };
+        }
+
+        private static HttpResponseMessage SignIn(HttpClient browser, string username, string password)
+        {
+            var form = new FormUrlEncodedContent(new Dictionary<string, string> { { "Username", username }, { "regular-password", password } });
+            return browser.PostAsync("account/login", form).Result;
+        }
+
+        private static string Body(HttpResponseMessage response)
+        {
+            return response.Content.ReadAsStringAsync().Result;
+        }
+
+        private static string PathOf(HttpResponseMessage response)
+        {
+            return response.RequestMessage.RequestUri.AbsolutePath.ToLowerInvariant();
+        }
+
+        [Fact]
+        public void Root_shows_the_sign_in_page()
+        {
+            using (var browser = Browser())
+            {
+                var response = browser.GetAsync("").Result;
+
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.Contains("name=\"regular-password\"", Body(response));
+            }
+        }
+
+        [Fact]
+        public void Wrong_password_is_refused_with_the_sites_message()
+        {
+            using (var browser = Browser())
+            {
+                var response = SignIn(browser, Admin, "not-" + AdminPassword);
+                var body = Body(response);
+
+                Assert.Equal("/account/login", PathOf(response));
+                Assert.Contains("The user name or password is not correct.", body);
+                Assert.Contains("name=\"regular-password\"", body);
+                Assert.Equal("/account/login", PathOf(browser.GetAsync("dashboard").Result));
+            }
+        }
+
+        [Fact]
+        public void Administrator_signs_in_to_the_dashboard_that_lists_the_projects_and_signs_out()
+        {
+            // A project made through the site's REST API, as the administrator (password hash as the secret)
+            var secret = Convert.ToBase64String(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(AdminPassword)));
+            var code = "ST" + new Random().Next(1000, 9999);
+
+            using (var api = new HttpClient { BaseAddress = Site })
+            {
+                api.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(Admin + ":" + secret)));
+                var created = api.PostAsync("api/projects", new StringContent(new JObject { { "Code", code }, { "Name", "Site test " + code }, { "Active", true } }.ToString(), Encoding.UTF8, "application/json")).Result;
+                Assert.Equal(HttpStatusCode.OK, created.StatusCode);
+                var projectId = (int)JObject.Parse(Body(created))["Entity"]["Id"];
+
+                try
+                {
+                    using (var browser = Browser())
+                    {
+                        var dashboard = SignIn(browser, Admin, AdminPassword);
+
+                        Assert.Equal(HttpStatusCode.OK, dashboard.StatusCode);
+                        Assert.Equal("/dashboard", PathOf(dashboard));
+                        Assert.Contains("Site test " + code, Body(dashboard));
+
+                        var signedOut = browser.GetAsync("account/logout").Result;
+
+                        Assert.Equal("/account/login", PathOf(signedOut));
+                        Assert.Contains("name=\"regular-password\"", Body(signedOut));
+                        Assert.Equal("/account/login", PathOf(browser.GetAsync("dashboard").Result));
+                    }
+                }
+                finally
+                {
+                    api.DeleteAsync("api/projects/" + projectId).Wait();
+                }
+            }
+        }
+    }
+}
