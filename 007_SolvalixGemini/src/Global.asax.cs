@@ -33,25 +33,13 @@ using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Infrastructure;
 using Solvalix.Gemini.Infrastructure.Managers;
-using Solvalix.Gemini.Infrastructure.DataStructures;
-using Solvalix.Gemini.Infrastructure.Filtering;
-using Solvalix.Gemini.Infrastructure.Paging;
 using Solvalix.Gemini.Commons.Permissions;
 using Solvalix.Gemini.Contracts.Caching;
 using Solvalix.Gemini.Contracts.Business;
 using Solvalix.Gemini.Contracts;
-using Solvalix.Gemini.Enums;
 using Solvalix.Foundation.Commons.Extensions;
 using static Solvalix.Gemini.Commons.Constants;
-using Solvalix.Gemini.Infrastructure.Cards;
 using Solvalix.Gemini.Infrastructure.Api;
-using Solvalix.Gemini.Infrastructure.Filters;
-using Solvalix.Gemini.Contracts.Fields;
-using Solvalix.Gemini.Infrastructure.Compilation;
-using Solvalix.Gemini.Infrastructure.Extensibility;
-using Solvalix.Gemini.Infrastructure.Lanaguage;
-using Solvalix.Gemini.Contracts.Businesss;
-using Solvalix.Gemini.Commons.Permissions.Queue;
 using Solvalix.Gemini.Contracts.Breeze;
 using Solvalix.Gemini.Extensibility.Apps;
 using Solvalix.Gemini.Infrastructure.Apps;
@@ -120,9 +108,10 @@ namespace Solvalix.Gemini
 
         protected void Application_Start()
         {
-            // Only the Razor engine is kept, so view lookup skips the WebForms engine.
+            // Only the Razor engine is kept, so view lookup skips the WebForms engine. It finds views
+            // in any letter case: the code names them both ways, and Mono's file system tells case apart.
             ViewEngines.Engines.Clear();
-            ViewEngines.Engines.Add(new RazorViewEngine());
+            ViewEngines.Engines.Add(new CaseInsensitiveRazorViewEngine());
 
 			// A new id is made each time the application domain starts, identifying this process's
 			// web node until Application_End.
