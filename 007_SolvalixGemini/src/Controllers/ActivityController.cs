@@ -4,7 +4,6 @@ using System.Web.Mvc;
 using Solvalix.Foundation.Commons;
 using Solvalix.Foundation.Commons.Entity;
 using Solvalix.Foundation.Commons.Extensions;
-using Solvalix.Gemini.Api.Models;
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
@@ -12,8 +11,6 @@ using Solvalix.Gemini.Commons.Permissions;
 using Solvalix.Gemini.Infrastructure;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Solvalix.Gemini.Models;
-using Solvalix.Gemini.Security.Cookies;
-using Solvalix.Gemini.Security.Page;
 
 namespace Solvalix.Gemini.Controllers
 {

@@ -1,10 +1,8 @@
 using Solvalix.Foundation.Commons.Enums;
 using Solvalix.Foundation.Commons.Extensions;
-using Solvalix.Foundation.Commons.Web;
 using Solvalix.Foundation.Utility.Helpers;
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Breeze;
-using Solvalix.Gemini.Commons.Comparer;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Meta;
@@ -12,22 +10,13 @@ using Solvalix.Gemini.Commons.Permissions;
 using Solvalix.Gemini.Commons.System;
 using Solvalix.Gemini.Contracts;
 using Solvalix.Gemini.Contracts.Breeze;
-using Solvalix.Gemini.Exceptions;
 using Solvalix.Gemini.Infrastructure;
 using Solvalix.Gemini.Infrastructure.Apps;
-using Solvalix.Gemini.Infrastructure.Caching;
-using Solvalix.Gemini.Infrastructure.CustomFields;
-using Solvalix.Gemini.Infrastructure.Handlers;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Solvalix.Gemini.Infrastructure.Managers;
 using Solvalix.Gemini.Models;
 using Solvalix.Gemini.Models.Admin;
-using Solvalix.Gemini.Models.Authorization;
-using Solvalix.Gemini.Models.Metadata;
 using Solvalix.Gemini.Models.Reports;
-using Solvalix.Gemini.Models.ViewModel;
-using Solvalix.Gemini.Resx;
-using Solvalix.Gemini.Security;
 using Ionic.Zip;
 using Newtonsoft.Json;
 using System;
@@ -42,11 +31,10 @@ using System.Web;
 using System.Web.Helpers;
 using System.Web.Mvc;
 using System.Web.UI;
-using Solvalix.Gemini.Models.Content;
 
 namespace Solvalix.Gemini.Controllers
 {
-    [ValidateInput(false), SessionState(SessionStateBehavior.ReadOnly), OutputCache(Duration = 0, NoStore = false, Location = OutputCacheLocation.None)]
+    [ValidateInput(false), SessionState(System.Web.SessionState.SessionStateBehavior.ReadOnly), OutputCache(Duration = 0, NoStore = false, Location = OutputCacheLocation.None)]
     public class AjaxItemController : BaseAjaxController
     {
         #region Item Job functions
@@ -1862,7 +1850,7 @@ namespace Solvalix.Gemini.Controllers
         #region Canned Responses
 
         public static string GetCannedResponse(UserManager userManager, IEnquiries enquiriesService, IssueDto issue, UserDto postingUser,
-            TemplatedContentResponseDto responseDto)
+            Solvalix.Gemini.Commons.Dto.System.TemplatedContentResponseDto responseDto)
         {
             // Set vars
             var razor = new CannedResponseRazorModel() { User = postingUser, TheItem = issue };

@@ -11,10 +11,8 @@ using System.Web.Mvc;
 using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Foundation.Utility.Helpers;
 using Solvalix.Gemini.Commons;
-using Solvalix.Gemini.Commons.Comparer;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
-using Solvalix.Gemini.Commons.Entity.Search;
 using Solvalix.Gemini.Commons.Entity.Security;
 using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Gemini.Commons.Permissions;
@@ -22,16 +20,10 @@ using Solvalix.Gemini.Commons.Search;
 using Solvalix.Gemini.Extensibility.Apps;
 using Solvalix.Gemini.Infrastructure;
 using Solvalix.Gemini.Infrastructure.Apps;
-using Solvalix.Gemini.Infrastructure.Enums;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Solvalix.Gemini.Infrastructure.Managers;
 using Solvalix.Gemini.Models;
-using Solvalix.Gemini.Models.Comparer;
-using Solvalix.Gemini.Models.Filters;
-using Solvalix.Gemini.Internals;
 using DataAccess;
-using Solvalix.Gemini.Commons.AppsFramework;
-using Solvalix.Gemini.Commons.Security;
 using HtmlHelper = Solvalix.Foundation.Utility.Helpers.HtmlHelper;
 
 namespace Solvalix.Gemini.Controllers

@@ -5,11 +5,8 @@ using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Infrastructure;
-using Solvalix.Gemini.Infrastructure.Handlers;
 using Solvalix.Gemini.Models;
 using Solvalix.Gemini.Commons.Meta;
-using Solvalix.Gemini.Infrastructure.Services;
-using Solvalix.Gemini.Commons.Custom;
 
 namespace Solvalix.Gemini.Controllers
 {

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Web.Mvc;
-using Solvalix.Gemini.Commons.ExcelMVC;
 using Solvalix.Gemini.Controllers.Api;
 using Solvalix.Gemini.Infrastructure;
-using Solvalix.Gemini.Infrastructure.ActionFilters;
-using Solvalix.Gemini.Infrastructure.Apis;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Solvalix.Gemini.Infrastructure.Managers;
 using Solvalix.Gemini.Models;

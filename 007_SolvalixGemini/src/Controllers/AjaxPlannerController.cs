@@ -4,15 +4,12 @@ using System.Web.UI;
 using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Gemini.Extensibility.Apps;
 using Solvalix.Gemini.Infrastructure;
-using Solvalix.Gemini.Infrastructure.Controls;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Solvalix.Gemini.Infrastructure.Managers;
-using Transform = Solvalix.Gemini.Commons.Transform; 
 using Solvalix.Gemini.Models;
 using Newtonsoft.Json;
 using System.Linq;
 using System.Web.Mvc;
-using Solvalix.Gemini.Infrastructure.Render;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Permissions;
@@ -21,8 +18,6 @@ using System;
 using Solvalix.Foundation.Commons.Enums;
 using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Foundation.Web.Mvc.Razor;
-using Type = Solvalix.Gemini.Commons.Entity.Type;
-using Solvalix.Gemini.Structs;
 using Solvalix.Gemini.Commons;
 
 namespace Solvalix.Gemini.Controllers

@@ -4,8 +4,6 @@ using System.Web.Routing;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Infrastructure;
-using Solvalix.Gemini.Infrastructure.Apis;
-using Solvalix.Gemini.Infrastructure.Handlers;
 using Solvalix.Gemini.Commons.Entity.Security;
 
 namespace Solvalix.Gemini.Controllers

@@ -13,7 +13,6 @@ using Solvalix.Gemini.Models.Reports;
 
 using Solvalix.Gemini.Commons.Permissions;
 using System.Web.UI;
-using Solvalix.Gemini.Infrastructure.Other;
 
 namespace Solvalix.Gemini.Controllers
 {

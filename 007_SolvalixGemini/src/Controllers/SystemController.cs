@@ -1,15 +1,10 @@
 using Solvalix.Gemini.Commons;
-using Solvalix.Gemini.Commons.Integrations.FileRepository;
-using Solvalix.Gemini.Configuration;
 using Solvalix.Gemini.Infrastructure;
-using Solvalix.Gemini.Infrastructure.Handlers;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Solvalix.Gemini.Infrastructure.Managers;
-using Solvalix.Gemini.Infrastructure.Services;
 using System.Web;
 using System.Web.Mvc;
 
-using Res = Solvalix.Gemini.Resources.Resources;
 
 namespace Solvalix.Gemini.Controllers
 {

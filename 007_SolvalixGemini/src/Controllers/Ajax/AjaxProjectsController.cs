@@ -18,8 +18,6 @@ using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Gemini.Commons.Permissions;
 using Solvalix.Gemini.Contracts.Business;
 using Solvalix.Gemini.Infrastructure;
-using Solvalix.Gemini.Infrastructure.Authentication;
-using Solvalix.Gemini.Infrastructure.Extensions;
 using Solvalix.Gemini.Infrastructure.Grid;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Solvalix.Gemini.Infrastructure.Managers;

@@ -5,13 +5,9 @@ using System.Linq;
 using System.Threading;
 using System.Web.Mvc;
 using Solvalix.Foundation.Commons.Extensions;
-using Solvalix.Foundation.Commons.Utilities;
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
-using Solvalix.Gemini.Infrastructure.Controllers.Ajax;
-using Solvalix.Gemini.Infrastructure.Jobs;
-using Solvalix.Gemini.Infrastructure.Providers;
 using Solvalix.Gemini.Infrastructure;
 using Solvalix.Gemini.Infrastructure.Managers;
 using Solvalix.Gemini.Extensibility.Events;
@@ -19,7 +15,6 @@ using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Gemini.Mailer;
 using Solvalix.Gemini.Commons.Breeze;
 using Solvalix.Gemini.Commons.System;
-using Solvalix.Gemini.Infrastructure.Jobs.Management;
 
 namespace Solvalix.Gemini.Controllers.Ajax
 {

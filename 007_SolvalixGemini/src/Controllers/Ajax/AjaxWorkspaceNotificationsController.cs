@@ -5,7 +5,6 @@ using System;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.SessionState;
-using Solvalix.Gemini.Extensions;
 using System.Linq;
 using Solvalix.Foundation.Commons.Extensions;
 using System.Dynamic;

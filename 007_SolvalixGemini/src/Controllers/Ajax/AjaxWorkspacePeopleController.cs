@@ -1,7 +1,6 @@
 using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
-using Solvalix.Gemini.Commons.Extensions;
 using Solvalix.Gemini.Extensibility.Apps;
 using Solvalix.Gemini.Infrastructure;
 using Solvalix.Gemini.Infrastructure.Helpers;

@@ -6,9 +6,7 @@ using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Permissions;
 using Solvalix.Gemini.Contracts.Business;
-using Solvalix.Gemini.Extensions;
 using Solvalix.Gemini.Infrastructure.Api;
-using Solvalix.Gemini.Infrastructure.Controls.Api;
 using Solvalix.Gemini.Infrastructure.Managers;
 
 namespace Solvalix.Gemini.Controllers.Api

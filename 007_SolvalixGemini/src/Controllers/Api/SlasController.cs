@@ -6,7 +6,6 @@ using Solvalix.Gemini.Commons.Entity.SLA;
 using Solvalix.Gemini.Contracts.Business;
 using Solvalix.Gemini.Contracts.Caching;
 using Solvalix.Gemini.Infrastructure.Api;
-using Solvalix.Gemini.Infrastructure.Controls.Api;
 using Solvalix.Gemini.Infrastructure.Managers;
 
 namespace Solvalix.Gemini.Controllers.Api

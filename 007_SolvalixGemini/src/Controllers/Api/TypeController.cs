@@ -1,18 +1,13 @@
 using System.Collections.Generic;
 using System.Web.Http;
 using Solvalix.Gemini;
-using Solvalix.Gemini.Api;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
-using Solvalix.Gemini.Commons.Entity.Blam;
 using Solvalix.Gemini.Commons.Entity.Security;
-using Solvalix.Gemini.Commons.Exceptions;
 using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Gemini.Extensibility.Apps;
 using Solvalix.Gemini.Commons;
-using Solvalix.Gemini.Commons.Audit;
 using System.Web.Mvc;
-using Solvalix.Gemini.Commons.Dto.Json;
 
 
 namespace Solvalix.Gemini.Controllers.Api

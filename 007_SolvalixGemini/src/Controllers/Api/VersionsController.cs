@@ -5,9 +5,7 @@ using System.Web.Mvc;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Permissions;
-using Solvalix.Gemini.Extensions;
 using Solvalix.Gemini.Infrastructure.Api;
-using Solvalix.Gemini.Infrastructure.Controls.Api;
 using Solvalix.Gemini.Infrastructure.Managers;
 
 namespace Solvalix.Gemini.Controllers.Api

@@ -1,9 +1,7 @@
 using Solvalix.Foundation.Commons.Extensions;
-using Solvalix.Gemini.Commons.Dto.ActionTabs;
 using Solvalix.Gemini.Commons.Entity;
 
 using Solvalix.Gemini.Infrastructure.Api;
-using Solvalix.Gemini.Infrastructure.Extensions;
 
 using System.Net.Http;
 using System.Web.Http;
