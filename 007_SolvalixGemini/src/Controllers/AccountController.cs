@@ -37,6 +37,7 @@ using Solvalix.Gemini.Caching;
 using System.Security.Claims;
 using Solvalix.Gemini;
 using Solvalix.Foundation.Utility.Helpers;
+using AuthenticationHelper = Solvalix.Gemini.Infrastructure.Helpers.AuthenticationHelper;
 
 namespace Solvalix.Gemini.Controllers
 {
@@ -989,7 +990,7 @@ namespace Solvalix.Gemini.Controllers
         {
             return new User
             {
-                Username = Request.Form["Username"].GetNonNullValue(),
+                Username = FormHelper.GetNonNullValue(Request.Form["Username"]),
                 IpLastLogin = Request.ServerVariables["REMOTE_ADDR"]
             };
         }

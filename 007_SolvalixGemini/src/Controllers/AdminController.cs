@@ -97,7 +97,7 @@ namespace Solvalix.Gemini.Controllers
 
                     var smtpServer = SmtpServerManager.Get(entityId);
 
-                    tokenProvider = tokenManager.Create(smtpServer);
+                    tokenProvider = tokenManager.Create(smtpServer, null);
 
                     // The token store is set up before the authorization code is exchanged, so the
                     // acquired token has somewhere to be kept.
@@ -129,7 +129,7 @@ namespace Solvalix.Gemini.Controllers
                     var mailboxManager = new Solvalix.Gemini.Infrastructure.Managers.Breeze.EnquiryMailboxManager(SmtpServerManager);
                     var mailbox = mailboxManager.Get(entityId);
 
-                    tokenProvider = tokenManager.Create(mailbox);
+                    tokenProvider = tokenManager.Create(mailbox, null);
                     tokenProvider.InitializeStore();
                     tokenProvider.AcquireTokenByAuthorizationCode(code);
 
@@ -148,7 +148,7 @@ namespace Solvalix.Gemini.Controllers
 
                 case "CONFIG":
 
-                    tokenProvider = tokenManager.Create(configuration);
+                    tokenProvider = tokenManager.Create(configuration, null);
 
                     tokenProvider.InitializeStore();
                     tokenProvider.AcquireTokenByAuthorizationCode(code);

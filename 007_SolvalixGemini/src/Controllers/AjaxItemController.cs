@@ -31,6 +31,7 @@ using System.Web;
 using System.Web.Helpers;
 using System.Web.Mvc;
 using System.Web.UI;
+using CommentVisibility = Solvalix.Gemini.Commons.Search.ItemVisibility;
 
 namespace Solvalix.Gemini.Controllers
 {
@@ -759,7 +760,7 @@ namespace Solvalix.Gemini.Controllers
         public ActionResult AddDependency(int issueId, int parentIssueId, string childIssueKey)
         {
             BeginTransaction();
-            int childissueId = childIssueKey.GetIssueId();
+            int childissueId = IssueHelper.GetIssueId(childIssueKey);
             if (childissueId == 0)
                 childissueId = childIssueKey.ToInt();
 
@@ -883,14 +884,14 @@ namespace Solvalix.Gemini.Controllers
             if (CurrentIssue.IssueKey != linkIssueKey)
             {
                 BeginTransaction();
-                issueId2 = linkIssueKey.GetIssueId();
+                issueId2 = IssueHelper.GetIssueId(linkIssueKey);
                 if (issueId2 == 0)
                 {
                     issueId2 = linkIssueKey.ToInt();
                 }
                 if (issueId2 == 0)
                 {
-                    issueId2 = linkIssueKey.GetIssueIdFromKeyAndTitle();
+                    issueId2 = IssueHelper.GetIssueIdFromKeyAndTitle(linkIssueKey);
                 }
 
                 var issueDto = IssueManager.Get(issueId2);
@@ -1953,7 +1954,7 @@ namespace Solvalix.Gemini.Controllers
 
             if (CurrentUser.IsGlobalAdmin || PermissionsManager.IsInRole(new ProjectManager(IssueManager).Get(projectId).Entity, Roles.Managers))
             {
-                items.Add(new { Name = StringResources.New, Id = -(int)area });
+                items.Add(new { Name = GetResource(ResourceKeys.New), Id = -(int)area });
             }
 
             return JsonSuccess(items);

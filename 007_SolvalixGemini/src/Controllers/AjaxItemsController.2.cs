@@ -127,7 +127,7 @@ namespace Solvalix.Gemini.Controllers
 
 			var issueTypeIdsIn = issuesFilter.ProjectsIn;
 
-			var displayProperties = GridManager.GetDisplayProperties(issuesFilter.AggregateTypes(ProjectManager, MetaManager), columns, issueTypeIdsIn);
+			var displayProperties = GridManager.GetDisplayProperties(IssueFilterHelper.AggregateTypes(issuesFilter, ProjectManager, MetaManager), columns, issueTypeIdsIn);
 
 			issuesModel.AllowSequencing = ((!CurrentCard.Locked || CurrentCard.CardData.EnableOthersToSequence) && CurrentCard.IsExisting) && !issuesFilter.ShowSLA;
 
@@ -262,7 +262,7 @@ namespace Solvalix.Gemini.Controllers
 				{
 					itemAction = ItemAction.Transition;
 				}
-				var fieldModel = IssueManager.GetField(itemAction, field, CurrentProject.Entity.Id, issueDto, this);
+				var fieldModel = IssueManager.GetField(itemAction, field, CurrentProject.Entity.Id, issueDto, this, false);
 
 				if (fieldModel != null)
 				{

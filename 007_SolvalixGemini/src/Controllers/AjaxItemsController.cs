@@ -229,7 +229,7 @@ namespace Solvalix.Gemini.Controllers
 
 			// A selected field counts as new only if no existing column matches it by custom field
 			// id or by attribute number; existing columns keep their current order.
-			var newFields = selected.FindAll(field => !currentView.Exists(a => a.CustomFieldId != null && a.CustomFieldId == field.ItemId || a.Attribute != null && ((int)a.Attribute) == field.Id));
+			var newFields = selected.FindAll(field => !currentView.Exists(a => a.CustomFieldId != null && a.CustomFieldId == field.ItemId || a.Attribute != null && ((int)a.Attribute) == field.ItemId.ToInt()));
 
 			foreach (var field in newFields)
 			{

@@ -207,7 +207,7 @@ namespace Solvalix.Gemini.Controllers
             var model = GetModel<RoadmapModel>();
 
             model = VersionManager.GetBurndownModel(filter, _daysCount, type, IssueManager, model, statusesClosed);
-            model.Filter = model.Filter.PopulateModel(filter, ItemFilterManager.TransformFilter(filter), PermissionsManager, ItemFilterManager, filter.GetViewableFields(ProjectManager, MetaManager), true);
+            model.Filter = IssueFilterHelper.PopulateModel(model.Filter, filter, ItemFilterManager.TransformFilter(filter), PermissionsManager, ItemFilterManager, IssueFilterHelper.GetViewableFields(filter, ProjectManager, MetaManager), true);
             model.StatusAsClosed = VersionManager.GetOpenStatuses(filter, CurrentCard, ProjectManager, MetaManager);
 
             return View(model);
@@ -424,7 +424,7 @@ namespace Solvalix.Gemini.Controllers
                     // the user's saved filter.
                     filter = IssuesFilter.CreateVersionFilter(CurrentUser.Entity.Id, CurrentProject.Entity.Id, version.Entity.Id);
 
-                    model.Filter = model.Filter.PopulateModel(filter, filter, PermissionsManager, ItemFilterManager, filter.GetViewableFields(ProjectManager, MetaManager), false);
+                    model.Filter = IssueFilterHelper.PopulateModel(model.Filter, filter, filter, PermissionsManager, ItemFilterManager, IssueFilterHelper.GetViewableFields(filter, ProjectManager, MetaManager), false);
                 }
             }
 

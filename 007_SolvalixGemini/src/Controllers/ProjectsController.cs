@@ -6,6 +6,7 @@ using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Entity.Security;
 using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Gemini.Commons.Permissions;
+using Solvalix.Gemini.Engine;
 using Solvalix.Gemini.Extensibility.Apps;
 using Solvalix.Gemini.Infrastructure;
 using Solvalix.Gemini.Infrastructure.Apps;

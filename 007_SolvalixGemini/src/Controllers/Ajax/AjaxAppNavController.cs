@@ -350,7 +350,7 @@ namespace Solvalix.Gemini.Controllers.Ajax
         public ActionResult ClearItems(AppNavCardModel model)
         {
             var success = false;
-            var message = ResourceKeys.Failed.GetResource();
+            var message = GetResource(ResourceKeys.Failed);
 
             var card = NavigationCardsManager.Get(model.Id);
 
@@ -363,7 +363,7 @@ namespace Solvalix.Gemini.Controllers.Ajax
                 NavigationCardsManager.Update(card, true, true);
                 
                 success = true;
-                message = ResourceKeys.Items.GetResource() + " "+ ResourceKeys.Deleted.GetResource();
+                message = GetResource(ResourceKeys.Items) + " "+ GetResource(ResourceKeys.Deleted);
             }
 
             var cardData = IssueManager.OnNavigationCardShowData(card);
@@ -375,7 +375,7 @@ namespace Solvalix.Gemini.Controllers.Ajax
         public ActionResult FollowItems(AppNavCardModel model)
         {
             var success = false;
-            var message = ResourceKeys.Failed.GetResource();
+            var message = GetResource(ResourceKeys.Failed);
 
             if (model.ChangedItems.Length > 0)
             {
@@ -389,7 +389,7 @@ namespace Solvalix.Gemini.Controllers.Ajax
                     IssueManager.WatcherCreate(issue.Entity.Id, CurrentUser.Entity.Id, null);
                     
                     success = true;
-                    message = ResourceKeys.Following.GetResource() + " " + (ResourceKeys.Items.GetResource());
+                    message = GetResource(ResourceKeys.Following) + " " + (GetResource(ResourceKeys.Items));
                 }
             }
 
@@ -400,37 +400,37 @@ namespace Solvalix.Gemini.Controllers.Ajax
         {
             return new List<Pair<string, string>>
         {
-            new Pair<string, string>("open", ResourceKeys.OpenSummary.GetResource()),
-            new Pair<string, string>("closed", ResourceKeys.ClosedSummary.GetResource()),
-            new Pair<string, string>("total", ResourceKeys.TotalSummary.GetResource()),
-            new Pair<string, string>("progress", ResourceKeys.ProgressPercentage.GetResource()),
-            new Pair<string, string>("tracked-progress", ResourceKeys.TrackedProgress.GetResource()),
-            new Pair<string, string>("open-today", ResourceKeys.OpenedToday.GetResource()),
-            new Pair<string, string>("closed-today", ResourceKeys.ClosedToday.GetResource()),
-            new Pair<string, string>("total-points", ResourceKeys.TotalPoints.GetResource()),
-            new Pair<string, string>("releasedate", ResourceKeys.EstCompletionDate.GetResource()),
-            new Pair<string, string>("startdate", ResourceKeys.StartDate.GetResource()),
-            new Pair<string, string>("enddate", ResourceKeys.EndDate.GetResource()),
-            new Pair<string, string>("estimated", ResourceKeys.MetricEstimatedEffort.GetResource()),
-            new Pair<string, string>("logged", ResourceKeys.TimeLogged.GetResource()),
-            new Pair<string, string>("remaining", ResourceKeys.MetricTimeRemaining.GetResource()),
-            new Pair<string, string>("type", ResourceKeys.TypeChart.GetResource()),
-            new Pair<string, string>("severity", ResourceKeys.SeverityChart.GetResource()),
-            new Pair<string, string>("priority", ResourceKeys.PriorityChart.GetResource()),
-            new Pair<string, string>("status", ResourceKeys.StatusChart.GetResource()),
-            new Pair<string, string>("resolution", ResourceKeys.ResolutionChart.GetResource()),
-            new Pair<string, string>("resource", ResourceKeys.ResourceChart.GetResource()),
-            new Pair<string, string>("version", ResourceKeys.VersionChart.GetResource()),
-            new Pair<string, string>("component", ResourceKeys.ComponentChart.GetResource()),
-            new Pair<string, string>("burndown-items", ResourceKeys.BurndownItems.GetResource()),
-            new Pair<string, string>("burndown-hours", ResourceKeys.BurndownHours.GetResource()),
-            new Pair<string, string>("burndown-points", ResourceKeys.BurndownPoints.GetResource()),
-            new Pair<string, string>("burnup-items", ResourceKeys.BurnupItems.GetResource()),
-            new Pair<string, string>("burnup-hours", ResourceKeys.BurnupHours.GetResource()),
-            new Pair<string, string>("burnup-points", ResourceKeys.BurnupPoints.GetResource()),
-            new Pair<string, string>("velocity-items", ResourceKeys.VelocityItems.GetResource()),
-            new Pair<string, string>("velocity-hours", ResourceKeys.VelocityHours.GetResource()),
-            new Pair<string, string>("velocity-points", ResourceKeys.VelocityPoints.GetResource())
+            new Pair<string, string>("open", GetResource(ResourceKeys.OpenSummary)),
+            new Pair<string, string>("closed", GetResource(ResourceKeys.ClosedSummary)),
+            new Pair<string, string>("total", GetResource(ResourceKeys.TotalSummary)),
+            new Pair<string, string>("progress", GetResource(ResourceKeys.ProgressPercentage)),
+            new Pair<string, string>("tracked-progress", GetResource(ResourceKeys.TrackedProgress)),
+            new Pair<string, string>("open-today", GetResource(ResourceKeys.OpenedToday)),
+            new Pair<string, string>("closed-today", GetResource(ResourceKeys.ClosedToday)),
+            new Pair<string, string>("total-points", GetResource(ResourceKeys.TotalPoints)),
+            new Pair<string, string>("releasedate", GetResource(ResourceKeys.EstCompletionDate)),
+            new Pair<string, string>("startdate", GetResource(ResourceKeys.StartDate)),
+            new Pair<string, string>("enddate", GetResource(ResourceKeys.EndDate)),
+            new Pair<string, string>("estimated", GetResource(ResourceKeys.MetricEstimatedEffort)),
+            new Pair<string, string>("logged", GetResource(ResourceKeys.TimeLogged)),
+            new Pair<string, string>("remaining", GetResource(ResourceKeys.MetricTimeRemaining)),
+            new Pair<string, string>("type", GetResource(ResourceKeys.TypeChart)),
+            new Pair<string, string>("severity", GetResource(ResourceKeys.SeverityChart)),
+            new Pair<string, string>("priority", GetResource(ResourceKeys.PriorityChart)),
+            new Pair<string, string>("status", GetResource(ResourceKeys.StatusChart)),
+            new Pair<string, string>("resolution", GetResource(ResourceKeys.ResolutionChart)),
+            new Pair<string, string>("resource", GetResource(ResourceKeys.ResourceChart)),
+            new Pair<string, string>("version", GetResource(ResourceKeys.VersionChart)),
+            new Pair<string, string>("component", GetResource(ResourceKeys.ComponentChart)),
+            new Pair<string, string>("burndown-items", GetResource(ResourceKeys.BurndownItems)),
+            new Pair<string, string>("burndown-hours", GetResource(ResourceKeys.BurndownHours)),
+            new Pair<string, string>("burndown-points", GetResource(ResourceKeys.BurndownPoints)),
+            new Pair<string, string>("burnup-items", GetResource(ResourceKeys.BurnupItems)),
+            new Pair<string, string>("burnup-hours", GetResource(ResourceKeys.BurnupHours)),
+            new Pair<string, string>("burnup-points", GetResource(ResourceKeys.BurnupPoints)),
+            new Pair<string, string>("velocity-items", GetResource(ResourceKeys.VelocityItems)),
+            new Pair<string, string>("velocity-hours", GetResource(ResourceKeys.VelocityHours)),
+            new Pair<string, string>("velocity-points", GetResource(ResourceKeys.VelocityPoints))
         };
         }
 
@@ -525,7 +525,7 @@ namespace Solvalix.Gemini.Controllers.Ajax
                 return Json(new JsonResponse() { Success = false, Message = "", Result = new { content = RenderPartialViewToString("~/Views/Workspace/Edit.cshtml", model) } });
             }
 
-            model.EmailInterval = card.CardData.Reports.Interval.QuartzToJqueryCron();
+            model.EmailInterval = TimeHelper.QuartzToJqueryCron(card.CardData.Reports.Interval);
 
             var interactionGroups = UserManager.GetInteractionGroups(CurrentUser.Entity.Id);
 
@@ -886,7 +886,7 @@ namespace Solvalix.Gemini.Controllers.Ajax
             NavigationCard response = null;
 
             bool success = false;
-            var message = ResourceKeys.Failed.GetResource();
+            var message = GetResource(ResourceKeys.Failed);
             var revoke = false;
             var menuChange = false;
             var lockChange = false;
@@ -1063,7 +1063,7 @@ namespace Solvalix.Gemini.Controllers.Ajax
                     if (response != null)
                     {
                         success = true;
-                        message = ResourceKeys.Saved.GetResource();
+                        message = GetResource(ResourceKeys.Saved);
 
                         if (response.CardData.Reports.SendReport)
                         {
@@ -1114,7 +1114,7 @@ namespace Solvalix.Gemini.Controllers.Ajax
             if (GeminiApp.Config.EmailAlertsEnabled)
             {
                 success = false;
-                message = ResourceKeys.Email.GetResource() + " " + ResourceKeys.Failed.GetResource();
+                message = GetResource(ResourceKeys.Email) + " " + GetResource(ResourceKeys.Failed);
 
                 // send emails
                 var users = new Dictionary<int, User>();
@@ -1177,7 +1177,7 @@ namespace Solvalix.Gemini.Controllers.Ajax
                         EmailHelper.Send(this.UserContext.Config, model.EmailSubject, bodyMessage, user.Email, user.Fullname, true, out error, null);
 
                         success = true;
-                        message = ResourceKeys.Email.GetResource() + " Sent";
+                        message = GetResource(ResourceKeys.Email) + " Sent";
                     }
 
                     var settings = CurrentUser.GetSettings();

@@ -101,7 +101,7 @@ namespace Solvalix.Gemini.Controllers.Ajax
 				return JsonNoPermissions();
 			}
 
-			var documents = ProjectDocumentManager.GetDocuments(CurrentProject.Entity.Id, key).Where(d => !d.Entity.IsFolder).ToList();
+			var documents = ProjectDocumentManager.GetDocuments(CurrentProject.Entity.Id, key, LoadPattern.None).Where(d => !d.Entity.IsFolder).ToList();
 
 			readOnly = !PermissionsManager.IsInRole(CurrentProject.Entity, Roles.Admin);
 
@@ -167,7 +167,7 @@ namespace Solvalix.Gemini.Controllers.Ajax
 			{
 				file.ProjectId = CurrentProject.Entity.Id;
 				file.ContentLength = (int)Request.InputStream.Length;
-				file.ContentType = ContentHelper.GetFileContentType(Solvalix.Gemini.Infrastructure.Helpers.FileHelper.GetFileExtension(qqfile));
+				file.ContentType = ContentHelper.GetFileContentType(Solvalix.Foundation.Utility.Helpers.FileHelper.GetFileExtension(qqfile));
 				file.Name = qqfile;
 
 				var data = new byte[(int)file.ContentLength];

@@ -85,7 +85,7 @@ namespace Solvalix.Gemini.Controllers.Ajax
             // success is still returned.
             if (fileName.EndsWith(".xlsx") || fileName.EndsWith(".xls") || fileName.EndsWith(".xlsm"))
             {
-                File.WriteAllBytes(Server.MapPath($"~/App_Data/reports/{fileName}"), att.Content);
+                System.IO.File.WriteAllBytes(Server.MapPath($"~/App_Data/reports/{fileName}"), att.Content);
                 // Rebuilds the report list so the new template shows without a restart.
                 Singleton<ExcelReportsManager>.ReInitialize();
             }

@@ -76,7 +76,7 @@ namespace Solvalix.Gemini.Controllers.Api
 
             var alertTemplates = GeminiApp.Container.Resolve<Contracts.Business.IAlertTemplates>();
 
-            return alertTemplates.FindWhere(c => c.AlertType != AlertType.ItemCard).ToList();
+            return alertTemplates.FindWhere(c => c.AlertType != AlertTemplateType.ItemCard).ToList();
         }
 
 

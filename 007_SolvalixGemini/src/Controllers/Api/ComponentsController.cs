@@ -7,6 +7,7 @@ using System.Linq;
 using System.Web.Http;
 using OutputCacheAttribute = System.Web.Mvc.OutputCacheAttribute;
 using ValidateInputAttribute = System.Web.Mvc.ValidateInputAttribute;
+using Permissions = Solvalix.Gemini.Commons.Permissions;
 
 namespace Solvalix.Gemini.Controllers.Api
 {

@@ -293,6 +293,7 @@ namespace Solvalix.Gemini.Commons
         Updated,
         PasswordReset,
         SummaryThread,
+        ItemCard,
         EmailAcknowledgement = Breeze,
         EmailReply = BreezeReply,
         FollowerNotification = Watchers,
