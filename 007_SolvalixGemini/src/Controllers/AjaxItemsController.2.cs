@@ -149,8 +149,6 @@ namespace Solvalix.Gemini.Controllers
 
 			issuesModel.Options = GridManager.DescribeGridOptions();
 
-			issuesModel.DisplayData.StackColumn = issuesModel.Options.StackedColumn;
-
 			var json = new JsonResponse { Success = true, Result = new { Html = RenderPartialViewToString("~/Views/Shared/DisplayTemplates/IssueDtoRow.cshtml", issuesModel), issuesModel.Issues.First().Id } }.ToJson();
 
 			// This check to handle file uploads via ajax.

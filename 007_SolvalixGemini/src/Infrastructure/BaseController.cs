@@ -1081,7 +1081,7 @@ namespace Solvalix.Gemini.Infrastructure
         /// <param name="viewName">The name of the view</param>
         /// <param name="model">Model object for the view</param>
         /// <returns></returns>
-        public static string RenderPartialViewToString(BaseController controller, string viewName, object model)
+        public static string RenderPartialViewToString(BaseController controller, string viewName, object model = null)
         {
             // The controller's model is replaced and stays in place after rendering.
             controller.ViewData.Model = model;
@@ -1100,6 +1100,14 @@ namespace Solvalix.Gemini.Infrastructure
 
                 return html;
             }
+        }
+
+        /// <summary>
+        /// Renders a view of this controller to string
+        /// </summary>
+        public string RenderPartialViewToString(string viewName, object model = null)
+        {
+            return RenderPartialViewToString(this, viewName, model);
         }
 
         /// <summary>
