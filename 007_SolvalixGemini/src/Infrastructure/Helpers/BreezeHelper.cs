@@ -402,5 +402,43 @@ namespace Solvalix.Gemini.Infrastructure.Helpers
                 return SmtpEncodingType.Default;
             }
         }
+
+        /// <summary>
+        /// Connects to the mailbox and logs in as the mailbox processor does, then disconnects:
+        /// true with a success text, or false with the error.
+        /// </summary>
+        public static bool Test(EnquiryMailbox mailbox, out string message)
+        {
+            var processor = new Solvalix.Gemini.Business.Breeze.EnquiryMailboxProcessor(GeminiApp.Config.Url, Unity.UnityContainerExtensions.Resolve<IEnquiryMailboxRepository>(GeminiApp.Container));
+
+            if (mailbox.Mode == MailboxMode.Exchange)
+            {
+                return processor.TestExchange(mailbox, out message);
+            }
+
+            try
+            {
+                if (mailbox.Mode == MailboxMode.POP3)
+                {
+                    var pop = processor.GetPop3();
+                    processor.Connect(ref pop, mailbox);
+                    pop.Disconnect();
+                }
+                else
+                {
+                    var imap = processor.GetImap();
+                    processor.Connect(ref imap, mailbox);
+                    imap.Disconnect();
+                }
+            }
+            catch (Exception ex)
+            {
+                message = ex.InnerException != null ? ex.Message + " / " + ex.InnerException.Message : ex.Message;
+                return false;
+            }
+
+            message = "Connected OK";
+            return true;
+        }
     }
 }
