@@ -7,7 +7,6 @@ using Solvalix.Gemini.Commons.System;
 using Solvalix.Gemini.Infrastructure;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Solvalix.Gemini.Models;
-using Solvalix.Gemini.Resx;
 using log4net;
 using Newtonsoft.Json;
 using Auth0;
@@ -38,6 +37,7 @@ using Solvalix.Gemini.Caching;
 using System.Security.Claims;
 using Solvalix.Gemini;
 using Solvalix.Foundation.Utility.Helpers;
+using AuthenticationHelper = Solvalix.Gemini.Infrastructure.Helpers.AuthenticationHelper;
 
 namespace Solvalix.Gemini.Controllers
 {
@@ -990,7 +990,7 @@ namespace Solvalix.Gemini.Controllers
         {
             return new User
             {
-                Username = Request.Form["Username"].GetNonNullValue(),
+                Username = FormHelper.GetNonNullValue(Request.Form["Username"]),
                 IpLastLogin = Request.ServerVariables["REMOTE_ADDR"]
             };
         }

@@ -17,7 +17,6 @@ using Solvalix.Gemini.Infrastructure.Managers;
 using Solvalix.Gemini.Models;
 using Solvalix.Gemini.Models.Admin;
 using Solvalix.Gemini.Models.Reports;
-using Solvalix.Gemini.Resx;
 using Ionic.Zip;
 using Newtonsoft.Json;
 using System;
@@ -32,10 +31,11 @@ using System.Web;
 using System.Web.Helpers;
 using System.Web.Mvc;
 using System.Web.UI;
+using CommentVisibility = Solvalix.Gemini.Commons.Search.ItemVisibility;
 
 namespace Solvalix.Gemini.Controllers
 {
-    [ValidateInput(false), SessionState(SessionStateBehavior.ReadOnly), OutputCache(Duration = 0, NoStore = false, Location = OutputCacheLocation.None)]
+    [ValidateInput(false), SessionState(System.Web.SessionState.SessionStateBehavior.ReadOnly), OutputCache(Duration = 0, NoStore = false, Location = OutputCacheLocation.None)]
     public class AjaxItemController : BaseAjaxController
     {
         #region Item Job functions
@@ -760,7 +760,7 @@ namespace Solvalix.Gemini.Controllers
         public ActionResult AddDependency(int issueId, int parentIssueId, string childIssueKey)
         {
             BeginTransaction();
-            int childissueId = childIssueKey.GetIssueId();
+            int childissueId = IssueHelper.GetIssueId(childIssueKey);
             if (childissueId == 0)
                 childissueId = childIssueKey.ToInt();
 
@@ -884,14 +884,14 @@ namespace Solvalix.Gemini.Controllers
             if (CurrentIssue.IssueKey != linkIssueKey)
             {
                 BeginTransaction();
-                issueId2 = linkIssueKey.GetIssueId();
+                issueId2 = IssueHelper.GetIssueId(linkIssueKey);
                 if (issueId2 == 0)
                 {
                     issueId2 = linkIssueKey.ToInt();
                 }
                 if (issueId2 == 0)
                 {
-                    issueId2 = linkIssueKey.GetIssueIdFromKeyAndTitle();
+                    issueId2 = IssueHelper.GetIssueIdFromKeyAndTitle(linkIssueKey);
                 }
 
                 var issueDto = IssueManager.Get(issueId2);
@@ -1851,7 +1851,7 @@ namespace Solvalix.Gemini.Controllers
         #region Canned Responses
 
         public static string GetCannedResponse(UserManager userManager, IEnquiries enquiriesService, IssueDto issue, UserDto postingUser,
-            TemplatedContentResponseDto responseDto)
+            Solvalix.Gemini.Commons.Dto.System.TemplatedContentResponseDto responseDto)
         {
             // Set vars
             var razor = new CannedResponseRazorModel() { User = postingUser, TheItem = issue };
@@ -1954,7 +1954,7 @@ namespace Solvalix.Gemini.Controllers
 
             if (CurrentUser.IsGlobalAdmin || PermissionsManager.IsInRole(new ProjectManager(IssueManager).Get(projectId).Entity, Roles.Managers))
             {
-                items.Add(new { Name = StringResources.New, Id = -(int)area });
+                items.Add(new { Name = GetResource(ResourceKeys.New), Id = -(int)area });
             }
 
             return JsonSuccess(items);

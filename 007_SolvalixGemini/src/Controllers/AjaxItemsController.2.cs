@@ -9,13 +9,11 @@ using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Gemini.Commons.Permissions;
 using Solvalix.Gemini.Extensibility.Events;
-using Solvalix.Gemini.Extensions;
 using Solvalix.Gemini.Infrastructure;
 using Solvalix.Gemini.Infrastructure.Apps;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Solvalix.Gemini.Infrastructure.Managers;
 using Solvalix.Gemini.Models;
-using Solvalix.Gemini.Resx;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -129,7 +127,7 @@ namespace Solvalix.Gemini.Controllers
 
 			var issueTypeIdsIn = issuesFilter.ProjectsIn;
 
-			var displayProperties = GridManager.GetDisplayProperties(issuesFilter.AggregateTypes(ProjectManager, MetaManager), columns, issueTypeIdsIn);
+			var displayProperties = GridManager.GetDisplayProperties(IssueFilterHelper.AggregateTypes(issuesFilter, ProjectManager, MetaManager), columns, issueTypeIdsIn);
 
 			issuesModel.AllowSequencing = ((!CurrentCard.Locked || CurrentCard.CardData.EnableOthersToSequence) && CurrentCard.IsExisting) && !issuesFilter.ShowSLA;
 
@@ -150,8 +148,6 @@ namespace Solvalix.Gemini.Controllers
 			issuesModel.DisplayData = GridManager.GetDisplayData(issuesModel.Issues, issuesModel.Columns);
 
 			issuesModel.Options = GridManager.DescribeGridOptions();
-
-			issuesModel.DisplayData.StackColumn = issuesModel.Options.StackedColumn;
 
 			var json = new JsonResponse { Success = true, Result = new { Html = RenderPartialViewToString("~/Views/Shared/DisplayTemplates/IssueDtoRow.cshtml", issuesModel), issuesModel.Issues.First().Id } }.ToJson();
 
@@ -264,7 +260,7 @@ namespace Solvalix.Gemini.Controllers
 				{
 					itemAction = ItemAction.Transition;
 				}
-				var fieldModel = IssueManager.GetField(itemAction, field, CurrentProject.Entity.Id, issueDto, this);
+				var fieldModel = IssueManager.GetField(itemAction, field, CurrentProject.Entity.Id, issueDto, this, false);
 
 				if (fieldModel != null)
 				{

@@ -6,7 +6,6 @@ using Solvalix.Gemini.Extensibility.Apps;
 using Solvalix.Gemini.Infrastructure;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Solvalix.Gemini.Infrastructure.Managers;
-using Transform = Solvalix.Gemini.Commons.Transform; 
 using Solvalix.Gemini.Models;
 using Newtonsoft.Json;
 using System.Linq;
@@ -19,7 +18,6 @@ using System;
 using Solvalix.Foundation.Commons.Enums;
 using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Foundation.Web.Mvc.Razor;
-using Type = Solvalix.Gemini.Commons.Entity.Type;
 using Solvalix.Gemini.Commons;
 
 namespace Solvalix.Gemini.Controllers

@@ -5,7 +5,6 @@ using Solvalix.Gemini.Infrastructure.Managers;
 using System.Web;
 using System.Web.Mvc;
 
-using Res = Solvalix.Gemini.Resources.Resources;
 
 namespace Solvalix.Gemini.Controllers
 {

@@ -6,7 +6,6 @@ using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Permissions;
 using Solvalix.Gemini.Contracts.Business;
-using Solvalix.Gemini.Extensions;
 using Solvalix.Gemini.Infrastructure.Api;
 using Solvalix.Gemini.Infrastructure.Managers;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Web.Http;
 using Solvalix.Gemini;
-using Solvalix.Gemini.Api;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Entity.Security;

@@ -4,7 +4,6 @@ using System.Web.Mvc;
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Entity.Security;
-using Solvalix.Gemini.Extensions;
 using Solvalix.Gemini.Infrastructure.Api;
 using Solvalix.Gemini.Infrastructure.Managers;
 
