@@ -32,6 +32,7 @@ using System.Web.Helpers;
 using System.Web.Mvc;
 using System.Web.UI;
 using CommentVisibility = Solvalix.Gemini.Commons.Search.ItemVisibility;
+using FileHelper = Solvalix.Gemini.Infrastructure.Helpers.FileHelper;
 
 namespace Solvalix.Gemini.Controllers
 {

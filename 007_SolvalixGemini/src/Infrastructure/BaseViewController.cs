@@ -7,7 +7,6 @@ using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.System;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Solvalix.Gemini.Models;
-using Solvalix.Gemini.Resx;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -8,6 +8,7 @@ using Solvalix.Gemini.Infrastructure.Helpers;
 using NHibernate.Criterion;
 using System.Web.Mvc;
 using System.Web.Security;
+using static Solvalix.Gemini.Commons.Entity.User;
 
 namespace Solvalix.Gemini.Infrastructure
 {

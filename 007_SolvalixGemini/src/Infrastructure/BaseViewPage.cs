@@ -163,7 +163,7 @@ namespace Solvalix.Gemini.Infrastructure
 
             if (context.User.IsGlobalAdmin)
             {
-                if (!checkActions || (!context.User.Entity.HasExperienced(User.UserExperience.CWClosed) && context.User.Entity.HasExperienced(User.UserExperience.CWOpened)))
+                if (!checkActions || (!context.User.Entity.HasExperienced(Commons.Entity.User.UserExperience.CWClosed) && context.User.Entity.HasExperienced(Commons.Entity.User.UserExperience.CWOpened)))
                     return GeminiApp.GeminiLicense.LicenseType == LicenseType.Trial || GeminiApp.GeminiLicense.IsFree;
             }
 

@@ -123,6 +123,18 @@ namespace MailBee.ImapMail
             expunge = true;
         }
 
+        /// <summary>Every folder of the account, by its full name ("INBOX", "Archive/2020").</summary>
+        public List<string> DownloadFolders()
+        {
+            var folders = new List<string>();
+            foreach (var personal in client.PersonalNamespaces)
+            {
+                foreach (var found in client.GetFolders(personal, false))
+                    folders.Add(found.FullName);
+            }
+            return folders;
+        }
+
         public void Disconnect()
         {
             if (!IsConnected)

@@ -10,6 +10,7 @@ using System.IO;
 using System.Web;
 using System.Web.Helpers;
 using System.Web.Mvc;
+using FileHelper = Solvalix.Gemini.Infrastructure.Helpers.FileHelper;
 
 
 namespace Solvalix.Gemini.Controllers.Ajax

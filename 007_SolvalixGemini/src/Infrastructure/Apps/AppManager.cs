@@ -1661,7 +1661,7 @@ namespace Solvalix.Gemini.Infrastructure.Apps
             kickData.Add("kick", 1);
 
             // Fires the job once now, with kick=1 in its data, whether or not it is paused.
-            _scheduler.TriggerJob(new JobKey(appId), new JobDataMap(kickData));
+            _scheduler.TriggerJob(new JobKey(appId), new JobDataMap((IDictionary<string, object>)kickData));
         }
 
         public bool TestTimerApp(string appId, IssueManager issueManager, out string log)

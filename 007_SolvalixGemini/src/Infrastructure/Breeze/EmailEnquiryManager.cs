@@ -83,7 +83,7 @@ namespace Solvalix.Gemini.Infrastructure.Breeze
                         if (allowCreation)
                         {
                             LicenseManager licenseManager = new LicenseManager();
-                            List<ProductLicense> licenses = licenseManager.GetAppLicense(LicenseManager.PortalAppId);
+                            List<ProductLicense> licenses = licenseManager.GetAppLicense(LicenseManager.PortalAppId, true);
 
                             if (licenses.Count > 0)
                             {

@@ -227,14 +227,14 @@ namespace Solvalix.Gemini.Infrastructure.Breeze
 
             postBag.Enquiry = mgr.UpdateEnquiry(postBag.Enquiry);
 
-            IssueDto issue = null;
-            IssueCommentDto comment = null;
+            IssueDto bagIssue = null;
+            IssueCommentDto bagComment = null;
 
             if (bag.Issue != null)
-                issue = bag.Issue;
+                bagIssue = bag.Issue;
 
             if (bag.Comment != null)
-                comment = bag.Comment;
+                bagComment = bag.Comment;
 
             // Comments or issues returned by post-processors are written back; otherwise the ones
             // from this run are kept.
@@ -244,7 +244,7 @@ namespace Solvalix.Gemini.Infrastructure.Breeze
                 postBag.Comment = post;
             }
             else
-                postBag.Comment = comment;
+                postBag.Comment = bagComment;
 
             if (postBag.Issue != null)
             {
@@ -252,7 +252,7 @@ namespace Solvalix.Gemini.Infrastructure.Breeze
                 postBag.Issue = post;
             }
             else
-                postBag.Issue = issue;
+                postBag.Issue = bagIssue;
 
             // Messages from pre-processing are added to the post-processing messages, not replaced
             // by them.

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
-using ResourceKeys = Solvalix.Gemini.Resx.ResourceKeys;
+using ResourceKeys = Solvalix.Gemini.ResourceKeys;
 using Solvalix.Gemini.Commons.Permissions;
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Models;

@@ -81,7 +81,7 @@ namespace Solvalix.Gemini.Infrastructure.Formatters
                 name = string.Empty,
                 field = property,
                 width = 50,
-                sortDirection = SortDirection.Ascending,
+                sortDirection = (int)SortDirection.Ascending,
                 minWidth = 30,
                 maxWidth = 0,
                 cssClass = string.Empty,

@@ -304,7 +304,7 @@ namespace Solvalix.Gemini.Infrastructure.Helpers
             // The random GUID prefix makes each link's token different even for the same item; the
             // app-specific key suffix keeps these tokens apart from others encrypted with the base
             // key.
-            model.CloseTicketUrl = GeminiUrl + "apps/breeze/close-ticket/apply?data=" + SecretsHelper.Encrypt(Guid.NewGuid() + "+" + issue.Entity.Id, SecretsHelper.EncryptionKey + "breeze_$").UrlEncode();
+            model.CloseTicketUrl = GeminiUrl + "apps/breeze/close-ticket/apply?data=" + HtmlHelper.UrlEncode(SecretsHelper.Encrypt(Guid.NewGuid() + "+" + issue.Entity.Id, SecretsHelper.EncryptionKey + "breeze_$"));
 
             return model;
         }
@@ -396,6 +396,27 @@ namespace Solvalix.Gemini.Infrastructure.Helpers
             catch
             {
                 return SmtpEncodingType.Default;
+            }
+        }
+
+        /// <summary>
+        /// Connects to the IMAP mailbox as the mailbox processor does and lists its folders, one
+        /// full name a line, for the mailbox editor to pick the folder to read.
+        /// </summary>
+        public static string GetImapFolders(EnquiryMailbox mailbox, string baseUrl)
+        {
+            var processor = new Solvalix.Gemini.Business.Breeze.EnquiryMailboxProcessor(baseUrl, Unity.UnityContainerExtensions.Resolve<IEnquiryMailboxRepository>(GeminiApp.Container));
+            var imap = processor.GetImap();
+
+            processor.Connect(ref imap, mailbox);
+
+            try
+            {
+                return string.Join(Environment.NewLine, imap.DownloadFolders());
+            }
+            finally
+            {
+                imap.Disconnect();
             }
         }
 

@@ -3,9 +3,9 @@ using Solvalix.Foundation.Commons.Extensions;
 
 namespace Solvalix.Gemini.Infrastructure.Helpers
 {
-    public class IssueFieldsHelper
+    public static class IssueFieldsHelper
     {
-        public static bool IsCustomField(string property)
+        public static bool IsCustomField(this string property)
         {
             if(property.IsEmpty())
             {
@@ -16,14 +16,14 @@ namespace Solvalix.Gemini.Infrastructure.Helpers
             return property.StartsWith("cf_", StringComparison.InvariantCultureIgnoreCase);
         }
 
-        public static String GetCustomFieldDetails(String field)
+        public static String GetCustomFieldDetails(this String field)
         {
             string type;
 
             return GetCustomFieldDetails(field, out type);
         }
 
-        public static String GetCustomFieldDetails(String field, out string type)
+        public static String GetCustomFieldDetails(this String field, out string type)
         {
             bool isTo; 
 
@@ -35,7 +35,7 @@ namespace Solvalix.Gemini.Infrastructure.Helpers
         /// The type is always the single character at index 3. Dashes in the name become pipes, and
         /// non-custom input is returned unchanged.
         /// </summary>
-        public static String GetCustomFieldDetails(String field, out string type, out bool isTo)
+        public static String GetCustomFieldDetails(this String field, out string type, out bool isTo)
         {
             isTo = false;
             type = string.Empty;

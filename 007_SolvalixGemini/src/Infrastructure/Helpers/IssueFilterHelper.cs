@@ -13,6 +13,7 @@ namespace Solvalix.Gemini.Infrastructure.Helpers
     using Commons.Permissions;
     using Gemini.Models;
     using Managers;
+    using Solvalix.Foundation.Commons.Extensions;
 
     public class IssueFilterHelper
     {

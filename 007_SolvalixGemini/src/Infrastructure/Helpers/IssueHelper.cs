@@ -18,6 +18,7 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using System.Web.Mvc;
+using Solvalix.Gemini.Contracts.Business;
 using HttpPostedFileBase = System.Web.HttpPostedFileBase;
 using SelectListItem = System.Web.Mvc.SelectListItem;
 

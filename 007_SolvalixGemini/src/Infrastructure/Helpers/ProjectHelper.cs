@@ -1,6 +1,5 @@
 using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
-using Solvalix.Gemini.Resx;
 using System.Collections.Generic;
 
 namespace Solvalix.Gemini.Infrastructure.Helpers

@@ -206,7 +206,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         /// <param name="geminiContext">The gemini context.</param>
         /// <param name="myBusiness">My business.</param>
         /// <param name="myCache">My cache.</param>
-        public BaseManager(ICacheContainer cache, UserContext userContext, IGeminiContext geminiContext, TBusiness myBusiness, TCache myCache)
+        public BaseManager(ICacheContainer cache, UserContext userContext, IGeminiContext geminiContext, TBusiness myBusiness, TCache myCache = default(TCache))
             : base(cache, userContext, geminiContext)
         {
             MyBusiness = myBusiness;

@@ -5,7 +5,6 @@ using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Contracts.Business;
 using Solvalix.Gemini.Contracts.Caching;
 using Solvalix.Gemini.Models;
-using Solvalix.Gemini.Resx;
 using System.Collections.Generic;
 using System.Linq;
 

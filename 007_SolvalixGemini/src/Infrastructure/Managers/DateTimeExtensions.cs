@@ -1,6 +1,7 @@
 using Solvalix.Foundation.Commons.Extensions;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace Solvalix.Gemini.Infrastructure.Managers
 {
@@ -20,6 +21,28 @@ namespace Solvalix.Gemini.Infrastructure.Managers
             }
 
             return (int)sysDay;
+        }
+
+        /// <summary>
+        /// The first day of the week in the named culture (for example "en-US" gives Sunday,
+        /// "en-GB" Monday); the current culture's when the name is empty or unknown.
+        /// </summary>
+        public static DayOfWeek GetFirstDayOfWeekSetting(this DateTime dt, string languageCode)
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+
+            if (!string.IsNullOrEmpty(languageCode))
+            {
+                try
+                {
+                    culture = CultureInfo.GetCultureInfo(languageCode);
+                }
+                catch (CultureNotFoundException)
+                {
+                }
+            }
+
+            return culture.DateTimeFormat.FirstDayOfWeek;
         }
 
         /// <summary>

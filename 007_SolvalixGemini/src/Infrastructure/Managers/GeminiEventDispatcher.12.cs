@@ -2,17 +2,8 @@ using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Gemini.Extensibility.Events;
 using System;
 using System.Diagnostics.CodeAnalysis;
-using CommonCustomEventArgs = Solvalix.Gemini.Commons.Extensibility.Events.CustomEventArgs;
 using EventButtonItemClickEventArgs = Solvalix.Gemini.Extensibility.Events.ButtonItemClickEventArgs;
 using CustomLinkClickEventArgs = Solvalix.Gemini.Extensibility.Events.LinkClickEventArgs;
-using CommonCustomFormEventArgs = Solvalix.Gemini.Commons.Extensibility.Events.CustomFormEventArgs;
-using CommonJSONProcessorEventArgs = Solvalix.Gemini.Commons.Extensibility.Events.JSONProcessorEventArgs;
-using CommonShowMenuEventArgs = Solvalix.Gemini.Commons.Extensibility.Events.ShowMenuEventArgs;
-using CommonJsonResponseEventArgs = Solvalix.Gemini.Commons.Extensibility.Events.JsonResponseEventArgs;
-using static Solvalix.Gemini.Extensibility.Apps.GlobalObjectModel.WorkingDayCalendarsJsonModel;
-using static Solvalix.Gemini.Extensibility.Apps.GlobalObjectModel.TimeTypesJsonModel;
-using static Solvalix.Gemini.Extensibility.Apps.GlobalObjectModel.LinkTypesJsonModel;
-using static Solvalix.Gemini.Extensibility.Apps.GlobalObjectModel.PermissionSetsJsonModel;
 using Solvalix.Gemini.Commons.Entity;
 using System.Runtime.CompilerServices;
 

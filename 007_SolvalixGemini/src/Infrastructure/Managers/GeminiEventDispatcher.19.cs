@@ -420,13 +420,13 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
         /// entity overloads, which repeat the entity as "previous".
         /// </summary>
         public void AfterIssueCreatedDispatcher (Solvalix.Gemini.Commons.UserContext user, Solvalix.Gemini.Commons.Dto.IssueDto issue) {
-            this.RaiseAfterIssue (user, issue, this.bzl, null);
+            this.RaiseAfterIssue (user, issue, this.bzu, null);
         }
         /// <summary>
         /// For updates, previous lets handlers compare the old issue with the new one.
         /// </summary>
         public void AfterIssueUpdatedDispatcher (Solvalix.Gemini.Commons.UserContext user, Solvalix.Gemini.Commons.Dto.IssueDto issue, Solvalix.Gemini.Commons.Dto.IssueDto previous) {
-            this.RaiseAfterIssue (user, issue, this.bzm, previous);
+            this.RaiseAfterIssue (user, issue, this.bzv, previous);
         }
         /// <summary>
         /// Chain of "before" handlers for issues. Each enabled handler gets the issue returned by

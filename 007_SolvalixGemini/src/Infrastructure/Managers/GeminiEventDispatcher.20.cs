@@ -130,7 +130,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterIssueWatcherDispatcher(UserContext user, int iWatcherUserID, Issue issue, Issue previous)
         {
-            RaiseAfterIssue(user, issue, previous, IssueWatcher);
+            RaiseAfterIssue(user, issue, previous, bzt);
         }
 
         /// <summary>

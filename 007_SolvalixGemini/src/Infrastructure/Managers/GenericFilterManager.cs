@@ -65,7 +65,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                     foreach (Project project in group.Projects)
                     {
                         // Two spaces of indent show the project as sitting under its label.
-                        li = new ListItem { IsOptionGroup = false, ItemId = project.Id.ToString(), ItemText = project.Name.GetStringWithSpaces(2), ItemLabel = project.Name, IsSelected = projectFilter.Contains(project.Id) };
+                        li = new ListItem { IsOptionGroup = false, ItemId = project.Id.ToString(), ItemText = TextHelper.GetStringWithSpaces(2, project.Name), ItemLabel = project.Name, IsSelected = projectFilter.Contains(project.Id) };
                         items.Add(li);
                     }
                 }
@@ -123,7 +123,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                 {
                     // Child versions are indented two spaces per hierarchy level, e.g. level 2
                     // gives four spaces; top-level names are left as they are.
-                    ListItem li = new ListItem { IsOptionGroup = false, IsSelected = versions.Contains(version.Entity.Id), ItemId = version.Entity.Id.ToString(), ItemText = version.HierarchyLevel == 0 ? version.Entity.Name : version.Entity.Name.GetStringWithSpaces(version.HierarchyLevel * 2), ItemLabel = version.Entity.Name };
+                    ListItem li = new ListItem { IsOptionGroup = false, IsSelected = versions.Contains(version.Entity.Id), ItemId = version.Entity.Id.ToString(), ItemText = version.HierarchyLevel == 0 ? version.Entity.Name : TextHelper.GetStringWithSpaces(version.HierarchyLevel * 2, version.Entity.Name), ItemLabel = version.Entity.Name };
 
                     versionItems.Add(li);
                 }
@@ -164,7 +164,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
                 foreach (ComponentDto component in projectComponents)
                 {
-                    ListItem item = new ListItem { IsOptionGroup = false, IsSelected = components.Contains(component.Entity.Id), ItemId = component.Entity.Id.ToString(), ItemText = component.HierarchyLevel == 0 ? component.Entity.Name : component.Entity.Name.GetStringWithSpaces(component.HierarchyLevel * 2), ItemLabel = component.Entity.Name };
+                    ListItem item = new ListItem { IsOptionGroup = false, IsSelected = components.Contains(component.Entity.Id), ItemId = component.Entity.Id.ToString(), ItemText = component.HierarchyLevel == 0 ? component.Entity.Name : TextHelper.GetStringWithSpaces(component.HierarchyLevel * 2, component.Entity.Name), ItemLabel = component.Entity.Name };
 
                     componentItems.Add(item);
                 }

@@ -7,6 +7,7 @@ using Solvalix.Gemini.Contracts.Business;
 using System;
 using System.Collections.Generic;
 using System.Web;
+using Permissions = Solvalix.Gemini.Commons.Permissions;
 
 namespace Solvalix.Gemini.Infrastructure.Managers
 {
@@ -252,6 +253,22 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         public void LogChange(IssueAudit audit, Permissions.ItemAttributeVisibility attribute, int beforeId, int afterId, int before, int after)
         {
             LogChange(audit, attribute, beforeId.ToString(), afterId.ToString(), before.ToString(), after.ToString());
+        }
+
+        /// <summary>
+        /// Records a removal: the value shown before, nothing after.
+        /// </summary>
+        public void LogChange(IssueAudit audit, Permissions.ItemAttributeVisibility attribute, int beforeId, int afterId, string before)
+        {
+            LogChange(audit, attribute, beforeId.ToString(), afterId.ToString(), before, string.Empty);
+        }
+
+        /// <summary>
+        /// Records a change of a value that has no id, such as a time entry's text.
+        /// </summary>
+        public void LogChange(IssueAudit audit, Permissions.ItemAttributeVisibility attribute, string before, string after)
+        {
+            LogChange(audit, attribute, string.Empty, string.Empty, before, after);
         }
 
         /// <summary>

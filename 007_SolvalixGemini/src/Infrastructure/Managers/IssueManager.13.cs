@@ -15,8 +15,6 @@ using Solvalix.Gemini.Contracts.Business;
 using Solvalix.Gemini.Contracts.Data;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Solvalix.Gemini.Infrastructure.Managers;
-using HistoryLinkConfig = Solvalix.Gemini.Commons.Entity.HistoryLinkConfig;
-using Notifications = Solvalix.Gemini.Infrastructure.Mail.Notifications;
 using Solvalix.Foundation.Commons.Enums;
 
 namespace Solvalix.Gemini.Infrastructure.Managers
@@ -273,7 +271,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                         {
                             // The lookup data is loaded only when none is present on the field.
                             if (cfield.Entity.LookupData.Count == 0)
-                                cfield.Entity.LookupData = _customFieldManager.LoadLookup(cfield.Entity);
+                                cfield.Entity.LookupData = _customFieldManager.LoadLookup(cfield.Entity, null);
 
                             if (cfield.Entity.IsCombo)
                             {

@@ -196,7 +196,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         {
             var asOfDate = filter.AsOf.GetDateForString();
 
-            return Convert(GeminiContext.Issues.GetIssues(_filterManager.TransformFilter(filter), maxResults, Cache.CustomFields.GetAll(), _metaManager.StatusGetClosed()), asOfDate: asOfDate);
+            return Convert(GeminiContext.Issues.GetIssues(_filterManager.TransformFilter(filter), maxResults, Cache.CustomFields.GetAll(), _metaManager.StatusGetClosed()), asOf: asOfDate);
         }
 
         public List<IssueDto> GetFiltered(IssuesFilter filter, bool light = false)
@@ -221,7 +221,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
             var results = GeminiContext.Issues.GetFiltered(_filterManager.TransformFilter(filter), Cache.CustomFields.GetAll(), _metaManager.StatusGetClosed(), page, perPage, out total);
 
-            return Convert(results, asOfDate: asOfDate);
+            return Convert(results, asOf: asOfDate);
         }
 
         public List<Issue> GetSurrounding(IssuesFilter filter, int issueId, int surround, out int currentLocation, out int total)

@@ -19,10 +19,7 @@ using Solvalix.Gemini.Models;
 using Solvalix.Gemini;
 using Solvalix.Gemini.Commons.Meta;
 
-using Alert = Solvalix.Gemini.Commons.Entity.Alert;
-using Constants = Solvalix.Gemini.Constants;
 using Base = Solvalix.Foundation.Commons.Entity.Base;
-using AttributeConstants = Solvalix.Gemini.Commons.Constants.SystemAttributes;
 using Solvalix.Gemini.Infrastructure.Apps;
 using Solvalix.Foundation.Caching;
 using Solvalix.Foundation.Utility.Helpers;

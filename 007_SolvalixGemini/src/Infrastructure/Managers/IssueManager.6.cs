@@ -37,7 +37,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         /// null for a core attribute with no case below, and for Description in history view unless
         /// it is an inline edit.
         /// </summary>
-        public BaseFieldModel GetField(ItemAction action, ScreenField field, int projectId, IssueDto issue, BaseController controller, bool includeProjectField, bool isInlineEdit = false, bool isProjectDefaults = false)
+        public BaseFieldModel GetField(ItemAction action, ScreenField field, int projectId, IssueDto issue, BaseController controller, bool includeProjectField = false, bool isInlineEdit = false, bool isProjectDefaults = false)
         {
             if (field.Type == ScreenField.FieldType.Core)
             {

@@ -37,7 +37,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         public void DeleteMembership(int organizationId, int userId, bool saveGroup = true)
         {
             Organization group = Get(organizationId);
-            bool result = GeminiContext.Organizations.DeleteMembership(organizationId, userId);
+            GeminiContext.Organizations.DeleteMembership(organizationId, userId);
             Commons.Entity.User user = GeminiContext.Users.Get(userId);
 
             // A user whose default organization is being left has that default cleared, so it

@@ -427,7 +427,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         /// both labels, or axis 1 alone, are touched, and with no labels nothing is. Each touched
         /// cell is recorded as updated.
         /// </summary>
-        void RemoveIssueFromAllSequences(IssueDto issue, bool clear, LabelIndex axis1Label = null, LabelIndex axis2Label = null)
+        void RemoveIssueFromAllSequences(IssueDto issue, bool clear = true, LabelIndex axis1Label = null, LabelIndex axis2Label = null)
         {
             IEnumerable<PlannerCellInfo> cells;
 

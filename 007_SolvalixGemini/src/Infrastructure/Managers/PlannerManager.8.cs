@@ -5,9 +5,9 @@ using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Gemini.Contracts.Business;
 using Solvalix.Gemini.Models;
-using Solvalix.Gemini.Resx;
 using System;
 using System.Collections.Generic;
+using Solvalix.Gemini.Commons;
 
 namespace Solvalix.Gemini.Infrastructure.Managers
 {

@@ -7,7 +7,6 @@ using Solvalix.Gemini.Contracts.Business;
 using Solvalix.Gemini.Contracts.Caching;
 using Solvalix.Gemini.Infrastructure.Helpers;
 using Solvalix.Gemini.Models;
-using Solvalix.Gemini.Resx;
 using System.Collections.Generic;
 using System.Web;
 

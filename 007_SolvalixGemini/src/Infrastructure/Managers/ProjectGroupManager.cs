@@ -8,6 +8,7 @@ using Solvalix.Gemini.Models.Admin;
 using System.Collections.Generic;
 using System.Linq;
 using Solvalix.Foundation.Commons.Extensions;
+using Solvalix.Gemini.Commons.Dto;
 
 namespace Solvalix.Gemini.Infrastructure.Managers
 {

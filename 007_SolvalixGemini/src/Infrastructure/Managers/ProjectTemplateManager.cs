@@ -3,7 +3,6 @@ using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Gemini.Contracts.Business;
-using Solvalix.Gemini.Resx;
 using System.Collections.Generic;
 
 namespace Solvalix.Gemini.Infrastructure.Managers

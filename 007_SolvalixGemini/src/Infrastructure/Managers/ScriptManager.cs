@@ -279,7 +279,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         /// Returns the CSS class name matching a rule produced by GetAllColorStyles; unmatched
         /// properties fall back to the status class.
         /// </summary>
-        public string MapColor(IssueDto item, string colorByProperty, IList<IssueDto> issueDtos)
+        public string MapColor(IssueDto item, string colorByProperty, IList<IssueDto> issueDtos = null)
         {
             var color = "color-unknown";
 

@@ -211,7 +211,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                 {
                     // A value that fails to parse is logged and the 7.5 hour default (450 minutes)
                     // is returned instead, so callers always get a number.
-                    GeminiApp.LogException(new Exception(e.Message) { Source = "Working Hours in Day" }, saveUnhandledExceptions: false);
+                    GeminiApp.LogException(new Exception(e.Message) { Source = "Working Hours in Day" }, notifyAdmin: false);
                 }
             }
 

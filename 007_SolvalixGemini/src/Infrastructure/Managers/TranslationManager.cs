@@ -130,7 +130,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
             // Lookup is case-insensitive because the stored keys are lower-cased; an unknown code
             // is logged and the caller's default is returned.
             if (!_languageStore.ContainsKey(language.ToLower())) {
-                GeminiApp.LogException(new System.Exception("Unknown language '" + language + "' was requested, using default language value"),doNotSendToTeam:true);
+                GeminiApp.LogException(new System.Exception("Unknown language '" + language + "' was requested, using default language value"),notifyAdmin: false);
                 return defaultValue;
             }
 

@@ -28,7 +28,6 @@ using Solvalix.Gemini.Mailer;
 using Solvalix.Gemini.Models;
 using NHibernate;
 using NHibernate.Exceptions;
-using QueryFilterTokens = Solvalix.Gemini.Commons.Constants.QueryFilter;
 using Solvalix.Foundation.Utility.Encryption;
 using Solvalix.Foundation.Utility.Helpers;
 using System.Web.Helpers;
@@ -1172,9 +1171,9 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
             FillInBlanks(user);
 
-            var dto = Create(user); // This also applies the salt etc for secrets
+            var created = Create(user); // This also applies the salt etc for secrets
 
-            user = dto.Entity;
+            user = created.Entity;
 
             // If its a new user if we know about atleast the email offer to register, otherwise no register body
             return LoginResult.RequiresProfile;

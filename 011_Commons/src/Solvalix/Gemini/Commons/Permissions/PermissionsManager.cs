@@ -540,6 +540,21 @@ namespace Solvalix.Gemini.Commons.Permissions
             return CanSeeAttributeInAllTypes(attribute, project, GetProjectTypes(project));
         }
 
+        /// <summary>
+        /// The same check for the project's types among typeIds; an empty list means all of them.
+        /// </summary>
+        public bool CanSeeAttributeInAllTypes(ItemAttributeVisibility attribute, Project project, List<int> typeIds)
+        {
+            List<IssueTypeDto> types = GetProjectTypes(project);
+
+            if (types != null && typeIds != null && typeIds.Count > 0)
+            {
+                types = types.FindAll(t => typeIds.Contains(t.Entity.Id));
+            }
+
+            return CanSeeAttributeInAllTypes(attribute, project, types);
+        }
+
         public bool CanSeeAttributeInAllTypes(ItemAttributeVisibility attribute, Project project, List<IssueTypeDto> types)
         {
             int projectId = project == null ? 0 : project.Id;
