@@ -3,7 +3,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 using System.IO;
 using System.Reflection;
 using System.Configuration;
-using System.Data.SqlClient;
+using System.Data.Common;
 
 using Solvalix.Gemini;
 using Solvalix.Gemini.Data.Issues;
@@ -27,30 +27,38 @@ namespace Solvalix.Gemini.Infrastructure.Upgrades
 
         private string GetDatabaseVersion()
         {
-            using (SqlConnection conn = new SqlConnection(GetConnectionString()))
+            using (DbConnection conn = GetConnection())
             {
                 conn.Open();
 
                 // The current version is stored as a key/value row in gemini_install.
-                SqlCommand cmd = new SqlCommand("SELECT attribute_value FROM gemini_install WHERE attribute_key=N'VERSION'", conn);
+                DbCommand cmd = conn.CreateCommand();
+                cmd.CommandText = "SELECT attribute_value FROM gemini_install WHERE attribute_key=N'VERSION'";
                 return cmd.ExecuteScalar() as string;
             }
         }
 
         protected string GetSchema()
         {
-            using (SqlConnection conn = new SqlConnection(GetConnectionString()))
+            using (DbConnection conn = GetConnection())
             {
                 conn.Open();
 
-                SqlCommand cmd = new SqlCommand("SELECT TABLE_SCHEMA FROM INFORMATION_SCHEMA.TABLES where TABLE_NAME ='gemini_issues'", conn);
+                DbCommand cmd = conn.CreateCommand();
+                cmd.CommandText = "SELECT TABLE_SCHEMA FROM INFORMATION_SCHEMA.TABLES where TABLE_NAME ='gemini_issues'";
                 return cmd.ExecuteScalar() as string;
             }
         }
 
-        protected string GetConnectionString()
+        /// <summary>
+        /// A new, closed connection of the provider that the configured connection string names.
+        /// </summary>
+        protected DbConnection GetConnection()
         {
-            return ConfigurationManager.ConnectionStrings[((HibernateConfiguration)ConfigurationManager.GetSection("hibernate-configuration")).SessionFactory.Properties[NHibernate.Cfg.Environment.ConnectionStringName]].ConnectionString;
+            var settings = ConfigurationManager.ConnectionStrings[((HibernateConfiguration)ConfigurationManager.GetSection("hibernate-configuration")).SessionFactory.Properties[NHibernate.Cfg.Environment.ConnectionStringName]];
+            var conn = DbProviderFactories.GetFactory(settings.ProviderName).CreateConnection();
+            conn.ConnectionString = settings.ConnectionString;
+            return conn;
         }
 
         protected virtual bool RunSQL(string filename)
@@ -61,10 +69,10 @@ namespace Solvalix.Gemini.Infrastructure.Upgrades
 
             string schema = GetSchema();
 
-            using (SqlConnection conn = new SqlConnection(GetConnectionString()))
+            using (DbConnection conn = GetConnection())
             {
                 conn.Open();
-                SqlTransaction transaction = conn.BeginTransaction();
+                DbTransaction transaction = conn.BeginTransaction();
 
                 try
                 {
@@ -78,7 +86,12 @@ namespace Solvalix.Gemini.Infrastructure.Upgrades
                     foreach (string text in commands)
                     {
                         if (!string.IsNullOrWhiteSpace(text.Replace("\r\n", string.Empty)))
-                            new SqlCommand(text, conn, transaction) { CommandType = System.Data.CommandType.Text }.ExecuteNonQuery();
+                        {
+                            DbCommand cmd = conn.CreateCommand();
+                            cmd.Transaction = transaction;
+                            cmd.CommandText = text;
+                            cmd.ExecuteNonQuery();
+                        }
                     }
 
                     transaction.Commit();

@@ -1,6 +1,6 @@
 using Solvalix.Gemini.Data.Issues;
 using System;
-using System.Data.SqlClient;
+using System.Data.Common;
 
 namespace Solvalix.Gemini.Infrastructure.Upgrades
 {
@@ -12,11 +12,13 @@ namespace Solvalix.Gemini.Infrastructure.Upgrades
     {
         public override string Upgrade(string version = null)
         {
-            using (SqlConnection conn = new SqlConnection(GetConnectionString()))
+            using (DbConnection conn = GetConnection())
             {
                 conn.Open();
 
-                using (var cmd = new SqlCommand(@"IF (EXISTS (SELECT * 
+                using (var cmd = conn.CreateCommand())
+                {
+                    cmd.CommandText = @"IF (EXISTS (SELECT * 
                      FROM INFORMATION_SCHEMA.TABLES 
                      WHERE TABLE_NAME = 'gemini_issues'))
                     BEGIN
@@ -25,13 +27,15 @@ namespace Solvalix.Gemini.Infrastructure.Upgrades
                     ELSE 
                     BEGIN
                         SELECT 0
-                    END", conn))
-                {
-                    var result = cmd.ExecuteScalar();
+                    END";
 
                     try
                     {
-                        // The catch returns null when the result does not convert.
+                        var result = cmd.ExecuteScalar();
+
+                        // The catch returns null when the result does not convert, or when the
+                        // server cannot run this T-SQL check (PostgreSQL: scripts/db-setup loads
+                        // the schema), so the upgrade chain still checks the version.
                         if (Convert.ToUInt32(result) == 0)
                         {
                             if (RunSQL("Create_Data.sql"))

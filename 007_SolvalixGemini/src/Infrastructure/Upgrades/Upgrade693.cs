@@ -25,7 +25,7 @@ namespace Solvalix.Gemini.Infrastructure.Upgrades
         public override bool RunCodeAfterUpgrade()
         {
             // Run Sql 
-            using (var conn = new System.Data.SqlClient.SqlConnection(GetConnectionString()))
+            using (var conn = GetConnection())
             {
                 conn.Open();
 
