@@ -607,11 +607,11 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 			/// <summary>
 			/// Runs the listener on a thread-pool task and returns at once, so the caller never
 			/// waits for it and never sees its exceptions. Any failure is logged under errorTitle
-			/// and goes no further.
+			/// and goes no further. Within an open transaction the task starts when it ends.
 			/// </summary>
 			public static void Invoke<A>(System.Action<A> del, A args, string errorTitle)
 			{
-				Task.Factory.StartNew(() =>
+				System.Action start = () => Task.Factory.StartNew(() =>
 				{
 					try
 					{
@@ -651,6 +651,16 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 						sessionManager.CloseSession();
 					}
 				});
+
+				// The listener reads what the raising transaction wrote (a cache reloads its list).
+				// SQL Server held those reads until the transaction ended; PostgreSQL answers them
+				// at once with the rows from before it, so the listener waits for its end here.
+				var transaction = new SessionManager().GetSession().Transaction;
+
+				if (transaction != null && transaction.IsActive)
+					transaction.RegisterSynchronization(new NHibernate.Transaction.AfterTransactionCompletes(success => start()));
+				else
+					start();
 			}
 		}
 
