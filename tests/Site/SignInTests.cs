@@ -82,7 +82,7 @@ namespace Gemini.Tests.Site
                 api.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(Admin + ":" + secret)));
                 var created = api.PostAsync("api/projects", new StringContent(new JObject { { "Code", code }, { "Name", "Site test " + code }, { "Active", true } }.ToString(), Encoding.UTF8, "application/json")).Result;
                 Assert.Equal(HttpStatusCode.OK, created.StatusCode);
-                var projectId = (int)JObject.Parse(Body(created))["Entity"]["Id"];
+                var projectId = (int)JObject.Parse(Body(created))["BaseEntity"]["Id"];
 
                 try
                 {
