@@ -48,7 +48,8 @@ namespace Solvalix.Gemini.Commons.Entity
         {
             Idle = 0,
             Running = 1,
-            NA = 2
+            // not running: free for any node to claim, stored as Idle
+            NA = 0
         }
     }
 }
