@@ -58,7 +58,8 @@ namespace LegacyApiServer
                 // The site reads "!" as "\" in a user name (domain\user)
                 string username = Uri.UnescapeDataString(m.Groups[1].Value).Replace("\\", "!");
                 JToken user = Call("GET", "api/users/username/" + Uri.EscapeDataString(username), auth, null)["BaseEntity"];
-                return new UserEN { UserID = (int)user["Id"], UserName = (string)user["Username"], Firstname = (string)user["Firstname"], Surname = (string)user["Surname"], EmailAddress = (string)user["Email"] };
+                // The site blanks Username in its answers (UserManager.RemoveSensitiveData): give back the name asked for
+                return new UserEN { UserID = (int)user["Id"], UserName = Uri.UnescapeDataString(m.Groups[1].Value), Firstname = (string)user["Firstname"], Surname = (string)user["Surname"], EmailAddress = (string)user["Email"] };
             }
 
             if (request.HttpMethod == "GET" && (m = Regex.Match(path, @"/api/issues\.ashx/issues/(\d+)$")).Success)
