@@ -1383,3 +1383,24 @@ INSERT INTO gemini_configuration (settingid, settingvalue) VALUES
     ('AllowAnonymousAccess', 'False'),
     ('EmailAlertsEnabled', 'False'),
     ('Firstlogin', 'False');
+
+-- One process template, as the site has none until one is installed from app_data/templates/*.zip
+-- (ProjectTemplateImporter): a project takes it by its id, and a new item of such a project takes the first
+-- type, status, priority, severity and resolution of the template (IssueManager.SetDefaultValues).
+INSERT INTO gemini_projecttemplates (templateid, templatekey, name, description, publisher, published, versionnumber,
+                                     template, created, revised) VALUES
+    (1, 'basic', 'Basic', 'Items with a type, status, priority, severity and resolution', '', localtimestamp, '1.0',
+     '', localtimestamp, localtimestamp);
+ALTER TABLE gemini_projecttemplates ALTER COLUMN templateid RESTART WITH 2;
+INSERT INTO gemini_issuetypes (typedesc, tag, image, color, templateid, seq, created, revised) VALUES
+    ('Task', '', '', '', 1, 0, localtimestamp, localtimestamp);
+INSERT INTO gemini_issuestatus (statusdesc, tag, image, comment, isfinal, color, templateid, seq, created, revised) VALUES
+    ('Open', '', '', '', 0, '', 1, 0, localtimestamp, localtimestamp),
+    ('Closed', '', '', '', 1, '', 1, 1, localtimestamp, localtimestamp);
+INSERT INTO gemini_issuepriorities (prioritydesc, tag, image, color, templateid, seq, created, revised) VALUES
+    ('Normal', '', '', '', 1, 0, localtimestamp, localtimestamp);
+INSERT INTO gemini_issueseverity (severitydesc, tag, image, color, templateid, seq, created, revised) VALUES
+    ('Normal', '', '', '', 1, 0, localtimestamp, localtimestamp);
+INSERT INTO gemini_issueresolutions (resdesc, tag, seq, isresolved, templateid, created, revised) VALUES
+    ('Unresolved', '', 0, 0, 1, localtimestamp, localtimestamp),
+    ('Resolved', '', 1, 1, 1, localtimestamp, localtimestamp);
