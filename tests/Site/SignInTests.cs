@@ -7,42 +7,15 @@ using System.Security.Cryptography;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Gemini.Tests.Site.SiteClient;
 
 namespace Gemini.Tests.Site
 {
     /// <summary>
-    /// Requests to the running site, as a browser makes them: scripts/start must have started it at
-    /// http://127.0.0.1:8080/ (database "gemini", administrator "admin" with the first password "admin").
+    /// Sign-in and sign-out through the running site (SiteClient).
     /// </summary>
     public class SignInTests
     {
-        private static readonly Uri Site = new Uri("http://127.0.0.1:8080/");
-
-        private const string Admin = "admin";
-
-        private const string AdminPassword = "admin";
-
-        private static HttpClient Browser()
-        {
-            return new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = true }) { BaseAddress = Site };
-        }
-
-        private static HttpResponseMessage SignIn(HttpClient browser, string username, string password)
-        {
-            var form = new FormUrlEncodedContent(new Dictionary<string, string> { { "Username", username }, { "regular-password", password } });
-            return browser.PostAsync("account/login", form).Result;
-        }
-
-        private static string Body(HttpResponseMessage response)
-        {
-            return response.Content.ReadAsStringAsync().Result;
-        }
-
-        private static string PathOf(HttpResponseMessage response)
-        {
-            return response.RequestMessage.RequestUri.AbsolutePath.ToLowerInvariant();
-        }
-
         [Fact]
         public void Root_shows_the_sign_in_page()
         {
@@ -74,12 +47,10 @@ namespace Gemini.Tests.Site
         public void Administrator_signs_in_to_the_dashboard_that_lists_the_projects_and_signs_out()
         {
             // A project made through the site's REST API, as the administrator (password hash as the secret)
-            var secret = Convert.ToBase64String(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(AdminPassword)));
-            var code = "ST" + new Random().Next(1000, 9999);
+            var code = SiteClient.NewCode("ST");
 
-            using (var api = new HttpClient { BaseAddress = Site })
+            using (var api = SiteClient.Api())
             {
-                api.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(Admin + ":" + secret)));
                 var created = api.PostAsync("api/projects", new StringContent(new JObject { { "Code", code }, { "Name", "Site test " + code }, { "Active", true } }.ToString(), Encoding.UTF8, "application/json")).Result;
                 Assert.Equal(HttpStatusCode.OK, created.StatusCode);
                 var projectId = (int)JObject.Parse(Body(created))["BaseEntity"]["Id"];
