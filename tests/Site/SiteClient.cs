@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 
 namespace Gemini.Tests.Site
@@ -96,6 +99,56 @@ namespace Gemini.Tests.Site
         public static void DeleteProject(HttpClient api, int projectId)
         {
             api.DeleteAsync("api/projects/" + projectId).Wait();
+        }
+
+        /// <summary>Makes an active user through the REST API (its password stored as the API stores it: the base64 MD5 hash); returns its id.</summary>
+        public static int CreateUser(HttpClient api, string username, string password, string email)
+        {
+            var hash = Convert.ToBase64String(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(password)));
+            var created = PostJson(api, "api/users", new JObject { { "Username", username }, { "Firstname", "Site" }, { "Surname", username }, { "Email", email }, { "Password", hash }, { "Active", true } });
+            if (created.StatusCode != HttpStatusCode.OK) throw new InvalidOperationException("api/users answered " + created.StatusCode + ": " + Body(created));
+            return (int)Json(created)["BaseEntity"]["Id"];
+        }
+
+        public static void DeleteUser(HttpClient api, int userId)
+        {
+            api.DeleteAsync("api/users/" + userId).Wait();
+        }
+
+        /// <summary>
+        /// Points the site's outgoing e-mail at the local SMTP server that scripts/mail-setup starts (Configure, System,
+        /// E-mail), or back to none; mail to mailtest@&lt;any domain&gt; lands in /var/mail/mailtest.
+        /// </summary>
+        public static void UseLocalMail(HttpClient adminBrowser, bool on = true)
+        {
+            var saved = Post(adminBrowser, "configure/System/Email/savedata", new Dictionary<string, string>
+            {
+                { "SmtpServer", on ? "127.0.0.1" : "" }, { "SmtpPort", on ? "2525" : "" }, { "AuthMode", "None" },
+                { "From", on ? "gemini@localhost" : "" }, { "DisplayName", on ? "Gemini" : "" }
+            });
+            if (!(bool)Json(saved)["Success"]) throw new InvalidOperationException("The e-mail settings were not saved: " + Body(saved));
+        }
+
+        /// <summary>The text of the newest message in the local mailbox that names the marker (base64 parts decoded), or null after 10 s.</summary>
+        public static string WaitForMail(string marker)
+        {
+            for (var i = 0; i < 50; i++)
+            {
+                if (File.Exists("/var/mail/mailtest"))
+                {
+                    var messages = Regex.Split(File.ReadAllText("/var/mail/mailtest"), "\n(?=From )");
+                    for (var m = messages.Length - 1; m >= 0; m--)
+                    {
+                        var text = Regex.Replace(messages[m], "(?<=\n\n)[A-Za-z0-9+/=\r\n]+$", part =>
+                        {
+                            try { return Encoding.UTF8.GetString(Convert.FromBase64String(part.Value)); } catch (FormatException) { return part.Value; }
+                        });
+                        if (text.Contains(marker)) return text;
+                    }
+                }
+                Thread.Sleep(200);
+            }
+            return null;
         }
 
         /// <summary>A project code no other test run uses at the same time.</summary>

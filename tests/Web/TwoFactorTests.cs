@@ -58,7 +58,7 @@ namespace Gemini.Tests.Web
         /// <summary>
         /// RFC 6238 as authenticator apps compute it: HMAC-SHA1 of the 30-second step, 6 digits.
         /// </summary>
-        private static string Code(string secret, DateTime utc)
+        internal static string Code(string secret, DateTime utc)
         {
             var step = BitConverter.GetBytes((long)(utc - new DateTime(1970, 1, 1)).TotalSeconds / 30);
             Array.Reverse(step);

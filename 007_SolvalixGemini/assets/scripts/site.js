@@ -66,10 +66,13 @@ var Gemini = (function () {
         request.send(method === 'GET' ? null : toForm(data));
     }
 
-    // The HTML a response carries: Result[name], or Result itself when it is text.
+    // The HTML a response carries: Result[name] (a dotted name reads deeper: 'data.modal'), or Result itself when it is text.
     function pick(response, name) {
         var result = response.Result;
-        if (result !== null && typeof result === 'object') result = name ? result[name] : (result.Html || result.Message || result.data);
+        if (result !== null && typeof result === 'object') {
+            result = name ? name.split('.').reduce(function (value, key) { return value === undefined || value === null ? value : value[key]; }, result)
+                : (result.Html || result.Message || result.data);
+        }
         return result === undefined || result === null ? '' : String(result);
     }
 
@@ -90,7 +93,12 @@ var Gemini = (function () {
     // What to do after a declarative request succeeds: data-then names a function of Gemini.then.
     var then = {
         reload: function () { location.reload(); },
-        close: closePopup
+        close: closePopup,
+        // The profile saved (AjaxAccount.UserProfile): a new name or culture shows on the page again
+        profileSaved: function (response) {
+            var saved = response.Result.data || {};
+            if (saved.reload || saved.cultureChange) location.reload(); else closePopup();
+        }
     };
 
     // Runs the request an element describes:

@@ -287,7 +287,7 @@ namespace Solvalix.Gemini.Controllers
             var confirm = Request.Form["confirm-password"];
 
             string errorResource;
-            userDto = UserManager.CheckUpdatePassword("", password, confirm, userDto, out errorResource);
+            userDto = UserManager.CheckUpdatePassword("", password, confirm, userDto, out errorResource, false);
 
             if (password.IsEmpty() || confirm.IsEmpty() || !password.Equals(confirm) || errorResource.HasValue())
             {

@@ -1384,6 +1384,11 @@ INSERT INTO gemini_configuration (settingid, settingvalue) VALUES
     ('EmailAlertsEnabled', 'False'),
     ('Firstlogin', 'False');
 
+-- English, the site's default culture (en-US): LanguageManager.Get finds a user's language here (password reset
+-- e-mails, alert templates), and the profile and translation screens offer the active languages.
+INSERT INTO gemini_languages (languagecode, culturecode, name, preinstalled, active, created, revised) VALUES
+    ('en', 'US', 'English', 1, 1, localtimestamp, localtimestamp);
+
 -- One process template, as the site has none until one is installed from app_data/templates/*.zip
 -- (ProjectTemplateImporter): a project takes it by its id, and a new item of such a project takes the first
 -- type, status, priority, severity and resolution of the template (IssueManager.SetDefaultValues).
