@@ -1387,10 +1387,12 @@ INSERT INTO gemini_configuration (settingid, settingvalue) VALUES
 -- One process template, as the site has none until one is installed from app_data/templates/*.zip
 -- (ProjectTemplateImporter): a project takes it by its id, and a new item of such a project takes the first
 -- type, status, priority, severity and resolution of the template (IssueManager.SetDefaultValues).
+-- Its template column holds what the importer stores for an installed template (key, name, item menu): the
+-- configuration's export, duplicate and menu pages read them from there.
 INSERT INTO gemini_projecttemplates (templateid, templatekey, name, description, publisher, published, versionnumber,
                                      template, created, revised) VALUES
     (1, 'basic', 'Basic', 'Items with a type, status, priority, severity and resolution', '', localtimestamp, '1.0',
-     '', localtimestamp, localtimestamp);
+     '{"TemplateKey":"basic","Name":"Basic","Version":"1.0","Menu":[]}', localtimestamp, localtimestamp);
 ALTER TABLE gemini_projecttemplates ALTER COLUMN templateid RESTART WITH 2;
 INSERT INTO gemini_issuetypes (typedesc, tag, image, color, templateid, seq, created, revised) VALUES
     ('Task', '', '', '', 1, 0, localtimestamp, localtimestamp);
