@@ -928,14 +928,14 @@ namespace Solvalix.Gemini.Data.CustomFields
 
         public void CreateCustomFieldLookupTable(string cfeTableName, string cfeKeyColumnName, string cfeValueColumnName, bool projectIdFilter, string cascadingLookupFieldName)
         {
-            string sql = cascadingLookupFieldName.HasValue() ? string.Format("CREATE TABLE {3}{0}{4} ({3}{1}{4} integer NOT NULL PRIMARY KEY, {3}{2}{4} {5}(500), {3}{6}{4} nvarchar(500))", cfeTableName, cfeKeyColumnName, cfeValueColumnName, SessionManager.Syntax.ColumnEscpeStart, SessionManager.Syntax.ColumnEscpeEnd, SessionManager.Syntax.NVarcharType, cascadingLookupFieldName) :
+            string sql = cascadingLookupFieldName.HasValue() ? string.Format("CREATE TABLE {3}{0}{4} ({3}{1}{4} integer NOT NULL PRIMARY KEY, {3}{2}{4} {5}(500), {3}{6}{4} {5}(500))", cfeTableName, cfeKeyColumnName, cfeValueColumnName, SessionManager.Syntax.ColumnEscpeStart, SessionManager.Syntax.ColumnEscpeEnd, SessionManager.Syntax.NVarcharType, cascadingLookupFieldName) :
                 string.Format("CREATE TABLE {3}{0}{4} ({3}{1}{4} integer NOT NULL PRIMARY KEY, {3}{2}{4} {5}(500))", cfeTableName, cfeKeyColumnName, cfeValueColumnName, SessionManager.Syntax.ColumnEscpeStart, SessionManager.Syntax.ColumnEscpeEnd, SessionManager.Syntax.NVarcharType);
 
             if (projectIdFilter)
             {
                 if (cascadingLookupFieldName.HasValue())
                 {
-                    sql = string.Format("CREATE TABLE {3}{0}{4} ({3}{1}{4} integer NOT NULL PRIMARY KEY, {3}{2}{4} {5}(500), projectid integer NOT NULL, {3}{6}{4} nvarchar(500))", cfeTableName, cfeKeyColumnName, cfeValueColumnName,
+                    sql = string.Format("CREATE TABLE {3}{0}{4} ({3}{1}{4} integer NOT NULL PRIMARY KEY, {3}{2}{4} {5}(500), projectid integer NOT NULL, {3}{6}{4} {5}(500))", cfeTableName, cfeKeyColumnName, cfeValueColumnName,
                         SessionManager.Syntax.ColumnEscpeStart, SessionManager.Syntax.ColumnEscpeEnd, SessionManager.Syntax.NVarcharType, cascadingLookupFieldName);
                 }
                 else

@@ -467,7 +467,8 @@ namespace Solvalix.Gemini.Models.Admin
 
             InstalledProjectTemplate template = Controller.ProjectTemplateManager.Get(type.Entity.TemplateId);
 
-            foreach (ItemAttributeVisibility field in Enum.GetValues(typeof(ItemAttributeVisibility)))
+            // Synonyms share a number: each attribute is offered once.
+            foreach (ItemAttributeVisibility field in Enum.GetValues(typeof(ItemAttributeVisibility)).Cast<ItemAttributeVisibility>().Distinct())
             {
                 switch (field)
                 {

@@ -543,7 +543,9 @@ namespace Solvalix.Gemini.Commons.Permissions
         Links = 6,
         Time = 7,
         VetoMessage = 8,
-        Attribute = 9,
+        // A custom field's own texts (CustomFieldManager reads them under this name): the same "CF" keys the
+        // template's Translation page writes; as 9 it had no key and every custom field failed to load.
+        Attribute = CustomField,
         SLA = 10,
         CustomFields = CustomField,
         SLAVetoActionMessage = VetoMessage
