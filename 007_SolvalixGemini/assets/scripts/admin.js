@@ -71,7 +71,7 @@ var Admin = (function () {
 
     // After a template is duplicated (Result is the new template's id), deleted or loaded: show the page again
     Gemini.then.templates = function (response) {
-        var id = response && typeof response.Result === 'string' ? response.Result : '';
+        var id = response ? Gemini.pick(response) : '';
         Admin.state.template = /^\d+$/.test(id) ? id : '';
         Gemini.then.page();
     };
