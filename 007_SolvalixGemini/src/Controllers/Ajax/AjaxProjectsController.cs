@@ -1425,13 +1425,18 @@ namespace Solvalix.Gemini.Controllers.Ajax
 				{
 					switch (propKeys.ToEnum<ItemAttributeVisibility>())
 					{
+						// The defaults form names these three fields as IssueManager.GetField does: Resources,
+						// AffectedVersions and Components.
 						case ItemAttributeVisibility.AssignedTo:
+						case ItemAttributeVisibility.Resources:
 							defaults.Values.ResourceIds = Request[propKeys].ToIntList(',');
 							break;
 						case ItemAttributeVisibility.AffectedInVersion:
+						case ItemAttributeVisibility.AffectedVersions:
 							defaults.Values.AffectedVersionIds = Request[propKeys].ToIntList(',');
 							break;
 						case ItemAttributeVisibility.Component:
+						case ItemAttributeVisibility.Components:
 							defaults.Values.ComponentIds = Request[propKeys].ToIntList(',');
 							break;
 						case ItemAttributeVisibility.Description:

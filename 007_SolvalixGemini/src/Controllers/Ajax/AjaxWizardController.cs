@@ -509,25 +509,23 @@ namespace Solvalix.Gemini.Controllers.Ajax
 
         /// <summary>
         /// Moves the due dates of three fixed issues to five days ahead, to today and to thirty
-        /// days ahead, measured from the current local time.
+        /// days ahead, measured from the current local time. They are sample items of a trial
+        /// database; one that does not exist here is skipped.
         /// </summary>
         void CreateIssues()
         {
             var t = 70;
             var i = IssueManager.Get(t);
             
-            i.Entity.DueDate = DateTime.Now.AddDays(5);
-            IssueManager.Update(i.Entity, true);
+            if (i != null) { i.Entity.DueDate = DateTime.Now.AddDays(5); IssueManager.Update(i.Entity, true); }
             
             t = 177;
             i = IssueManager.Get(t);            
-            i.Entity.DueDate = DateTime.Now;
-            IssueManager.Update(i.Entity, true);
+            if (i != null) { i.Entity.DueDate = DateTime.Now; IssueManager.Update(i.Entity, true); }
 
             t = 130;
             i = IssueManager.Get(t);
-            i.Entity.DueDate = DateTime.Now.AddDays(30);
-            IssueManager.Update(i.Entity, true);
+            if (i != null) { i.Entity.DueDate = DateTime.Now.AddDays(30); IssueManager.Update(i.Entity, true); }
         }
         #endregion Create Data       
     }
