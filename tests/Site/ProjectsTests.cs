@@ -1,0 +1,276 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
+using NHibernate.Cfg;
+using Solvalix.Gemini.Commons.Entity;
+using Xunit;
+using static Gemini.Tests.Site.SiteClient;
+
+namespace Gemini.Tests.Site
+{
+    /// <summary>
+    /// Projects through the running site as projects.js and wizard.js call the actions: the new-project wizard, the
+    /// project settings (components, versions, defaults, templated content), a document download, an app page and
+    /// the onboarding wizard.
+    /// </summary>
+    public class ProjectsTests
+    {
+        private static JObject Ajax(HttpClient browser, string url, params string[] form)
+        {
+            var fields = new List<KeyValuePair<string, string>>();
+            for (var i = 0; i + 1 < form.Length; i += 2) fields.Add(new KeyValuePair<string, string>(form[i], form[i + 1]));
+            return Json(Post(browser, url, fields));
+        }
+
+        private static string View(JObject response)
+        {
+            return (string)response["Result"]["View"] ?? (string)response["Result"]["data"];
+        }
+
+        /// <summary>Projects.Wizard: the template is the {id} of project/{id}/wizard/save; answers the new home page.</summary>
+        private static int CreateWithWizard(HttpClient browser, string code)
+        {
+            var saved = Ajax(browser, "project/1/wizard/save", "projectId", "0", "code", code, "name", "Wizard " + code, "description", "");
+            Assert.True((bool)saved["Success"], saved.ToString());
+            return int.Parse(Regex.Match((string)saved["Result"]["data"], @"project/(\d+)/").Groups[1].Value);
+        }
+
+        private static List<string> Names(string view)
+        {
+            return Regex.Matches(view, "name=\"value\" value=\"([^\"]*)\" aria-label=\"Name\"").Cast<Match>().Select(m => WebUtility.HtmlDecode(m.Groups[1].Value)).ToList();
+        }
+
+        private static List<int> Ids(string view)
+        {
+            return Regex.Matches(view, "<tr data-id=\"(\\d+)\"").Cast<Match>().Select(m => int.Parse(m.Groups[1].Value)).ToList();
+        }
+
+        [Fact]
+        public void A_project_made_with_the_wizard_is_on_the_dashboard_and_takes_items()
+        {
+            var api = Api();
+            using (var browser = AdminBrowser())
+            {
+                var form = View(Json(browser.GetAsync("project/0/wizard").Result));
+                Assert.Contains("action=\"project/1/wizard/save\"", form);
+                Assert.Contains("<option value=\"1\">Basic</option>", form);
+
+                var code = NewCode("PW");
+                var projectId = CreateWithWizard(browser, code);
+                try
+                {
+                    Assert.Contains(">" + code + "</span> Wizard " + code, Body(browser.GetAsync("dashboard").Result));
+                    Assert.True(CreateItem(api, projectId, "First item of " + code) > 0);
+                }
+                finally
+                {
+                    DeleteProject(api, projectId);
+                }
+            }
+        }
+
+        [Fact]
+        public void Components_and_versions_are_added_renamed_moved_and_deleted()
+        {
+            var api = Api();
+            using (var browser = AdminBrowser())
+            {
+                var projectId = CreateWithWizard(browser, NewCode("PC"));
+                try
+                {
+                    foreach (var part in new[] { "components", "versions" })
+                    {
+                        var url = "project/" + projectId + "/settings/" + part + "/";
+                        Assert.Contains("name=\"name\"", View(Json(browser.GetAsync(url + "add").Result)));
+                        Assert.True((bool)Ajax(browser, url + "save", "name", "First", "description", "one")["Success"]);
+                        Assert.True((bool)Ajax(browser, url + "save", "name", "Second", "description", "two")["Success"]);
+
+                        var ids = Ids(View(Json(browser.GetAsync("project/" + projectId + "/settings/" + part).Result)));
+                        var first = ids[ids.Count - 2];
+                        var second = ids[ids.Count - 1];
+
+                        Assert.Equal("First renamed", Body(Post(browser, url + "setproperty", new Dictionary<string, string> { { "id", first.ToString() }, { "property", "Name" }, { "value", "First renamed" } })));
+                        Assert.True((bool)Ajax(browser, url + "sequence", "dragged", second.ToString(), "dropped", ids[0].ToString(), "mode", "before")["Success"]);
+                        Assert.True((bool)Ajax(browser, url + "delete?id=" + ids[0])["Success"]);
+
+                        var names = Names(View(Json(browser.GetAsync("project/" + projectId + "/settings/" + part).Result)));
+                        Assert.Equal("Second", names[0]);
+                        Assert.Equal("First renamed", names[names.Count - 1]);
+                        Assert.Equal(ids.Count - 1, names.Count);
+                    }
+                }
+                finally
+                {
+                    DeleteProject(api, projectId);
+                }
+            }
+        }
+
+        [Fact]
+        public void Defaults_saved_for_the_project_are_used_by_the_next_new_item()
+        {
+            var api = Api();
+            using (var browser = AdminBrowser())
+            {
+                var projectId = CreateWithWizard(browser, NewCode("PD"));
+                try
+                {
+                    Assert.Contains("name=\"defaulttype\"", View(Json(browser.GetAsync("project/" + projectId + "/settings/defaults").Result)));
+                    Assert.True((bool)Ajax(browser, "project/" + projectId + "/settings/defaults/save", "defaulttype", "0", "Description", "Steps to reproduce:", "CommentVisibility", "1")["Success"]);
+
+                    var itemId = CreateItem(api, projectId, "Starts with the defaults");
+                    Assert.Equal("Steps to reproduce:", (string)Json(api.GetAsync("api/items/" + itemId).Result)["BaseEntity"]["Description"]);
+                }
+                finally
+                {
+                    DeleteProject(api, projectId);
+                }
+            }
+        }
+
+        [Fact]
+        public void Templated_content_is_added_edited_used_and_deleted()
+        {
+            var api = Api();
+            using (var browser = AdminBrowser())
+            {
+                var projectId = CreateWithWizard(browser, NewCode("PT"));
+                var url = "project/" + projectId + "/settings/templatedcontent/";
+                int id = 0;
+                try
+                {
+                    Assert.Contains("name=\"Response\"", View(Json(browser.GetAsync(url + "add?noadmin=true").Result)));
+                    var added = Ajax(browser, url + "save", "id", "0", "Name", "Greeting", "Response", "Hello", "Project", projectId.ToString(), "Area", "16", "Group", "1");
+                    id = (int)added["Result"]["data"]["Id"];
+
+                    Assert.Contains(">Hello</textarea>", View(Json(browser.GetAsync(url + "edit?templatedContentId=" + id).Result)));
+                    Ajax(browser, url + "save", "id", id.ToString(), "Name", "Greeting", "Response", "Hello again", "Project", projectId.ToString(), "Area", "16", "Group", "1");
+
+                    Assert.Equal("Hello again", Body(browser.GetAsync("project/0/item/gettemplatedcontent/" + projectId + "/" + id).Result));
+
+                    Assert.True((bool)Ajax(browser, url + "delete?templatedContentId=" + id)["Success"]);
+                    id = 0;
+                    Assert.DoesNotContain("data-id=", View(Json(browser.GetAsync("project/" + projectId + "/settings/templatedcontent").Result)));
+                }
+                finally
+                {
+                    if (id != 0) Ajax(browser, url + "delete?templatedContentId=" + id);
+                    DeleteProject(api, projectId);
+                }
+            }
+        }
+
+        /// <summary>
+        /// No route stores a document (the upload actions have none), so the document is stored through the data
+        /// part's own mapping in the site's database (GEMINI_SITE_DB, "gemini" for the site scripts/start runs).
+        /// </summary>
+        [Fact]
+        public void A_stored_project_document_downloads_byte_for_byte()
+        {
+            var api = Api();
+            var code = NewCode("PF");
+            var projectId = CreateProject(api, code);
+            var configuration = new Configuration().Configure();
+            configuration.SetProperty("connection.connection_string", configuration.GetProperty("connection.connection_string")
+                .Replace("Database=gemini_test", "Database=" + (System.Environment.GetEnvironmentVariable("GEMINI_SITE_DB") ?? "gemini")));
+            var data = new byte[3000];
+            new Random().NextBytes(data);
+            using (var factory = configuration.BuildSessionFactory())
+            using (var session = factory.OpenSession())
+            using (var browser = AdminBrowser())
+            {
+                var document = new ProjectDocument { ProjectId = projectId, Name = "sample.bin", Description = string.Empty, ContentType = "application/octet-stream", Data = data, ContentLength = data.Length };
+                session.Save(document);
+                session.Flush();
+                try
+                {
+                    var download = browser.GetAsync("project/" + code + "/" + projectId + "/documents/download/" + document.Id).Result;
+                    Assert.Equal(HttpStatusCode.OK, download.StatusCode);
+                    Assert.Equal(data, download.Content.ReadAsByteArrayAsync().Result);
+
+                    // An unknown document goes back to the site's root (and on to the dashboard).
+                    Assert.Equal("/dashboard", PathOf(browser.GetAsync("project/" + code + "/" + projectId + "/documents/download/999999").Result));
+                }
+                finally
+                {
+                    session.Delete(document);
+                    session.Flush();
+                    DeleteProject(api, projectId);
+                }
+            }
+        }
+
+        [Fact]
+        public void An_app_page_of_a_workspace_shows_with_no_app_installed()
+        {
+            var api = Api();
+            var card = Json(PostJson(api, "api/navigationcards", new JObject { { "Key", "Apps" }, { "Title", "Apps" }, { "UserId", 1 }, { "CardType", 0 } }));
+            var cardId = (int)card["Id"];
+            try
+            {
+                using (var browser = AdminBrowser())
+                {
+                    var page = browser.GetAsync("workspace/" + cardId + "/custom/reports").Result;
+                    Assert.Equal("/workspace/" + cardId + "/custom/reports", PathOf(page));
+                    Assert.Contains("data-control=\"reports\"", Body(page));
+                }
+            }
+            finally
+            {
+                api.DeleteAsync("api/navigationcards/" + cardId).Wait();
+            }
+        }
+
+        [Fact]
+        public void The_onboarding_wizard_walks_the_issues_section_to_its_end_and_sends_feedback()
+        {
+            using (var browser = AdminBrowser())
+            {
+                try
+                {
+                    Assert.Contains("wizard/start?type=issues", View(Json(browser.GetAsync("wizard/view").Result)));
+                    Assert.Contains("data-step=\"1\"", View(Json(browser.GetAsync("wizard/start?type=issues").Result)));
+                    Assert.Contains("data-step=\"1\"", View(Json(browser.GetAsync("wizard/view").Result)));
+                    Assert.Contains("data-step=\"2\"", View(Json(browser.GetAsync("wizard/step?type=issues&step=2").Result)));
+                    Assert.Contains("data-step=\"3\"", View(Json(browser.GetAsync("wizard/step?type=issues&step=3").Result)));
+                    Assert.Contains("wizard/action/feedback", View(Json(browser.GetAsync("wizard/step?type=issues&step=end").Result)));
+
+                    Assert.True((bool)Ajax(browser, "wizard/action/feedback", "comment", "Clear enough.")["Success"]);
+                    Assert.Equal("End", (string)Json(browser.GetAsync("wizard/view").Result)["Message"]);
+                }
+                finally
+                {
+                    Ajax(browser, "wizard/action/download");
+                }
+            }
+        }
+
+        [Fact]
+        public void The_onboarding_wizard_refuses_an_empty_feedback_a_wrong_contact_and_a_step_outside_its_views()
+        {
+            using (var browser = AdminBrowser())
+            {
+                try
+                {
+                    var feedback = Ajax(browser, "wizard/action/feedback", "comment", "");
+                    Assert.False((bool)feedback["Success"]);
+                    Assert.Equal("Missing", (string)feedback["Message"]);
+
+                    Assert.Equal("Missing", (string)Ajax(browser, "wizard/action/contact", "firstname", "Ann", "email", "not-an-address")["Message"]);
+
+                    var step = Json(browser.GetAsync("wizard/step?type=issues&step=..%2F..%2Fshared").Result);
+                    Assert.False((bool)step["Success"]);
+                    Assert.Equal("Invalid", (string)step["Message"]);
+                }
+                finally
+                {
+                    Ajax(browser, "wizard/action/download");
+                }
+            }
+        }
+    }
+}
