@@ -526,9 +526,8 @@ namespace Solvalix.Gemini
 			#endregion
 
 			#region Projects - Inline Edit
-			// This constraint is on the container segment, not on id.
-			routes.MapRoute(null, "{container}/{id}/inline/get", new { controller = "AjaxProjects", action = "GetInlineEditProperty" }, new { container = @"-{0,1}\d{1,10}" });
-			routes.MapRoute(null, "{container}/{id}/inline/save", new { controller = "AjaxProjects", action = "SaveInlineEditProperty" }, new { container = @"-{0,1}\d{1,10}" });
+			routes.MapRoute(null, "{container}/{id}/inline/get", new { controller = "AjaxProjects", action = "GetInlineEditProperty" }, new { id = @"-{0,1}\d{1,10}" });
+			routes.MapRoute(null, "{container}/{id}/inline/save", new { controller = "AjaxProjects", action = "SaveInlineEditProperty" }, new { id = @"-{0,1}\d{1,10}" });
 			routes.MapRoute(null, "{container}/{id}/item/get/customfield", new { controller = "AjaxProjects", action = "GetCustomFieldValue" }, new { id = @"-{0,1}\d{1,10}" });
             routes.MapRoute(null, "project/filter/get/customfield", new { controller = "AjaxProjects", action = "GetFilterCustomFieldValue" });
 			#endregion             

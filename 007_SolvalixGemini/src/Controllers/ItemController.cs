@@ -14,7 +14,7 @@ namespace Solvalix.Gemini.Controllers
     [OutputCache(Duration = 0, NoStore = false, Location = OutputCacheLocation.None)]
     public class ItemController : BaseViewController
     {
-        [GeminiPageType(ProjectTemplatePageType.ItemPage)]
+        [GeminiPageType(ProjectTemplatePageType.ItemDetails)]
         public ActionResult Item()
         {
             // A known item viewed without a resolved project is sent to its canonical address,

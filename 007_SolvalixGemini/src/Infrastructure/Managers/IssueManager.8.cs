@@ -238,6 +238,8 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
                         continue;
                     }
 
+                    // The form posts a list field under the id GetField gives it (Type, Priority, Status, ...), and the
+                    // permission test asks GetField for that same id.
                     var field2 = pair.Key.ToEnum(ItemAttributeVisibility.Id);
                     switch (field2) {
 
@@ -335,9 +337,10 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
                                 issue.ReportedBy = val.Entity.Id;
                                 continue;
                             }
+                        case ItemAttributeVisibility.FixedInVersion:
                         case ItemAttributeVisibility.FixedInVersionId: {
                                 field.Type = ScreenField.FieldType.Core;
-                                field.Id = ItemAttributeVisibility.FixedInVersionId.ToString();
+                                field.Id = ItemAttributeVisibility.FixedInVersion.ToString();
 
                                 var test = GetField(issue.Id == 0 ? ItemAction.Create : ItemAction.Edit, field, dto.Entity.ProjectId, dto, new BaseAjaxController());
 
@@ -372,9 +375,10 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
 
                                 continue;
                             }
+                        case ItemAttributeVisibility.Resolution:
                         case ItemAttributeVisibility.ResolutionId: {
                                 field.Type = ScreenField.FieldType.Core;
-                                field.Id = ItemAttributeVisibility.ResolutionId.ToString();
+                                field.Id = ItemAttributeVisibility.Resolution.ToString();
 
                                 var test = GetField(issue.Id == 0 ? ItemAction.Create : ItemAction.Edit, field, dto.Entity.ProjectId, dto, new BaseAjaxController());
 
@@ -415,9 +419,10 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
                                 issue.Description = pair.Value ?? string.Empty;
                                 continue;
                             }
+                        case ItemAttributeVisibility.Type:
                         case ItemAttributeVisibility.TypeId: {
                                 field.Type = ScreenField.FieldType.Core;
-                                field.Id = ItemAttributeVisibility.TypeId.ToString();
+                                field.Id = ItemAttributeVisibility.Type.ToString();
 
                                 var test = GetField(issue.Id == 0 ? ItemAction.Create : ItemAction.Edit, field, dto.Entity.ProjectId, dto, new BaseAjaxController());
 
@@ -451,9 +456,10 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
                                 issue.TypeId = ival;
                                 continue;
                             }
+                        case ItemAttributeVisibility.Priority:
                         case ItemAttributeVisibility.PriorityId: {
                                 field.Type = ScreenField.FieldType.Core;
-                                field.Id = ItemAttributeVisibility.PriorityId.ToString();
+                                field.Id = ItemAttributeVisibility.Priority.ToString();
 
                                 var test = GetField(issue.Id == 0 ? ItemAction.Create : ItemAction.Edit, field, dto.Entity.ProjectId, dto, new BaseAjaxController());
 
@@ -483,9 +489,10 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
                                 issue.PriorityId = ival;
                                 continue;
                             }
+                        case ItemAttributeVisibility.Severity:
                         case ItemAttributeVisibility.SeverityId: {
                                 field.Type = ScreenField.FieldType.Core;
-                                field.Id = ItemAttributeVisibility.SeverityId.ToString();
+                                field.Id = ItemAttributeVisibility.Severity.ToString();
 
                                 var test = GetField(issue.Id == 0 ? ItemAction.Create : ItemAction.Edit, field, dto.Entity.ProjectId, dto, new BaseAjaxController());
 
@@ -515,9 +522,10 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
                                 issue.SeverityId = ival;
                                 continue;
                             }
+                        case ItemAttributeVisibility.Status:
                         case ItemAttributeVisibility.StatusId: {
                                 field.Type = ScreenField.FieldType.Core;
-                                field.Id = ItemAttributeVisibility.StatusId.ToString();
+                                field.Id = ItemAttributeVisibility.Status.ToString();
 
                                 var test = GetField(issue.Id == 0 ? ItemAction.Create : ItemAction.Edit, field, dto.Entity.ProjectId, dto, new BaseAjaxController());
 
@@ -580,9 +588,10 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
                                 continue;
 
                             }
+                        case ItemAttributeVisibility.Components:
                         case ItemAttributeVisibility.ComponenIds: {
                                 field.Type = ScreenField.FieldType.Core;
-                                field.Id = ItemAttributeVisibility.ComponenIds.ToString();
+                                field.Id = ItemAttributeVisibility.Components.ToString();
 
                                 var test = GetField(issue.Id == 0 ? ItemAction.Create : ItemAction.Edit, field, dto.Entity.ProjectId, dto, new BaseAjaxController());
 
