@@ -15,6 +15,9 @@
     // Text answers (Content results) come back as { Success, Result: text } from Gemini.send.
     function text(response) { return Gemini.pick(response); }
 
+    // What BaseController.JsonSuccess(data) carries: Result.data.
+    function data(response) { return (response.Result || {}).data; }
+
     // Puts the parts an action names ({ Key, Value } pairs) into the elements marked data-part="Key".
     function putParts(items) {
         (items || []).forEach(function (item) {
@@ -41,7 +44,7 @@
     // Child items and the item's place (items/renderdependencies).
     function dependencies() {
         Gemini.get(url('items/renderdependencies?issueid=' + issueId), function (response) {
-            var result = response.Result || {};
+            var result = data(response) || {};
             (result.Items || []).forEach(function (item) {
                 if (item.Key === 'ItemNav') Gemini.put('#item-nav', item.Value);
             });
@@ -51,9 +54,8 @@
 
     // Who else is viewing: registered now and asked again every half minute.
     function viewing(register, on) {
-        var data = { 'IssueIds[]': issueId, viewing: on ? 'true' : 'false' };
-        var done = function (response) { Gemini.put('#item-viewing', Gemini.pick(response, 'Html')); };
-        if (register) Gemini.post(url('item/viewing'), data, done);
+        var done = function (response) { Gemini.put('#item-viewing', (data(response) || {}).Html || ''); };
+        if (register) Gemini.post(url('item/viewing'), { 'IssueIds[]': issueId, viewing: on ? 'true' : 'false' }, done);
         else Gemini.get(url('item/getviewing?IssueIds[]=' + issueId), done);
     }
     viewing(true, true);
@@ -62,7 +64,7 @@
 
     // What the user may do with the item: without edit rights the edit controls go.
     Gemini.get(url('projectpermissions?issueid=' + issueId), function (response) {
-        if (response.Result && response.Result.edit === false) {
+        if ((data(response) || {}).edit === false) {
             page.querySelectorAll('[data-item-edit]:not([data-item-edit="0"])').forEach(function (e) { e.remove(); });
             page.classList.add('read-only');
         }
@@ -79,7 +81,8 @@
     page.addEventListener('click', function (event) {
         var button = event.target.closest('[data-item-edit]');
         if (button) {
-            showForm({ id: button.getAttribute('data-item-edit') });
+            // A new item takes the type of the item shown (GetEditFields reads Type).
+            showForm({ id: button.getAttribute('data-item-edit'), Type: button.getAttribute('data-type') });
             return;
         }
         var attribute = event.target.closest('.item-attribute[data-property], .item-description[data-property], [data-property^="cf_"]');
@@ -152,7 +155,7 @@
             var query = 'cascade?fieldid=' + field.name.substring(3) + '&value=' + encodeURIComponent(values.join('|')) +
                 '&projectId=' + projectId + '&issueId=' + (id ? id.value : issueId);
             Gemini.get(url(query), function (response) {
-                (response.Result || []).forEach(function (child) {
+                (data(response) || []).forEach(function (child) {
                     var select = form.querySelector('select[name="' + child.Key + '"]');
                     if (!select) return;
                     select.innerHTML = '';
@@ -180,7 +183,7 @@
             var chosen = Array.prototype.filter.call(select.options, function (o) { return o.selected; });
             select.innerHTML = '';
             chosen.forEach(function (o) { select.add(o); });
-            (response.Result || []).forEach(function (item) {
+            (data(response) || []).forEach(function (item) {
                 if (!chosen.some(function (o) { return o.value === item.ItemId; })) select.add(new Option(item.ItemText, item.ItemId));
             });
         });

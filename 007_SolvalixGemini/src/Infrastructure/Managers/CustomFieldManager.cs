@@ -333,7 +333,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         private string GetTranslation(string property, int id, string defaultValue)
         {
-            return TranslationManager.Instance.GetContent(Permissions.TranslationConstants.GetKey(Permissions.TranslatableEntities.Attribute, property, id), 
+            return TranslationManager.Instance.GetContent(Permissions.TranslationConstants.GetKey(Permissions.TranslatableEntities.CustomField, property, id), 
                                                           defaultValue, 
                                                           UserContext.User.Entity.Language);
         }

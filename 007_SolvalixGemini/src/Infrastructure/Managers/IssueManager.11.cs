@@ -505,10 +505,11 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
 
 			// The cache entry is dropped and the item reloaded, so events and views see the stored
-			// state.
-			RemoveFromCache(UserContext.Issue.Entity.Id);
+			// state. id is the new item's on the create path, where the context item is still the
+			// unsaved one.
+			RemoveFromCache(id);
 
-			UserContext.Issue = Get(UserContext.Issue.Entity.Id);
+			UserContext.Issue = Get(id);
 
 			// updated is false only on the create path.
 			if (updated)
