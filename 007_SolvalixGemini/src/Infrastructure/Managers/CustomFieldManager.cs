@@ -150,7 +150,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
                 if (customFieldDefinition != null)
                 {
-                    customFieldDto.Title = TranslationManager.Instance.GetContent(Permissions.TranslationConstants.GetKey(Permissions.TranslatableEntities.Attribute, "label", customFieldDefinition.Id), 
+                    customFieldDto.Title = TranslationManager.Instance.GetContent(Permissions.TranslationConstants.GetKey(Permissions.TranslatableEntities.CustomField, "label", customFieldDefinition.Id), 
                                                                                   customFieldDefinition.ScreenLabel, 
                                                                                   UserContext.User.Entity.Language);
 
