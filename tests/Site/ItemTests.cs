@@ -145,6 +145,26 @@ namespace Gemini.Tests.Site
         }
 
         [Fact]
+        public void Quick_add_makes_an_item_with_its_child_and_refuses_a_blank_title()
+        {
+            using (var setup = new Setup())
+            {
+                var added = Json(Post(setup.Browser, setup.Url("items/dump/saveitemdump"), Form(
+                    "items", "[{\"text\":\"Quick parent\",\"children\":[{\"text\":\"Quick child\",\"children\":[]}]}]")));
+                Assert.True((bool)added["Success"]);
+
+                var listed = JArray.Parse(Body(PostJson(setup.Api, "api/items/filtered", new JObject { { "Projects", setup.ProjectId.ToString() } })));
+                var parent = listed.Single(i => (string)i["BaseEntity"]["Title"] == "Quick parent");
+                Assert.Equal((int)parent["BaseEntity"]["Id"], (int)listed.Single(i => (string)i["BaseEntity"]["Title"] == "Quick child")["BaseEntity"]["ParentIssueId"]);
+
+                var blank = Json(Post(setup.Browser, setup.Url("items/dump/saveitemdump"), Form("items", "[{\"text\":\"  \",\"children\":[]}]")));
+                Assert.False((bool)blank["Success"]);
+                Assert.Equal("No Items", (string)blank["Message"]);
+                Assert.Equal(2, JArray.Parse(Body(PostJson(setup.Api, "api/items/filtered", new JObject { { "Projects", setup.ProjectId.ToString() } }))).Count);
+            }
+        }
+
+        [Fact]
         public void Form_and_inline_edits_change_the_item_and_its_history()
         {
             using (var setup = new Setup())

@@ -134,6 +134,22 @@
         });
     });
 
+    // Quick add: the lines as items ({ text, children }) to items/dump/saveitemdump; a blank title makes
+    // nothing and the action answers "No Items".
+    document.getElementById('quick-add').addEventListener('submit', function (event) {
+        event.preventDefault();
+        var form = event.target, items = [];
+        form.elements.lines.value.split('\n').forEach(function (line) {
+            var item = { text: line.trim(), children: [] };
+            if (/^\s/.test(line) && items.length) items[items.length - 1].children.push(item);
+            else items.push(item);
+        });
+        Gemini.post(url('items/dump/saveitemdump'), { items: JSON.stringify(items) }, function () {
+            form.elements.lines.value = '';
+            form.querySelector('.quick-add-done').textContent = 'Added.';
+        });
+    });
+
     // Form fields (in the popup, outside the page element).
     document.addEventListener('change', function (event) {
         var field = event.target;
