@@ -12,6 +12,12 @@
 
     function url(path) { return container + path; }
 
+    function escape(value) {
+        var span = document.createElement('span');
+        span.textContent = value === undefined || value === null ? '' : value;
+        return span.innerHTML;
+    }
+
     // Text answers (Content results) come back as { Success, Result: text } from Gemini.send.
     function text(response) { return Gemini.pick(response); }
 
@@ -52,9 +58,15 @@
         });
     }
 
-    // Who else is viewing: registered now and asked again every half minute.
+    // Who else is viewing: registered now and asked again every half minute; the user's own entry is left out.
     function viewing(register, on) {
-        var done = function (response) { Gemini.put('#item-viewing', (data(response) || {}).Html || ''); };
+        var done = function (response) {
+            var result = data(response) || {};
+            var panel = Gemini.put('#item-viewing', result.Html || '');
+            var self = panel && panel.querySelector('[data-user="' + result.User + '"]');
+            if (self) self.remove();
+            if (panel && !panel.querySelector('[data-user]')) panel.innerHTML = '';
+        };
         if (register) Gemini.post(url('item/viewing'), { 'IssueIds[]': issueId, viewing: on ? 'true' : 'false' }, done);
         else Gemini.get(url('item/getviewing?IssueIds[]=' + issueId), done);
     }
@@ -104,8 +116,8 @@
         Gemini.post(url('inline/get?viewtype=' + viewType), { property: property, id: issueId }, function (response) {
             var result = response.Result || {};
             Gemini.put('#site-popup',
-                '<form class="inline-form" data-property="' + property + '">' +
-                '<h2>' + result.Id + ': ' + (result.Title || property) + '</h2>' +
+                '<form class="inline-form" data-property="' + escape(property) + '">' +
+                '<h2>' + escape(result.Id) + ': ' + escape(result.Title || property) + '</h2>' +
                 '<input type="hidden" name="itemid" value="' + issueId + '" />' +
                 result.View +
                 '<p><button type="submit">Save</button> <button type="button" data-close>Cancel</button></p></form>');
