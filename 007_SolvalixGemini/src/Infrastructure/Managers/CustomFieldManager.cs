@@ -150,7 +150,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
                 if (customFieldDefinition != null)
                 {
-                    customFieldDto.Title = TranslationManager.Instance.GetContent(Permissions.TranslationConstants.GetKey(Permissions.TranslatableEntities.CustomField, "label", customFieldDefinition.Id), 
+                    customFieldDto.Title = TranslationManager.Instance.GetContent(Permissions.TranslationConstants.GetKey(Permissions.TranslatableEntities.Attribute, "label", customFieldDefinition.Id), 
                                                                                   customFieldDefinition.ScreenLabel, 
                                                                                   UserContext.User.Entity.Language);
 
@@ -333,7 +333,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         private string GetTranslation(string property, int id, string defaultValue)
         {
-            return TranslationManager.Instance.GetContent(Permissions.TranslationConstants.GetKey(Permissions.TranslatableEntities.CustomField, property, id), 
+            return TranslationManager.Instance.GetContent(Permissions.TranslationConstants.GetKey(Permissions.TranslatableEntities.Attribute, property, id), 
                                                           defaultValue, 
                                                           UserContext.User.Entity.Language);
         }
