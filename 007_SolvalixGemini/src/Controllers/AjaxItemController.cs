@@ -663,7 +663,7 @@ namespace Solvalix.Gemini.Controllers
 
             if (!dto.Entity.IsValidForCreate())
             {
-                return Json(new { Success = "false", Message = ResourceKeys.MissingData }, "text/html");
+                return Json(new { Success = false, Message = ResourceKeys.MissingData }, "text/html");
             }
 
             if (Request.Form["Visibility"] == "-1")
