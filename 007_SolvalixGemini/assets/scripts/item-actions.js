@@ -123,7 +123,7 @@
             Gemini.get(box.getAttribute('data-users') + encodeURIComponent(box.value), function (response) {
                 var select = box.form.elements.userid;
                 select.innerHTML = '';
-                (data(response) || []).forEach(function (user) { select.add(new Option(user.Value, user.Key)); });
+                (data(response) || []).forEach(function (user) { select.add(new Option(user.name, user.value)); });
             });
         }
     });

@@ -321,6 +321,8 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                 dto.Hierarchy = GetHierarchy(issue, null, asOf);
                 dto.Links = GetLinks(dto, asOf);
                 dto.History = GetHistory(dto, asOf);
+                // The item's source-control files (Convert leaves the list empty)
+                dto.SourceControlFiles = GeminiContext.SourceControlFiles.GetAll(dto.Id);
 
                 // History[0] is taken as the latest reviser. When there is no visible history, the
                 // reporter is used instead.
