@@ -178,5 +178,24 @@
         copy.setAttribute('data-target', '#site-popup');
         copy.setAttribute('data-result', 'Popup');
         tools.appendChild(copy);
+
+        // Move: the item's edit form with its project selector (item/edit with includeProjectsField); the
+        // field stays in the form when item.js asks for it again after the project changes.
+        var move = document.createElement('button');
+        move.type = 'button';
+        move.textContent = 'Move';
+        move.addEventListener('click', function () {
+            Gemini.post(container + 'item/edit?viewtype=69', { id: issueId, includeProjectsField: 'true' }, function (response) {
+                var popup = Gemini.put('#site-popup', Gemini.pick(response));
+                var form = popup && popup.querySelector('form');
+                if (!form) return;
+                var keep = document.createElement('input');
+                keep.type = 'hidden';
+                keep.name = 'includeProjectsField';
+                keep.value = 'true';
+                form.appendChild(keep);
+            });
+        });
+        tools.appendChild(move);
     }
 })();

@@ -190,7 +190,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
             // an edit.
             if (id == 0 || includeProjectsField)
             {
-                BaseFieldModel field = GetField(action, new ScreenField() { Id = ((int)ItemAttributeVisibility.Project).ToString(), Type = ScreenField.FieldType.Field }, issue.Entity.ProjectId, issue, controller, includeProjectsField);
+                BaseFieldModel field = GetField(action, new ScreenField() { Id = ((int)ItemAttributeVisibility.ProjectId).ToString(), Type = ScreenField.FieldType.Field }, issue.Entity.ProjectId, issue, controller, includeProjectsField);
 
                 if (field != null && field.TemplateFile.HasValue())
                 {

@@ -260,6 +260,8 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
                         case ItemAttributeVisibility.WeekdaysOnly :
                             continue;
 
+                        // The project selector GetField gives (ProjectId and ProjectSelector) posts as ProjectSelector.
+                        case ItemAttributeVisibility.ProjectSelector:
                         case ItemAttributeVisibility.ProjectId: {
 
                                 field.Type = ScreenField.FieldType.Core;
