@@ -98,7 +98,7 @@ namespace Gemini.Tests.Site
                     Assert.Equal("notes.txt", (string)read["Attachments"].Single()["BaseEntity"]["Name"]);
                     Assert.Equal("svn://local/repo", (string)Get(api, prefix + "sourcecontrolfiles").Single()["Repository"]);
                     Assert.Equal(1, (int)Get(api, prefix + "watchers").Single()["BaseEntity"]["UserId"]);
-                    Assert.Equal(other, (int)Get(api, prefix + "links").Single()["Issue"]["BaseEntity"]["Id"]);
+                    Assert.Equal(other, (int)Get(api, prefix + "links").Single()["BaseEntity"]["OtherIssueId"]);
                     Assert.Equal("R-42", (string)read["CustomFields"].Single(f => (int)f["BaseEntity"]["CustomFieldId"] == fieldId)["FormattedData"]);
 
                     Assert.Equal(HttpStatusCode.NoContent, Delete(api, prefix + "comments/" + comment));
