@@ -31,7 +31,7 @@ namespace Solvalix.Gemini.Caching
             {                
                 // The path is appended directly to the application base directory. A missing file
                 // makes File.ReadAllText throw.
-                template = File.ReadAllText(AppDomain.CurrentDomain.BaseDirectory + pathAndTemplate);
+                template = File.ReadAllText(OnDisk(AppDomain.CurrentDomain.BaseDirectory, pathAndTemplate));
 
                 // Nothing is cached while debugging is enabled or debug is true, so edits to
                 // template files show up at once. HttpContext.Current must be non-null here.
@@ -40,6 +40,28 @@ namespace Solvalix.Gemini.Caching
             }
 
             return template;
+        }
+
+        /// <summary>
+        /// The callers name files with Windows separators and in another letter case than the files
+        /// on disk ("\views\planner\cards\level2.cshtml" for Views/Planner/cards): on a file system
+        /// that tells case apart each part of the path is matched onto the name found on disk.
+        /// </summary>
+        static string OnDisk(string root, string relative)
+        {
+            var found = root;
+
+            foreach (var part in relative.Split(new[] { '/', '\\' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                var exact = Path.Combine(found, part);
+
+                if (!File.Exists(exact) && !Directory.Exists(exact) && Directory.Exists(found))
+                    exact = Array.Find(Directory.GetFileSystemEntries(found), e => string.Equals(Path.GetFileName(e), part, StringComparison.OrdinalIgnoreCase)) ?? exact;
+
+                found = exact;
+            }
+
+            return found;
         }
 
         public virtual void Dispose()
