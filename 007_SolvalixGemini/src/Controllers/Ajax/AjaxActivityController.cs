@@ -396,8 +396,8 @@ namespace Solvalix.Gemini.Controllers.Ajax
             }
 
             // The range is saved as "after|before" in the date strings as they stand on the
-            // filter.
-            CurrentCard.Options[ProjectTemplatePageType.ActivityTimeline.ToString()] = string.Format("{0}|{1}", issueFilter.RevisedAfter, issueFilter.RevisedBefore);
+            // filter, under the key the timeline page reads it back from.
+            CurrentCard.Options[ProjectTemplatePageType.Timeline.ToString()] = string.Format("{0}|{1}", issueFilter.RevisedAfter, issueFilter.RevisedBefore);
             CurrentCard.Filter = issueFilter;
 
             model.ToDate = endDate.Value;
