@@ -111,6 +111,7 @@ namespace Solvalix.Gemini.Infrastructure
             PageNameResourceKeys.Add(ProjectTemplatePageType.OpenedRecently, ResourceKeys.OpenedRecently);
             PageNameResourceKeys.Add(ProjectTemplatePageType.Overdue, ResourceKeys.Overdue);
             PageNameResourceKeys.Add(ProjectTemplatePageType.Progress, ResourceKeys.Progress);
+            PageNameResourceKeys.Add(ProjectTemplatePageType.Burndown, ResourceKeys.Burndown);
             PageNameResourceKeys.Add(ProjectTemplatePageType.Calendar, ResourceKeys.Calendar);
             PageNameResourceKeys.Add(ProjectTemplatePageType.Changelog, ResourceKeys.Changelog);
             PageNameResourceKeys.Add(ProjectTemplatePageType.Documents, ResourceKeys.Documents);

@@ -232,6 +232,23 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                             case ItemAttributeVisibility.TimeLogged:
                                 properties.Add("TimeLogged");
                                 continue;
+                            // These share their number with an alias (TYPE, PRIORITY, Percent_Complete,
+                            // Start_Date, Due_Date), whose name the enum's ToString may give.
+                            case ItemAttributeVisibility.Type:
+                                properties.Add("Type");
+                                continue;
+                            case ItemAttributeVisibility.Priority:
+                                properties.Add("Priority");
+                                continue;
+                            case ItemAttributeVisibility.PercentComplete:
+                                properties.Add("PercentComplete");
+                                continue;
+                            case ItemAttributeVisibility.StartDate:
+                                properties.Add("StartDate");
+                                continue;
+                            case ItemAttributeVisibility.DueDate:
+                                properties.Add("DueDate");
+                                continue;
                         }
 
                         // Any attribute not matched above uses its enum name as the property name.
@@ -627,7 +644,8 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         /// <summary>
         /// Returns, in order, the cached view for this type, the session columns for the current
         /// card, or a default set of nine columns. Only the default is cached; session results are
-        /// not.
+        /// not. The default columns are named as the item properties the grid formatters read
+        /// (IssueKey, Resolution, FixedInVersion).
         /// </summary>
         public List<UserIssuesView> GetUserViewColumns(ProjectTemplatePageType viewType)
         {
@@ -646,14 +664,14 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
             int sequence = 0;
 
-            view.Add(new UserIssuesView { ProjectId = UserContext.Project.Entity.Id, UserId = UserContext.User.Entity.Id, Attribute = ItemAttributeVisibility.Number, Sequence = sequence++, ViewType = viewType });
+            view.Add(new UserIssuesView { ProjectId = UserContext.Project.Entity.Id, UserId = UserContext.User.Entity.Id, Attribute = ItemAttributeVisibility.IssueKey, Sequence = sequence++, ViewType = viewType });
             view.Add(new UserIssuesView { ProjectId = UserContext.Project.Entity.Id, UserId = UserContext.User.Entity.Id, Attribute = ItemAttributeVisibility.Title, Sequence = sequence++, ViewType = viewType });
             view.Add(new UserIssuesView { ProjectId = UserContext.Project.Entity.Id, UserId = UserContext.User.Entity.Id, Attribute = ItemAttributeVisibility.Status, Sequence = sequence++, ViewType = viewType });
             view.Add(new UserIssuesView { ProjectId = UserContext.Project.Entity.Id, UserId = UserContext.User.Entity.Id, Attribute = ItemAttributeVisibility.Priority, Sequence = sequence++, ViewType = viewType });
             view.Add(new UserIssuesView { ProjectId = UserContext.Project.Entity.Id, UserId = UserContext.User.Entity.Id, Attribute = ItemAttributeVisibility.Severity, Sequence = sequence++, ViewType = viewType });
             view.Add(new UserIssuesView { ProjectId = UserContext.Project.Entity.Id, UserId = UserContext.User.Entity.Id, Attribute = ItemAttributeVisibility.ComponentNames, Sequence = sequence++, ViewType = viewType });
-            view.Add(new UserIssuesView { ProjectId = UserContext.Project.Entity.Id, UserId = UserContext.User.Entity.Id, Attribute = ItemAttributeVisibility.ResolutionType, Sequence = sequence++, ViewType = viewType });
-            view.Add(new UserIssuesView { ProjectId = UserContext.Project.Entity.Id, UserId = UserContext.User.Entity.Id, Attribute = ItemAttributeVisibility.Milestone, Sequence = sequence++, ViewType = viewType });
+            view.Add(new UserIssuesView { ProjectId = UserContext.Project.Entity.Id, UserId = UserContext.User.Entity.Id, Attribute = ItemAttributeVisibility.Resolution, Sequence = sequence++, ViewType = viewType });
+            view.Add(new UserIssuesView { ProjectId = UserContext.Project.Entity.Id, UserId = UserContext.User.Entity.Id, Attribute = ItemAttributeVisibility.FixedInVersion, Sequence = sequence++, ViewType = viewType });
             view.Add(new UserIssuesView { ProjectId = UserContext.Project.Entity.Id, UserId = UserContext.User.Entity.Id, Attribute = ItemAttributeVisibility.Revised, Sequence = sequence++, ViewType = viewType });
             
             _views.Add(viewType, view);
