@@ -66,8 +66,8 @@
         if (target.closest('.add-to-swimlane')) {
             // What a card made here gets (board/celldetails), then its title
             Gemini.post(base + 'board/celldetails', { changes: changes(), cellId: cell, issueId: 0, filter: '' }, function (response) {
-                var details = {};
-                try { details = JSON.parse(Gemini.pick(response)); } catch (e) { details = response.Result || {}; }
+                // The answer is the plain object { ProjectName: project id, axis property: value, ... }
+                var details = response.Result !== undefined ? response.Result : response;
                 var text = Object.keys(details).map(function (key) { return key + ': ' + details[key]; }).join(', ');
                 var title = prompt('Title of the new card (' + text + ')');
                 if (!title) return;
