@@ -29,7 +29,9 @@ namespace Solvalix.Gemini.Infrastructure.Managers
             }
             else
             {
-                Filter = UserContext.Card.Filter;
+                // A card that is not stored (a project's own board) has an empty filter, that is every
+                // project; it shows its project, as the default view's filter does (GetDefaultConfiguration).
+                Filter = UserContext.Card.IsExisting ? UserContext.Card.Filter : IssuesFilter.CreateProjectFilter(UserContext.User.Entity.Id, UserContext.Project.Entity.Id);
             }
             TransformedFilter = new ItemFilterManager(this).TransformFilter(Filter);
         }
