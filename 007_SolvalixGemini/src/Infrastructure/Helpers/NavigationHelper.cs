@@ -93,6 +93,8 @@ namespace Solvalix.Gemini.Infrastructure.Helpers
 
             switch (page)
             {
+                // The board page (Planner.Planner) carries the Planner page type.
+                case ProjectTemplatePageType.Planner:
                 case ProjectTemplatePageType.Board:
                     url = "board";
                     break;
