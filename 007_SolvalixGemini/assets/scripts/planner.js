@@ -28,6 +28,7 @@
 
     // Puts the cells of an answer in place of the cells with the same id.
     function replaceCells(html) {
+        html = html.trim();
         if (html === 'error' || html.indexOf('ERROR-PLANNER') === 0) {
             Gemini.message(html === 'error' ? 'The card could not be moved.' : html);
             return;
