@@ -83,7 +83,8 @@
                 replaceCells(Gemini.pick(response));
             });
         } else if (target.closest('.paging-up, .paging-down')) {
-            Gemini.post(base + 'board/pagecell', size({ cell: cell, pageUp: !!target.closest('.paging-up') }), function (response) {
+            // pageUp counts pages up: true goes on to the next page (the down arrow, "Next")
+            Gemini.post(base + 'board/pagecell', size({ cell: cell, pageUp: !!target.closest('.paging-down') }), function (response) {
                 replaceCells(Gemini.pick(response));
             });
         } else if (target.closest('.plan-header')) {
