@@ -270,6 +270,8 @@ namespace Solvalix.Gemini.Infrastructure.Helpers
             model.SaveViewSelected = _plannerManager.SelectedView;
             model.PlannerLevel = _plannerManager.PlannerView.ZoomLevel;
             model.SwimLaneLimits = _plannerManager.PlannerView.SwimLaneLimit;
+            // Read back by UpdatePlannerView (LanesLimit) when the options are posted again.
+            model.LaneLimits = _plannerManager.PlannerView.LanesLimit;
             model.AutoLimit = _plannerManager.PlannerView.AutoLimit;
             model.DateRangeSelected = _plannerManager.PlannerView.DateRangeProperty;
             model.TottingModeSelected = _plannerManager.PlannerView.TottingModeProperty;
