@@ -227,6 +227,9 @@ namespace Solvalix.Gemini.Controllers
 			currentView.RemoveAll(ai => ai.Removed == true);
 			currentView.RemoveAll(ai => ai.Forced == true);
 
+			// Columns the user unticked leave the view (nothing else marks them Removed).
+			currentView.RemoveAll(a => !selected.Exists(field => a.CustomFieldId != null && a.CustomFieldId == field.ItemId || a.Attribute != null && ((int)a.Attribute) == field.ItemId.ToInt()));
+
 			// A selected field counts as new only if no existing column matches it by custom field
 			// id or by attribute number; existing columns keep their current order.
 			var newFields = selected.FindAll(field => !currentView.Exists(a => a.CustomFieldId != null && a.CustomFieldId == field.ItemId || a.Attribute != null && ((int)a.Attribute) == field.ItemId.ToInt()));

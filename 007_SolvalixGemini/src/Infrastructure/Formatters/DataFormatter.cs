@@ -25,7 +25,9 @@ namespace Solvalix.Gemini.Infrastructure.Formatters
             // GetProperty matches the name exactly and is case-sensitive, so the column id must be
             // spelled like the property.
             var prop = issue.GetType().GetProperty(column);
-            object data = prop.GetValue(issue, null);
+            // A column the selector offers may name no property (most attributes are not IssueDto
+            // properties); it is formatted from no data.
+            object data = prop == null ? null : prop.GetValue(issue, null);
 
             // The raw property value is passed on as data. Each handler declares its own type for
             // that parameter, so the value must fit it.

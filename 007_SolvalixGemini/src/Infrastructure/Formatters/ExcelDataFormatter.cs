@@ -24,7 +24,8 @@ namespace Solvalix.Gemini.Infrastructure.Formatters
             // property's value is read straight from it.
             var p = issue.GetType().GetProperty(column);
 
-            var rawData = p.GetValue(issue, null);
+            // A column that names no property is formatted from no data, as on the screen.
+            var rawData = p == null ? null : p.GetValue(issue, null);
 
             var value = ExcelDataFormatter.FormatColumn(userContext, issue, rawData, column);
 

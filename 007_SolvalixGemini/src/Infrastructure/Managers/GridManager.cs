@@ -232,6 +232,23 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                             case ItemAttributeVisibility.TimeLogged:
                                 properties.Add("TimeLogged");
                                 continue;
+                            // These values also carry a second enum name (PRIORITY, TYPE,
+                            // Percent_Complete, Start_Date, Due_Date) that ToString may give.
+                            case ItemAttributeVisibility.Priority:
+                                properties.Add("Priority");
+                                continue;
+                            case ItemAttributeVisibility.Type:
+                                properties.Add("Type");
+                                continue;
+                            case ItemAttributeVisibility.PercentComplete:
+                                properties.Add("PercentComplete");
+                                continue;
+                            case ItemAttributeVisibility.StartDate:
+                                properties.Add("StartDate");
+                                continue;
+                            case ItemAttributeVisibility.DueDate:
+                                properties.Add("DueDate");
+                                continue;
                         }
 
                         // Any attribute not matched above uses its enum name as the property name.
@@ -646,14 +663,15 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
             int sequence = 0;
 
-            view.Add(new UserIssuesView { ProjectId = UserContext.Project.Entity.Id, UserId = UserContext.User.Entity.Id, Attribute = ItemAttributeVisibility.Number, Sequence = sequence++, ViewType = viewType });
+            // The key, resolution and fixed-in version columns are named as DataFormatter and IssueDto name them.
+            view.Add(new UserIssuesView { ProjectId = UserContext.Project.Entity.Id, UserId = UserContext.User.Entity.Id, Attribute = ItemAttributeVisibility.IssueKey, Sequence = sequence++, ViewType = viewType });
             view.Add(new UserIssuesView { ProjectId = UserContext.Project.Entity.Id, UserId = UserContext.User.Entity.Id, Attribute = ItemAttributeVisibility.Title, Sequence = sequence++, ViewType = viewType });
             view.Add(new UserIssuesView { ProjectId = UserContext.Project.Entity.Id, UserId = UserContext.User.Entity.Id, Attribute = ItemAttributeVisibility.Status, Sequence = sequence++, ViewType = viewType });
             view.Add(new UserIssuesView { ProjectId = UserContext.Project.Entity.Id, UserId = UserContext.User.Entity.Id, Attribute = ItemAttributeVisibility.Priority, Sequence = sequence++, ViewType = viewType });
             view.Add(new UserIssuesView { ProjectId = UserContext.Project.Entity.Id, UserId = UserContext.User.Entity.Id, Attribute = ItemAttributeVisibility.Severity, Sequence = sequence++, ViewType = viewType });
             view.Add(new UserIssuesView { ProjectId = UserContext.Project.Entity.Id, UserId = UserContext.User.Entity.Id, Attribute = ItemAttributeVisibility.ComponentNames, Sequence = sequence++, ViewType = viewType });
-            view.Add(new UserIssuesView { ProjectId = UserContext.Project.Entity.Id, UserId = UserContext.User.Entity.Id, Attribute = ItemAttributeVisibility.ResolutionType, Sequence = sequence++, ViewType = viewType });
-            view.Add(new UserIssuesView { ProjectId = UserContext.Project.Entity.Id, UserId = UserContext.User.Entity.Id, Attribute = ItemAttributeVisibility.Milestone, Sequence = sequence++, ViewType = viewType });
+            view.Add(new UserIssuesView { ProjectId = UserContext.Project.Entity.Id, UserId = UserContext.User.Entity.Id, Attribute = ItemAttributeVisibility.Resolution, Sequence = sequence++, ViewType = viewType });
+            view.Add(new UserIssuesView { ProjectId = UserContext.Project.Entity.Id, UserId = UserContext.User.Entity.Id, Attribute = ItemAttributeVisibility.FixedInVersion, Sequence = sequence++, ViewType = viewType });
             view.Add(new UserIssuesView { ProjectId = UserContext.Project.Entity.Id, UserId = UserContext.User.Entity.Id, Attribute = ItemAttributeVisibility.Revised, Sequence = sequence++, ViewType = viewType });
             
             _views.Add(viewType, view);
