@@ -335,9 +335,10 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
                                 issue.ReportedBy = val.Entity.Id;
                                 continue;
                             }
-                        case ItemAttributeVisibility.FixedInVersionId: {
+                        // The fields below are read under the names their edit fields post (IssueManager.GetField).
+                        case ItemAttributeVisibility.FixedInVersion: {
                                 field.Type = ScreenField.FieldType.Core;
-                                field.Id = ItemAttributeVisibility.FixedInVersionId.ToString();
+                                field.Id = ItemAttributeVisibility.FixedInVersion.ToString();
 
                                 var test = GetField(issue.Id == 0 ? ItemAction.Create : ItemAction.Edit, field, dto.Entity.ProjectId, dto, new BaseAjaxController());
 
@@ -372,9 +373,9 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
 
                                 continue;
                             }
-                        case ItemAttributeVisibility.ResolutionId: {
+                        case ItemAttributeVisibility.Resolution: {
                                 field.Type = ScreenField.FieldType.Core;
-                                field.Id = ItemAttributeVisibility.ResolutionId.ToString();
+                                field.Id = ItemAttributeVisibility.Resolution.ToString();
 
                                 var test = GetField(issue.Id == 0 ? ItemAction.Create : ItemAction.Edit, field, dto.Entity.ProjectId, dto, new BaseAjaxController());
 
@@ -415,9 +416,9 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
                                 issue.Description = pair.Value ?? string.Empty;
                                 continue;
                             }
-                        case ItemAttributeVisibility.TypeId: {
+                        case ItemAttributeVisibility.Type: {
                                 field.Type = ScreenField.FieldType.Core;
-                                field.Id = ItemAttributeVisibility.TypeId.ToString();
+                                field.Id = ItemAttributeVisibility.Type.ToString();
 
                                 var test = GetField(issue.Id == 0 ? ItemAction.Create : ItemAction.Edit, field, dto.Entity.ProjectId, dto, new BaseAjaxController());
 
@@ -451,9 +452,9 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
                                 issue.TypeId = ival;
                                 continue;
                             }
-                        case ItemAttributeVisibility.PriorityId: {
+                        case ItemAttributeVisibility.Priority: {
                                 field.Type = ScreenField.FieldType.Core;
-                                field.Id = ItemAttributeVisibility.PriorityId.ToString();
+                                field.Id = ItemAttributeVisibility.Priority.ToString();
 
                                 var test = GetField(issue.Id == 0 ? ItemAction.Create : ItemAction.Edit, field, dto.Entity.ProjectId, dto, new BaseAjaxController());
 
@@ -483,9 +484,9 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
                                 issue.PriorityId = ival;
                                 continue;
                             }
-                        case ItemAttributeVisibility.SeverityId: {
+                        case ItemAttributeVisibility.Severity: {
                                 field.Type = ScreenField.FieldType.Core;
-                                field.Id = ItemAttributeVisibility.SeverityId.ToString();
+                                field.Id = ItemAttributeVisibility.Severity.ToString();
 
                                 var test = GetField(issue.Id == 0 ? ItemAction.Create : ItemAction.Edit, field, dto.Entity.ProjectId, dto, new BaseAjaxController());
 
@@ -515,9 +516,9 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
                                 issue.SeverityId = ival;
                                 continue;
                             }
-                        case ItemAttributeVisibility.StatusId: {
+                        case ItemAttributeVisibility.Status: {
                                 field.Type = ScreenField.FieldType.Core;
-                                field.Id = ItemAttributeVisibility.StatusId.ToString();
+                                field.Id = ItemAttributeVisibility.Status.ToString();
 
                                 var test = GetField(issue.Id == 0 ? ItemAction.Create : ItemAction.Edit, field, dto.Entity.ProjectId, dto, new BaseAjaxController());
 
@@ -580,9 +581,9 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
                                 continue;
 
                             }
-                        case ItemAttributeVisibility.ComponenIds: {
+                        case ItemAttributeVisibility.Components: {
                                 field.Type = ScreenField.FieldType.Core;
-                                field.Id = ItemAttributeVisibility.ComponenIds.ToString();
+                                field.Id = ItemAttributeVisibility.Components.ToString();
 
                                 var test = GetField(issue.Id == 0 ? ItemAction.Create : ItemAction.Edit, field, dto.Entity.ProjectId, dto, new BaseAjaxController());
 
@@ -796,9 +797,9 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
                                 issue.OrganizationId = pair.Value.ToInt();
                             }
                             continue;
-                        case ItemAttributeVisibility.SLAId: {
+                        case ItemAttributeVisibility.SLA: {
                                 field.Type = ScreenField.FieldType.Core;
-                                field.Id = ItemAttributeVisibility.SLAId.ToString();
+                                field.Id = ItemAttributeVisibility.SLA.ToString();
 
                                 if (checkPermission && (!UserContext.PermissionsManager.CanSeeAttribute(issue.Id == 0 ? ItemAction.Create : ItemAction.Edit, field, dto.Project, dto))) {
                                     continue;
