@@ -160,6 +160,15 @@
     // { success, imported, erroredCount, errored } (AjaxItems.GetImportDataFields, ImportData).
     function importStep(stepForm) {
         var option = stepForm.getAttribute('data-option');
+        // The import makes an item of every row, titled or not: a column must be the title.
+        var title = stepForm.getAttribute('data-title-field');
+        if (title && !Array.prototype.some.call(stepForm.querySelectorAll('select[name="colums[]"]'), function (select, index) {
+            var skip = stepForm.querySelector('input[name="ignore[]"][value="' + index + '"]');
+            return select.value === title && !(skip && skip.checked);
+        })) {
+            Gemini.message('Choose the column that holds the items\' titles.');
+            return;
+        }
         var url = option === 'import' ? base + 'items/importdata' : base + 'items/getimportdatafields?option=' + option;
         var request = new XMLHttpRequest();
         request.open('POST', Gemini.root + url);
