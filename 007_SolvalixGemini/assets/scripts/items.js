@@ -16,8 +16,11 @@
         Gemini.put('#items-grid', Gemini.pick(response, 'Grid'));
     }
 
-    function runFilter() {
-        Gemini.post(base + 'items/executefilter', { filterForm: filterForm(), pageSize: document.getElementById('items-page-size').value }, showGrid);
+    function runFilter(then) {
+        Gemini.post(base + 'items/executefilter', { filterForm: filterForm(), pageSize: document.getElementById('items-page-size').value }, function (response) {
+            showGrid(response);
+            if (typeof then === 'function') then();
+        });
     }
 
     function selectedIds() {
@@ -180,8 +183,9 @@
                 Gemini.message(response.msg || response.Message || 'The import was refused.');
             } else if (option === 'import') {
                 Gemini.closePopup();
-                Gemini.message('Imported ' + response.imported + ' item(s)' + (response.erroredCount ? ', ' + response.erroredCount + ' row(s) not imported.' : '.'));
-                runFilter();
+                runFilter(function () {
+                    Gemini.message('Imported ' + response.imported + ' item(s)' + (response.erroredCount ? ', ' + response.erroredCount + ' row(s) not imported.' : '.'));
+                });
             } else {
                 Gemini.message('');
                 Gemini.put('#site-popup', response.msg);
