@@ -720,7 +720,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
       List<int> selectedValues = filter.Tranformed ? filter.TransformedFilter.GetTypes() : filter.GetTypes();
 
       List<ProjectDto> projects = _projectManager.Get(filter.ProjectsIn);
-      List<IssueTypeDto> allValues = GetValues<IssueTypeDto, IssueType>(projects, _metaManager.TypeGetAll, ItemAttributeVisibility.IssueType);
+      List<IssueTypeDto> allValues = GetValues<IssueTypeDto, IssueType>(projects, _metaManager.TypeGetAll, ItemAttributeVisibility.Type);
       List<IssueTypeDto> selectedDtos = _metaManager.TypeGet(selectedValues);
 
       bool multiple = allValues.FindAll(t => selectedValues.Contains(t.Entity.Id)).Count != selectedValues.Count;
@@ -779,7 +779,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
       List<int> selectedValues = filter.GetPriorities();
       List<string> selectedNames = null;
 
-      var allValues = GetValues<IssuePriorityDto, IssuePriority>(_projectManager.Get(filter.ProjectsIn), _metaManager.PriorityGetAll, ItemAttributeVisibility.IssuePriority).Select(v => v.Entity);
+      var allValues = GetValues<IssuePriorityDto, IssuePriority>(_projectManager.Get(filter.ProjectsIn), _metaManager.PriorityGetAll, ItemAttributeVisibility.Priority).Select(v => v.Entity);
       if (allValues.Where(v => selectedValues.Contains(v.Id)).Count() != selectedValues.Count)
         selectedNames = _metaManager.PriorityGet(selectedValues).Select(p => p.Entity.Label).ToList();
 
@@ -799,7 +799,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
       List<int> selectedValues = filter.GetSeverities();
       List<string> selectedNames = null;
 
-      var allValues = GetValues<IssueSeverityDto, IssueSeverity>(_projectManager.Get(filter.ProjectsIn), _metaManager.SeverityGetAll, ItemAttributeVisibility.IssueSeverity).Select(v => v.Entity);
+      var allValues = GetValues<IssueSeverityDto, IssueSeverity>(_projectManager.Get(filter.ProjectsIn), _metaManager.SeverityGetAll, ItemAttributeVisibility.Severity).Select(v => v.Entity);
       if (allValues.Where(v => selectedValues.Contains(v.Id)).Count() != selectedValues.Count)
         selectedNames = _metaManager.SeverityGet(selectedValues).Select(p => p.Entity.Label).ToList();
 
@@ -819,7 +819,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
       List<int> selectedValues = filter.GetStatuses();
       List<string> selectedNames = null;
 
-      var allValues = GetValues<IssueStatusDto, IssueStatus>(_projectManager.Get(filter.ProjectsIn), _metaManager.StatusGetAll, ItemAttributeVisibility.IssueStatus).Select(v => v.Entity);
+      var allValues = GetValues<IssueStatusDto, IssueStatus>(_projectManager.Get(filter.ProjectsIn), _metaManager.StatusGetAll, ItemAttributeVisibility.Status).Select(v => v.Entity);
       if (allValues.Where(v => selectedValues.Contains(v.Id)).Count() != selectedValues.Count)
         selectedNames = _metaManager.StatusGet(selectedValues).Select(p => p.Entity.Label).ToList();
 

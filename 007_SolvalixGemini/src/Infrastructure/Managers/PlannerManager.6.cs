@@ -38,7 +38,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
             {
                 case "Type":
 
-                    if (UserContext.PermissionsManager.CanSeeAttribute(ItemAction.Edit, ItemAttributeVisibility.IssueType, previous.Project, previous))
+                    if (UserContext.PermissionsManager.CanSeeAttribute(ItemAction.Edit, ItemAttributeVisibility.Type, previous.Project, previous))
                     {
                         Predicate<IssueTypeDto> predicate = null;
 
@@ -68,7 +68,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
                 case "Status":
 
-                    if (UserContext.PermissionsManager.CanSeeAttribute(ItemAction.Edit, ItemAttributeVisibility.IssueStatus, previous.Project, previous))
+                    if (UserContext.PermissionsManager.CanSeeAttribute(ItemAction.Edit, ItemAttributeVisibility.Status, previous.Project, previous))
                     {
                         Predicate<IssueStatusDto> predicate = null;
 
@@ -100,7 +100,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
                 case "Priority":
 
-                    if (UserContext.PermissionsManager.CanSeeAttribute(ItemAction.Edit, ItemAttributeVisibility.IssuePriority, previous.Project, previous))
+                    if (UserContext.PermissionsManager.CanSeeAttribute(ItemAction.Edit, ItemAttributeVisibility.Priority, previous.Project, previous))
                     {
                         Predicate<IssuePriorityDto> predicate = null;
 
@@ -127,7 +127,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
                 case "Severity":
 
-                    if (UserContext.PermissionsManager.CanSeeAttribute(ItemAction.Edit, ItemAttributeVisibility.IssueSeverity, previous.Project, previous))
+                    if (UserContext.PermissionsManager.CanSeeAttribute(ItemAction.Edit, ItemAttributeVisibility.Severity, previous.Project, previous))
                     {
                         Predicate<IssueSeverityDto> predicate = null;
 
@@ -160,7 +160,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
                 case "Resource":
 
-                    if (UserContext.PermissionsManager.CanSeeAttribute(ItemAction.Edit, ItemAttributeVisibility.IssueResource, previous.Project, previous))
+                    if (UserContext.PermissionsManager.CanSeeAttribute(ItemAction.Edit, ItemAttributeVisibility.AssignedTo, previous.Project, previous))
                     {
                         // The bench column clears every resource, while other columns add one.
                         // Existing resources stay unless the move logic removes them elsewhere.
@@ -174,7 +174,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
                 case "Component":
 
-                    if (UserContext.PermissionsManager.CanSeeAttribute(ItemAction.Edit, ItemAttributeVisibility.IssueComponents, previous.Project, previous))
+                    if (UserContext.PermissionsManager.CanSeeAttribute(ItemAction.Edit, ItemAttributeVisibility.Component, previous.Project, previous))
                     {
                         if (id == BENCH_INT)
                             issue.ClearComponents();
@@ -208,7 +208,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
                 case "FixedInVersion":
 
-                    if (UserContext.PermissionsManager.CanSeeAttribute(ItemAction.Edit, ItemAttributeVisibility.IssueVersions, previous.Project, previous))
+                    if (UserContext.PermissionsManager.CanSeeAttribute(ItemAction.Edit, ItemAttributeVisibility.FixedInVersion, previous.Project, previous))
                     {
                         // A SortKey of -1 means no version, and sets FixedInVersionId to null.
                         int? fixedInVersionId = (int?)label.SortKey;
@@ -241,7 +241,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
                 case "DateDue":
 
-                    if (UserContext.PermissionsManager.CanSeeAttribute(ItemAction.Edit, ItemAttributeVisibility.IssueDueDate, previous.Project, previous))
+                    if (UserContext.PermissionsManager.CanSeeAttribute(ItemAction.Edit, ItemAttributeVisibility.DueDate, previous.Project, previous))
                     {
                         // The SortKey holds DateTime ticks. 0 clears the date.
                         var time = (long)label.SortKey;
@@ -252,7 +252,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
                 case "StartDate":
 
-                    if (UserContext.PermissionsManager.CanSeeAttribute(ItemAction.Edit, ItemAttributeVisibility.IssueStartDate, previous.Project, previous))
+                    if (UserContext.PermissionsManager.CanSeeAttribute(ItemAction.Edit, ItemAttributeVisibility.StartDate, previous.Project, previous))
                     {
                         var time = (long)label.SortKey;
                         issue.StartDate = time == 0 ? null : (DateTime?)new DateTime(time);
@@ -269,7 +269,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
                 case "Points":
 
-                    if (UserContext.PermissionsManager.CanSeeAttribute(ItemAction.Edit, ItemAttributeVisibility.IssuePoints, previous.Project, previous))                    
+                    if (UserContext.PermissionsManager.CanSeeAttribute(ItemAction.Edit, ItemAttributeVisibility.Points, previous.Project, previous))                    
                         issue.Points = id;
 
                     break;
