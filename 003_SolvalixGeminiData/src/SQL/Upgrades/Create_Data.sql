@@ -1384,6 +1384,11 @@ INSERT INTO gemini_configuration (settingid, settingvalue) VALUES
     ('EmailAlertsEnabled', 'False'),
     ('Firstlogin', 'False');
 
+-- The English language of App_Data/languages/en-us, installed with the site: no code makes language rows, and
+-- Configure > System > Languages and Translations, the alert templates' languages and the taxonomy list only these rows
+INSERT INTO gemini_languages (languagecode, culturecode, name, preinstalled, active, created, revised) VALUES
+    ('en', 'US', 'English', 1, 1, localtimestamp, localtimestamp);
+
 -- One process template, as the site has none until one is installed from app_data/templates/*.zip
 -- (ProjectTemplateImporter): a project takes it by its id, and a new item of such a project takes the first
 -- type, status, priority, severity and resolution of the template (IssueManager.SetDefaultValues).

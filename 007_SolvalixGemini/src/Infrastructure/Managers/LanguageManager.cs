@@ -57,7 +57,8 @@ namespace Solvalix.Gemini.Infrastructure.Managers
             List<LanguageDto> list = GetAll();
             // A language shows up only if its Code appears in the installed folder list as well as
             // in the stored languages; languages that exist in only one of the two are left out.
-            List<LanguageDto> result = list.Where(c => installed.Contains(c.Code)).ToList();
+            // Folder names are compared ignoring case, as on Windows (the folder here is en-us).
+            List<LanguageDto> result = list.Where(c => installed.Contains(c.Code, System.StringComparer.OrdinalIgnoreCase)).ToList();
             
             return result;
         }

@@ -116,7 +116,8 @@ namespace Solvalix.Gemini.Models.Admin
 
             // The override file name is used only for pre-installed languages, so shipped
             // translations are never rewritten.
-            String file = AppDomain.CurrentDomain.BaseDirectory + @"\app_data\languages\" + language.Code + @"\resource." + (language.PreInstalled ? "override.xml" : "xml");
+            // The folder is the lower-cased code, as ResourceManager reads it (en-us)
+            String file = AppDomain.CurrentDomain.BaseDirectory + @"\app_data\languages\" + language.Code.ToLower() + @"\resource." + (language.PreInstalled ? "override.xml" : "xml");
 
             // A pre-installed language gets an empty override file on its first edit; a missing
             // resource.xml for any other language is an error.
@@ -254,7 +255,8 @@ namespace Solvalix.Gemini.Models.Admin
         {
             XmlDocument doc = new XmlDocument();
 
-            String file = AppDomain.CurrentDomain.BaseDirectory + @"\app_data\languages\" + code + @"\resource." + (loadOverride ? "override.xml" : "xml");
+            // The folder is the lower-cased code, as ResourceManager reads it (en-us)
+            String file = AppDomain.CurrentDomain.BaseDirectory + @"\app_data\languages\" + code.ToLower() + @"\resource." + (loadOverride ? "override.xml" : "xml");
 
             if (!File.Exists(file))
             {
