@@ -135,6 +135,9 @@ namespace Gemini.Tests.Site
                 finally
                 {
                     Text(browser, "configure/System/Translations/saveproperty", "id", "InvalidCredentials", "property", "Translation_" + language, "value", "");
+                    // The first edit made the override file of the installed language; it holds no text now
+                    var overrides = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "007_SolvalixGemini", "App_Data", "languages", "en-us", "resource.override.xml");
+                    if (File.Exists(overrides) && !File.ReadAllText(overrides).Contains("<item")) File.Delete(overrides);
                 }
                 using (var visitor = Browser())
                 {
