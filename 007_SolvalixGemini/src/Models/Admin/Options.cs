@@ -49,8 +49,7 @@ public class SystemOptionsModelBuilder : BaseAdminModelBuilder
         model.MaxItemsPerPage = config.MaxItemsPerPage;
 
         //culture - sort .net culture list by English name and remove dupes
-        // Keys ignore case: installed languages are folder names (en-us here), as on Windows
-        var cultures = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        var cultures = new Dictionary<string, string>();
         var allCultures = System.Globalization.CultureInfo.GetCultures(System.Globalization.CultureTypes.AllCultures).ToList();
 
         allCultures.Sort((x, y) => x.EnglishName.CompareTo(y.EnglishName));
