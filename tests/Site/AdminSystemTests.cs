@@ -156,7 +156,12 @@ namespace Gemini.Tests.Site
                 Assert.NotEqual(HttpStatusCode.OK, failed.StatusCode);
 
                 Assert.Contains("<table id=\"system-log\">", Page(browser, "System/SystemLog"));
-                var found = (string)Action(browser, "configure/System/SystemLog/editor", "mode", "filter", "Source", "-- All --", "from-date", "", "to-date", "", "keyword", "SystemLog/editor")["Result"]["Message"];
+                // The error is logged as the failed request ends, which may come after its answer
+                var found = string.Empty;
+                for (var i = 0; i < 10 && !found.Contains("configure/System/SystemLog/editor"); i++, System.Threading.Thread.Sleep(300))
+                {
+                    found = (string)Action(browser, "configure/System/SystemLog/editor", "mode", "filter", "Source", "-- All --", "from-date", "", "to-date", "", "keyword", "SystemLog/editor")["Result"]["Message"];
+                }
                 Assert.Contains("configure/System/SystemLog/editor", found);
             }
         }
