@@ -51,7 +51,67 @@ var Admin = (function () {
 
     Gemini.then.page = function () { Gemini.closePopup(); openPage(state.subTab); };
 
+    // After a savedata: a builder refuses with a text (Result "DUPE" or a message) or with Result.Success false
+    // inside a successful answer; anything else shows the page again.
+    Gemini.then.saved = function (response) {
+        var result = response.Result;
+        if (result && typeof result === 'object' && result.Success === false) Gemini.message(result.Message);
+        else if (typeof result === 'string' && result !== '') Gemini.message(result === 'DUPE' ? 'That name exists already.' : result);
+        else Gemini.then.page();
+    };
+
+    // data-delete="id" (with data-params="name=value&..." for more fields): the builder's deletemessage in the
+    // popup, then a form that posts delete with the id, the params and the popup's own fields.
+    function remove(element) {
+        var id = element.getAttribute('data-delete');
+        var params = element.getAttribute('data-params') || '';
+        Gemini.get(url('deletemessage') + '?id=' + encodeURIComponent(id) + (params ? '&' + params : ''), function (response) {
+            var form = '<form data-ajax action="' + url('delete') + '" data-then="page">' + Gemini.pick(response) +
+                '<input type="hidden" name="id" value="' + id + '" />';
+            params.split('&').forEach(function (pair) {
+                var parts = pair.split('=');
+                if (parts[0]) form += '<input type="hidden" name="' + parts[0] + '" value="' + decodeURIComponent(parts[1] || '') + '" />';
+            });
+            Gemini.put('#site-popup', form + '<p><button type="submit">Delete</button> <button type="button" data-close>Cancel</button></p></form>');
+        });
+    }
+
+    // data-property="Name" data-id="3" on a field of a page: a change posts saveproperty (a checkbox as true/false).
+    function saveProperty(field) {
+        var value = field.type === 'checkbox' ? String(field.checked) : field.value;
+        Gemini.post(url('saveproperty'), { id: field.getAttribute('data-id'), property: field.getAttribute('data-property'), value: value },
+            function () { openPage(state.subTab); });
+    }
+
+    document.addEventListener('click', function (event) {
+        var element = event.target.closest('[data-delete]');
+        if (element) { event.preventDefault(); remove(element); }
+    });
+
+    document.addEventListener('change', function (event) {
+        if (event.target.hasAttribute('data-property')) saveProperty(event.target);
+    });
+
     openTab('People');
 
     return { state: state, url: url, openTab: openTab, openPage: openPage };
+})();
+
+// People and Projects tabs (issue 22)
+(function () {
+    // People › Groups: after saving a project's members, show the group's members again
+    Gemini.then.groupmembers = function (response, form) {
+        Gemini.get('configure/People/ProjectGroups/editor?mode=members&id=' + form.elements['PGPICKER-GROUP'].value, function (answer) {
+            Gemini.put('#site-popup', Gemini.pick(answer, 'Message'));
+        });
+    };
+
+    // Projects › Projects, change template: choosing another template shows its values to map to
+    document.addEventListener('change', function (event) {
+        var select = event.target;
+        if (select.name !== 'SelectedTemplate' || !select.hasAttribute('data-url')) return;
+        Gemini.get(select.getAttribute('data-url') + select.value, function (answer) {
+            Gemini.put('#site-popup', Gemini.pick(answer, 'Message'));
+        });
+    });
 })();
