@@ -103,15 +103,15 @@ namespace Solvalix.Gemini.Models.Admin
 
             SetValue(item, property, value, trackHistory);
 
-            // Toggling Active invalidates the user cache and reloads licensing before the update
-            // is saved.
+            var user = Controller.UserManager.Update(item);
+
+            // Toggling Active invalidates the user cache and reloads licensing once the update is
+            // saved, so the licence counts the user as now (de)activated.
             if (property == "Active") //this should always be valid
             {
                 GeminiApp.Cache().Users.Invalidate();
                 GeminiApp.LoadLicensing();
             }
-
-            var user = Controller.UserManager.Update(item);
 
             // The text sent back is built from the updated entity, so the grid shows the value as
             // it was stored.
