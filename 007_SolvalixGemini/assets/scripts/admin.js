@@ -106,6 +106,14 @@ var Admin = (function () {
         });
     };
 
+    // People › Organizations: a list with data-join="Users" keeps the hidden field Users as its "|" joined choice
+    document.addEventListener('change', function (event) {
+        var list = event.target, name = list.getAttribute && list.getAttribute('data-join');
+        if (!name) return;
+        list.form.elements[name].value = Array.prototype.filter.call(list.options, function (option) { return option.selected; })
+            .map(function (option) { return option.value; }).join('|');
+    });
+
     // Projects › Projects, change template: choosing another template shows its values to map to
     document.addEventListener('change', function (event) {
         var select = event.target;
