@@ -70,7 +70,7 @@ var Admin = (function () {
                 '<input type="hidden" name="id" value="' + id + '" />';
             params.split('&').forEach(function (pair) {
                 var parts = pair.split('=');
-                if (parts[0]) form += '<input type="hidden" name="' + parts[0] + '" value="' + decodeURIComponent(parts[1] || '') + '" />';
+                if (parts[0]) form += '<input type="hidden" name="' + parts[0] + '" value="' + decodeURIComponent((parts[1] || '').replace(/\+/g, ' ')) + '" />';
             });
             Gemini.put('#site-popup', form + '<p><button type="submit">Delete</button> <button type="button" data-close>Cancel</button></p></form>');
         });
