@@ -465,6 +465,10 @@ namespace Solvalix.Gemini.Models.Admin
                 Controller.UserManager.Update(user);
             }
 
+            // The user list is read from the cache; it is cleared here, as after a delete, so the
+            // page shown again lists the saved user (the after-event clears it later, on a task).
+            GeminiApp.Cache().Users.Invalidate();
+
             return string.Empty;
         }
 
