@@ -31,9 +31,9 @@ namespace Solvalix.Gemini.Models.Admin
         {
             OrganizationManager orgManager = new OrganizationManager(Controller.ProjectGroupManager);
 
-            // The confirm dialog's select is named "new-organization", but the value is read from
-            // "newOrg"; when it is absent, issues are not moved before the delete.
-            string moveTo = Controller.Request["newOrg"];
+            // The confirm dialog's select (DeleteMessage) is named "new-organization"; when it is
+            // absent (no issues to move), issues are not moved before the delete.
+            string moveTo = Controller.Request["new-organization"];
 
             if (moveTo != null)
             {
