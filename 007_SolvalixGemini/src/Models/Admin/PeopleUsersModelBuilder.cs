@@ -376,6 +376,9 @@ namespace Solvalix.Gemini.Models.Admin
             // by ToBool.
             Controller.UserManager.Merge(id, mergedUserId, Controller.Request["mergegroups"].ToBool(), Controller.Request["mergeorg"].ToBool(), Controller.Request["mergeworkspaces"].ToBool(), Controller.Request["mergenotifications"].ToBool(), (Controller.Request["mergereports"]).ToBool(), Controller.Request["disableuser"].ToBool());
 
+            // The merged user may have been deactivated: licensing counts the active users again.
+            GeminiApp.LoadLicensing();
+
             return string.Empty;
         }
 
