@@ -61,13 +61,14 @@ var Admin = (function () {
     };
 
     // data-delete="id" (with data-params="name=value&..." for more fields): the builder's deletemessage in the
-    // popup, then a form that posts delete with the id, the params and the popup's own fields.
+    // popup, then a form that posts delete with the id, the params and the popup's own fields. These requests
+    // carry the template shown, as the Templates builders read it (GetTemplateId: Request["Template"]).
     function remove(element) {
         var id = element.getAttribute('data-delete');
         var params = element.getAttribute('data-params') || '';
-        Gemini.get(url('deletemessage') + '?id=' + encodeURIComponent(id) + (params ? '&' + params : ''), function (response) {
+        Gemini.get(url('deletemessage') + '?id=' + encodeURIComponent(id) + '&template=' + encodeURIComponent(state.template || '') + (params ? '&' + params : ''), function (response) {
             var form = '<form data-ajax action="' + url('delete') + '" data-then="page">' + Gemini.pick(response) +
-                '<input type="hidden" name="id" value="' + id + '" />';
+                '<input type="hidden" name="id" value="' + id + '" /><input type="hidden" name="template" value="' + (state.template || '') + '" />';
             params.split('&').forEach(function (pair) {
                 var parts = pair.split('=');
                 if (parts[0]) form += '<input type="hidden" name="' + parts[0] + '" value="' + decodeURIComponent((parts[1] || '').replace(/\+/g, ' ')) + '" />';
@@ -79,7 +80,7 @@ var Admin = (function () {
     // data-property="Name" data-id="3" on a field of a page: a change posts saveproperty (a checkbox as true/false).
     function saveProperty(field) {
         var value = field.type === 'checkbox' ? String(field.checked) : field.value;
-        Gemini.post(url('saveproperty'), { id: field.getAttribute('data-id'), property: field.getAttribute('data-property'), value: value },
+        Gemini.post(url('saveproperty'), { id: field.getAttribute('data-id'), property: field.getAttribute('data-property'), value: value, template: state.template },
             function () { openPage(state.subTab); });
     }
 
