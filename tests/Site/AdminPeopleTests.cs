@@ -110,6 +110,38 @@ namespace Gemini.Tests.Site
         }
 
         [Fact]
+        public void The_free_editions_limit_follows_the_users_made_active_and_inactive()
+        {
+            // No licence key: three active counted users at most; with a fourth the site refuses new items (api/items 403)
+            var name = NewCode("l");
+            var made = new List<int>();
+            using (var admin = AdminBrowser())
+            using (var api = Api())
+            {
+                var project = CreateProject(api, NewCode("LI"));
+                try
+                {
+                    var active = Regex.Matches(Page(admin, "People/Users"), "data-property=\"Active\" data-id=\"\\d+\"\\s*/>").Count;
+                    for (var i = active; i < 4; i++)
+                    {
+                        Act(admin, "configure/People/Users/savedata", "User.Entity.Id", "0", "Firstname", "Lic", "Surname", name + i,
+                            "Email", name + i + "@example.com", "Username", name + i);
+                        made.Add(RowId(PageShowing(admin, "People/Users", name + i), name + i));
+                    }
+                    Assert.Equal(HttpStatusCode.Forbidden, PostJson(api, "api/items", new JObject { { "ProjectId", project }, { "Title", "over the limit" } }).StatusCode);
+
+                    Post(admin, "configure/People/Users/saveproperty", new Dictionary<string, string> { { "id", made.Last().ToString() }, { "property", "Active" }, { "value", "true" } });
+                    CreateItem(api, project, "within the limit");
+                }
+                finally
+                {
+                    made.ForEach(id => Delete(admin, "People/Users", id));
+                    DeleteProject(api, project);
+                }
+            }
+        }
+
+        [Fact]
         public void A_user_name_that_exists_is_refused()
         {
             using (var admin = AdminBrowser())
