@@ -47,7 +47,7 @@ namespace Gemini.Tests.Site
             return int.Parse(row.Groups[1].Value);
         }
 
-        /// <summary>The page once it shows the text: the user cache is cleared by an after-update event that runs as a task.</summary>
+        /// <summary>The page once it shows the text (the user list is read from the site's cache; a short wait guards against a late clear).</summary>
         static string PageShowing(HttpClient admin, string tabSubTab, string text)
         {
             var page = Page(admin, tabSubTab);
