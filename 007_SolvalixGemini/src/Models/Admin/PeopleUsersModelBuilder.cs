@@ -103,15 +103,15 @@ namespace Solvalix.Gemini.Models.Admin
 
             SetValue(item, property, value, trackHistory);
 
-            // Toggling Active invalidates the user cache and reloads licensing before the update
-            // is saved.
+            var user = Controller.UserManager.Update(item);
+
+            // Toggling Active invalidates the user cache and reloads licensing once the update is
+            // saved, so the licence counts the user as now (de)activated.
             if (property == "Active") //this should always be valid
             {
                 GeminiApp.Cache().Users.Invalidate();
                 GeminiApp.LoadLicensing();
             }
-
-            var user = Controller.UserManager.Update(item);
 
             // The text sent back is built from the updated entity, so the grid shows the value as
             // it was stored.
@@ -376,6 +376,9 @@ namespace Solvalix.Gemini.Models.Admin
             // by ToBool.
             Controller.UserManager.Merge(id, mergedUserId, Controller.Request["mergegroups"].ToBool(), Controller.Request["mergeorg"].ToBool(), Controller.Request["mergeworkspaces"].ToBool(), Controller.Request["mergenotifications"].ToBool(), (Controller.Request["mergereports"]).ToBool(), Controller.Request["disableuser"].ToBool());
 
+            // The merged user may have been deactivated: licensing counts the active users again.
+            GeminiApp.LoadLicensing();
+
             return string.Empty;
         }
 
@@ -464,6 +467,10 @@ namespace Solvalix.Gemini.Models.Admin
             {
                 Controller.UserManager.Update(user);
             }
+
+            // The user list is read from the cache; it is cleared here, as after a delete, so the
+            // page shown again lists the saved user (the after-event clears it later, on a task).
+            GeminiApp.Cache().Users.Invalidate();
 
             return string.Empty;
         }
