@@ -313,6 +313,8 @@ namespace Gemini.Tests.Site
                 var project = CreateProject(api, code);
                 int queue = 0, expression = 0, reply = 0, smtp = 0;
                 var mailboxes = new List<int>();
+                // The test message of an SMTP server without a user name goes out from the site's own sender address
+                UseLocalMail(browser);
                 try
                 {
                     Action(browser, "configure/Breeze/Queue/savedata", "id", "0", "Name", "Queue " + code, "Description", "", "Color", "", "Active", "true", "Project", project.ToString());
@@ -349,6 +351,7 @@ namespace Gemini.Tests.Site
                 }
                 finally
                 {
+                    UseLocalMail(browser, false);
                     mailboxes.ForEach(id => Action(browser, "configure/Breeze/Mailbox/delete?id=" + id));
                     if (smtp > 0) Action(browser, "configure/Breeze/SmtpServer/delete?id=" + smtp);
                     if (reply > 0) Action(browser, "configure/Breeze/ReplyAddresses/delete?id=" + reply);

@@ -178,7 +178,7 @@ namespace Solvalix.Gemini.Controllers.Ajax
             // such as Gantt, shifts both dates by the same offset and needs update rights on both.
             if (mode == "D")
             {
-                if (!PermissionsManager.CanSeeAttribute(Gemini.Commons.Permissions.ItemAction.Update, Gemini.Commons.Permissions.ItemAttributeVisibility.Due,
+                if (!PermissionsManager.CanSeeAttribute(Gemini.Commons.Permissions.ItemAction.Update, Gemini.Commons.Permissions.ItemAttributeVisibility.DueDate,
                     issueResult.Project, issueResult))
                     return JsonNoPermissions();
 
@@ -192,7 +192,7 @@ namespace Solvalix.Gemini.Controllers.Ajax
             else if (mode == "S")
             {
 
-                if (!PermissionsManager.CanSeeAttribute(Gemini.Commons.Permissions.ItemAction.Update, Gemini.Commons.Permissions.ItemAttributeVisibility.Start,
+                if (!PermissionsManager.CanSeeAttribute(Gemini.Commons.Permissions.ItemAction.Update, Gemini.Commons.Permissions.ItemAttributeVisibility.StartDate,
                     issueResult.Project, issueResult))
                     return JsonNoPermissions();
 
@@ -202,9 +202,9 @@ namespace Solvalix.Gemini.Controllers.Ajax
             }
             else
             {
-                if (!PermissionsManager.CanSeeAttribute(Gemini.Commons.Permissions.ItemAction.Update, Gemini.Commons.Permissions.ItemAttributeVisibility.Due,
+                if (!PermissionsManager.CanSeeAttribute(Gemini.Commons.Permissions.ItemAction.Update, Gemini.Commons.Permissions.ItemAttributeVisibility.DueDate,
                     issueResult.Project, issueResult)
-                    || !PermissionsManager.CanSeeAttribute(Gemini.Commons.Permissions.ItemAction.Update, Gemini.Commons.Permissions.ItemAttributeVisibility.Start,
+                    || !PermissionsManager.CanSeeAttribute(Gemini.Commons.Permissions.ItemAction.Update, Gemini.Commons.Permissions.ItemAttributeVisibility.StartDate,
                     issueResult.Project, issueResult))
                     return JsonNoPermissions();
                 issueResult.Entity.StartDate = issueResult.Entity.StartDate.Value.AddDays(daysOffset).AddMinutes(minutesOffset);
@@ -244,9 +244,9 @@ namespace Solvalix.Gemini.Controllers.Ajax
 
             var issueResult = IssueManager.Get(id);
 
-            if (!PermissionsManager.CanSeeAttribute(Gemini.Commons.Permissions.ItemAction.Update, Gemini.Commons.Permissions.ItemAttributeVisibility.Due,
+            if (!PermissionsManager.CanSeeAttribute(Gemini.Commons.Permissions.ItemAction.Update, Gemini.Commons.Permissions.ItemAttributeVisibility.DueDate,
                 issueResult.Project, issueResult)
-                || !PermissionsManager.CanSeeAttribute(Gemini.Commons.Permissions.ItemAction.Update, Gemini.Commons.Permissions.ItemAttributeVisibility.Start,
+                || !PermissionsManager.CanSeeAttribute(Gemini.Commons.Permissions.ItemAction.Update, Gemini.Commons.Permissions.ItemAttributeVisibility.StartDate,
                 issueResult.Project, issueResult))
                 return JsonNoPermissions();
 
@@ -368,8 +368,8 @@ namespace Solvalix.Gemini.Controllers.Ajax
         /// </summary>
         bool IsEditable(IssueDto issue)
         {
-            return PermissionsManager.CanDoAction(Gemini.Commons.Permissions.UserAction.Edit, Gemini.Commons.Permissions.ItemAttributeVisibility.Start,
-                issue.Project, issue, 0) || PermissionsManager.CanDoAction(Gemini.Commons.Permissions.UserAction.Edit, Gemini.Commons.Permissions.ItemAttributeVisibility.Due,
+            return PermissionsManager.CanDoAction(Gemini.Commons.Permissions.UserAction.Edit, Gemini.Commons.Permissions.ItemAttributeVisibility.StartDate,
+                issue.Project, issue, 0) || PermissionsManager.CanDoAction(Gemini.Commons.Permissions.UserAction.Edit, Gemini.Commons.Permissions.ItemAttributeVisibility.DueDate,
                 issue.Project, issue, 0);
         }
 
