@@ -4,6 +4,8 @@
     function cards() { return document.querySelector('.workspace-cards'); }
     function container() { var list = cards(); return list ? list.getAttribute('data-container') : 'project/0'; }
     function pane() { return document.getElementById('workspace-pane'); }
+    // BaseController.JsonSuccess(data) answers { Result: { data } }.
+    function data(response) { return response.Result && response.Result.data !== undefined ? response.Result.data : response.Result; }
 
     // The list's markup as AjaxAppNav answers it (Result.markup).
     function showList(markup) {
@@ -112,7 +114,7 @@
 
     function showChat(from, day) {
         Gemini.post(container() + '/chat', { from: from || '', day: day || 0 }, function (response) {
-            Gemini.put(pane(), response.Result.Toolbar + response.Result.Content);
+            Gemini.put(pane(), data(response).Toolbar + data(response).Content);
         });
     }
 
@@ -121,22 +123,22 @@
         var base = container() + '/';
         if (name === 'metrics') {
             Gemini.post(base + 'metrics', { filter: filter }, function (response) {
-                Gemini.put(pane(), response.Result.toolbarContent + response.Result.metricsContent);
+                Gemini.put(pane(), data(response).toolbarContent + data(response).metricsContent);
             });
         } else if (name === 'people') {
-            Gemini.post(base + 'people', { filter: filter }, function (response) { Gemini.put(pane(), response.Result.html); });
+            Gemini.post(base + 'people', { filter: filter }, function (response) { Gemini.put(pane(), data(response).html); });
         } else if (name === 'notifications') {
             Gemini.post(base + 'notifications', { mode: 'last-item' }, function (last) {
                 Gemini.post(base + 'notifications', { mode: '' }, function (response) {
-                    var model = response.Result;
-                    Gemini.put(pane(), '<h3>Last item</h3>' + last.Result.Html + list(model.RecentTitle, model.RecentItems) + list(model.PinnedTitle, model.PinnedItems));
+                    var model = data(response);
+                    Gemini.put(pane(), '<h3>Last item</h3>' + data(last).Html + list(model.RecentTitle, model.RecentItems) + list(model.PinnedTitle, model.PinnedItems));
                 });
             });
         } else if (name === 'chat') {
             showChat('', 0);
         } else if (name === 'reports') {
             Gemini.post(base + 'reports', { filter: filter }, function (response) {
-                var html = list('Reports', (response.Result.Reports || []).map(function (r) { return { Label: r.Name + ' (' + r.Template + ')' }; }));
+                var html = list('Reports', (data(response).Reports || []).map(function (r) { return { Label: r.Name + ' (' + r.Template + ')' }; }));
                 if (cards().hasAttribute('data-admin')) {
                     html += '<form id="workspace-report-upload"><input type="file" name="file" accept=".xlsx,.xls,.xlsm" required /> <button type="submit">Upload</button></form>';
                 }
@@ -182,7 +184,7 @@
         else if (form.id === 'workspace-chat-add') {
             event.preventDefault();
             Gemini.post(container() + '/chat/add', { text: form.elements.text.value, from: form.closest('[data-from]').getAttribute('data-from') }, function (response) {
-                Gemini.put('#workspace-chats', response.Result.Chats);
+                Gemini.put('#workspace-chats', data(response).Chats || '');
                 form.reset();
             });
         } else if (form.id === 'workspace-report-upload') {
