@@ -904,9 +904,9 @@ namespace Solvalix.Gemini.Controllers.Ajax
                     card.CardData.Subscription.Updated = model.SubscribeOnUpdated;
                     card.CardData.Subscription.Commented = model.SubscribeOnCommented;
                     card.CardData.Reports.Interval = model.EmailInterval;
-                    card.CardData.Reports.EmailUsers = model.ReportsUserList != null ? model.ReportsUserList.ToList() : null;
-                    card.CardData.Reports.EmailGroups = model.ReportsGroupList != null ? model.ReportsGroupList.ToList() : null;
-                    card.CardData.Reports.ExcelReports = model.ReportsExcelList != null ? model.ReportsExcelList.ToList() : null;
+                    card.CardData.Reports.EmailUsers = model.ReportsUserList != null ? model.ReportsUserList.ToList() : new List<int>();
+                    card.CardData.Reports.EmailGroups = model.ReportsGroupList != null ? model.ReportsGroupList.ToList() : new List<int>();
+                    card.CardData.Reports.ExcelReports = model.ReportsExcelList != null ? model.ReportsExcelList.ToList() : new List<string>();
 
 
                     if (!card.Locked)
@@ -932,8 +932,8 @@ namespace Solvalix.Gemini.Controllers.Ajax
                         
                     }
 
-                    card.CardData.SharedGroups = model.InteractionGroupList != null ? model.InteractionGroupList.ToList() : null;
-                    card.CardData.SharedUsers = model.InteractionUserList != null ? model.InteractionUserList.ToList() : null;
+                    card.CardData.SharedGroups = model.InteractionGroupList != null ? model.InteractionGroupList.ToList() : new List<int>();
+                    card.CardData.SharedUsers = model.InteractionUserList != null ? model.InteractionUserList.ToList() : new List<int>();
                     card.CardData.ShowBadgeCounts = Request["changes-showbadgecounts"].ToBool();
                     card.CardData.HighlightChanges = Request["changes-highlightchanges"].ToBool();
 
@@ -944,8 +944,8 @@ namespace Solvalix.Gemini.Controllers.Ajax
                     card.CardData.Reports.CronPeriod = model.CronPeriod;
                     card.CardData.Reports.CronTimeHour = model.CronTimeHour;
                     card.CardData.Reports.CronTimeMin = model.CronTimeMin;
-                    card.CardData.Subscription.Users = model.SubscriptionUsersList != null ? model.SubscriptionUsersList.ToList() : null;
-                    card.CardData.Subscription.Groups = model.SubscriptionGroupsList != null ? model.SubscriptionGroupsList.ToList() : null;
+                    card.CardData.Subscription.Users = model.SubscriptionUsersList != null ? model.SubscriptionUsersList.ToList() : new List<int>();
+                    card.CardData.Subscription.Groups = model.SubscriptionGroupsList != null ? model.SubscriptionGroupsList.ToList() : new List<int>();
 
                     if (!card.Locked)
                     {
