@@ -20,9 +20,10 @@ namespace Solvalix.Gemini.Infrastructure.Formatters
     {
         public static ColumnInfoModel FormatColumn(UserContext userContext, IssueDto issue, string column)
         {
-            // The column name must match a public property of IssueDto exactly, because the
-            // property's value is read straight from it.
-            var p = issue.GetType().GetProperty(column);
+            // The column name must name a public property of IssueDto, because the property's value
+            // is read straight from it. Case is ignored: an attribute's name can come back as its upper-case alias (PRIORITY,
+            // STATUS, ...) of ItemAttributeVisibility, which has no property of that spelling.
+            var p = issue.GetType().GetProperty(column, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.IgnoreCase);
 
             var rawData = p.GetValue(issue, null);
 

@@ -232,6 +232,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                             case ItemAttributeVisibility.TimeLogged:
                                 properties.Add("TimeLogged");
                                 continue;
+                            // The default view's number, resolution and milestone columns have no
+                            // property of that name on IssueDto (the formatters threw on them).
+                            case ItemAttributeVisibility.Number:
+                                properties.Add("IssueKey");
+                                continue;
+                            case ItemAttributeVisibility.ResolutionType:
+                                properties.Add("Resolution");
+                                continue;
+                            case ItemAttributeVisibility.Milestone:
+                                properties.Add("FixedInVersion");
+                                continue;
                         }
 
                         // Any attribute not matched above uses its enum name as the property name.
