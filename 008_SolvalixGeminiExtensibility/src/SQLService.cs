@@ -107,20 +107,21 @@ namespace Solvalix.Gemini.Extensibility
         }
 
         /// <summary>
-        /// Wraps a SQL Server application lock held by its own dedicated connection; the lock lives
-        /// as long as that session.
+        /// Wraps an application lock held by its own dedicated connection; the lock lives as long
+        /// as that session. The connection is of the database NHibernate is configured for: SQL
+        /// Server takes sp_getapplock, another database (PostgreSQL) an advisory lock on the key.
         /// </summary>
         public class SqlApplicationLock : IDisposable
         {
             readonly string _uniqueId;
-            readonly SqlConnection _sqlConnection;
+            readonly DbConnection _sqlConnection;
             bool _isLockTaken;
 
             public SqlApplicationLock(string uniqueId, string connectionString)
             {
                 _uniqueId = uniqueId;
 
-                _sqlConnection = new SqlConnection(connectionString);
+                _sqlConnection = CreateConnection(connectionString);
                 // Opened eagerly because a session-owned lock is tied to this connection and would
                 // be lost if another connection were used.
                 _sqlConnection.Open();
@@ -131,9 +132,28 @@ namespace Solvalix.Gemini.Extensibility
                 //do not include this command in the upper-level transaction, it likely will be changed during the runtime if it fails (absolutely needed!)
                 using (var sc = new TransactionScope(TransactionScopeOption.Suppress))
                 {
+                    if (!(_sqlConnection is SqlConnection))
+                    {
+                        // PostgreSQL: tries the session's advisory lock on the key's hash until the
+                        // timeout has passed.
+                        var until = DateTime.UtcNow + takeLockTimeout;
+
+                        while (!_sqlConnection.ExecuteScalar<bool>("SELECT pg_try_advisory_lock(hashtext(@Resource))", new { Resource = _uniqueId }))
+                        {
+                            if (DateTime.UtcNow > until)
+                                throw new Exception("advisory lock not granted: " + _uniqueId);
+
+                            System.Threading.Thread.Sleep(100);
+                        }
+
+                        _isLockTaken = true;
+                        sc.Complete();
+                        return this;
+                    }
+
                     // Command timeout is whole seconds, so a timeout under one second truncates to
                     // 0, which SqlCommand treats as no limit.
-                    var sqlCommand = new SqlCommand("sp_getapplock", _sqlConnection) { CommandType = CommandType.StoredProcedure, CommandTimeout = (int)takeLockTimeout.TotalSeconds };
+                    var sqlCommand = new SqlCommand("sp_getapplock", (SqlConnection)_sqlConnection) { CommandType = CommandType.StoredProcedure, CommandTimeout = (int)takeLockTimeout.TotalSeconds };
                     sqlCommand.Parameters.AddWithValue("Resource", _uniqueId);
                     // Session ownership keeps the lock after any transaction ends, until released
                     // or the connection closes.
@@ -167,7 +187,15 @@ namespace Solvalix.Gemini.Extensibility
                 //do not include this command in the upper-level transaction, it likely will be changed during the runtime if it fails (absolutely needed!)
                 using (var sc = new TransactionScope(TransactionScopeOption.Suppress))
                 {
-                    var sqlCommand = new SqlCommand("sp_releaseapplock", _sqlConnection) { CommandType = CommandType.StoredProcedure };
+                    if (!(_sqlConnection is SqlConnection))
+                    {
+                        _sqlConnection.ExecuteScalar<bool>("SELECT pg_advisory_unlock(hashtext(@Resource))", new { Resource = _uniqueId });
+                        _isLockTaken = false;
+                        sc.Complete();
+                        return;
+                    }
+
+                    var sqlCommand = new SqlCommand("sp_releaseapplock", (SqlConnection)_sqlConnection) { CommandType = CommandType.StoredProcedure };
                     sqlCommand.Parameters.AddWithValue("Resource", _uniqueId);
                     sqlCommand.Parameters.AddWithValue("LockOwner", "Session");
 
