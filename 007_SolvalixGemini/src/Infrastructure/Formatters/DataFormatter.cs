@@ -22,9 +22,9 @@ namespace Solvalix.Gemini.Infrastructure.Formatters
         /// </summary>
         public static ColumnInfoModel FormatColumn(UserContext userContext, IssueDto issue, string column)
         {
-            // GetProperty matches the name exactly and is case-sensitive, so the column id must be
-            // spelled like the property.
-            var prop = issue.GetType().GetProperty(column);
+            // GetProperty ignores case: an attribute's name can come back as its upper-case alias
+            // (PRIORITY, STATUS, ...) of ItemAttributeVisibility, which has no property of that spelling.
+            var prop = issue.GetType().GetProperty(column, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.IgnoreCase);
             object data = prop.GetValue(issue, null);
 
             // The raw property value is passed on as data. Each handler declares its own type for
