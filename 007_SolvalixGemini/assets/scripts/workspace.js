@@ -13,8 +13,11 @@
         if (nav && markup) nav.innerHTML = markup;
     }
 
-    function refreshList() {
-        Gemini.post(container() + '/action/fetch', {}, function (response) { showList(response.Result.markup); });
+    function refreshList(text) {
+        Gemini.post(container() + '/action/fetch', {}, function (response) {
+            showList(response.Result.markup);
+            if (text) Gemini.message(text);
+        });
     }
 
     // add, update and duplicate read the card as JSON from the request's body.
@@ -65,10 +68,7 @@
     function saveWorkspace(form) {
         var data = new FormData(form);
         data.set('EmailInterval', toQuartz(data.get('EmailInterval')));
-        Gemini.post(form.getAttribute('action'), data, function (response) {
-            Gemini.message(response.Message || 'Saved');
-            refreshList();
-        });
+        Gemini.post(form.getAttribute('action'), data, function (response) { refreshList(response.Message || 'Saved'); });
     }
 
     function duplicate() {
@@ -159,7 +159,7 @@
             var name = action.getAttribute('data-workspace');
             var li = action.closest('li[data-card]');
             if (name === 'up') sortUp(li);
-            else if (name === 'default') Gemini.post(container() + '/action/default', { cardId: li.getAttribute('data-card') }, function () { Gemini.message('Default workspace set'); refreshList(); });
+            else if (name === 'default') Gemini.post(container() + '/action/default', { cardId: li.getAttribute('data-card') }, function () { refreshList('Default workspace set'); });
             else if (name === 'duplicate') duplicate();
             else if (name === 'sendreport') {
                 var form = action.form;
