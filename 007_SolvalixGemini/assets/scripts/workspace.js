@@ -83,6 +83,37 @@
         });
     }
 
+    // Keeps the items filter last run in this workspace (Shared/AppNavCards' #workspace-filter) as the card's filter.
+    function saveFilter() {
+        var id = cards().getAttribute('data-card');
+        var filter = document.getElementById('workspace-filter').value;
+        Gemini.post(container() + '/action/fetch', {}, function (response) {
+            var card = response.Result.cards.filter(function (c) { return String(c.Id) === id; })[0];
+            if (!card) return;
+            card.Filter = JSON.parse(filter);
+            if (card.Options && card.Options.Workspace !== undefined) card.Options.Workspace = filter;
+            postJson(container() + '/action/update', card, function (answer) {
+                showList(answer.Result.markup);
+                Gemini.message(answer.Result.saved);
+            });
+        });
+    }
+
+    // Adds the users action/finduser answers to the list box the input names.
+    function findUser(input) {
+        var list = input.form.elements[input.getAttribute('data-finduser')];
+        if (!list || input.value.length < 2) return;
+        Gemini.get(container() + '/action/finduser?term=' + encodeURIComponent(input.value), function (response) {
+            (data(response) || []).forEach(function (user) {
+                if (list.querySelector('option[value="' + user.ItemId + '"]')) return;
+                var option = document.createElement('option');
+                option.value = user.ItemId;
+                option.textContent = user.ItemText || user.ItemLabel;
+                list.appendChild(option);
+            });
+        });
+    }
+
     function sortUp(item) {
         var previous = item.previousElementSibling;
         if (!previous) return;
@@ -118,9 +149,17 @@
         });
     }
 
-    function showPane(name) {
+    // The open pane is kept with the card (action/updatestate; the metrics pane also action/updatedashboardstate).
+    function keepPane(name) {
+        Gemini.post(container() + '/action/updatestate', { alwaysShow: !!name, activeView: name || '' });
+        Gemini.post(container() + '/action/updatedashboardstate', { show: name === 'metrics' });
+    }
+
+    function showPane(name, restoring) {
         var filter = cards().getAttribute('data-filter') || '';
         var base = container() + '/';
+        if (name === 'close') { Gemini.put(pane(), ''); keepPane(''); return; }
+        if (!restoring) keepPane(name);
         if (name === 'metrics') {
             Gemini.post(base + 'metrics', { filter: filter }, function (response) {
                 Gemini.put(pane(), data(response).toolbarContent + data(response).metricsContent);
@@ -161,6 +200,8 @@
             if (name === 'up') sortUp(li);
             else if (name === 'default') Gemini.post(container() + '/action/default', { cardId: li.getAttribute('data-card') }, function () { refreshList('Default workspace set'); });
             else if (name === 'duplicate') duplicate();
+            else if (name === 'update') saveFilter();
+            else if (name === 'clearcount') Gemini.post(container() + '/action/clearcount', { cardId: li.getAttribute('data-card') }, function () { refreshList(); });
             else if (name === 'sendreport') {
                 var form = action.form;
                 Gemini.post(form.getAttribute('data-container') + '/action/sendreport', new FormData(form), function (response) { Gemini.message(response.Message); });
@@ -192,6 +233,14 @@
             Gemini.post(container() + '/reports/upload', new FormData(form), function () { showPane('reports'); });
         }
     });
+
+    document.addEventListener('input', function (event) {
+        if (event.target.hasAttribute && event.target.hasAttribute('data-finduser')) findUser(event.target);
+    });
+
+    // The pane the card keeps open shows again.
+    var active = pane() ? pane().getAttribute('data-active') : '';
+    if (active) showPane(active, true);
 
     // After the workspace is deleted it is gone from the list; the user goes to the dashboard.
     Gemini.then.workspaceDeleted = function (response) {
