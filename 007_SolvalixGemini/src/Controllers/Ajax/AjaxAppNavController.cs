@@ -1198,7 +1198,7 @@ namespace Solvalix.Gemini.Controllers.Ajax
 
             var currentExcels = new List<string>(card.CardData.Reports.ExcelReports);
 
-            card.CardData.Reports.ExcelReports = model.ReportsExcelList.ToList();
+            card.CardData.Reports.ExcelReports = (!model.ReportsExcelList.IsNullOrEmpty()) ? model.ReportsExcelList.ToList() : new List<string>();
 
             var currentGroups = new List<int>(card.CardData.Reports.EmailGroups);
 
