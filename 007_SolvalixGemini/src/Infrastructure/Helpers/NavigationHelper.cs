@@ -93,8 +93,6 @@ namespace Solvalix.Gemini.Infrastructure.Helpers
 
             switch (page)
             {
-                // A new workspace's menu names the board page Planner (MenuHelper.GetWorkspaceMenu).
-                case ProjectTemplatePageType.Planner:
                 case ProjectTemplatePageType.Board:
                     url = "board";
                     break;
