@@ -22,10 +22,12 @@ namespace Solvalix.Gemini.Infrastructure.Formatters
         /// </summary>
         public static ColumnInfoModel FormatColumn(UserContext userContext, IssueDto issue, string column)
         {
-            // GetProperty ignores case: an attribute's name can come back as its upper-case alias
-            // (PRIORITY, STATUS, ...) of ItemAttributeVisibility, which has no property of that spelling.
-            var prop = issue.GetType().GetProperty(column, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.IgnoreCase);
-            object data = prop.GetValue(issue, null);
+            // GetProperty matches the name exactly and is case-sensitive, so the column id must be
+            // spelled like the property.
+            var prop = issue.GetType().GetProperty(column);
+            // A column the selector offers may name no property (most attributes are not IssueDto
+            // properties); it is formatted from no data.
+            object data = prop == null ? null : prop.GetValue(issue, null);
 
             // The raw property value is passed on as data. Each handler declares its own type for
             // that parameter, so the value must fit it.

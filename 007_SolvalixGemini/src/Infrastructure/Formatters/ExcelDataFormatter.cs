@@ -20,12 +20,12 @@ namespace Solvalix.Gemini.Infrastructure.Formatters
     {
         public static ColumnInfoModel FormatColumn(UserContext userContext, IssueDto issue, string column)
         {
-            // The column name must name a public property of IssueDto, because the property's value
-            // is read straight from it. Case is ignored: an attribute's name can come back as its upper-case alias (PRIORITY,
-            // STATUS, ...) of ItemAttributeVisibility, which has no property of that spelling.
-            var p = issue.GetType().GetProperty(column, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.IgnoreCase);
+            // The column name must match a public property of IssueDto exactly, because the
+            // property's value is read straight from it.
+            var p = issue.GetType().GetProperty(column);
 
-            var rawData = p.GetValue(issue, null);
+            // A column that names no property is formatted from no data, as on the screen.
+            var rawData = p == null ? null : p.GetValue(issue, null);
 
             var value = ExcelDataFormatter.FormatColumn(userContext, issue, rawData, column);
 
