@@ -260,6 +260,8 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
                         case ItemAttributeVisibility.WeekdaysOnly :
                             continue;
 
+                        // The project selector GetField gives (ProjectId and ProjectSelector) posts as ProjectSelector.
+                        case ItemAttributeVisibility.ProjectSelector:
                         case ItemAttributeVisibility.ProjectId: {
 
                                 field.Type = ScreenField.FieldType.Core;
@@ -805,9 +807,9 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
                                 issue.OrganizationId = pair.Value.ToInt();
                             }
                             continue;
-                        case ItemAttributeVisibility.SLAId: {
+                        case ItemAttributeVisibility.SLA: {
                                 field.Type = ScreenField.FieldType.Core;
-                                field.Id = ItemAttributeVisibility.SLAId.ToString();
+                                field.Id = ItemAttributeVisibility.SLA.ToString();
 
                                 if (checkPermission && (!UserContext.PermissionsManager.CanSeeAttribute(issue.Id == 0 ? ItemAction.Create : ItemAction.Edit, field, dto.Project, dto))) {
                                     continue;
