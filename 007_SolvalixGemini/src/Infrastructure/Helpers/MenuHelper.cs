@@ -200,10 +200,18 @@ namespace Solvalix.Gemini.Infrastructure.Helpers
             {
                 // The URL set in the cases below is left null for page types not listed, such as
                 // TimeTracking's siblings that only get a label.
-                var menu = GetMenuItem(userContext, item.PageType);
+                // The workspace form (AjaxAppNav.UpdateAppNavCard) stores the list, board, timeline and
+                // progress pages as Issues, Board, TimelineTimeTracking and Metrics; this menu names
+                // them TimeTracking, Planner, Timeline and Progress (they had no label or address).
+                var pageType = item.PageType == ProjectTemplatePageType.Issues ? ProjectTemplatePageType.TimeTracking
+                    : item.PageType == ProjectTemplatePageType.Board ? ProjectTemplatePageType.Planner
+                    : item.PageType == ProjectTemplatePageType.TimelineTimeTracking ? ProjectTemplatePageType.Timeline
+                    : item.PageType == ProjectTemplatePageType.Metrics ? ProjectTemplatePageType.Progress : item.PageType;
+
+                var menu = GetMenuItem(userContext, pageType);
 
                 //skip items that we dont have access to
-                switch (item.PageType)
+                switch (pageType)
                 {
                     // The URL is set before the helpdesk check, but a skipped entry is discarded,
                     // so the order has no visible effect.

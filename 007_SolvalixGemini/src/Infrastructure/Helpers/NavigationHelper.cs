@@ -99,6 +99,8 @@ namespace Solvalix.Gemini.Infrastructure.Helpers
                     url = "board";
                     break;
 
+                // The workspace menu's Progress page is the burndown (Progress.DefaultBurndown).
+                case ProjectTemplatePageType.Progress:
                 case ProjectTemplatePageType.Burndown:
                     url = "progress/burndown";
                     break;   
