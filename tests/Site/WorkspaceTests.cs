@@ -209,7 +209,7 @@ namespace Gemini.Tests.Site
         }
 
         [Fact]
-        public void Following_and_emailing_the_items_and_sending_the_report_reach_the_watchers_and_the_mailbox()
+        public void Following_and_emailing_the_items_and_sending_the_report_reach_the_watchers_and_the_mailbox_and_following_none_is_refused()
         {
             var api = Api();
             var admin = AdminBrowser();
@@ -223,6 +223,10 @@ namespace Gemini.Tests.Site
                 var first = CreateItem(api, projectId, "Followed one");
                 var second = CreateItem(api, projectId, "Followed two");
                 cardId = NewWorkspace(admin, projectId, "Mail " + name);
+
+                var none = Ajax(admin, "workspace/" + cardId + "/action/followitems", ("Id", cardId.ToString()));
+                Assert.False((bool)none["Success"]);
+                Assert.Equal("Failed", (string)none["Message"]);
 
                 var followed = Ajax(admin, "workspace/" + cardId + "/action/followitems", ("Id", cardId.ToString()), ("ChangedItems", first.ToString()), ("ChangedItems", second.ToString()));
                 Assert.True((bool)followed["Success"], followed.ToString());

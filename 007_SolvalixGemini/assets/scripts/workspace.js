@@ -122,10 +122,11 @@
         Gemini.post(container() + '/action/sort', { sequence: sequence }, function (response) { Gemini.message(response.Result.saved); });
     }
 
-    // follow / clear / e-mail the checked items (and the ids typed in) of the workspace.
+    // follow / clear / e-mail the checked items of the workspace (changed items, the ids typed in, the items list's checked rows).
     function itemsAction(form, action) {
         var data = new FormData(form);
         (data.get('ChangedItems-more') || '').split(/[\s,|]+/).forEach(function (id) { if (id) data.append('ChangedItems', id); });
+        Array.prototype.forEach.call(document.querySelectorAll('input.item-select:checked'), function (box) { data.append('ChangedItems', box.value); });
         data.delete('ChangedItems-more');
         Gemini.post(form.getAttribute('data-container') + '/action/' + action, data, function (response) {
             Gemini.message(response.Message || 'Done');
@@ -155,8 +156,14 @@
         Gemini.post(container() + '/action/updatedashboardstate', { show: name === 'metrics' });
     }
 
+    // The items page's filter form when there is one (Items/Items), else the workspace's projects.
+    function paneFilter() {
+        var form = document.getElementById('items-filter');
+        return form ? new URLSearchParams(new FormData(form)).toString() : cards().getAttribute('data-filter') || '';
+    }
+
     function showPane(name, restoring) {
-        var filter = cards().getAttribute('data-filter') || '';
+        var filter = paneFilter();
         var base = container() + '/';
         if (name === 'close') { Gemini.put(pane(), ''); keepPane(''); return; }
         if (!restoring) keepPane(name);

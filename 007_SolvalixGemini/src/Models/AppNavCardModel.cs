@@ -156,6 +156,8 @@ namespace Solvalix.Gemini.Models
             // Starts as an empty array so it can be enumerated before any dashboard items are
             // chosen.
             DashboardItems = new string[0];
+            // Follow, clear and e-mail read ChangedItems.Length: none chosen is refused, not a null reference.
+            ChangedItems = new int[0];
             PageApps = new List<MenuModel>();
         }
     }
