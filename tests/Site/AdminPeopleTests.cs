@@ -121,7 +121,8 @@ namespace Gemini.Tests.Site
                 var project = CreateProject(api, NewCode("LI"));
                 try
                 {
-                    var active = Regex.Matches(Page(admin, "People/Users"), "data-property=\"Active\" data-id=\"\\d+\"\\s*/>").Count;
+                    // Counted from the database: the Users page reads the user cache, which may still hold users other tests deleted
+                    var active = JArray.Parse(Body(api.GetAsync("api/users/active").Result)).Count;
                     for (var i = active; i < 4; i++)
                     {
                         Act(admin, "configure/People/Users/savedata", "User.Entity.Id", "0", "Firstname", "Lic", "Surname", name + i,
