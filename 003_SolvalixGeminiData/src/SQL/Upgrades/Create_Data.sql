@@ -1411,3 +1411,31 @@ INSERT INTO gemini_issueseverity (severitydesc, tag, image, color, templateid, s
 INSERT INTO gemini_issueresolutions (resdesc, tag, seq, isresolved, templateid, created, revised) VALUES
     ('Unresolved', '', 0, 0, 1, localtimestamp, localtimestamp),
     ('Resolved', '', 1, 1, 1, localtimestamp, localtimestamp);
+
+-- Alert templates (AlertTemplateType 1 Created, 3 Resourced, 6 BreezeReply), with the text of
+-- App_Data/notifications/{type}.html: the alerts of a new or newly assigned item (ExtensibilityPoints) and the
+-- acknowledgement a mailbox sends (its template is picked from the BreezeReply ones).
+INSERT INTO gemini_alerttemplates (alerttype, label, content, associatedprojects, languageid, options, created, revised) VALUES
+    (1, 'Item created', '<p><b>@Model.TheItem.IssueKey</b> @Model.TheItem.Title</p>
+<p>A new @Model.TheItem.Type has been created in @Model.TheItem.ProjectName by @Model.TheItem.Reporter.</p>
+<div>@Model.TheItem.Description</div>
+<p>@Model.LinkViewItem</p>', '', NULL, '{"Subject":""}', localtimestamp, localtimestamp),
+    (3, 'Item assigned', '<p><b>@Model.TheItem.IssueKey</b> @Model.TheItem.Title</p>
+<p>You have been assigned to this @Model.TheItem.Type in @Model.TheItem.ProjectName.</p>
+@if (Model.TheItem.ChangeLog.Count > 0)
+{
+<ul>
+@foreach (var change in Model.TheItem.ChangeLog)
+{
+<li>@change.Entity.FieldChanged: @change.Entity.ValueBefore &rarr; @change.Entity.ValueAfter</li>
+}
+</ul>
+}
+<p>@Model.LinkViewItem</p>', '', NULL, '{"Subject":""}', localtimestamp, localtimestamp),
+    (6, 'E-mail acknowledgement', '<p>Your message has been logged as <b>@Model.TheItem.IssueKey</b> @Model.TheItem.Title; please keep [@Model.TheItem.IssueKey] in the subject of any reply.</p>
+@if (Model.NewUserAdded)
+{
+<p>An account has been made for you: user name @Model.NewUserName, password @Model.NewUserPassword.</p>
+}
+<blockquote>@Model.ResponseTo</blockquote>
+<p>@Model.LinkViewItem</p>', '', NULL, '{"Subject":""}', localtimestamp, localtimestamp);

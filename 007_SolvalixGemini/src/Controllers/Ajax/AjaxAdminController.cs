@@ -394,7 +394,9 @@ namespace Solvalix.Gemini.Controllers.Ajax
             string templatePath = string.Empty;
             try
             {
-                templatePath = path + "\\" + alertType + ".html";
+                // The file is named after the type's first declared name ("Created", not an alias such as
+                // "IssueCreated" that ToString may give for the same number).
+                templatePath = path + "\\" + Array.Find(typeof(AlertTemplateType).GetFields(BindingFlags.Public | BindingFlags.Static), f => f.GetValue(null).Equals(alertType)).Name + ".html";
 
                 if (System.IO.File.Exists(templatePath))
                 {
