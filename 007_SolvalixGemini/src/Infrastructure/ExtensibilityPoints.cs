@@ -145,8 +145,8 @@ namespace Solvalix.Gemini.Infrastructure
         {
             var app = GeminiApp.GetWebNode();
             // Badge refresh is queued as data for the CheckBadges job on this web node, carrying
-            // the issue id and the acting user's id, rather than done inline.
-            app.AddData(GeminiApp.GUID, typeof(CheckBadges).FullName, new { issueId = issue.Issue.Id, user = issue.User.Id }.ToJson());
+            // the issue id and the acting user's id (CheckBadges reads them as IssueId and UserId), rather than done inline.
+            app.AddData(GeminiApp.GUID, typeof(CheckBadges).FullName, new { issueId = issue.Issue.Id, userId = issue.User.Id }.ToJson());
         }
 
         public static void OnIssueUpdated(IssueDtoEventArgs issue)
