@@ -78,6 +78,26 @@ namespace Gemini.Tests.Business
         }
 
         [Fact]
+        public void A_message_without_a_sender_is_read_with_an_empty_address_and_stops_no_other()
+        {
+            // Delivered with an envelope sender but no From header (the site never sends one like it).
+            var anonymous = "No sender " + Guid.NewGuid().ToString("N");
+            var message = new MimeKit.MimeMessage { Subject = anonymous, Body = new MimeKit.TextPart("plain") { Text = "Who am I?" } };
+            message.To.Add(new MimeKit.MailboxAddress("Help Desk", "mailtest@localhost"));
+            using (var smtp = new MailKit.Net.Smtp.SmtpClient())
+            {
+                smtp.Connect("127.0.0.1", 2525, MailKit.Security.SecureSocketOptions.None);
+                smtp.Send(message, new MimeKit.MailboxAddress("", "bounce@localhost"), new[] { new MimeKit.MailboxAddress("", "mailtest@localhost") });
+                smtp.Disconnect(true);
+            }
+            Assert.NotNull(WaitForMail(anonymous));
+            var subject = Deliver();
+
+            Read(Mailbox(MailboxMode.POP3, 1110), subject);
+            Assert.Equal(string.Empty, Read(Mailbox(MailboxMode.POP3, 1110), anonymous).EnquiryData.FromJson<EmailEnquiryData>().FromEmail);
+        }
+
+        [Fact]
         public void A_wrong_password_reads_nothing_and_logs_the_refusal()
         {
             var log = string.Empty;

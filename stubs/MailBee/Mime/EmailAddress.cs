@@ -8,7 +8,10 @@ namespace MailBee.Mime
 {
     public class EmailAddress
     {
-        internal EmailAddress()
+        /// <summary>
+        /// No address (a message without a From header): empty strings, as MailBee gives, not null.
+        /// </summary>
+        internal EmailAddress() : this(string.Empty, string.Empty)
         {
         }
 
