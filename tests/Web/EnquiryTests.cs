@@ -130,6 +130,66 @@ namespace Gemini.Tests.Web
             }
         }
 
+        /// <summary>Sends a message to the local mailbox and reads it back through EnquiryMailboxProcessor (POP3), as the poller does.</summary>
+        private static Enquiry Received(EnquiryMailbox mailbox, string subject, string inReplyTo = null)
+        {
+            var message = new MimeKit.MimeMessage { Subject = subject, Body = new MimeKit.TextPart("plain") { Text = "Sent for " + subject } };
+            message.From.Add(new MimeKit.MailboxAddress("Mail Test", "mailtest@localhost"));
+            message.To.Add(new MimeKit.MailboxAddress("Help Desk", "mailtest@localhost"));
+            if (inReplyTo != null) message.InReplyTo = inReplyTo.Trim('<', '>');
+            using (var smtp = new MailKit.Net.Smtp.SmtpClient())
+            {
+                smtp.Connect("127.0.0.1", 2525, MailKit.Security.SecureSocketOptions.None);
+                smtp.Send(message);
+                smtp.Disconnect(true);
+            }
+            Assert.NotNull(WaitForMail(subject));
+
+            var log = string.Empty;
+            var read = new Solvalix.Gemini.Business.Breeze.EnquiryMailboxProcessor("http://127.0.0.1/", null).Process(mailbox, new HashSet<string>(), ref log);
+            var enquiry = read.Key.Find(e => e.EnquiryData.FromJson<EmailEnquiryData>().SubjectLine == subject);
+            Assert.True(enquiry != null, log);
+            enquiry.EnquiryMailbox = mailbox;
+            return enquiry;
+        }
+
+        [Fact]
+        public void A_reply_read_from_the_mailbox_joins_the_item_of_the_message_it_answers()
+        {
+            var code = "EQ" + new Random().Next(1000, 9999);
+            var marker = Guid.NewGuid().ToString("N");
+            var project = Manager<ProjectManager>().Create(new Project { Code = code, Name = "Enquiries " + code, TemplateId = 1, LeadId = 1 });
+            var mailbox = _context.EnquiryMailboxes.Create(new EnquiryMailbox("Help desk " + marker)
+            {
+                Mode = MailboxMode.POP3, Server = "127.0.0.1", ServerPort = 1110, Username = "mailtest", Password = SecretsHelper.Encrypt("mailtest", SecretsHelper.EncryptionKey),
+                EmailAddress = "helpdesk@localhost", ProjectId = project.Entity.Id
+            });
+            GeminiApp.Cache().Projects.Invalidate();
+            ProcessBag first = null, reply = null;
+            try
+            {
+                var question = Received(mailbox, "Scanner " + marker);
+                first = Manager<EnquiryManager>().Process(question);
+                Assert.False(first.Abort, string.Join("; ", first.Message));
+                Assert.Equal("Scanner " + marker, first.Issue.Title);
+                Assert.Contains("Sent for Scanner " + marker, first.Issue.Entity.Description);
+
+                // No key in the subject: the reply is joined by its In-Reply-To header to the stored enquiry.
+                reply = Manager<EnquiryManager>().Process(Received(mailbox, "Re: Scanner " + marker, question.RawId));
+
+                Assert.False(reply.Abort, string.Join("; ", reply.Message));
+                Assert.Equal(first.Issue.Entity.Id, reply.Comment.Entity.IssueId);
+                Assert.Contains("Sent for Re: Scanner " + marker, reply.Comment.Entity.Comment);
+            }
+            finally
+            {
+                if (first != null && first.Enquiry != null) _context.Enquiries.Delete(first.Enquiry.Id);
+                if (reply != null && reply.Enquiry != null) _context.Enquiries.Delete(reply.Enquiry.Id);
+                _context.EnquiryMailboxes.Delete(mailbox.Id);
+                Manager<ProjectManager>().Delete(project.Entity.Id);
+            }
+        }
+
         [Fact]
         public void An_enquiry_with_no_project_and_no_item_key_is_refused()
         {
