@@ -236,6 +236,16 @@ namespace Gemini.Tests.Site
             }
         }
 
+        /// <summary>Gives the administrator another e-mail address through the REST API; returns the one it had.</summary>
+        private static string SetAdminEmail(HttpClient api, string email)
+        {
+            var admin = (JObject)Json(api.GetAsync("api/users/1").Result)["BaseEntity"];
+            var before = (string)admin["Email"];
+            admin["Email"] = email;
+            api.PutAsync("api/users", new StringContent(admin.ToString(), Encoding.UTF8, "application/json")).Wait();
+            return before;
+        }
+
         [Fact]
         public void The_email_test_goes_to_the_local_smtp_server_and_a_wrong_port_gets_the_error()
         {
@@ -243,13 +253,10 @@ namespace Gemini.Tests.Site
             using (var api = Api())
             {
                 // The test message goes to the administrator's own address: one the local server delivers
-                var admin = (JObject)Json(api.GetAsync("api/users/1").Result)["BaseEntity"];
-                var email = (string)admin["Email"];
+                var email = SetAdminEmail(api, "mailtest@example.com");
                 var page = Page(browser, "System/Email");
                 string[] Form(string server, string port) => new[] { "SmtpServer", server, "SmtpPort", port, "AuthMode", "POP", "AuthenticationUsername", "",
                     "AuthenticationPassword", Value(page, "AuthenticationPassword"), "SslMode", "Auto", "EncodingType", "UTF8", "DisplayName", "Site tests", "From", "sitetests@example.com" };
-                admin["Email"] = "mailtest@example.com";
-                api.PutAsync("api/users", new StringContent(admin.ToString(), Encoding.UTF8, "application/json")).Wait();
                 try
                 {
                     var log = (string)Action(browser, "configure/System/Email/savedata", Form("127.0.0.1", "2525"))["Result"];
@@ -262,8 +269,7 @@ namespace Gemini.Tests.Site
                 finally
                 {
                     Action(browser, "configure/System/Email/savedata", Form(Value(page, "SmtpServer"), Value(page, "SmtpPort")));
-                    admin["Email"] = email;
-                    api.PutAsync("api/users", new StringContent(admin.ToString(), Encoding.UTF8, "application/json")).Wait();
+                    SetAdminEmail(api, email);
                 }
             }
         }
@@ -313,8 +319,10 @@ namespace Gemini.Tests.Site
                 var project = CreateProject(api, code);
                 int queue = 0, expression = 0, reply = 0, smtp = 0;
                 var mailboxes = new List<int>();
-                // The test message of an SMTP server without a user name goes out from the site's own sender address
+                // The test message of an SMTP server without a user name goes out from the site's own sender address to
+                // the administrator's, one the local server delivers
                 UseLocalMail(browser);
+                var email = SetAdminEmail(api, "mailtest@example.com");
                 try
                 {
                     Action(browser, "configure/Breeze/Queue/savedata", "id", "0", "Name", "Queue " + code, "Description", "", "Color", "", "Active", "true", "Project", project.ToString());
@@ -352,6 +360,7 @@ namespace Gemini.Tests.Site
                 finally
                 {
                     UseLocalMail(browser, false);
+                    SetAdminEmail(api, email);
                     mailboxes.ForEach(id => Action(browser, "configure/Breeze/Mailbox/delete?id=" + id));
                     if (smtp > 0) Action(browser, "configure/Breeze/SmtpServer/delete?id=" + smtp);
                     if (reply > 0) Action(browser, "configure/Breeze/ReplyAddresses/delete?id=" + reply);

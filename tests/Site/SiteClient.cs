@@ -117,7 +117,7 @@ namespace Gemini.Tests.Site
 
         /// <summary>
         /// Points the site's outgoing e-mail at the local SMTP server that scripts/mail-setup starts (Configure, System,
-        /// E-mail), or back to none; mail to any address lands in /var/mail/mailtest.
+        /// E-mail), or back to none; mail to mailtest@&lt;any domain&gt; lands in /var/mail/mailtest.
         /// </summary>
         public static void UseLocalMail(HttpClient adminBrowser, bool on = true)
         {
