@@ -158,6 +158,8 @@ namespace Gemini.Tests.Site
                     Send(api, "api/groups/" + groupId + "/join/" + userId, new JObject());
                     Assert.Contains(Get(api, "api/groups/" + groupId)["Members"], m => (int)m["UserId"] == userId);
                     Assert.Equal(HttpStatusCode.NoContent, Delete(api, "api/groups/" + groupId + "/leave/" + userId));
+                    // The group cache is cleared by an after-event that runs once the request's transaction ends
+                    for (var i = 0; i < 50 && Get(api, "api/groups/" + groupId)["Members"].Any(); i++) System.Threading.Thread.Sleep(100);
                     Assert.Empty(Get(api, "api/groups/" + groupId)["Members"]);
 
                     Send(api, "api/organizations/" + organizationId + "/join/" + userId, new JObject());
