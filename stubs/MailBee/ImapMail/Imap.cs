@@ -90,7 +90,9 @@ namespace MailBee.ImapMail
 
         public MailMessage DownloadEntireMessage(long index, bool indexIsUid)
         {
-            var summary = Fetch(index.ToString(), indexIsUid, MessageSummaryItems.UniqueId | MessageSummaryItems.InternalDate).Single();
+            // The server may add other messages' updates to the answer: the one asked for is picked out
+            var summary = Fetch(index.ToString(), indexIsUid, MessageSummaryItems.UniqueId | MessageSummaryItems.InternalDate)
+                .First(s => indexIsUid ? s.UniqueId.Id == (uint)index : s.Index == (int)index - 1);
             var message = MailMessage.FromMimeMessage(folder.GetMessage(summary.UniqueId));
             Describe(message, summary);
             return message;
