@@ -25,9 +25,7 @@ namespace Gemini.Tests.Site
         /// <summary>The Result of an Ajax action posted as the page's form posts it (repeated names for a list's choices).</summary>
         static JToken Act(HttpClient admin, string url, params string[] fields)
         {
-            var form = new List<KeyValuePair<string, string>>();
-            for (var i = 0; i < fields.Length; i += 2) form.Add(new KeyValuePair<string, string>(fields[i], fields[i + 1]));
-            var json = Json(Post(admin, url, form));
+            var json = Json(Post(admin, url, fields));
             Assert.True((bool)json["Success"], (string)json["Message"]);
             return json["Result"];
         }

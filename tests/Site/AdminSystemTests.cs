@@ -1,15 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Security.Cryptography;
-using System.Security.Cryptography.Xml;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Xml;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static Gemini.Tests.Site.SiteClient;
@@ -33,9 +29,7 @@ namespace Gemini.Tests.Site
 
         private static JObject Action(HttpClient browser, string url, params string[] fields)
         {
-            var form = new List<KeyValuePair<string, string>>();
-            for (var i = 0; i < fields.Length; i += 2) form.Add(new KeyValuePair<string, string>(fields[i], fields[i + 1]));
-            var response = Post(browser, url, form);
+            var response = Post(browser, url, fields);
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             return Json(response);
         }
@@ -43,9 +37,7 @@ namespace Gemini.Tests.Site
         /// <summary>The text an action answers as content (saveproperty, getproperty).</summary>
         private static string Text(HttpClient browser, string url, params string[] fields)
         {
-            var form = new List<KeyValuePair<string, string>>();
-            for (var i = 0; i < fields.Length; i += 2) form.Add(new KeyValuePair<string, string>(fields[i], fields[i + 1]));
-            return Body(Post(browser, url, form));
+            return Body(Post(browser, url, fields));
         }
 
         private static int LastId(string html, string pattern)
@@ -281,7 +273,7 @@ namespace Gemini.Tests.Site
             {
                 Assert.Contains("name=\"licensekey\"", (string)Json(browser.GetAsync("configure/System/Licensing/add").Result)["Result"]["Message"]);
 
-                Assert.Equal("Invalid license key", (string)Action(browser, "configure/System/Licensing/savedata", "licensekey", LicenceSignedWithAThrowAwayKey())["Result"]);
+                Assert.Equal("Invalid license key", (string)Action(browser, "configure/System/Licensing/savedata", "licensekey", Gemini.Tests.Web.LicenseTests.SignedLicence("Gemini", Guid.NewGuid().ToString(), out _))["Result"]);
 
                 var page = Page(browser, "System/Licensing");
                 Assert.Contains("Personal (free edition)", page);
@@ -377,10 +369,7 @@ namespace Gemini.Tests.Site
             using (var api = Api())
             {
                 var username = NewCode("errlog");
-                var password = Convert.ToBase64String(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes("Pass-" + username)));
-                var created = Json(PostJson(api, "api/users", new JObject { { "Username", username }, { "Firstname", "Site" }, { "Surname", "Test" },
-                    { "Email", username + "@example.com" }, { "Password", password }, { "Active", true } }));
-                var id = (int)created["BaseEntity"]["Id"];
+                var id = CreateUser(api, username, "Pass-" + username, username + "@example.com");
                 try
                 {
                     using (var browser = Browser())
@@ -397,33 +386,9 @@ namespace Gemini.Tests.Site
                 }
                 finally
                 {
-                    api.DeleteAsync("api/users/" + id).Wait();
+                    DeleteUser(api, id);
                 }
             }
-        }
-
-        /// <summary>
-        /// A Standard licence signed over the whole document with a key made here and thrown away: no key of the
-        /// site's signs it, so the site must refuse it.
-        /// </summary>
-        private static string LicenceSignedWithAThrowAwayKey()
-        {
-            var document = new XmlDocument();
-            document.LoadXml(string.Format("<license id=\"{0}\" expiration=\"{1}\" type=\"Standard\" users=\"50\" product=\"Gemini\" appid=\"{0}\"><name>Site test</name></license>",
-                Guid.NewGuid(), DateTime.UtcNow.AddYears(1).ToString("yyyy-MM-ddTHH:mm:ss.fffffff", CultureInfo.InvariantCulture)));
-
-            using (var rsa = new RSACryptoServiceProvider(1024))
-            {
-                var signed = new SignedXml(document) { SigningKey = rsa };
-                var reference = new Reference(string.Empty);
-                reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
-                signed.AddReference(reference);
-                signed.ComputeSignature();
-                document.DocumentElement.AppendChild(document.ImportNode(signed.GetXml(), true));
-                rsa.PersistKeyInCsp = false;
-            }
-
-            return document.OuterXml;
         }
     }
 }

@@ -47,9 +47,7 @@ namespace Gemini.Tests.Site
 
         private static JObject Ajax(HttpClient browser, string url, params string[] form)
         {
-            var fields = new List<KeyValuePair<string, string>>();
-            for (var i = 0; i < form.Length; i += 2) fields.Add(new KeyValuePair<string, string>(form[i], form[i + 1]));
-            return Json(Post(browser, url, fields));
+            return Json(Post(browser, url, form));
         }
 
         /// <summary>The item ids of the grid's rows, in order.</summary>

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Net;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -14,17 +13,6 @@ namespace Gemini.Tests.Site
     /// </summary>
     public class MailAlertsTests
     {
-        /// <summary>The e-mail page's form with alerts to new resources on, as UseLocalMail posts it otherwise.</summary>
-        private static void AlertResources(System.Net.Http.HttpClient admin)
-        {
-            var saved = Post(admin, "configure/System/Email/savedata", new Dictionary<string, string>
-            {
-                { "SmtpServer", "127.0.0.1" }, { "SmtpPort", "2525" }, { "AuthMode", "None" }, { "From", "gemini@localhost" },
-                { "DisplayName", "Gemini" }, { "AlertsEnabled", "true" }, { "EmailResource", "true" }
-            });
-            Assert.True((bool)Json(saved)["Success"], Body(saved));
-        }
-
         private static void WithResource(Action<Setup> test)
         {
             var code = NewCode("AL");
@@ -33,7 +21,8 @@ namespace Gemini.Tests.Site
             {
                 var userId = CreateUser(api, code.ToLowerInvariant(), "alerts123", "mailtest@" + code.ToLowerInvariant() + ".example");
                 var projectId = CreateProject(api, code);
-                AlertResources(admin);
+                // The local SMTP server, with e-mail alerts on and alerts to an item's new resources
+                UseLocalMail(admin, true, "AlertsEnabled", "EmailResource");
                 try
                 {
                     test(new Setup { Api = api, Code = code, ProjectId = projectId, UserId = userId });

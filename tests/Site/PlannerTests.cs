@@ -64,9 +64,7 @@ namespace Gemini.Tests.Site
 
             public string Post(string action, params string[] fields)
             {
-                var form = new List<KeyValuePair<string, string>>();
-                for (var i = 0; i < fields.Length; i += 2) form.Add(new KeyValuePair<string, string>(fields[i], fields[i + 1]));
-                var response = SiteClient.Post(Browser, Url(action), form);
+                var response = SiteClient.Post(Browser, Url(action), fields);
                 Assert.Equal(HttpStatusCode.OK, response.StatusCode);
                 return Body(response);
             }

@@ -21,9 +21,7 @@ namespace Gemini.Tests.Site
     {
         private static JObject Ajax(HttpClient browser, string url, params string[] form)
         {
-            var fields = new List<KeyValuePair<string, string>>();
-            for (var i = 0; i + 1 < form.Length; i += 2) fields.Add(new KeyValuePair<string, string>(form[i], form[i + 1]));
-            return Json(Post(browser, url, fields));
+            return Json(Post(browser, url, form));
         }
 
         private static string View(JObject response)

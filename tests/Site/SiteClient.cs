@@ -50,6 +50,14 @@ namespace Gemini.Tests.Site
             return client.PostAsync(url, new FormUrlEncodedContent(form)).Result;
         }
 
+        /// <summary>Posts a form given as names and values in turn ("Name", "value", …); a name may repeat, as a list's choices do.</summary>
+        public static HttpResponseMessage Post(HttpClient client, string url, params string[] namesAndValues)
+        {
+            var form = new List<KeyValuePair<string, string>>();
+            for (var i = 0; i + 1 < namesAndValues.Length; i += 2) form.Add(new KeyValuePair<string, string>(namesAndValues[i], namesAndValues[i + 1]));
+            return Post(client, url, form);
+        }
+
         public static string Body(HttpResponseMessage response)
         {
             return response.Content.ReadAsStringAsync().Result;
@@ -117,15 +125,18 @@ namespace Gemini.Tests.Site
 
         /// <summary>
         /// Points the site's outgoing e-mail at the local SMTP server that scripts/mail-setup starts (Configure, System,
-        /// E-mail), or back to none; mail to mailtest@&lt;any domain&gt; lands in /var/mail/mailtest.
+        /// E-mail), or back to none; mail to mailtest@&lt;any domain&gt; lands in /var/mail/mailtest. The switches named
+        /// (AlertsEnabled, EmailResource, …) are on with it; off, every switch is off.
         /// </summary>
-        public static void UseLocalMail(HttpClient adminBrowser, bool on = true)
+        public static void UseLocalMail(HttpClient adminBrowser, bool on = true, params string[] switches)
         {
-            var saved = Post(adminBrowser, "configure/System/Email/savedata", new Dictionary<string, string>
+            var form = new Dictionary<string, string>
             {
                 { "SmtpServer", on ? "127.0.0.1" : "" }, { "SmtpPort", on ? "2525" : "" }, { "AuthMode", "None" },
                 { "From", on ? "gemini@localhost" : "" }, { "DisplayName", on ? "Gemini" : "" }
-            });
+            };
+            foreach (var name in on ? switches : new string[0]) form[name] = "true";
+            var saved = Post(adminBrowser, "configure/System/Email/savedata", form);
             if (!(bool)Json(saved)["Success"]) throw new InvalidOperationException("The e-mail settings were not saved: " + Body(saved));
         }
 

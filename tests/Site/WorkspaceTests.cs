@@ -72,14 +72,6 @@ namespace Gemini.Tests.Site
             Ajax(browser, "workspace/" + cardId + "/action/delete");
         }
 
-        /// <summary>Outgoing mail through the local SMTP server with e-mail alerts on (Configure, System, E-mail), or all off.</summary>
-        static void UseMailAlerts(HttpClient admin, bool on)
-        {
-            var saved = Ajax(admin, "configure/System/Email/savedata", ("SmtpServer", on ? "127.0.0.1" : ""), ("SmtpPort", on ? "2525" : ""), ("AuthMode", "None"),
-                ("From", on ? "gemini@localhost" : ""), ("DisplayName", on ? "Gemini" : ""), ("AlertsEnabled", on ? "true" : "false"));
-            Assert.True((bool)saved["Success"], saved.ToString());
-        }
-
         static string Mail(string marker, int seconds)
         {
             for (var waited = 0; waited < seconds; waited += 10)
@@ -219,7 +211,7 @@ namespace Gemini.Tests.Site
             var cardId = 0;
             try
             {
-                UseMailAlerts(admin, true);
+                UseLocalMail(admin, true, "AlertsEnabled");
                 var first = CreateItem(api, projectId, "Followed one");
                 var second = CreateItem(api, projectId, "Followed two");
                 cardId = NewWorkspace(admin, projectId, "Mail " + name);
@@ -249,7 +241,7 @@ namespace Gemini.Tests.Site
             finally
             {
                 if (cardId > 0) Delete(admin, cardId);
-                UseMailAlerts(admin, false);
+                UseLocalMail(admin, false);
                 DeleteUser(api, userId);
                 DeleteProject(api, projectId);
             }
@@ -266,7 +258,7 @@ namespace Gemini.Tests.Site
             var cardId = 0;
             try
             {
-                UseMailAlerts(admin, true);
+                UseLocalMail(admin, true, "AlertsEnabled");
                 CreateItem(api, projectId, "Scheduled");
                 cardId = NewWorkspace(admin, projectId, "Cron " + name);
 
@@ -283,7 +275,7 @@ namespace Gemini.Tests.Site
             finally
             {
                 if (cardId > 0) Delete(admin, cardId);
-                UseMailAlerts(admin, false);
+                UseLocalMail(admin, false);
                 DeleteUser(api, userId);
                 DeleteProject(api, projectId);
             }

@@ -32,7 +32,7 @@ namespace Gemini.Tests.Web
         public void A_licence_signed_with_another_key_is_refused_and_the_site_stays_the_free_edition()
         {
             string throwAwayPublicKey;
-            var licence = SignedLicence(out throwAwayPublicKey);
+            var licence = SignedLicence("HelpDesk", LicenseManager.PortalAppId, out throwAwayPublicKey);
             // The licence itself is sound: its own key's pair accepts it.
             new LicenseValidator(throwAwayPublicKey, licence).AssertValidLicense();
 
@@ -66,14 +66,14 @@ namespace Gemini.Tests.Web
         }
 
         /// <summary>
-        /// A 50-user Standard help desk licence for a year, signed over the whole document with a key
-        /// made here and thrown away.
+        /// A 50-user Standard licence of the product and app for a year, signed over the whole document
+        /// with a key made here and thrown away.
         /// </summary>
-        private static string SignedLicence(out string publicKey)
+        internal static string SignedLicence(string product, string appId, out string publicKey)
         {
             var document = new XmlDocument();
-            document.LoadXml(string.Format("<license id=\"{0}\" expiration=\"{1}\" type=\"Standard\" users=\"50\" product=\"HelpDesk\" appid=\"{2}\"><name>Test Licensee</name></license>",
-                Guid.NewGuid(), DateTime.UtcNow.AddYears(1).ToString("yyyy-MM-ddTHH:mm:ss.fffffff", CultureInfo.InvariantCulture), LicenseManager.PortalAppId));
+            document.LoadXml(string.Format("<license id=\"{0}\" expiration=\"{1}\" type=\"Standard\" users=\"50\" product=\"{2}\" appid=\"{3}\"><name>Test Licensee</name></license>",
+                Guid.NewGuid(), DateTime.UtcNow.AddYears(1).ToString("yyyy-MM-ddTHH:mm:ss.fffffff", CultureInfo.InvariantCulture), product, appId));
 
             using (var rsa = new RSACryptoServiceProvider(1024))
             {
