@@ -160,14 +160,15 @@ var Admin = (function () {
         Gemini.get(editor.getAttribute('data-reload'), function (r) { Gemini.put('#site-popup', Gemini.pick(r, 'Message')); });
     };
 
-    // data-ask="url": the server words the question (deletemessage); when confirmed, the element's request runs
+    // data-ask="url": the server words the question (deletemessage, as text); when confirmed, the element's request runs
     document.addEventListener('click', function (event) {
         var element = event.target.closest && event.target.closest('[data-ask]');
         if (!element) return;
         event.preventDefault();
         Gemini.get(element.getAttribute('data-ask'), function (response) {
-            var question = Gemini.pick(response).replace(/<br\s*\/?>/gi, '\n');
-            if (confirm(question)) Gemini.run(element);
+            var question = document.createElement('div');
+            question.innerHTML = Gemini.pick(response).replace(/<br\s*\/?>/gi, '\n');
+            if (confirm(question.textContent)) Gemini.run(element);
         });
     });
 
@@ -255,8 +256,6 @@ var Admin = (function () {
     var configure = document.getElementById('configure');
     if (!configure) return;
 
-    function text(html) { var div = document.createElement('div'); div.innerHTML = html; return div.textContent; }
-
     // An answer that is an address (an OAuth2 sign-in of E-mail, a mailbox or an SMTP server) is followed
     Gemini.then.oauth = function (response) {
         var answer = Gemini.pick(response);
@@ -273,16 +272,6 @@ var Admin = (function () {
         var target = event.target;
         // Editors' "Close": shows the page again with what was saved
         if (target.closest('[data-page]')) { Gemini.then.page(); return; }
-        // Help desk lists: the code's own question (deletemessage), then delete
-        var link = target.closest('a[data-delete]');
-        if (link) {
-            event.preventDefault();
-            Gemini.get(link.getAttribute('href'), function (response) {
-                if (!confirm(text(Gemini.pick(response, 'Message')))) return;
-                Gemini.post(link.getAttribute('href').replace('/deletemessage', '/delete'), {}, Gemini.then.page);
-            });
-            return;
-        }
         // Alert template editor: the type's default template (getemailtemplate)
         if (target.closest('[data-alert-default]')) {
             var form = target.closest('form');

@@ -173,24 +173,16 @@
             return;
         }
         var url = option === 'import' ? base + 'items/importdata' : base + 'items/getimportdatafields?option=' + option;
-        var request = new XMLHttpRequest();
-        request.open('POST', Gemini.root + url);
-        request.setRequestHeader('X-Requested-With', 'XMLHttpRequest');
-        request.onload = function () {
-            var response;
-            try { response = JSON.parse(request.responseText); } catch (e) { response = { success: false }; }
-            if (!response.success) {
-                Gemini.message(response.msg || response.Message || 'The import was refused.');
-            } else if (option === 'import') {
+        // The import's answers carry success and msg (ImportResponses); a refusal shows msg
+        Gemini.post(url, stepForm, function (response) {
+            if (option === 'import') {
                 Gemini.closePopup();
                 runFilter(function () {
                     Gemini.message('Imported ' + response.imported + ' item(s)' + (response.erroredCount ? ', ' + response.erroredCount + ' row(s) not imported.' : '.'));
                 });
             } else {
-                Gemini.message('');
                 Gemini.put('#site-popup', response.msg);
             }
-        };
-        request.send(new FormData(stepForm));
+        });
     }
 })();

@@ -56,7 +56,7 @@ var Gemini = (function () {
             catch (e) { response = { Success: request.status < 400, Message: request.statusText, Result: request.responseText }; }
             if (response === null || typeof response !== 'object') response = { Success: true, Result: response };
             if (response.Success === false || response.success === false) {
-                message(response.Message || response.message || 'The request was refused.');
+                message(response.Message || response.message || response.msg || 'The request was refused.');
                 return;
             }
             message('');
