@@ -237,6 +237,46 @@ namespace Gemini.Tests.Site
         }
 
         [Fact]
+        public void A_member_of_a_group_for_one_project_gets_the_groups_roles_in_that_project_only()
+        {
+            var name = NewCode("gm");
+            using (var admin = AdminBrowser())
+            using (var api = Api())
+            {
+                int p = CreateProject(api, NewCode("GP")), q = CreateProject(api, NewCode("GQ"));
+                var items = new[] { CreateItem(api, p, "In P one"), CreateItem(api, p, "In P two") };
+                CreateItem(api, q, "In Q");
+                var user = CreateUser(api, name, "pw1", name + "@example.com");
+                Act(admin, "configure/People/ProjectGroups/savedata", "id", "0", "GroupName", name, "GroupDescription", "test");
+                Act(admin, "configure/People/Permissions/savedata", "Name", name, "Description", "test");
+                int group = RowId(Page(admin, "People/ProjectGroups"), name), set = RowId(Page(admin, "People/Permissions"), name);
+                try
+                {
+                    Act(admin, "configure/People/ProjectGroups/savedata", "mode", "projectmembers", "PGPICKER-GROUP", group.ToString(), "PGPICKER-PROJECT", p.ToString(), "PGPICKER", user.ToString());
+                    Act(admin, "configure/People/Permissions/savedata", "PermissionSetId", set.ToString(), "CanViewProject_Global", group.ToString(),
+                        "AssignedProjects", p.ToString(), "AssignedProjects", q.ToString());
+                    using (var u = Api(name, "pw1"))
+                    {
+                        Func<int, IEnumerable<int>> listed = project => JArray.Parse(Body(PostJson(u, "api/items/filtered", new JObject { { "Projects", project.ToString() } })))
+                            .Select(i => (int)i["BaseEntity"]["Id"]);
+                        Assert.Equal(items, listed(p).OrderBy(i => i));
+                        CreateItem(u, p, "Made by the member");
+                        Assert.Equal(3, listed(p).Count());
+                        Assert.Empty(listed(q));
+                    }
+                }
+                finally
+                {
+                    Delete(admin, "People/Permissions", set);
+                    Delete(admin, "People/ProjectGroups", group);
+                    DeleteUser(api, user);
+                    DeleteProject(api, p);
+                    DeleteProject(api, q);
+                }
+            }
+        }
+
+        [Fact]
         public void Report_permissions_editor_offers_the_groups_with_everyone_chosen_for_a_report_without_one()
         {
             using (var admin = AdminBrowser())

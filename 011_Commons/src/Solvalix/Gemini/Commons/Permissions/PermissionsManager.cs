@@ -140,8 +140,6 @@ namespace Solvalix.Gemini.Commons.Permissions
                         if (permissionRole.MemberId == UserId) return true;
                         break;
                     case MemberType.GlobalGroup:
-                        if (IsInGroup(permissionRole.MemberId)) return true;
-                        break;
                     case MemberType.ProjectGroup:
                         if (IsInGroup(permissionRole.MemberId, projectId)) return true;
                         break;
