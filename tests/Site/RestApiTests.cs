@@ -205,7 +205,7 @@ namespace Gemini.Tests.Site
             {
                 Assert.False((bool)Get(api, "api/admin/configuration")["AllowAnonymousAccess"]);
                 Assert.Equal(JTokenType.Array, Get(api, "api/admin/permissionsets").Type);
-                Assert.Equal(JTokenType.String, Get(api, "api/admin/version").Type);
+                Assert.Matches(@"^7\.5\.0\.\d+$", (string)Get(api, "api/admin/version"));
 
                 var licence = Get(api, "api/licensing");
                 Assert.True((bool)licence["IsFree"]);
