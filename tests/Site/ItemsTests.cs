@@ -105,6 +105,7 @@ namespace Gemini.Tests.Site
             {
                 var selector = (string)Json(browser.GetAsync("project/" + projectId + "/items/getcolumns?viewType=Workspace").Result)["Result"]["data"];
                 Assert.Contains("name=\"Columns[0].IsSelected\"", selector);
+                Assert.DoesNotMatch("\\s_[a-z]\\w*\\s*</label>", selector); // no key without its English text, such as _issuekey
 
                 // Key, title and description, in that order; the other columns are unticked.
                 var response = Ajax(browser, "project/" + projectId + "/items/setcolumns", "viewType", "Workspace",
