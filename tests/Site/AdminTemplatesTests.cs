@@ -170,7 +170,7 @@ namespace Gemini.Tests.Site
                     Ajax(browser, "configure/Templates/Menus/savedata?template=" + id, new Dictionary<string, string> { { "data", menu.ToString() } });
 
                     var page = Page(browser, "Templates", "Menus", "template=" + id);
-                    Assert.Matches("data-menu=\"chkComments\">\\s*<td><input type=\"checkbox\" class=\"shown\" checked", page);
+                    Assert.Matches("data-menu=\"chkComments\">\\s*<td><input type=\"checkbox\" class=\"shown\" checked /></td>\\s*<td>Comments</td>", page);
                     Assert.Matches("data-menu=\"chkHistory\">\\s*<td><input type=\"checkbox\" class=\"shown\" checked", page);
                     Assert.Matches("data-menu=\"chkAttachments\">\\s*<td><input type=\"checkbox\" class=\"shown\"  />", page);
                 }

@@ -67,6 +67,24 @@ namespace Solvalix.Gemini.Infrastructure.Helpers
                 case ProjectTemplatePageType.Timeline:
                     label = LocalizationHelper.GetResource(userContext, projectTemplateKey, ResourceKeys.Timeline);
                     break;
+                case ProjectTemplatePageType.Home:
+                    label = LocalizationHelper.GetResource(userContext, projectTemplateKey, ResourceKeys.Details);
+                    break;
+                case ProjectTemplatePageType.Attachments:
+                    label = LocalizationHelper.GetResource(userContext, projectTemplateKey, ResourceKeys.Attachments);
+                    break;
+                case ProjectTemplatePageType.RelatedIssues:
+                    label = LocalizationHelper.GetResource(userContext, projectTemplateKey, ResourceKeys.LinkedItems);
+                    break;
+                case ProjectTemplatePageType.Comments:
+                    label = LocalizationHelper.GetResource(userContext, projectTemplateKey, ResourceKeys.Comments);
+                    break;
+                case ProjectTemplatePageType.History:
+                    label = LocalizationHelper.GetResource(userContext, projectTemplateKey, ResourceKeys.History);
+                    break;
+                case ProjectTemplatePageType.Worklog:
+                    label = LocalizationHelper.GetResource(userContext, projectTemplateKey, ResourceKeys.Time);
+                    break;
             }
             return label;
         }
