@@ -513,8 +513,11 @@ namespace Solvalix.Gemini
 
             #region Projects - Project Documents
 
-            routes.MapRoute(null, "project/{projectcode}/{projectid}/documents/download/{fileId}", new { controller = "AjaxProjects", action = "download" }, new { projectid = @"\d{1,10}" , fileId = @"\d{1,10}"});
-            routes.MapRoute(null, "project/{projectcode}/{projectid}/documents/", new { controller = "Projects", action = "Documents" }, new { projectid = @"\d{1,10}" });
+            // {id} with the container "project" makes the project the current one (BaseController.Initialize), as the
+            // document actions read it; the page's own actions (LoadTree … SaveDescription) go by {action}.
+            routes.MapRoute(null, "project/{projectcode}/{id}/documents/download/{fileId}", new { controller = "AjaxProjects", action = "download", container = "project" }, new { id = @"\d{1,10}" , fileId = @"\d{1,10}"});
+            routes.MapRoute(null, "project/{projectcode}/{id}/documents/", new { controller = "Projects", action = "Documents", container = "project" }, new { id = @"\d{1,10}" });
+            routes.MapRoute(null, "project/{projectcode}/{id}/documents/{action}", new { controller = "AjaxProjects", container = "project" }, new { id = @"\d{1,10}" });
             
 			#endregion
 

@@ -5,8 +5,6 @@ using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
-using NHibernate.Cfg;
-using Solvalix.Gemini.Commons.Entity;
 using Xunit;
 using static Gemini.Tests.Site.SiteClient;
 
@@ -14,7 +12,7 @@ namespace Gemini.Tests.Site
 {
     /// <summary>
     /// Projects through the running site as projects.js and wizard.js call the actions: the new-project wizard, the
-    /// project settings (components, versions, defaults, templated content), a document download, an app page and
+    /// project settings (components, versions, defaults, templated content), the documents page, an app page and
     /// the onboarding wizard.
     /// </summary>
     public class ProjectsTests
@@ -162,41 +160,91 @@ namespace Gemini.Tests.Site
             }
         }
 
-        /// <summary>
-        /// No route stores a document (the upload actions have none), so the document is stored through the data
-        /// part's own mapping in the site's database (GEMINI_SITE_DB, "gemini" for the site scripts/start runs).
-        /// </summary>
+        /// <summary>documents/uploadfile as the page's upload form posts it (multipart, the file and folderId); answers the document's id.</summary>
+        private static JObject Upload(HttpClient browser, string url, int folderId, string name, byte[] data)
+        {
+            var form = new MultipartFormDataContent { { new StringContent(folderId.ToString()), "folderId" }, { new ByteArrayContent(data), "file", name } };
+            return JObject.Parse(Body(browser.PostAsync(url + "uploadfile", form).Result));
+        }
+
         [Fact]
-        public void A_stored_project_document_downloads_byte_for_byte()
+        public void A_project_admin_files_documents_in_folders_describes_downloads_and_deletes_them()
         {
             var api = Api();
             var code = NewCode("PF");
             var projectId = CreateProject(api, code);
-            var configuration = new Configuration().Configure();
-            configuration.SetProperty("connection.connection_string", configuration.GetProperty("connection.connection_string")
-                .Replace("Database=gemini_test", "Database=" + (System.Environment.GetEnvironmentVariable("GEMINI_SITE_DB") ?? "gemini")));
-            var data = new byte[3000];
-            new Random().NextBytes(data);
-            using (var factory = configuration.BuildSessionFactory())
-            using (var session = factory.OpenSession())
+            var url = "project/" + code + "/" + projectId + "/documents/";
             using (var browser = AdminBrowser())
             {
-                var document = new ProjectDocument { ProjectId = projectId, Name = "sample.bin", Description = string.Empty, ContentType = "application/octet-stream", Data = data, ContentLength = data.Length };
-                session.Save(document);
-                session.Flush();
                 try
                 {
-                    var download = browser.GetAsync("project/" + code + "/" + projectId + "/documents/download/" + document.Id).Result;
-                    Assert.Equal(HttpStatusCode.OK, download.StatusCode);
-                    Assert.Equal(data, download.Content.ReadAsByteArrayAsync().Result);
+                    Assert.Contains("action=\"" + url + "rename\"", Body(browser.GetAsync(url).Result));
+                    var first = (int)Ajax(browser, url + "rename", "key", "-1", "name", "First", "parent", "")["Result"]["data"]["BaseEntity"]["Id"];
+                    var second = (int)Ajax(browser, url + "rename", "key", "-1", "name", "Second", "parent", "")["Result"]["data"]["BaseEntity"]["Id"];
+                    Assert.True((bool)Ajax(browser, url + "rename", "key", second.ToString(), "name", "Papers")["Success"]);
 
-                    // An unknown document goes back to the site's root (and on to the dashboard).
-                    Assert.Equal("/dashboard", PathOf(browser.GetAsync("project/" + code + "/" + projectId + "/documents/download/999999").Result));
+                    var data = new byte[3000];
+                    new Random().NextBytes(data);
+                    var one = (int)Upload(browser, url, second, "one.bin", data)["documentId"];
+                    var two = (int)Upload(browser, url, second, "two.txt", new byte[] { 116, 119, 111 })["documentId"];
+                    Assert.True((bool)Ajax(browser, url + "savedescription", "fileId", one.ToString(), "description", "Random bytes")["Success"]);
+                    var files = Body(browser.GetAsync(url + "getfoldercontents?key=" + second).Result);
+                    Assert.Contains("Random bytes", files);
+                    Assert.Contains("/" + url + "download/" + two + "\">two.txt</a>", files);
+                    Assert.Equal(data, browser.GetAsync(url + "download/" + one).Result.Content.ReadAsByteArrayAsync().Result);
+
+                    Assert.True((bool)Ajax(browser, url + "deletedocument", "documentId", two.ToString())["Success"]);
+                    Assert.True((bool)Ajax(browser, url + "deletefolder", "folderId", first.ToString())["Success"]);
+                    Assert.Equal(new[] { "Papers" }, JArray.Parse(Body(browser.GetAsync(url + "loadtree").Result)).Select(f => (string)f["title"]));
+                    Assert.Equal(new[] { one }, Ids(Body(browser.GetAsync(url + "getfoldercontents?key=" + second).Result)));
                 }
                 finally
                 {
-                    session.Delete(document);
-                    session.Flush();
+                    DeleteProject(api, projectId);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A project with no permission set gives every role to everyone, so the project takes a set that lets everyone
+        /// see it (CanViewProject) and gives no one else its Admin role.
+        /// </summary>
+        [Fact]
+        public void A_user_without_the_project_admin_role_sees_the_documents_but_may_not_change_them()
+        {
+            var api = Api();
+            var code = NewCode("PR");
+            var projectId = CreateProject(api, code);
+            var url = "project/" + code + "/" + projectId + "/documents/";
+            var name = NewCode("docs");
+            var userId = CreateUser(api, name, "pw", name + "@example.com");
+            int set = 0;
+            using (var admin = AdminBrowser())
+            using (var user = Browser(true))
+            {
+                try
+                {
+                    Assert.True((bool)Ajax(admin, "configure/People/Permissions/savedata", "Name", name, "Description", "")["Success"]);
+                    var page = (string)Json(admin.GetAsync("configure/tab/People/Permissions").Result)["Result"]["Page"];
+                    set = int.Parse(Regex.Match(page, "<tr data-id=\"(\\d+)\">\\s*<td>" + name + "</td>").Groups[1].Value);
+                    Assert.True((bool)Ajax(admin, "configure/People/Permissions/savedata", "PermissionSetId", set.ToString(), "CanViewProject_Global", "1", "AssignedProjects", projectId.ToString())["Success"]);
+                    var folder = (int)Ajax(admin, url + "rename", "key", "-1", "name", "Shared", "parent", "")["Result"]["data"]["BaseEntity"]["Id"];
+
+                    SignIn(user, name, "pw");
+                    var shown = Body(user.GetAsync(url).Result);
+                    Assert.Contains(">Shared</a>", shown);
+                    Assert.DoesNotContain(url + "rename", shown);
+                    foreach (var refused in new[] { Ajax(user, url + "rename", "key", "-1", "name", "Mine", "parent", ""), Ajax(user, url + "rename", "key", folder.ToString(), "name", "Mine"),
+                        Upload(user, url, folder, "mine.txt", new byte[] { 1 }), Ajax(user, url + "deletefolder", "folderId", folder.ToString()), Ajax(user, url + "delete", "key", folder.ToString()) })
+                    {
+                        Assert.Equal("No Permissions", (string)refused["Message"]);
+                    }
+                    Assert.Equal(new[] { "Shared" }, JArray.Parse(Body(admin.GetAsync(url + "loadtree").Result)).Select(f => (string)f["title"]));
+                }
+                finally
+                {
+                    if (set != 0) Ajax(admin, "configure/People/Permissions/delete", "id", set.ToString());
+                    DeleteUser(api, userId);
                     DeleteProject(api, projectId);
                 }
             }

@@ -1,5 +1,6 @@
 // Projects (Projects, AjaxProjects): the new-project wizard and the project settings, opened in the popup from the
-// dashboard; their controls use the data-ajax attributes of site.js, these lines do the rest.
+// dashboard, and the project's documents page; their controls use the data-ajax attributes of site.js, these lines do
+// the rest.
 (function () {
     // New project (Projects/Wizard): after the save, go to the new project's home page (Result is its address).
     Gemini.then.go = function (response) {
@@ -51,4 +52,44 @@
             });
         }
     });
+})();
+
+// Documents (Projects/Documents): a folder's link (#id) shows its files (documents/getfoldercontents) and points the
+// folder's forms at it; a file's delete button posts documents/deletedocument.
+(function () {
+    var page = document.getElementById('project-documents');
+    if (!page) return;
+    var url = page.getAttribute('data-url');
+
+    function open() {
+        var id = location.hash.slice(1);
+        var link = page.querySelector('a.folder[data-id="' + id + '"]');
+        document.getElementById('document-folder').hidden = !link;
+        if (!link) return;
+        document.getElementById('document-folder-name').textContent = link.textContent;
+        page.querySelectorAll('[data-folder-id]').forEach(function (input) { input.value = id; });
+        page.querySelectorAll('[data-folder-name]').forEach(function (input) { input.value = link.textContent; });
+        Gemini.get(url + 'getfoldercontents?key=' + id, function (response) {
+            Gemini.put('#document-files', Gemini.pick(response));
+            var select = document.getElementById('document-file');
+            select.innerHTML = '';
+            page.querySelectorAll('#document-files tr[data-id]').forEach(function (row) {
+                select.add(new Option(row.querySelector('a.document').textContent, row.getAttribute('data-id')));
+            });
+        });
+    }
+
+    Gemini.then.files = function (response, form) {
+        if (form.querySelector('input[type=file]')) form.reset();
+        open();
+    };
+
+    page.addEventListener('click', function (event) {
+        var button = event.target.closest('.document-delete');
+        if (!button || !confirm(button.textContent + '?')) return;
+        Gemini.post(url + 'deletedocument', { documentId: button.getAttribute('data-id') }, open);
+    });
+
+    window.addEventListener('hashchange', open);
+    open();
 })();

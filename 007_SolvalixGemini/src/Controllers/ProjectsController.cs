@@ -104,6 +104,20 @@ namespace Solvalix.Gemini.Controllers
             return View(model);
         }
 
+        [GeminiPageType(ProjectTemplatePageType.Documents)]
+        public ActionResult Documents()
+        {
+            if (!CanSeeProjectArea(AreaVisibility.Documents))
+                return GoAway();
+
+            var model = GetModel<DocumentsModel>(new HeaderTextItem(GetResource(ResourceKeys.Documents), GetCurrentProjectAuthorityUrl(ProjectTemplatePageType.Documents)));
+
+            model.FolderList = ProjectDocumentManager.GetFolders(CurrentProject.Entity.Id);
+            model.ReadOnly = !PermissionsManager.IsInRole(CurrentProject.Entity, Roles.Admin);
+
+            return View(model);
+        }
+
         [HttpPost]
         public ActionResult Wizard(int id, int projectId, string code, string name, string description)
         {
