@@ -101,6 +101,7 @@ namespace Gemini.Tests.Site
                 Assert.True((bool)saved["Success"], saved.ToString());
                 card = Cards(admin).Single(c => (int)c["Id"] == cardId);
                 Assert.Equal("Renamed items", (string)card["Title"]);
+                Assert.True((bool)Ajax(admin, "workspace/" + cardId + "/action/default", ("cardId", cardId.ToString()))["Success"]); // the only workspace
 
                 var copy = Json(PostJson(admin, "workspace/" + cardId + "/action/duplicate", card));
                 copyId = (int)copy["Result"]["card"]["Id"];

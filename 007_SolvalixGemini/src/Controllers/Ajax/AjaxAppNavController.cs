@@ -301,7 +301,7 @@ namespace Solvalix.Gemini.Controllers.Ajax
         {
             var cards = NavigationCardsManager.GetUser(CurrentUser.Entity.Id, true);
 
-            var value = cards.OrderBy(c => c.Sequence).Where(c => c.Id != cardId).Select(c => c.Id.ToString()).Aggregate((s1, s2) => s1 = s1 + "|" + s2);
+            var value = string.Join("|", cards.OrderBy(c => c.Sequence).Where(c => c.Id != cardId).Select(c => c.Id.ToString()));
 
             value = cardId + "|" + value;
 
