@@ -73,7 +73,7 @@ namespace Gemini.Tests.Site
             using (var s = new Setup())
             {
                 var url = "project/" + s.ProjectId + "/settings/templatedcontent/";
-                var canned = (int)Ajax(s.Browser, url + "save", "id", "0", "Name", "Thanks", "Response", "Thanks for telling us.", "Project", s.ProjectId.ToString(), "Area", "2", "Group", "1")["Result"]["data"]["Id"];
+                var canned = (int)Ajax(s.Browser, url + "save", "id", "0", "Name", "Thanks", "Response", "Thanks for telling us.", "Project", s.ProjectId.ToString(), "Area", "16", "Group", "1")["Result"]["data"]["Id"];
                 try
                 {
                     Ajax(s.Browser, s.Item + "addcomment?issueid=" + s.A, "issueId", s.A.ToString(), "commentsWysiwygContent", "<p>First note</p>");
@@ -81,9 +81,10 @@ namespace Gemini.Tests.Site
                     var ids = Ids(comments, "data-comment");
                     Assert.Equal(2, ids.Count);
 
-                    // The editor popup, its canned replies and the text one of them gives
-                    Assert.Contains("name=\"commentsWysiwygContent\"", (string)Get(s.Browser, s.Item + "editcommenteditor/popup?issueid=" + s.A)["Result"]["Popup"]);
-                    var list = (JArray)Get(s.Browser, s.Item + "gettemplatedcontentlist/" + s.ProjectId + "?issueid=" + s.A + "&area=Comment")["Result"]["data"];
+                    // The editor popup, its canned replies (area 16, Issue: the editors' choice "Comment") and the text one gives
+                    var popup = (string)Get(s.Browser, s.Item + "editcommenteditor/popup?issueid=" + s.A)["Result"]["Popup"];
+                    Assert.Contains("name=\"commentsWysiwygContent\"", popup);
+                    var list = (JArray)Get(s.Browser, System.Net.WebUtility.HtmlDecode(Regex.Match(popup, "data-list=\"([^\"]+)\"").Groups[1].Value))["Result"]["data"];
                     Assert.Contains(list, t => (int)t["Id"] == canned && (string)t["Name"] == "Thanks");
                     Assert.Equal("Thanks for telling us.", Body(s.Browser.GetAsync(s.Item + "gettemplatedcontent/" + s.ProjectId + "/" + canned + "?issueid=" + s.A).Result));
 
