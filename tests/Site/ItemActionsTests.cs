@@ -255,6 +255,19 @@ namespace Gemini.Tests.Site
         }
 
         [Fact]
+        public void Item_is_deleted_from_its_page_which_leads_on_to_the_item_list()
+        {
+            using (var s = new Setup())
+            {
+                var page = Body(s.Browser.GetAsync(s.Item + s.A).Result);
+                var delete = System.Net.WebUtility.HtmlDecode(Regex.Match(page, "href=\"([^\"]*/item/deleteissue\\?[^\"]*)\"").Groups[1].Value);
+                var url = (string)Ajax(s.Browser, delete)["Result"]["data"]["Url"];
+                Assert.EndsWith("/items", url);
+                Assert.Equal(System.Net.HttpStatusCode.NotFound, s.Api.GetAsync("api/items/" + s.A).Result.StatusCode);
+            }
+        }
+
+        [Fact]
         public void App_pane_popup_without_an_app_is_empty_and_directory_details_without_a_mapping_are_refused()
         {
             using (var s = new Setup())

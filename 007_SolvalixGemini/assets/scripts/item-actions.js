@@ -61,6 +61,11 @@
         if (url) location.href = url;
     };
 
+    // A deleted item: on to the item list the answer names.
+    Gemini.then.itemDeleted = function (response) {
+        location.href = (data(response) || {}).Url;
+    };
+
     // GET with the form's fields (or the link's address), then the parts.
     function getParts(element) {
         var question = element.getAttribute('data-confirm');
