@@ -175,7 +175,7 @@ namespace Gemini.Tests.Site
             try
             {
                 CreateItem(api, projectId, "One");
-                CreateItem(api, projectId, "Two");
+                Post(admin, "project/" + projectId + "/items/dump/saveitemdump", "items", "[{\"text\":\"Two\",\"children\":[]}]"); // the last item
                 cardId = NewWorkspace(admin, projectId, "Pane items");
                 Save(admin, cardId, "Pane items");
                 var filter = "projectid=" + projectId + "&IncludeClosedItems=false";
@@ -187,7 +187,8 @@ namespace Gemini.Tests.Site
                 var people = (string)Ajax(admin, "workspace/" + cardId + "/people", ("filter", filter))["Result"]["data"]["html"];
                 Assert.Matches("Unassigned</td><td>2<", people);
 
-                Assert.True((bool)Ajax(admin, "workspace/" + cardId + "/notifications", ("mode", "last-item"))["Success"]);
+                var last = (string)Ajax(admin, "workspace/" + cardId + "/notifications", ("mode", "last-item"))["Result"]["data"]["Html"];
+                Assert.Contains("href=\"" + SiteClient.Site.AbsolutePath + "workspace/", last); // from the site root, not from the workspace's page
                 var pinned = Ajax(admin, "workspace/" + cardId + "/notifications", ("mode", ""))["Result"]["data"];
                 Assert.Equal("Pinned", (string)pinned["PinnedTitle"]);
 

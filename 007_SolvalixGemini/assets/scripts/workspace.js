@@ -139,7 +139,7 @@
         items.forEach(function (item) {
             var label = document.createElement('span');
             label.textContent = item.Label;
-            html += '<li>' + (item.Url ? '<a href="' + item.Url + '">' + label.innerHTML + '</a>' : label.innerHTML) + '</li>';
+            html += '<li>' + (item.Url ? '<a href="' + Gemini.root + item.Url + '">' + label.innerHTML + '</a>' : label.innerHTML) + '</li>';
         });
         return html + '</ul>';
     }
