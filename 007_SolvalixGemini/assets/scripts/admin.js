@@ -224,7 +224,7 @@ var Admin = (function () {
 
     document.addEventListener('change', function (event) {
         var target = event.target, form = target.form;
-        if (target.name === 'language' && page.contains(target)) {
+        if (target.name === 'language' && !form && page.contains(target)) { // the Taxonomy page's chooser (the Translations one sits in its form)
             Admin.state.language = target.value;
             taxonomy();
         } else if (target.name === 'ReferenceId' && form && form.hasAttribute('data-editor')) {
