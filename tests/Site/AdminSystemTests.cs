@@ -287,6 +287,8 @@ namespace Gemini.Tests.Site
             using (var browser = AdminBrowser())
             {
                 Assert.Contains("<table id=\"timer-apps\">", Page(browser, "Apps/Timer"));
+                var errors = (string)Json(browser.GetAsync("configure/Apps/Timer/editor?error=1&id=" + ProductUpdateJob).Result)["Result"]["Message"];
+                Assert.Contains("errors=True\"", errors); // its Clear clears the errors, not the debug messages
 
                 Assert.True((bool)Action(browser, "configure/Apps/Timer/editor?kick=1&id=" + ProductUpdateJob)["Success"]);
                 try
