@@ -327,28 +327,30 @@ namespace Gemini.Tests.Site
                     reply = LastId(Page(browser, "Breeze/ReplyAddresses"), "ReplyAddresses/editor\\?Id=(\\d+)");
                     Assert.Contains(code.ToLowerInvariant() + "@example.com", Page(browser, "Breeze/ReplyAddresses"));
 
-                    // An empty answer: the test message went out through the local SMTP server
-                    Assert.Equal("", (string)Action(browser, "configure/Breeze/SmtpServer/savedata", "id", "0", "Name", "SMTP " + code, "Server", "127.0.0.1", "ServerPort", "2525",
-                        "Username", "", "Password", "", "AuthMode", "None", "EncodingType", "UTF8", "SslMode", "Auto")["Result"]);
-                    smtp = LastId(Page(browser, "Breeze/SmtpServer"), "SmtpServer/editor\\?Id=(\\d+)");
+                    // An empty answer: the test message went out through the local SMTP server; the answer names the server's id
+                    var saved = Action(browser, "configure/Breeze/SmtpServer/savedata", "id", "0", "Name", "SMTP " + code, "Server", "127.0.0.1", "ServerPort", "2525",
+                        "Username", "", "Password", "", "AuthMode", "None", "EncodingType", "UTF8", "SslMode", "Auto")["Result"];
+                    Assert.Equal("", (string)saved["Message"]);
+                    smtp = (int)saved["Id"];
 
                     string[] Mailbox(string id, string name, string type, string port, string password) => new[] { "id", id, "Name", name, "MailboxType", type,
                         "Server", "127.0.0.1", "ServerPort", port, "Username", "mailtest", "Password", password, "AuthMode", "AUTO", "SslMode", "Auto", "ImapFolder", type == "IMAP" ? "INBOX" : "",
                         "EmailAddress", "mailtest@example.com", "Domain", "", "ExchangeVersion", "Exchange2013", "Queue", queue.ToString(), "Project", "0", "IssueType", "0",
                         "SmtpServer", smtp.ToString(), "AlertTemplate", "0", "SubjectLikeExpressions", expression.ToString() };
 
-                    Assert.Equal("Connected OK", (string)Action(browser, "configure/Breeze/Mailbox/savedata", Mailbox("0", "POP3 " + code, "POP3", "1110", "mailtest"))["Result"]);
-                    mailboxes.Add(LastId(Page(browser, "Breeze/Mailbox"), "Mailbox/editor\\?Id=(\\d+)"));
-                    Assert.Equal("Connected OK", (string)Action(browser, "configure/Breeze/Mailbox/savedata", Mailbox("0", "IMAP " + code, "IMAP", "1143", "mailtest"))["Result"]);
-                    var imap = LastId(Page(browser, "Breeze/Mailbox"), "Mailbox/editor\\?Id=(\\d+)");
-                    mailboxes.Add(imap);
+                    saved = Action(browser, "configure/Breeze/Mailbox/savedata", Mailbox("0", "POP3 " + code, "POP3", "1110", "mailtest"))["Result"];
+                    Assert.Equal("Connected OK", (string)saved["Message"]);
+                    mailboxes.Add((int)saved["Id"]);
 
-                    // A wrong password: the test's own error
-                    Assert.Equal("Authentication failed.", (string)Action(browser, "configure/Breeze/Mailbox/savedata", Mailbox(imap.ToString(), "IMAP " + code, "IMAP", "1143", "wrong"))["Result"]);
+                    // A wrong password: the test's own error; saved again with the id answered and the right one, the same mailbox connects
+                    saved = Action(browser, "configure/Breeze/Mailbox/savedata", Mailbox("0", "IMAP " + code, "IMAP", "1143", "wrong"))["Result"];
+                    Assert.Equal("Authentication failed.", (string)saved["Message"]);
+                    mailboxes.Add((int)saved["Id"]);
+                    Assert.Equal("Connected OK", (string)Action(browser, "configure/Breeze/Mailbox/savedata", Mailbox((string)saved["Id"], "IMAP " + code, "IMAP", "1143", "mailtest"))["Result"]["Message"]);
 
                     var page = Page(browser, "Breeze/Mailbox");
                     Assert.Contains("POP3 " + code, page);
-                    Assert.Contains("IMAP " + code, page);
+                    Assert.Single(Regex.Matches(page, "IMAP " + code));
                     Assert.Contains("mailboxes will also be deleted", (string)Json(browser.GetAsync("configure/Breeze/Queue/deletemessage?id=" + queue).Result)["Result"]);
                 }
                 finally

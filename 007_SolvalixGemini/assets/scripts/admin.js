@@ -267,6 +267,10 @@ var Admin = (function () {
     Gemini.then.smtpTest = function (response) {
         if (!Gemini.pick(response)) Gemini.put('#smtp-server-result', 'Saved; the test message was sent.');
     };
+    // Help desk SMTP server and mailbox: the form keeps the id the save answers, so a second save changes the same one
+    Gemini.then.savedId = function (response, form) {
+        if (response.Result.Id) form.elements.id.value = response.Result.Id;
+    };
 
     document.addEventListener('click', function (event) {
         var target = event.target;

@@ -211,7 +211,7 @@ namespace Solvalix.Gemini.Models.Admin
 
         /// <summary>
         /// Saves the posted mailbox. Returns an OAuth authorization URL when sign-in is still
-        /// needed, otherwise the connection test message.
+        /// needed, otherwise the connection test message and the mailbox's id.
         /// </summary>
         public override object SaveData()
         {
@@ -353,7 +353,7 @@ namespace Solvalix.Gemini.Models.Admin
                 Controller.MailboxManager.Update(mailbox);
             }
 
-            return message;
+            return new { Message = message, Id = mailbox.Id };
         }
 
         public override string Editor()

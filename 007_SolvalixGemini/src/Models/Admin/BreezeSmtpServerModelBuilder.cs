@@ -141,7 +141,7 @@ namespace Solvalix.Gemini.Models.Admin
                 {
                     // Failures are returned as text so the admin screen can show them, instead of
                     // raising an error.
-                    return ex.Message;
+                    return new { Message = ex.Message, Id = server.Id };
                 }
             }
 
@@ -153,11 +153,11 @@ namespace Solvalix.Gemini.Models.Admin
             var response = BreezeHelper.SendVerbose(configuration, server, "Test Message From Breeze", "This is a test message from Breeze SMTP Server: " + server.Name, Controller.UserContext.User.Entity.Email, Controller.UserContext.User.Entity.Fullname, false, out message);
             if (response)
             {
-                return string.Empty;
+                return new { Message = string.Empty, Id = server.Id };
             }
             else
             {
-                return message;
+                return new { Message = message, Id = server.Id };
             }
         }
 
