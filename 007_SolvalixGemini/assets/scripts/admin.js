@@ -224,7 +224,7 @@ var Admin = (function () {
 
     document.addEventListener('change', function (event) {
         var target = event.target, form = target.form;
-        if (target.name === 'language' && page.contains(target)) {
+        if (target.name === 'language' && !form && page.contains(target)) { // the Taxonomy page's chooser (the Translations one sits in its form)
             Admin.state.language = target.value;
             taxonomy();
         } else if (target.name === 'ReferenceId' && form && form.hasAttribute('data-editor')) {
@@ -266,6 +266,10 @@ var Admin = (function () {
     // Help desk SMTP server: an empty answer means the test message went out
     Gemini.then.smtpTest = function (response) {
         if (!Gemini.pick(response)) Gemini.put('#smtp-server-result', 'Saved; the test message was sent.');
+    };
+    // Help desk SMTP server and mailbox: the form keeps the id the save answers, so a second save changes the same one
+    Gemini.then.savedId = function (response, form) {
+        if (response.Result.Id) form.elements.id.value = response.Result.Id;
     };
 
     document.addEventListener('click', function (event) {
