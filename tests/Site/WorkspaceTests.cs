@@ -36,7 +36,7 @@ namespace Gemini.Tests.Site
         /// Runs the project's item filter as the items page does (only the card back, RF), then makes a workspace of it as
         /// the New form's script does; returns the card's id.
         /// </summary>
-        static int NewWorkspace(HttpClient browser, int projectId, string title)
+        static int NewWorkspace(HttpClient browser, int projectId, string title, string menu = "Issues")
         {
             Assert.True((bool)Ajax(browser, "project/" + projectId + "/items/executefilter", ("filterForm", "projectid=" + projectId), ("RF", "1"))["Success"]);
             var form = (string)Json(browser.GetAsync("project/" + projectId + "/action/new").Result)["Result"]["content"];
@@ -45,7 +45,7 @@ namespace Gemini.Tests.Site
             {
                 { "CardType", "Workspace" }, { "Url", "items" }, { "Title", title }, { "Key", "WT" }, { "ProjectId", projectId },
                 { "Filter", JObject.Parse(filter) }, { "Options", new JObject { { "Workspace", filter } } },
-                { "CardData", new JObject { { "Menu", new JObject { { "Menus", new JArray(new JObject { { "PageType", "Issues" } }) } } }, { "Taxonomy", "basic" } } }
+                { "CardData", new JObject { { "Menu", new JObject { { "Menus", new JArray(new JObject { { "PageType", menu } }) } } }, { "Taxonomy", "basic" } } }
             };
             var added = Json(PostJson(browser, "project/" + projectId + "/action/add", card));
             Assert.True((bool)added["Success"], added.ToString());
@@ -124,6 +124,36 @@ namespace Gemini.Tests.Site
             {
                 if (copyId > 0) Delete(admin, copyId);
                 if (cardId > 0) Delete(admin, cardId);
+                DeleteProject(api, projectId);
+            }
+        }
+
+        [Fact]
+        public void The_items_of_an_items_workspace_and_of_a_board_one_are_listed_over_rest()
+        {
+            var api = Api();
+            var admin = AdminBrowser();
+            var projectId = CreateProject(api, NewCode("WR"));
+            int itemsId = 0, boardId = 0;
+            try
+            {
+                CreateItem(api, projectId, "One");
+                CreateItem(api, projectId, "Two");
+                itemsId = NewWorkspace(admin, projectId, "Listed items");
+                boardId = NewWorkspace(admin, projectId, "Listed board", "Board");
+                Assert.Equal(HttpStatusCode.OK, admin.GetAsync("workspace/" + boardId + "/board").Result.StatusCode);
+
+                foreach (var cardId in new[] { itemsId, boardId })
+                {
+                    var listed = api.GetAsync("api/items/card/" + cardId).Result;
+                    Assert.True(listed.StatusCode == HttpStatusCode.OK, Body(listed));
+                    Assert.Equal(new[] { "One", "Two" }, JArray.Parse(Body(listed)).Select(i => (string)i["BaseEntity"]["Title"]).OrderBy(t => t));
+                }
+            }
+            finally
+            {
+                if (boardId > 0) Delete(admin, boardId);
+                if (itemsId > 0) Delete(admin, itemsId);
                 DeleteProject(api, projectId);
             }
         }
