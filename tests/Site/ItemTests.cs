@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Text;
 using Newtonsoft.Json.Linq;
+using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Permissions;
 using Xunit;
 using static Gemini.Tests.Site.SiteClient;
@@ -23,6 +25,8 @@ namespace Gemini.Tests.Site
         static readonly string StatusId = ItemAttributeVisibility.Status.ToString();
         static readonly string PriorityId = ItemAttributeVisibility.Priority.ToString();
         static readonly string DescriptionId = ItemAttributeVisibility.Description.ToString();
+        static readonly string ResourcesId = ItemAttributeVisibility.AssignedTo.ToString();
+        static readonly string ComponentId = ItemAttributeVisibility.Component.ToString();
 
         /// <summary>A project, a type with create/edit screens, a second priority; removed again by Dispose.</summary>
         sealed class Setup : IDisposable
@@ -40,7 +44,7 @@ namespace Gemini.Tests.Site
                 Projects.Add(ProjectId);
 
                 var screen = new JArray(
-                    Field(TitleId, true), Field(TypeId), Field(StatusId), Field(PriorityId), Field(DescriptionId));
+                    Field(TitleId, true), Field(TypeId), Field(StatusId), Field(PriorityId), Field(DescriptionId), Field("AssignedTo"), Field("Component"));
                 foreach (var customField in customFields)
                 {
                     var made = PostJson(Api, "api/customfields", customField);
@@ -124,23 +128,50 @@ namespace Gemini.Tests.Site
         }
 
         [Fact]
-        public void New_item_made_through_the_form_is_listed_and_has_its_page()
+        public void New_item_made_through_the_form_with_resources_and_a_component_is_listed_and_they_change_inline()
         {
             using (var setup = new Setup())
             {
-                var form = Body(Post(setup.Browser, setup.Url("item/edit?viewtype=69"), Form("id", "0", "Type", setup.Type.ToString())));
-                // The screen's required Title is marked so: the browser refuses to send it empty (the server
-                // fills an empty title from the project defaults, it does not refuse it)
-                Assert.Contains("name=\"" + TitleId + "\" value=\"\" required=\"required\"", form);
+                var name = NewCode("res").ToLowerInvariant();
+                var userId = CreateUser(setup.Api, name, "secret1", "mailtest@" + name + ".example");
+                try
+                {
+                    var project = (JObject)Json(setup.Api.GetAsync("api/projects/" + setup.ProjectId).Result)["BaseEntity"];
+                    project["ResourceAssignmentMode"] = (int)AssignmentMode.Multiple;
+                    setup.Api.PutAsync("api/projects", new StringContent(project.ToString(), Encoding.UTF8, "application/json")).Wait();
+                    var components = new[] { "Screens", "Printers" }.Select(c => (string)Json(PostJson(setup.Api, "api/projects/" + setup.ProjectId + "/components",
+                        new JObject { { "ProjectId", setup.ProjectId }, { "Name", c } }))["BaseEntity"]["Id"]).ToArray();
 
-                var saved = Json(Post(setup.Browser, setup.Url("item/edit/save?viewtype=69"), Form(
-                    "id", "0", TitleId, "Made by the form", TypeId, setup.Type.ToString(), StatusId, "1", PriorityId, setup.High.ToString(), DescriptionId, "Typed in")));
-                Assert.True((bool)saved["Success"]);
-                var id = (int)saved["Result"]["itemId"]["id"];
+                    var form = Body(Post(setup.Browser, setup.Url("item/edit?viewtype=69"), Form("id", "0", "Type", setup.Type.ToString())));
+                    // The screen's required Title is marked so: the browser refuses to send it empty (the server
+                    // fills an empty title from the project defaults, it does not refuse it)
+                    Assert.Contains("name=\"" + TitleId + "\" value=\"\" required=\"required\"", form);
+                    Assert.Contains("<select id=\"" + ResourcesId + "\" name=\"" + ResourcesId + "\" multiple=\"multiple\"", form);
+                    Assert.Contains("<option value=\"" + components[1] + "\">Printers</option>", form);
 
-                var listed = JArray.Parse(Body(PostJson(setup.Api, "api/items/filtered", new JObject { { "Projects", setup.ProjectId.ToString() } })));
-                Assert.Contains(listed, i => (int)i["BaseEntity"]["Id"] == id && (string)i["BaseEntity"]["Title"] == "Made by the form");
-                Assert.Contains("Made by the form", Body(setup.Browser.GetAsync(setup.Url("item/" + id)).Result));
+                    var saved = Json(Post(setup.Browser, setup.Url("item/edit/save?viewtype=69"), "id", "0", TitleId, "Made by the form", TypeId, setup.Type.ToString(), StatusId, "1",
+                        PriorityId, setup.High.ToString(), DescriptionId, "Typed in", ResourcesId, "1", ResourcesId, userId.ToString(), ComponentId, components[0]));
+                    Assert.True((bool)saved["Success"]);
+                    var id = (int)saved["Result"]["itemId"]["id"];
+
+                    var listed = JArray.Parse(Body(PostJson(setup.Api, "api/items/filtered", new JObject { { "Projects", setup.ProjectId.ToString() } })));
+                    Assert.Contains(listed, i => (int)i["BaseEntity"]["Id"] == id && (string)i["BaseEntity"]["Title"] == "Made by the form");
+                    Assert.Equal("|1|" + userId + "|", (string)setup.Item(id)["Resources"]);
+                    Assert.Equal("|" + components[0] + "|", (string)setup.Item(id)["Components"]);
+                    Assert.Contains("Made by the form", Body(setup.Browser.GetAsync(setup.Url("item/" + id)).Result));
+
+                    // Inline on the item page: the side pane's resources and component
+                    foreach (var property in new[] { ResourcesId, ComponentId })
+                        Assert.True((bool)Json(Post(setup.Browser, setup.Url("inline/get?viewtype=69"), Form("property", property, "id", id.ToString())))["Success"]);
+                    Assert.True((bool)Json(Post(setup.Browser, setup.Url("inline/save?viewtype=69"), Form("itemid", id.ToString(), ResourcesId, userId.ToString())))["success"]);
+                    Assert.True((bool)Json(Post(setup.Browser, setup.Url("inline/save?viewtype=69"), Form("itemid", id.ToString(), ComponentId, components[1])))["success"]);
+                    Assert.Equal("|" + userId + "|", (string)setup.Item(id)["Resources"]);
+                    Assert.Equal("|" + components[1] + "|", (string)setup.Item(id)["Components"]);
+                }
+                finally
+                {
+                    DeleteUser(setup.Api, userId);
+                }
             }
         }
 

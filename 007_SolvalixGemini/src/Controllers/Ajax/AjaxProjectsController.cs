@@ -1427,7 +1427,6 @@ namespace Solvalix.Gemini.Controllers.Ajax
 					{
 						// The defaults form names these three fields as IssueManager.GetField does: Resources,
 						// AffectedVersions and Components.
-						case ItemAttributeVisibility.AssignedTo:
 						case ItemAttributeVisibility.Resources:
 							defaults.Values.ResourceIds = Request[propKeys].ToIntList(',');
 							break;
@@ -1435,7 +1434,6 @@ namespace Solvalix.Gemini.Controllers.Ajax
 						case ItemAttributeVisibility.AffectedVersions:
 							defaults.Values.AffectedVersionIds = Request[propKeys].ToIntList(',');
 							break;
-						case ItemAttributeVisibility.Component:
 						case ItemAttributeVisibility.Components:
 							defaults.Values.ComponentIds = Request[propKeys].ToIntList(',');
 							break;

@@ -249,7 +249,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                 }
                 else
                 {
-                    fieldFound = screenFields.Find(f => f.Type == ScreenField.FieldType.Field && f.Id == property);
+                    fieldFound = screenFields.Find(f => f.Type == ScreenField.FieldType.Field && f.Id.ToEnum<ItemAttributeVisibility>() == property.ToEnum<ItemAttributeVisibility>());
                 }
 
                 if (fieldFound == null)

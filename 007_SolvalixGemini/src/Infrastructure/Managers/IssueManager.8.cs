@@ -47,7 +47,8 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
                         }
                     }
                     else {
-                        fields.Add(new Pair<string, string>(key, val));
+                        // A list's choices (resources, components, affected versions) come one value each; the cases below read a '|' list
+                        fields.Add(new Pair<string, string>(key, string.Join("|", request.Form.GetValues(key))));
                     }
                 }
             }
