@@ -187,7 +187,13 @@ namespace Gemini.Tests.Site
         {
             WithProject(new[] { "Export printer", "Export scanner", "Export screen" }, (api, browser, projectId, ids) =>
             {
-                Assert.Equal(new[] { ids[1] }, Filter(browser, projectId, "&Keywords=scanner"));
+                var grid = (string)Ajax(browser, "project/" + projectId + "/items/executefilter", "filterForm", "ProjectId=" + projectId + "&Keywords=scanner")["Result"]["Grid"];
+                Assert.Equal(new[] { ids[1] }, Rows(grid));
+                // The browser loads the grid's icons: each is an image (not the site's address, whose answer would make the
+                // user's workspace the session's filter, and the export would follow it)
+                var icons = Regex.Matches(grid, "<img src='([^']+)'").Cast<Match>().Select(m => m.Groups[1].Value).ToList();
+                Assert.NotEmpty(icons);
+                icons.ForEach(src => Assert.Equal("image/png", browser.GetAsync(src).Result.Content.Headers.ContentType.MediaType));
 
                 foreach (var option in new[] { "xlsx", "xls" })
                 {

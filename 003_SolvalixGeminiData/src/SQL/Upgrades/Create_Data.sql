@@ -1394,6 +1394,8 @@ INSERT INTO gemini_languages (languagecode, culturecode, name, preinstalled, act
 -- type, status, priority, severity and resolution of the template (IssueManager.SetDefaultValues).
 -- Its template column holds what the importer stores for an installed template (key, name, item menu): the
 -- configuration's export, duplicate and menu pages read them from there.
+-- Each value's icon is the blank placeholder in the template's image folder, where the importer keeps a
+-- template's icons (assets/images/meta/<key>/): pages show it as an <img>, and a duplicate copies it.
 INSERT INTO gemini_projecttemplates (templateid, templatekey, name, description, publisher, published, versionnumber,
                                      template, created, revised) VALUES
     (1, 'basic', 'Basic', 'Items with a type, status, priority, severity and resolution', '', localtimestamp, '1.0',
@@ -1402,16 +1404,16 @@ ALTER TABLE gemini_projecttemplates ALTER COLUMN templateid RESTART WITH 2;
 -- The type may move to any status (workflow AllowAll), and its create and edit screens show the item's own
 -- attributes: a type with empty ones offers no field on the item form and no status move.
 INSERT INTO gemini_issuetypes (typedesc, tag, image, color, templateid, seq, workflow, screen, created, revised) VALUES
-    ('Task', '', '', '', 1, 0, '{"ReferenceId":0,"AllowAll":true,"Status":[]}',
+    ('Task', '', 'assets/images/meta/basic/blank.png', '', 1, 0, '{"ReferenceId":0,"AllowAll":true,"Status":[]}',
      '{"ReferenceId":0,"Create":[{"ProjectGroups":[],"Required":true,"Sequence":0,"Label":"","Id":"Title","Type":0},{"ProjectGroups":[],"Required":false,"Sequence":1,"Label":"","Id":"TYPE","Type":0},{"ProjectGroups":[],"Required":false,"Sequence":2,"Label":"","Id":"Status","Type":0},{"ProjectGroups":[],"Required":false,"Sequence":3,"Label":"","Id":"PRIORITY","Type":0},{"ProjectGroups":[],"Required":false,"Sequence":4,"Label":"","Id":"Severity","Type":0},{"ProjectGroups":[],"Required":false,"Sequence":5,"Label":"","Id":"Resolution","Type":0},{"ProjectGroups":[],"Required":false,"Sequence":6,"Label":"","Id":"Description","Type":0},{"ProjectGroups":[],"Required":false,"Sequence":7,"Label":"","Id":"AssignedTo","Type":0},{"ProjectGroups":[],"Required":false,"Sequence":8,"Label":"","Id":"Component","Type":0},{"ProjectGroups":[],"Required":false,"Sequence":9,"Label":"","Id":"FixedInVersion","Type":0},{"ProjectGroups":[],"Required":false,"Sequence":10,"Label":"","Id":"AFFECTEDVERSIONS","Type":0},{"ProjectGroups":[],"Required":false,"Sequence":11,"Label":"","Id":"Start_Date","Type":0},{"ProjectGroups":[],"Required":false,"Sequence":12,"Label":"","Id":"Due_Date","Type":0},{"ProjectGroups":[],"Required":false,"Sequence":13,"Label":"","Id":"EstimatedEffort","Type":0},{"ProjectGroups":[],"Required":false,"Sequence":14,"Label":"","Id":"Percent_Complete","Type":0}],"Edit":[{"ProjectGroups":[],"Required":true,"Sequence":0,"Label":"","Id":"Title","Type":0},{"ProjectGroups":[],"Required":false,"Sequence":1,"Label":"","Id":"TYPE","Type":0},{"ProjectGroups":[],"Required":false,"Sequence":2,"Label":"","Id":"Status","Type":0},{"ProjectGroups":[],"Required":false,"Sequence":3,"Label":"","Id":"PRIORITY","Type":0},{"ProjectGroups":[],"Required":false,"Sequence":4,"Label":"","Id":"Severity","Type":0},{"ProjectGroups":[],"Required":false,"Sequence":5,"Label":"","Id":"Resolution","Type":0},{"ProjectGroups":[],"Required":false,"Sequence":6,"Label":"","Id":"Description","Type":0},{"ProjectGroups":[],"Required":false,"Sequence":7,"Label":"","Id":"AssignedTo","Type":0},{"ProjectGroups":[],"Required":false,"Sequence":8,"Label":"","Id":"Component","Type":0},{"ProjectGroups":[],"Required":false,"Sequence":9,"Label":"","Id":"FixedInVersion","Type":0},{"ProjectGroups":[],"Required":false,"Sequence":10,"Label":"","Id":"AFFECTEDVERSIONS","Type":0},{"ProjectGroups":[],"Required":false,"Sequence":11,"Label":"","Id":"Start_Date","Type":0},{"ProjectGroups":[],"Required":false,"Sequence":12,"Label":"","Id":"Due_Date","Type":0},{"ProjectGroups":[],"Required":false,"Sequence":13,"Label":"","Id":"EstimatedEffort","Type":0},{"ProjectGroups":[],"Required":false,"Sequence":14,"Label":"","Id":"Percent_Complete","Type":0}],"View":[]}',
      localtimestamp, localtimestamp);
 INSERT INTO gemini_issuestatus (statusdesc, tag, image, comment, isfinal, color, templateid, seq, created, revised) VALUES
-    ('Open', '', '', '', 0, '', 1, 0, localtimestamp, localtimestamp),
-    ('Closed', '', '', '', 1, '', 1, 1, localtimestamp, localtimestamp);
+    ('Open', '', 'assets/images/meta/basic/blank.png', '', 0, '', 1, 0, localtimestamp, localtimestamp),
+    ('Closed', '', 'assets/images/meta/basic/blank.png', '', 1, '', 1, 1, localtimestamp, localtimestamp);
 INSERT INTO gemini_issuepriorities (prioritydesc, tag, image, color, templateid, seq, created, revised) VALUES
-    ('Normal', '', '', '', 1, 0, localtimestamp, localtimestamp);
+    ('Normal', '', 'assets/images/meta/basic/blank.png', '', 1, 0, localtimestamp, localtimestamp);
 INSERT INTO gemini_issueseverity (severitydesc, tag, image, color, templateid, seq, created, revised) VALUES
-    ('Normal', '', '', '', 1, 0, localtimestamp, localtimestamp);
+    ('Normal', '', 'assets/images/meta/basic/blank.png', '', 1, 0, localtimestamp, localtimestamp);
 INSERT INTO gemini_issueresolutions (resdesc, tag, seq, isresolved, templateid, created, revised) VALUES
     ('Unresolved', '', 0, 0, 1, localtimestamp, localtimestamp),
     ('Resolved', '', 1, 1, 1, localtimestamp, localtimestamp);
