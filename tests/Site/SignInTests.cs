@@ -64,6 +64,9 @@ namespace Gemini.Tests.Site
                         Assert.Equal(HttpStatusCode.OK, dashboard.StatusCode);
                         Assert.Equal("/dashboard", PathOf(dashboard));
                         Assert.Contains("Site test " + code, Body(dashboard));
+                        // The page's icon, as a browser asks for it (a missing one went on to /500, and the next page answered 500)
+                        Assert.Equal("image/x-icon", browser.GetAsync("favicon.ico").Result.Content.Headers.ContentType.MediaType);
+                        Assert.Equal(HttpStatusCode.OK, browser.GetAsync("dashboard").Result.StatusCode);
 
                         var signedOut = browser.GetAsync("account/logout").Result;
 
