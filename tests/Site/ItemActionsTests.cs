@@ -135,26 +135,20 @@ namespace Gemini.Tests.Site
         {
             using (var s = new Setup())
             {
-                var timeType = (int)Json(PostJson(s.Api, "api/timetype", new JObject { { "Label", "Work " + s.Code }, { "TemplateId", 1 } }))["Id"];
-                try
-                {
-                    var popup = (string)Get(s.Browser, s.Item + "edittimeentry/popup?issueid=" + s.A + "&timeid=0")["Result"]["Popup"];
-                    Assert.Contains("<option value=\"" + timeType + "\"", popup);
+                // The form's time type as the popup offers it (the template's own)
+                var popup = (string)Get(s.Browser, s.Item + "edittimeentry/popup?issueid=" + s.A + "&timeid=0")["Result"]["Popup"];
+                var timeType = Regex.Match(popup, "<select name=\"issueTimeTimeType\">\\s*<option value=\"(\\d+)\"").Groups[1].Value;
+                Assert.NotEqual("", timeType);
 
-                    string[] Entry(string hours, string minutes) => new[] { "id", "0", "issueTimeEntryDate", DateTime.Today.ToString("yyyy-MM-dd"), "issueTimeEntryHours", hours,
-                        "issueTimeEntryMinute", minutes, "issueTimeResource", "1", "issueTimeTimeType", timeType.ToString(), "issueTimeComment", "work" };
-                    var first = (int)Ajax(s.Browser, s.Item + "addtimeentry?issueid=" + s.A, Entry("1", "30"))["Result"]["data"]["TimeId"];
-                    var second = Parts(Ajax(s.Browser, s.Item + "addtimeentry?issueid=" + s.A, Entry("0", "45")))["TimeEntries"];
-                    Assert.Contains("time-total\">2h 15m<", second);
+                string[] Entry(string hours, string minutes) => new[] { "id", "0", "issueTimeEntryDate", DateTime.Today.ToString("yyyy-MM-dd"), "issueTimeEntryHours", hours,
+                    "issueTimeEntryMinute", minutes, "issueTimeResource", "1", "issueTimeTimeType", timeType, "issueTimeComment", "work" };
+                var first = (int)Ajax(s.Browser, s.Item + "addtimeentry?issueid=" + s.A, Entry("1", "30"))["Result"]["data"]["TimeId"];
+                var second = Parts(Ajax(s.Browser, s.Item + "addtimeentry?issueid=" + s.A, Entry("0", "45")))["TimeEntries"];
+                Assert.Contains("time-total\">2h 15m<", second);
 
-                    var left = Parts(Get(s.Browser, s.Item + "deletetimeentry?issueid=" + s.A + "&timeId=" + first))["TimeEntries"];
-                    Assert.Contains("time-total\">0h 45m<", left);
-                    Assert.Single(Ids(left, "data-time"));
-                }
-                finally
-                {
-                    s.Api.DeleteAsync("api/timetype/" + timeType).Wait();
-                }
+                var left = Parts(Get(s.Browser, s.Item + "deletetimeentry?issueid=" + s.A + "&timeId=" + first))["TimeEntries"];
+                Assert.Contains("time-total\">0h 45m<", left);
+                Assert.Single(Ids(left, "data-time"));
             }
         }
 
@@ -163,31 +157,27 @@ namespace Gemini.Tests.Site
         {
             using (var s = new Setup())
             {
-                var label = "Relates " + s.Code;
-                Ajax(s.Browser, "configure/Templates/Links/savedata?template=1", "Id", "0", "Label", label);
-                var linkType = (int)JArray.Parse(Body(s.Api.GetAsync("api/linktype/template/1").Result)).First(t => (string)t["Label"] == label)["Id"];
-                try
-                {
-                    var found = (JArray)Get(s.Browser, s.Item + "getissuesdropdown?issueid=" + s.A + "&itemAction=link&term=Item B of " + s.Code)["Result"]["data"];
-                    Assert.Equal(s.Code + "-" + s.B, (string)found.Single()["Key"]);
+                // The link type as the item page's Link form offers it (the template's own)
+                var choice = Regex.Match(Parts(Get(s.Browser, "project/" + s.ProjectId + "/items/renderdependencies?issueid=" + s.A))["Dependencies"],
+                    "<select name=\"linkType\">\\s*<option value=\"(\\d+)\">([^<]+)<").Groups;
+                string linkType = choice[1].Value, label = choice[2].Value;
+                Assert.NotEqual("", linkType);
 
-                    var links = Parts(Get(s.Browser, s.Item + "addlink?issueid=" + s.A + "&linkIssueKey=" + s.Code + "-" + s.B + "&linkType=" + linkType))["Links"];
-                    Assert.Contains("data-link=\"" + s.B + "\"", links);
-                    Assert.Contains(label, links);
-                    // B shows the link to A
-                    Assert.Contains("data-link=\"" + s.A + "\"", Parts(Get(s.Browser, "project/" + s.ProjectId + "/items/renderdependencies?issueid=" + s.B))["Dependencies"]);
+                var found = (JArray)Get(s.Browser, s.Item + "getissuesdropdown?issueid=" + s.A + "&itemAction=link&term=Item B of " + s.Code)["Result"]["data"];
+                Assert.Equal(s.Code + "-" + s.B, (string)found.Single()["Key"]);
 
-                    var hierarchy = Parts(Get(s.Browser, "project/" + s.ProjectId + "/items/adddependency?issueid=" + s.A + "&parentIssueId=" + s.A + "&childIssueKey=" + s.Code + "-" + s.B))["Dependencies"];
-                    Assert.Contains("data-child=\"" + s.B + "\"", hierarchy);
-                    Assert.Contains("Child of", Parts(Get(s.Browser, "project/" + s.ProjectId + "/items/renderdependencies?issueid=" + s.B))["Dependencies"]);
+                var links = Parts(Get(s.Browser, s.Item + "addlink?issueid=" + s.A + "&linkIssueKey=" + s.Code + "-" + s.B + "&linkType=" + linkType))["Links"];
+                Assert.Contains("data-link=\"" + s.B + "\"", links);
+                Assert.Contains(label, links);
+                // B shows the link to A
+                Assert.Contains("data-link=\"" + s.A + "\"", Parts(Get(s.Browser, "project/" + s.ProjectId + "/items/renderdependencies?issueid=" + s.B))["Dependencies"]);
 
-                    Assert.DoesNotContain("data-child=", Parts(Get(s.Browser, "project/" + s.ProjectId + "/items/deletedependency?issueid=" + s.A + "&removeIssueId=" + s.B))["Dependencies"]);
-                    Assert.DoesNotContain("data-link=", Parts(Get(s.Browser, s.Item + "deletelink?issueid=" + s.A + "&linkIssueId=" + s.B))["Links"]);
-                }
-                finally
-                {
-                    Ajax(s.Browser, "configure/Templates/Links/delete?template=1", "id", linkType.ToString(), "Replacement", "0");
-                }
+                var hierarchy = Parts(Get(s.Browser, "project/" + s.ProjectId + "/items/adddependency?issueid=" + s.A + "&parentIssueId=" + s.A + "&childIssueKey=" + s.Code + "-" + s.B))["Dependencies"];
+                Assert.Contains("data-child=\"" + s.B + "\"", hierarchy);
+                Assert.Contains("Child of", Parts(Get(s.Browser, "project/" + s.ProjectId + "/items/renderdependencies?issueid=" + s.B))["Dependencies"]);
+
+                Assert.DoesNotContain("data-child=", Parts(Get(s.Browser, "project/" + s.ProjectId + "/items/deletedependency?issueid=" + s.A + "&removeIssueId=" + s.B))["Dependencies"]);
+                Assert.DoesNotContain("data-link=", Parts(Get(s.Browser, s.Item + "deletelink?issueid=" + s.A + "&linkIssueId=" + s.B))["Links"]);
             }
         }
 

@@ -71,13 +71,12 @@ namespace Gemini.Tests.Site
         public void An_item_takes_comments_time_attachments_source_control_files_watchers_links_and_custom_field_data()
         {
             using (var api = Api())
-            using (var admin = AdminBrowser())
             {
                 var projectId = CreateProject(api, NewCode("RS"));
-                var timeTypeId = (int)Send(api, "api/timetype", new JObject { { "Label", "Work" }, { "TemplateId", 1 } })["Id"];
+                // The template's own time and link types
+                var timeTypeId = (int)Get(api, "api/timetype/template/1").First()["Id"];
+                var linkTypeId = (int)Get(api, "api/linktype/template/1").First()["Id"];
                 var fieldId = (int)Send(api, "api/customfields", new JObject { { "Name", "Ref" }, { "ScreenLabel", "Ref" }, { "Type", "T" }, { "TemplateId", 1 } })["BaseEntity"]["Id"];
-                Post(admin, "configure/Templates/Links/savedata", new Dictionary<string, string> { { "Id", "0" }, { "Label", "Relates " + projectId }, { "Comment", "" }, { "Template", "1" } });
-                var linkTypeId = (int)Get(api, "api/linktype").Single(t => (string)t["Label"] == "Relates " + projectId)["Id"];
                 try
                 {
                     var item = CreateItem(api, projectId, "With everything");
@@ -109,9 +108,7 @@ namespace Gemini.Tests.Site
                 finally
                 {
                     DeleteProject(api, projectId);
-                    Delete(api, "api/timetype/" + timeTypeId);
                     Delete(api, "api/customfields/" + fieldId);
-                    Post(admin, "configure/Templates/Links/delete", new Dictionary<string, string> { { "id", linkTypeId.ToString() }, { "Replacement", "0" } });
                 }
             }
         }
@@ -230,7 +227,6 @@ namespace Gemini.Tests.Site
             using (var api = Api())
             {
                 var projectId = CreateProject(api, NewCode("RC"));
-                var timeTypeId = (int)Send(api, "api/timetype", new JObject { { "Label", "Coding" }, { "TemplateId", 1 } })["Id"];
                 try
                 {
                     var item = CreateItem(api, projectId, "Fixed by a commit");
@@ -244,7 +240,6 @@ namespace Gemini.Tests.Site
                 finally
                 {
                     DeleteProject(api, projectId);
-                    Delete(api, "api/timetype/" + timeTypeId);
                 }
             }
         }

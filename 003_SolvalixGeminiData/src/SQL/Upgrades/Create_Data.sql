@@ -1417,6 +1417,12 @@ INSERT INTO gemini_issueseverity (severitydesc, tag, image, color, templateid, s
 INSERT INTO gemini_issueresolutions (resdesc, tag, seq, isresolved, templateid, created, revised) VALUES
     ('Unresolved', '', 0, 0, 1, localtimestamp, localtimestamp),
     ('Resolved', '', 1, 1, 1, localtimestamp, localtimestamp);
+-- One link type and one time type: the item page's Link posts one of the template's link types, and a time entry
+-- names one of its time types.
+INSERT INTO gemini_issuelinktypes (linktypedesc, tag, description, templateid, created, revised) VALUES
+    ('Related', '', '', 1, localtimestamp, localtimestamp);
+INSERT INTO gemini_timetypes (timetypedesc, tag, seq, description, templateid, created, revised) VALUES
+    ('Work', '', 0, '', 1, localtimestamp, localtimestamp);
 
 -- Alert templates (AlertTemplateType 1 Created, 3 Resourced, 6 BreezeReply), with the text of
 -- App_Data/notifications/{type}.html: the alerts of a new or newly assigned item (ExtensibilityPoints) and the
