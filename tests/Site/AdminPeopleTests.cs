@@ -110,7 +110,8 @@ namespace Gemini.Tests.Site
         [Fact]
         public void The_free_editions_limit_follows_the_users_made_active_and_inactive()
         {
-            // No licence key: three active counted users at most; with a fourth the site refuses new items (api/items 403)
+            // No licence key: two active counted users at most (the licence check forgives the active system account);
+            // with a third the site refuses new items (api/items 403)
             var name = NewCode("l");
             var made = new List<int>();
             using (var admin = AdminBrowser())
@@ -121,7 +122,8 @@ namespace Gemini.Tests.Site
                 {
                     // Counted from the database: the Users page reads the user cache, which may still hold users other tests deleted
                     var active = JArray.Parse(Body(api.GetAsync("api/users/active").Result)).Count;
-                    for (var i = active; i < 4; i++)
+                    Assert.Equal(active.ToString(), Body(api.GetAsync("api/users/active/count").Result));
+                    for (var i = active; i < 3; i++)
                     {
                         Act(admin, "configure/People/Users/savedata", "User.Entity.Id", "0", "Firstname", "Lic", "Surname", name + i,
                             "Email", name + i + "@example.com", "Username", name + i);

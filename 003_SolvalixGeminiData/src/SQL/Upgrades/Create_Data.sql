@@ -1347,8 +1347,9 @@ INSERT INTO gemini_projectgroups (projectgroupid, projectgroupname, description,
     (3, 'Everyone (Authenticated)', 'Every signed-in user', '[]', localtimestamp, localtimestamp);
 ALTER TABLE gemini_projectgroups ALTER COLUMN projectgroupid RESTART WITH 4;
 
--- -1 is the anonymous user and -2 the system account (Constants.AnonymousUserId, SystemAccountUserId); both
--- inactive, so neither can sign in nor counts as a user. Their password column is empty, which no hash matches.
+-- -1 is the anonymous user (inactive) and -2 the system account (Constants.AnonymousUserId, SystemAccountUserId),
+-- which is active as the code counts it: the user count, the user lists and the licence check leave it out.
+-- Their password column is empty, which no hash matches, so neither can sign in.
 INSERT INTO gemini_users (userid, username, openid, firstname, surname, email, culture, timezone, language, theme,
                           iplastlogin, ipregisterlogin, previouslyloggedin, lastloggedin, password, apikey, emailme,
                           emailmemychanges, settings, previouspasswords, locked, experience, adfssid,
@@ -1356,7 +1357,7 @@ INSERT INTO gemini_users (userid, username, openid, firstname, surname, email, c
     (-1, 'anonymous', '', 'Anonymous', 'User', '', 'en-US', 'UTC', 'en-US', 'default', '', '',
      localtimestamp, localtimestamp, '\x', '', 0, 0, '', '', 0, 0, '', 0, 0, 0, localtimestamp, localtimestamp),
     (-2, 'system', '', 'System', 'Account', '', 'en-US', 'UTC', 'en-US', 'default', '', '',
-     localtimestamp, localtimestamp, '\x', '', 0, 0, '', '', 0, 0, '', 0, 0, 0, localtimestamp, localtimestamp);
+     localtimestamp, localtimestamp, '\x', '', 0, 0, '', '', 0, 0, '', 0, 1, 0, localtimestamp, localtimestamp);
 
 -- The administrator: user name "admin", first password "admin". The login compares the password column
 -- with the 16-byte MD5 digest of the UTF-8 bytes of the typed password (BytesHelper.GetHashedBytes);
