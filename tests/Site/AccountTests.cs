@@ -133,14 +133,19 @@ namespace Gemini.Tests.Site
                     using (var user = Browser(true))
                     {
                         SignIn(user, username, "pass1234");
-                        var profile = Json(user.GetAsync("account/profile").Result);
-                        Assert.Contains("name=\"the-password\"", (string)profile["Result"]["data"]["modal"]);
+                        var modal = (string)Json(user.GetAsync("account/profile").Result)["Result"]["data"]["modal"];
+                        Assert.Contains("name=\"the-password\"", modal);
+                        // The form posts the zone its list shows chosen, or its first one when the user's zone is not offered
+                        var zones = Regex.Match(modal, "name=\"Timezone\"[^>]*>([\\s\\S]*?)</select>").Groups[1].Value;
+                        var chosen = Regex.Match(zones, "<option selected=\"selected\" value=\"([^\"]+)\"");
+                        var zone = (chosen.Success ? chosen : Regex.Match(zones, "value=\"([^\"]+)\"")).Groups[1].Value;
 
-                        var saved = Json(Post(user, "account/profile", new Dictionary<string, string> { { "Firstname", "Renamed" }, { "Surname", "Person" }, { "Timezone", "UTC" }, { "Culture", "en-US" }, { "Language", "en-US" } }));
+                        var saved = Json(Post(user, "account/profile", new Dictionary<string, string> { { "Firstname", "Renamed" }, { "Surname", "Person" }, { "Timezone", zone }, { "Culture", "en-US" }, { "Language", "en-US" } }));
                         Assert.True((bool)saved["Success"]);
                         Assert.Equal("Renamed Person", (string)saved["Result"]["data"]["fullname"]);
+                        Assert.Equal((string)Json(api.GetAsync("api/admin/configuration").Result)["DefaultTimeZoneId"]["Id"], (string)Json(api.GetAsync("api/users/" + userId).Result)["BaseEntity"]["Timezone"]);
 
-                        var refused = Json(Post(user, "account/profile", new Dictionary<string, string> { { "Timezone", "UTC" }, { "Culture", "en-US" }, { "Language", "en-US" },
+                        var refused = Json(Post(user, "account/profile", new Dictionary<string, string> { { "Timezone", zone }, { "Culture", "en-US" }, { "Language", "en-US" },
                             { "current-password", "wrong" }, { "the-password", "new12345" }, { "confirm-password", "new12345" } }));
                         Assert.False((bool)refused["Success"]);
                         Assert.Equal("Current Password is incorrect", (string)refused["Message"]);

@@ -64,8 +64,9 @@ namespace Gemini.Tests.Site
             {
                 var page = Page(browser, "System/Options");
                 var title = Value(page, "WelcomeTitle");
+                var zone = (string)Configuration(api)["DefaultTimeZoneId"]["Id"];
                 string[] Form(string welcome) => new[] { "WelcomeTitle", welcome, "WelcomeMessage", "", "AdminEmail", Value(page, "AdminEmail"),
-                    "Timezone", "UTC", "Theme", "", "Language", "en-US", "WorkingHours", Value(page, "WorkingHours"), "MaxItemsPerPage", Value(page, "MaxItemsPerPage") };
+                    "Timezone", zone, "Theme", "", "Language", "en-US", "WorkingHours", Value(page, "WorkingHours"), "MaxItemsPerPage", Value(page, "MaxItemsPerPage") };
                 try
                 {
                     Assert.True((bool)Action(browser, "configure/System/Options/savedata", Form("Desk of the site tests"))["Success"]);

@@ -1354,9 +1354,9 @@ INSERT INTO gemini_users (userid, username, openid, firstname, surname, email, c
                           iplastlogin, ipregisterlogin, previouslyloggedin, lastloggedin, password, apikey, emailme,
                           emailmemychanges, settings, previouspasswords, locked, experience, adfssid,
                           lockuservaluesfromadsync, active, deleted, created, revised) VALUES
-    (-1, 'anonymous', '', 'Anonymous', 'User', '', 'en-US', 'UTC', 'en-US', 'default', '', '',
+    (-1, 'anonymous', '', 'Anonymous', 'User', '', 'en-US', 'Africa/Abidjan', 'en-US', 'default', '', '',
      localtimestamp, localtimestamp, '\x', '', 0, 0, '', '', 0, 0, '', 0, 0, 0, localtimestamp, localtimestamp),
-    (-2, 'system', '', 'System', 'Account', '', 'en-US', 'UTC', 'en-US', 'default', '', '',
+    (-2, 'system', '', 'System', 'Account', '', 'en-US', 'Africa/Abidjan', 'en-US', 'default', '', '',
      localtimestamp, localtimestamp, '\x', '', 0, 0, '', '', 0, 0, '', 0, 1, 0, localtimestamp, localtimestamp);
 
 -- The administrator: user name "admin", first password "admin". The login compares the password column
@@ -1366,7 +1366,7 @@ INSERT INTO gemini_users (username, openid, firstname, surname, email, culture, 
                           iplastlogin, ipregisterlogin, previouslyloggedin, lastloggedin, password, apikey, emailme,
                           emailmemychanges, settings, previouspasswords, locked, experience, adfssid,
                           lockuservaluesfromadsync, active, deleted, created, revised) VALUES
-    ('admin', '', 'Gemini', 'Administrator', 'admin@example.com', 'en-US', 'UTC', 'en-US', 'default', '', '',
+    ('admin', '', 'Gemini', 'Administrator', 'admin@example.com', 'en-US', 'Africa/Abidjan', 'en-US', 'default', '', '',
      localtimestamp, localtimestamp, '\x21232f297a57a5a743894a0e4a801fc3', '', 1, 1, '', '', 0, 0, '', 0, 1, 0,
      localtimestamp, localtimestamp);
 
@@ -1374,12 +1374,13 @@ INSERT INTO gemini_users (username, openid, firstname, surname, email, culture, 
 INSERT INTO gemini_projectgroupmembership (projectgroupid, projectid, userid, created, revised)
     SELECT 2, NULL, userid, localtimestamp, localtimestamp FROM gemini_users WHERE username = 'admin';
 
--- Settings (GeminiConfigurationOption names); everything not listed keeps its default
+-- Settings (GeminiConfigurationOption names); everything not listed keeps its default. The time zone (of the users too)
+-- has offset 0 all year and is one the zone lists offer (Mono's system zones hold no "UTC").
 INSERT INTO gemini_configuration (settingid, settingvalue) VALUES
     ('Url', 'http://127.0.0.1:8080/'),
     ('DefaultCulture', 'en-US'),
     ('DefaultCultureName', 'en-US'),
-    ('DefaultTimeZoneId', 'UTC'),
+    ('DefaultTimeZoneId', 'Africa/Abidjan'),
     ('GeminiAdmins', 'admin@example.com'),
     ('AllowAnonymousAccess', 'False'),
     ('EmailAlertsEnabled', 'False'),
