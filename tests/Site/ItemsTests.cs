@@ -99,6 +99,38 @@ namespace Gemini.Tests.Site
         }
 
         [Fact]
+        public void The_type_filter_offers_the_templates_types_and_lists_the_items_of_the_one_chosen()
+        {
+            var label = NewCode("Kind");
+            using (var admin = AdminBrowser())
+            using (var api = Api())
+            {
+                // A type made in Configure, with a field on its view screen (the screens editor gives it the group Everyone)
+                Ajax(admin, "configure/Templates/Process/savedata?template=1", "Id", "0", "Label", label, "Color", "", "Icon", "");
+                var typeId = (int)JArray.Parse(Body(api.GetAsync("api/type/template/1").Result)).First(t => (string)t["Entity"]["Label"] == label)["Entity"]["Id"];
+                var view = new JArray(new JObject { { "Id", "view-Title" }, { "Type", "Standard" }, { "ProjectGroups", "" } });
+                Ajax(admin, "configure/Templates/Process/savedata?template=1", "id", typeId.ToString(), "mode", "screens", "ReferenceId", "0", "data", view.ToString());
+                try
+                {
+                    WithProject(new[] { "Task one", "Task two" }, (a, browser, projectId, ids) =>
+                    {
+                        var other = (int)Json(PostJson(api, "api/items", new JObject { { "ProjectId", projectId }, { "Title", "Kind three" }, { "TypeId", typeId } }))["BaseEntity"]["Id"];
+                        var box = (string)Ajax(browser, "project/" + projectId + "/items/newfilterbox", "field", "TYPE", "filter", "ProjectId=" + projectId)["Result"]["Editor"];
+                        var task = Regex.Match(box, "<option value=\"(\\d+)\"\\s*>Task<").Groups[1].Value;
+                        Assert.Contains("<option value=\"" + typeId + "\"", box);
+
+                        Assert.Equal(ids, Filter(browser, projectId, "&TYPE=" + task).OrderBy(i => i));
+                        Assert.Equal(new[] { other }, Filter(browser, projectId, "&TYPE=" + typeId));
+                    });
+                }
+                finally
+                {
+                    Ajax(admin, "configure/Templates/Process/delete?template=1", "id", typeId.ToString(), "Replacement", "0");
+                }
+            }
+        }
+
+        [Fact]
         public void Chosen_columns_change_the_grid_and_stay_after_a_reload()
         {
             WithProject(new[] { "Columns one", "Columns two", "Columns three" }, (api, browser, projectId, ids) =>
