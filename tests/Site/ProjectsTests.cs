@@ -45,6 +45,7 @@ namespace Gemini.Tests.Site
             return Regex.Matches(view, "<tr data-id=\"(\\d+)\"").Cast<Match>().Select(m => int.Parse(m.Groups[1].Value)).ToList();
         }
 
+        /// <summary>Its dashboard link opens its own list, also after another project's list was the last one open.</summary>
         [Fact]
         public void A_project_made_with_the_wizard_is_on_the_dashboard_and_takes_items()
         {
@@ -57,13 +58,23 @@ namespace Gemini.Tests.Site
 
                 var code = NewCode("PW");
                 var projectId = CreateWithWizard(browser, code);
+                var other = CreateProject(api, NewCode("PO"));
                 try
                 {
-                    Assert.Contains(">" + code + "</span> Wizard " + code, Body(browser.GetAsync("dashboard").Result));
                     Assert.True(CreateItem(api, projectId, "First item of " + code) > 0);
+                    CreateItem(api, other, "Item of the other project");
+                    Ajax(browser, "project/" + other + "/items/executefilter", "filterForm", "ProjectId=" + other);
+
+                    var dashboard = Body(browser.GetAsync("dashboard").Result);
+                    var link = Regex.Match(dashboard, "href=\"([^\"]*)\"><span class=\"code\">" + code + "</span> Wizard " + code);
+                    Assert.True(link.Success, dashboard);
+                    var list = Body(browser.GetAsync(WebUtility.HtmlDecode(link.Groups[1].Value)).Result);
+                    Assert.Contains("First item of " + code, list);
+                    Assert.DoesNotContain("Item of the other project", list);
                 }
                 finally
                 {
+                    DeleteProject(api, other);
                     DeleteProject(api, projectId);
                 }
             }
