@@ -135,6 +135,10 @@ namespace Gemini.Tests.Site
                         SignIn(user, username, "pass1234");
                         var modal = (string)Json(user.GetAsync("account/profile").Result)["Result"]["data"]["modal"];
                         Assert.Contains("name=\"the-password\"", modal);
+                        // The popup's picture: a user with none (and no Gravatar, offline) gets the shipped placeholder
+                        var picture = user.GetAsync("account/picture/" + userId + "/true").Result;
+                        Assert.Equal(HttpStatusCode.OK, picture.StatusCode);
+                        Assert.Equal("image/png", picture.Content.Headers.ContentType.MediaType);
                         // The form posts the zone its list shows chosen, or its first one when the user's zone is not offered
                         var zones = Regex.Match(modal, "name=\"Timezone\"[^>]*>([\\s\\S]*?)</select>").Groups[1].Value;
                         var chosen = Regex.Match(zones, "<option selected=\"selected\" value=\"([^\"]+)\"");
