@@ -24,11 +24,17 @@
 var Gemini = (function () {
     var root = document.documentElement.getAttribute('data-root') || '/';
 
-    // Shows a message in the page's message bar; an empty text hides it.
+    // Shows a message in the page's message bar; an empty text hides it, and list items (the password
+    // policy's rules) show as a list.
     function message(text) {
         var bar = document.getElementById('site-message');
         if (!bar) return;
         bar.textContent = text || '';
+        if (/^<li>[\s\S]*<\/li>$/.test(text)) {
+            var list = document.createElement('ul');
+            text.slice(4, -5).split('</li><li>').forEach(function (rule) { list.appendChild(document.createElement('li')).textContent = rule; });
+            bar.replaceChildren(list);
+        }
         bar.hidden = !text;
     }
 
