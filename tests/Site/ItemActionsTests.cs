@@ -190,7 +190,10 @@ namespace Gemini.Tests.Site
                 var users = (JArray)Get(s.Browser, "project/" + s.ProjectId + "/account/getusersdropdown?term=Gemini")["Result"]["data"];
                 var admin = (int)users.First()["value"];
 
-                Assert.Contains("data-watcher=\"" + admin + "\"", Parts(Get(s.Browser, s.Item + "addwatcher/" + s.A + "/" + admin))["Watchers"]);
+                var added = Parts(Get(s.Browser, s.Item + "addwatcher/" + s.A + "/" + admin));
+                Assert.Contains("data-watcher=\"" + admin + "\"", added["Watchers"]);
+                // The history tells the change in words, not by the stored attribute name
+                Assert.Matches("<td>Followers added</td>\\s*<td>now &#39;Gemini Administrator&#39;</td>", added["History"]);
                 Assert.DoesNotContain("data-watcher=", Parts(Get(s.Browser, s.Item + "deletewatcher?issueid=" + s.A + "&userid=" + admin))["Watchers"]);
                 Assert.Contains("data-watcher=\"mailtest@example.com\"", Parts(Ajax(s.Browser, s.Item + "addwatcher/" + s.A, "email", "mailtest@example.com"))["Watchers"]);
                 Assert.DoesNotContain("data-watcher=", Parts(Ajax(s.Browser, s.Item + "deletewatcher?issueid=" + s.A, "email", "mailtest@example.com"))["Watchers"]);
