@@ -144,8 +144,9 @@ namespace Gemini.Tests.Site
                 string[] Entry(string hours, string minutes) => new[] { "id", "0", "issueTimeEntryDate", DateTime.Today.ToString("yyyy-MM-dd"), "issueTimeEntryHours", hours,
                     "issueTimeEntryMinute", minutes, "issueTimeResource", "1", "issueTimeTimeType", timeType, "issueTimeComment", "work" };
                 var first = (int)Ajax(s.Browser, s.Item + "addtimeentry?issueid=" + s.A, Entry("1", "30"))["Result"]["data"]["TimeId"];
-                var second = Parts(Ajax(s.Browser, s.Item + "addtimeentry?issueid=" + s.A, Entry("0", "45")))["TimeEntries"];
-                Assert.Contains("time-total\">2h 15m<", second);
+                var second = Parts(Ajax(s.Browser, s.Item + "addtimeentry?issueid=" + s.A, Entry("0", "45")));
+                Assert.Contains("time-total\">2h 15m<", second["TimeEntries"]);
+                Assert.Contains("<dt>Logged</dt><dd>2 h 15 m</dd>", second["ProgressPane"]);
 
                 var left = Parts(Get(s.Browser, s.Item + "deletetimeentry?issueid=" + s.A + "&timeId=" + first))["TimeEntries"];
                 Assert.Contains("time-total\">0h 45m<", left);
