@@ -144,8 +144,9 @@ namespace Gemini.Tests.Site
                 string[] Entry(string hours, string minutes) => new[] { "id", "0", "issueTimeEntryDate", DateTime.Today.ToString("yyyy-MM-dd"), "issueTimeEntryHours", hours,
                     "issueTimeEntryMinute", minutes, "issueTimeResource", "1", "issueTimeTimeType", timeType, "issueTimeComment", "work" };
                 var first = (int)Ajax(s.Browser, s.Item + "addtimeentry?issueid=" + s.A, Entry("1", "30"))["Result"]["data"]["TimeId"];
-                var second = Parts(Ajax(s.Browser, s.Item + "addtimeentry?issueid=" + s.A, Entry("0", "45")))["TimeEntries"];
-                Assert.Contains("time-total\">2h 15m<", second);
+                var second = Parts(Ajax(s.Browser, s.Item + "addtimeentry?issueid=" + s.A, Entry("0", "45")));
+                Assert.Contains("time-total\">2h 15m<", second["TimeEntries"]);
+                Assert.Contains("<dt>Logged</dt><dd>2 h 15 m</dd>", second["ProgressPane"]);
 
                 var left = Parts(Get(s.Browser, s.Item + "deletetimeentry?issueid=" + s.A + "&timeId=" + first))["TimeEntries"];
                 Assert.Contains("time-total\">0h 45m<", left);
@@ -190,7 +191,10 @@ namespace Gemini.Tests.Site
                 var users = (JArray)Get(s.Browser, "project/" + s.ProjectId + "/account/getusersdropdown?term=Gemini")["Result"]["data"];
                 var admin = (int)users.First()["value"];
 
-                Assert.Contains("data-watcher=\"" + admin + "\"", Parts(Get(s.Browser, s.Item + "addwatcher/" + s.A + "/" + admin))["Watchers"]);
+                var added = Parts(Get(s.Browser, s.Item + "addwatcher/" + s.A + "/" + admin));
+                Assert.Contains("data-watcher=\"" + admin + "\"", added["Watchers"]);
+                // The history tells the change in words, not by the stored attribute name
+                Assert.Matches("<td>Followers added</td>\\s*<td>now &#39;Gemini Administrator&#39;</td>", added["History"]);
                 Assert.DoesNotContain("data-watcher=", Parts(Get(s.Browser, s.Item + "deletewatcher?issueid=" + s.A + "&userid=" + admin))["Watchers"]);
                 Assert.Contains("data-watcher=\"mailtest@example.com\"", Parts(Ajax(s.Browser, s.Item + "addwatcher/" + s.A, "email", "mailtest@example.com"))["Watchers"]);
                 Assert.DoesNotContain("data-watcher=", Parts(Ajax(s.Browser, s.Item + "deletewatcher?issueid=" + s.A, "email", "mailtest@example.com"))["Watchers"]);
