@@ -25,7 +25,7 @@ namespace Gemini.Tests.Site
                 UseLocalMail(admin, true, "AlertsEnabled", "EmailResource");
                 try
                 {
-                    test(new Setup { Api = api, Code = code, ProjectId = projectId, UserId = userId });
+                    test(new Setup { Api = api, Browser = admin, Code = code, ProjectId = projectId, UserId = userId });
                 }
                 finally
                 {
@@ -39,6 +39,7 @@ namespace Gemini.Tests.Site
         private class Setup
         {
             public System.Net.Http.HttpClient Api;
+            public System.Net.Http.HttpClient Browser;
             public string Code;
             public int ProjectId;
             public int UserId;
@@ -82,6 +83,26 @@ namespace Gemini.Tests.Site
                 Assert.NotNull(mail);
                 Assert.Contains("You have been assigned to this Task", mail);
                 Assert.Contains("<li>Assignees:  &rarr; Site " + t.Code.ToLowerInvariant() + "</li>", mail);
+            });
+        }
+
+        [Fact]
+        public void The_item_form_and_an_inline_change_of_resources_send_the_resource_one_alert_each()
+        {
+            WithResource(t =>
+            {
+                // The New item form's save with the user as resource, and the side pane's inline save of an item's resources
+                var made = "Form made " + Guid.NewGuid().ToString("N");
+                Assert.True((bool)Json(Post(t.Browser, "project/" + t.ProjectId + "/item/edit/save?viewtype=69", "id", "0", "Title", made, "Resources", t.UserId.ToString()))["Success"]);
+                var changed = "Inline changed " + Guid.NewGuid().ToString("N");
+                var id = CreateItem(t.Api, t.ProjectId, changed);
+                Assert.True((bool)Json(Post(t.Browser, "project/" + t.ProjectId + "/inline/save?viewtype=69", "itemid", id.ToString(), "Resources", t.UserId.ToString()))["success"]);
+
+                Assert.NotNull(WaitForMail(made));
+                Assert.NotNull(WaitForMail(changed));
+                System.Threading.Thread.Sleep(2000); // time for a second alert, which comes right after the first
+                Assert.Single(Mails(made));
+                Assert.Single(Mails(changed));
             });
         }
 

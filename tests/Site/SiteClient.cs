@@ -140,23 +140,29 @@ namespace Gemini.Tests.Site
             if (!(bool)Json(saved)["Success"]) throw new InvalidOperationException("The e-mail settings were not saved: " + Body(saved));
         }
 
-        /// <summary>The text of the newest message in the local mailbox that names the marker (base64 parts decoded), or null after 10 s.</summary>
+        /// <summary>The texts of the messages in the local mailbox that name the marker (base64 parts decoded), oldest first.</summary>
+        public static List<string> Mails(string marker)
+        {
+            var found = new List<string>();
+            if (!File.Exists("/var/mail/mailtest")) return found;
+            foreach (var message in Regex.Split(File.ReadAllText("/var/mail/mailtest"), "\n(?=From )"))
+            {
+                var text = Regex.Replace(message, "(?<=\n\n)[A-Za-z0-9+/=\r\n]+$", part =>
+                {
+                    try { return Encoding.UTF8.GetString(Convert.FromBase64String(part.Value)); } catch (FormatException) { return part.Value; }
+                });
+                if (text.Contains(marker)) found.Add(text);
+            }
+            return found;
+        }
+
+        /// <summary>The text of the newest message in the local mailbox that names the marker, or null after 10 s.</summary>
         public static string WaitForMail(string marker)
         {
             for (var i = 0; i < 50; i++)
             {
-                if (File.Exists("/var/mail/mailtest"))
-                {
-                    var messages = Regex.Split(File.ReadAllText("/var/mail/mailtest"), "\n(?=From )");
-                    for (var m = messages.Length - 1; m >= 0; m--)
-                    {
-                        var text = Regex.Replace(messages[m], "(?<=\n\n)[A-Za-z0-9+/=\r\n]+$", part =>
-                        {
-                            try { return Encoding.UTF8.GetString(Convert.FromBase64String(part.Value)); } catch (FormatException) { return part.Value; }
-                        });
-                        if (text.Contains(marker)) return text;
-                    }
-                }
+                var mails = Mails(marker);
+                if (mails.Count > 0) return mails[mails.Count - 1];
                 Thread.Sleep(200);
             }
             return null;

@@ -249,7 +249,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 				
 				issue = GeminiEventDispatcher.Instance.BeforeIssueCreatedDispatcher(UserContext, issue);
 				
-				issue = Create(issue.Entity);
+				issue = Create(issue.Entity, false);
 
 				id = issue.Id;
 				
@@ -319,7 +319,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
 				// Only the entity is saved here. Custom fields, time entries and links are saved
 				// below.
-				Update(UserContext.Issue.Entity);
+				Update(UserContext.Issue.Entity, false);
 				updated = true;
 
 				if (updates <= 1)
