@@ -130,7 +130,7 @@ namespace Gemini.Tests.Site
         [Fact]
         public void New_item_made_through_the_form_with_resources_and_a_component_is_listed_and_they_change_inline()
         {
-            using (var setup = new Setup())
+            using (var setup = new Setup(new JObject { { "Name", "Ref " + NewCode("R") }, { "ScreenLabel", "Ref" }, { "Type", "T" }, { "TemplateId", 1 }, { "UsedIn", 1 } }))
             {
                 var name = NewCode("res").ToLowerInvariant();
                 var userId = CreateUser(setup.Api, name, "secret1", "mailtest@" + name + ".example");
@@ -148,6 +148,8 @@ namespace Gemini.Tests.Site
                     Assert.Contains("name=\"" + TitleId + "\" value=\"\" required=\"required\"", form);
                     Assert.Contains("<select id=\"" + ResourcesId + "\" name=\"" + ResourcesId + "\" multiple=\"multiple\"", form);
                     Assert.Contains("<option value=\"" + components[1] + "\">Printers</option>", form);
+                    // A text field saved with no maximum length takes any text
+                    Assert.Matches("name=\"cf_" + setup.Fields[0] + "\"(?![^>]*maxlength)", form);
 
                     var saved = Json(Post(setup.Browser, setup.Url("item/edit/save?viewtype=69"), "id", "0", TitleId, "Made by the form", TypeId, setup.Type.ToString(), StatusId, "1",
                         PriorityId, setup.High.ToString(), DescriptionId, "Typed in", ResourcesId, "1", ResourcesId, userId.ToString(), ComponentId, components[0]));
