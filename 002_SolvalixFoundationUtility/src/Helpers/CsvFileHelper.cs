@@ -77,11 +77,12 @@ namespace Solvalix.Foundation.Utility.Helpers
                             // Else, retrieve the values between the range S and Position...
                             if (p_fieldHasStartQuote == true)
                             {
+                                int p_fieldEnd = p_currentPosition;
                                 for (p_currRight = (p_currentPosition - 1); p_currRight >= 0; p_currRight--)
                                 {
                                     if (line.Substring(p_currRight, 1).Equals(" "))
                                     {
-                                        p_currentPosition--; // Ignore last space (This is for Trim at the end of this function)
+                                        p_fieldEnd--; // Ignore last space (This is for Trim at the end of this function)
                                     }
                                     else
                                     {
@@ -90,11 +91,11 @@ namespace Solvalix.Foundation.Utility.Helpers
                                         // first character. Otherwise the delimiter stays inside
                                         // the field, so `"a,b"` is one field.
                                         if (line.Substring(p_currRight, 1).Equals(quoteChar) &&
-                                            ((p_currentPosition - 1) != p_s))
+                                            ((p_fieldEnd - 1) != p_s))
                                         {
                                             // A quoted field is kept with its quotes and without
                                             // trimming unless removeQuotes is set.
-                                            elements.Add(line.Substring(p_s, (p_currentPosition - p_s)));
+                                            elements.Add(line.Substring(p_s, (p_fieldEnd - p_s)));
 
                                             // Test if we want to remove the quotes
                                             if (removeQuotes == true)
@@ -161,12 +162,12 @@ namespace Solvalix.Foundation.Utility.Helpers
                     {
                         if (p_usingQuotes == true)
                         {
-                            elements.Add(line.Substring(p_s - 1).Trim());
+                            elements.Add(line.Substring(p_s).Trim());
 
                             // Test if we want to remove the quotes
                             if (removeQuotes == true)
                             {
-                                if (elements.Count > 0)
+                                if (elements.Count > 0 && ((String)elements[elements.Count - 1]).Length > 0)
                                 {
                                     str = (String)elements[elements.Count - 1];
 
@@ -175,7 +176,7 @@ namespace Solvalix.Foundation.Utility.Helpers
                                         str = str.Substring(1);
                                     }
 
-                                    if (str.Substring(str.Length - 1, 1).Equals(quoteChar))
+                                    if (str.Length > 0 && str.Substring(str.Length - 1, 1).Equals(quoteChar))
                                     {
                                         str = str.Substring(0, str.Length - 1);
                                     }
