@@ -19,10 +19,12 @@ namespace Solvalix.Foundation.Utility.Helpers
         /// </summary>
         public static bool IsSafe(string s)
         {
-            // Normalisation runs before any match. The text is uppercased, then spaces, some space
-            // escapes and line breaks are removed, so `<s c r i p t>` becomes `<SCRIPT>`. All
-            // later comparisons are therefore against uppercase text. A null input throws.
+            // Normalisation runs before any match. The text is uppercased (the hex marker `&#X`
+            // back to `&#x`, as the patterns spell it), then spaces, some space escapes and line
+            // breaks are removed, so `<s c r i p t>` becomes `<SCRIPT>`. All later comparisons
+            // are therefore against uppercase text. A null input throws.
             s = s.ToUpper();
+            s = s.Replace("&#X", "&#x");
             s = s.Trim();
             s = s.Replace(" ", "");
             s = s.Replace("%20", "");
@@ -757,14 +759,14 @@ namespace Solvalix.Foundation.Utility.Helpers
                 // remove all scripts (prepare first by clearing attributes)
                 result = System.Text.RegularExpressions.Regex.Replace(result, @"<( )*script([^>])*>", "<script>", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 result = System.Text.RegularExpressions.Regex.Replace(result, @"(<( )*(/)( )*script( )*>)", "</script>", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                // The removal is greedy and runs from the first opening tag to the last closing
-                // tag. Any text between two separate script blocks is removed too.
-                result = System.Text.RegularExpressions.Regex.Replace(result, @"(<script>).*(</script>)", string.Empty, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                // The removal is lazy and runs from each opening tag to the nearest closing
+                // tag. Text between two separate script blocks is kept.
+                result = System.Text.RegularExpressions.Regex.Replace(result, @"(<script>).*?(</script>)", string.Empty, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
                 // remove all styles (prepare first by clearing attributes)
                 result = System.Text.RegularExpressions.Regex.Replace(result, @"<( )*style([^>])*>", "<style>", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 result = System.Text.RegularExpressions.Regex.Replace(result, @"(<( )*(/)( )*style( )*>)", "</style>", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                result = System.Text.RegularExpressions.Regex.Replace(result, @"(<style>).*(</style>)", string.Empty, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                result = System.Text.RegularExpressions.Regex.Replace(result, @"(<style>).*?(</style>)", string.Empty, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
                 // insert tabs in spaces of <td> tags
                 result = System.Text.RegularExpressions.Regex.Replace(result, @"<( )*td([^>])*>", "\t", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
