@@ -106,10 +106,17 @@ namespace Solvalix.Foundation.Utility.Helpers
                 throw new Exception("Invalid search string: Unmatched parentheses" + System.Environment.NewLine + System.Environment.NewLine + "The search string has " + openParentheses.ToString() + " open parentheses, and " + closeParentheses.ToString() + " close parentheses.");
             }
 
+            if (d_ParsedString.Count == 1 && !IsSearchTermToken(d_ParsedString[0].ToString()))
+            {
+                throw new Exception("Invalid search string: An operator needs a search term on each side.");
+            }
+
             for (int i = 1; i < d_ParsedString.Count; i++)
             {
-                IsSearchTermToken(d_ParsedString[i - 1].ToString());
-                IsSearchTermToken(d_ParsedString[i].ToString());
+                if (!IsSearchTermToken(d_ParsedString[i - 1].ToString()) && !IsSearchTermToken(d_ParsedString[i].ToString()))
+                {
+                    throw new Exception("Invalid search string: Two operators in a row.");
+                }
             }
 
             return d_ParsedString.ToArray();
@@ -141,7 +148,8 @@ namespace Solvalix.Foundation.Utility.Helpers
         public static string CreateWhereClause(string[] fields, string[] tokens)
         {
             // Each search term becomes a parenthesised OR over every field, and operator tokens
-            // are copied between the groups as typed. For example, fields {Name, City} and tokens
+            // are copied between the groups as typed; two terms in a row are joined with AND.
+            // For example, fields {Name, City} and tokens
             // {Ann, or, Rome} give `WHERE (LOWER(Name) LIKE '%ann%' OR LOWER(City) LIKE '%ann%')
             // or (LOWER(Name) LIKE '%rome%' OR LOWER(City) LIKE '%rome%')`.
             string whereClause = "";
@@ -150,6 +158,11 @@ namespace Solvalix.Foundation.Utility.Helpers
             {
                 if (IsSearchTermToken(tokens[k]))
                 {
+                    if (k > 0 && IsSearchTermToken(tokens[k - 1]))
+                    {
+                        whereClause += " AND";
+                    }
+
                     whereClause += " (";
                     for (int i = 0; i < fields.Length; i++)
                     {
