@@ -96,8 +96,8 @@ namespace Solvalix.Gemini.Data.Issues
             builder.AddWhere(IssuesSQLBuilder.TABLE_ISSUES, IssuesSQLBuilder.COLUMN_ISSUES_HIERARCHYKEY, "LIKE", ":hierarchykey");
 
             // Descendants carry the parent id wrapped in pipes inside their hierarchy key. For
-            // parent 42, the pattern is "|42|%".
-            builder.AddParameter("hierarchykey", string.Format("|{0}|%", parentId));
+            // parent 42, the pattern is "%|42|%".
+            builder.AddParameter("hierarchykey", string.Format("%|{0}|%", parentId));
 
             ISQLQuery query = builder.Generate();
 
@@ -2060,7 +2060,7 @@ namespace Solvalix.Gemini.Data.Issues
                     else
                     {
                         var tokens = StringParser.ParseSearchString(_filter.Comments);
-                        sql += string.Format("({0}))))", StringParser.CreateWhereClause(string.Format("{0}.{1}", TABLE_COMMENTS, COLUMN_COMMENTS_COMMENT), tokens, ref _parameters, "keyword"));
+                        sql += string.Format("({0})))", StringParser.CreateWhereClause(string.Format("{0}.{1}", TABLE_COMMENTS, COLUMN_COMMENTS_COMMENT), tokens, ref _parameters, "comments"));
                     }
 
                     AddWhere(sql);
@@ -3223,7 +3223,7 @@ namespace Solvalix.Gemini.Data.Issues
                                 break;
 
                             case COLUMN_ISSUES_VISIBILITY: // visibility is a group
-                                _orders.Add(string.Format("{0}.{1} {2}", table, COLUMN_GROUPS_NAME, sortOrder == SortDirection.Descending ? "DESC" : "ASC"));
+                                _orders.Add(string.Format("{0}.{1} {2}", TABLE_GROUPS, COLUMN_GROUPS_NAME, sortOrder == SortDirection.Descending ? "DESC" : "ASC"));
 
                                 AddJoin(TABLE_GROUPS, TABLE_ISSUES);
 
