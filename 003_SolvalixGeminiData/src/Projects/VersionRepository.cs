@@ -68,7 +68,7 @@ namespace Solvalix.Gemini.Data.Projects
 	                                WHERE i.fixedinversionid = :versionId AND i.projectid = :projectId AND i.created < :endInterval
                                     AND (s.isfinal = 0 OR (s.isfinal = 1 AND i.closeddate > :closedDate))
 	                                AND visibility IN (:LISTvisibility) 
-	                                AND (:viewOwn = 0 OR (i.projectid = :projectId AND (reportedby = :userId OR :userId IN (select ir.userid FROM gemini_issueresources ir WHERE ir.issueid = issueid))))";
+	                                AND (:viewOwn = 0 OR (i.projectid = :projectId AND (reportedby = :userId OR :userId IN (select ir.userid FROM gemini_issueresources ir WHERE ir.issueid = i.issueid))))";
                     mapping = "VersionBreakdownIssues";
 				}
                 else if (countType == CountTypes.TimeTracking)
@@ -87,7 +87,7 @@ namespace Solvalix.Gemini.Data.Projects
                                     WHERE i.fixedinversionid = :versionId AND i.projectid = :projectId AND i.created < :endInterval
                                     AND (s.isfinal = 0 OR (s.isfinal = 1 AND i.closeddate > :closedDate))
 	                                AND visibility IN (:LISTvisibility) 
-	                                AND (:viewOwn = 0 OR (i.projectid = :projectId AND (reportedby = :userId OR :userId IN (select ir.userid FROM gemini_issueresources ir WHERE ir.issueid = issueid))))";
+	                                AND (:viewOwn = 0 OR (i.projectid = :projectId AND (reportedby = :userId OR :userId IN (select ir.userid FROM gemini_issueresources ir WHERE ir.issueid = i.issueid))))";
                     mapping = "VersionBreakdownTime";
                 }
                 else
@@ -213,7 +213,7 @@ namespace Solvalix.Gemini.Data.Projects
 	                                INNER JOIN gemini_issuestatus s ON s.statusid = i.issuestatusid
 	                                WHERE i.fixedinversionid = :versionId AND i.projectid = :projectId AND i.created < :endInterval
                                     AND visibility IN (:LISTvisibility) 
-	                                AND (:viewOwn = 0 OR (i.projectid = :projectId AND (reportedby = :userId OR :userId IN (select ir.userid FROM gemini_issueresources ir WHERE ir.issueid = issueid))))";
+	                                AND (:viewOwn = 0 OR (i.projectid = :projectId AND (reportedby = :userId OR :userId IN (select ir.userid FROM gemini_issueresources ir WHERE ir.issueid = i.issueid))))";
                     mapping = "VersionBurnupIssues";
                 }
                 else if (countType == CountTypes.TimeTracking)
@@ -221,17 +221,17 @@ namespace Solvalix.Gemini.Data.Projects
                     query = @"SELECT  ISNULL(SUM(i.estimatehours), 0) AS TotalEstimatedHours, ISNULL(SUM(i.estimateminutes), 0) AS TotalEstimatedMinutes, 
                                     ISNULL(SUM( CASE WHEN s.isfinal = 1 AND i.closeddate < :closedDate THEN i.estimatehours ELSE ISNULL(t.hours, 0) END), 0) AS TotalLoggedHours, 
                                     ISNULL(SUM( CASE WHEN s.isfinal = 1 AND i.closeddate < :closedDate THEN i.estimateminutes ELSE ISNULL(t.minutes, 0) END), 0) AS TotalLoggedMinutes,
-	                                ISNULL(SUM( CASE WHEN i.created < :endInterval THEN i.estimatehours ELSE 0 END), 0) AS ClosedEstimatedHours,
-	                                ISNULL(SUM( CASE WHEN i.created < :endInterval THEN i.estimateminutes ELSE 0 END), 0) AS ClosedEstimatedMinutes,
-	                                ISNULL(SUM( CASE WHEN i.created < :endInterval THEN ISNULL(t2.hours, 0) ELSE 0 END), 0) AS ClosedLoggedHours,
-	                                ISNULL(SUM( CASE WHEN i.created < :endInterval THEN ISNULL(t2.minutes, 0) ELSE 0 END), 0) AS ClosedLoggedMinutes
+	                                ISNULL(SUM( CASE WHEN s.isfinal = 1 AND i.closeddate < :endInterval THEN i.estimatehours ELSE 0 END), 0) AS ClosedEstimatedHours,
+	                                ISNULL(SUM( CASE WHEN s.isfinal = 1 AND i.closeddate < :endInterval THEN i.estimateminutes ELSE 0 END), 0) AS ClosedEstimatedMinutes,
+	                                ISNULL(SUM( CASE WHEN s.isfinal = 1 AND i.closeddate < :endInterval THEN ISNULL(t2.hours, 0) ELSE 0 END), 0) AS ClosedLoggedHours,
+	                                ISNULL(SUM( CASE WHEN s.isfinal = 1 AND i.closeddate < :endInterval THEN ISNULL(t2.minutes, 0) ELSE 0 END), 0) AS ClosedLoggedMinutes
                                     FROM gemini_issues i 
 	                                INNER JOIN gemini_issuestatus s ON s.statusid = i.issuestatusid
                                     LEFT JOIN (SELECT tt.issueid, SUM(tt.hours) AS hours, SUM(tt.minutes) AS minutes FROM gemini_timetracking tt WHERE tt.timeentrydate < :endInterval GROUP BY tt.issueid) t ON t.issueid = i.issueid
 	                                LEFT JOIN (SELECT ttt.issueid, SUM(ttt.hours) AS hours, SUM(ttt.minutes) AS minutes FROM gemini_timetracking ttt WHERE ttt.timeentrydate < :endInterval GROUP BY ttt.issueid) t2 ON t2.issueid = i.issueid
                                     WHERE i.fixedinversionid = :versionId AND i.projectid = :projectId AND i.created < :endInterval
                                     AND visibility IN (:LISTvisibility) 
-	                                AND (:viewOwn = 0 OR (i.projectid = :projectId AND (reportedby = :userId OR :userId IN (select ir.userid FROM gemini_issueresources ir WHERE ir.issueid = issueid))))";
+	                                AND (:viewOwn = 0 OR (i.projectid = :projectId AND (reportedby = :userId OR :userId IN (select ir.userid FROM gemini_issueresources ir WHERE ir.issueid = i.issueid))))";
                     mapping = "VersionBurnupTime";
                 }
                 else
