@@ -135,9 +135,9 @@ namespace Solvalix.Gemini.Data.System
 
             if (!ignoreExpiry)
             {
-                // Expiry is compared with the database server's local clock, while expiries are
-                // written in UTC by this class.
-                sql += " AND Expiry < GETDATE()";
+                // Expiry is compared with the database server's UTC clock, matching the UTC
+                // expiries written by this class.
+                sql += " AND Expiry < GETUTCDATE()";
             }
 
             SQLService.Instance.ExecuteQuery(sql, record);
