@@ -155,20 +155,28 @@ namespace Solvalix.Gemini.Data.System
                 var idList = new List<int>(usersNotToDelete.GetRange(0, Math.Min(usersNotToDelete.Count, 1000)));
                 usersNotToDelete.RemoveRange(0, Math.Min(usersNotToDelete.Count, 1000));
 
+                var batches = new List<List<int>>();
+
                 do
                 {
-                    // Each batch is its own NOT IN delete, so a user kept by one batch may still
-                    // be deleted by the next. With more than 1000 ids, a card survives only if its
-                    // user is in every batch.
-                    Session.CreateQuery("DELETE Solvalix.Gemini.Commons.Entity.NavigationCard WHERE OriginatorCardId=:id AND UserId NOT IN (:users)")
-                           .SetInt32("id", originatorCardId)
-                           .SetParameterList ("users", idList)
-                           .ExecuteUpdate();
+                    // Each batch becomes its own NOT IN condition of a single delete, so a card
+                    // survives if its user is in any batch.
+                    batches.Add(idList);
 
                     idList = new List<int>(usersNotToDelete.GetRange(0, Math.Min(usersNotToDelete.Count, 1000)));
                     usersNotToDelete.RemoveRange(0, Math.Min(usersNotToDelete.Count, 1000));
                 }
                 while (idList.Count > 0);
+
+                var hql = "DELETE Solvalix.Gemini.Commons.Entity.NavigationCard WHERE OriginatorCardId=:id";
+                for (int i = 0; i < batches.Count; i++)
+                    hql += " AND UserId NOT IN (:users" + i + ")";
+
+                var query = Session.CreateQuery(hql).SetInt32("id", originatorCardId);
+                for (int i = 0; i < batches.Count; i++)
+                    query.SetParameterList("users" + i, batches[i]);
+
+                query.ExecuteUpdate();
             }
             else
             {
