@@ -349,7 +349,7 @@ namespace Solvalix.Gemini.Data.Tests
 
         public List<TestCaseStep> GetTestPlanCaseSteps(int planId, int projectId)
         {
-            return _testCaseStepRepository.Find(string.Format("SELECT s from TestCaseStepEN s, TestCaseEN c, TestPlanTestCaseEN tpc WHERE c.ProjectID={0} AND c.TestCaseId = s.TestCaseId  AND tpc.TestPlanId = {1} AND tpc.TestCaseId = c.TestCaseId ORDER BY tpc.TestCaseOrder", projectId, planId));
+            return _testCaseStepRepository.Find(string.Format("SELECT s from TestCaseStep s, Issue c, TestPlanTestCase tpc WHERE c.ProjectId={0} AND c.Id = s.TestCaseId  AND tpc.TestPlanId = {1} AND tpc.TestCaseId = c.Id ORDER BY tpc.TestCaseOrder", projectId, planId));
         }
 
         /**
@@ -426,7 +426,7 @@ namespace Solvalix.Gemini.Data.Tests
 
         public TestRunCase TestRunCaseGet(int runId, int caseId)
         {
-            return _testRunCaseRepository.Evict(Session.QueryOver<TestRunCase>().Where(r => r.TestRunId == runId && r.TestCaseId == caseId).OrderBy(r => r.Created).Desc.SingleOrDefault());
+            return _testRunCaseRepository.Evict(Session.QueryOver<TestRunCase>().Where(r => r.TestRunId == runId && r.TestCaseId == caseId).OrderBy(r => r.Created).Desc.Take(1).SingleOrDefault());
         }
 
         public List<TestRunCase> GetTestRunCases(int runId)
@@ -789,9 +789,37 @@ namespace Solvalix.Gemini.Data.Tests
 
         public TestAttachmentCustomFieldData SaveCustomFieldData(TestAttachmentCustomFieldData data)
         {
-            TestCustomFieldData oldData = GetCustomFieldData(data);
+            TestAttachmentCustomFieldData oldData = GetAttachmentCustomFieldData(data);
             data.Id = oldData.Id;
             return _testAttachmentCustomFieldDataRepository.SaveOrUpdate(data);
+        }
+
+        private TestAttachmentCustomFieldData GetAttachmentCustomFieldData(TestAttachmentCustomFieldData data)
+        {
+            if (data.TestPlanId != null && data.TestCaseId == null && data.StepId == null && data.TestRunId == null)
+            {
+                return GetAttachmentCustomFieldDataForTestPlan(data.TestPlanId.Value, data.CustomFieldId);
+            }
+            else if (data.TestPlanId == null && data.TestCaseId != null && data.StepId == null && data.TestRunId == null)
+            {
+                return GetAttachmentCustomFieldDataForTestCase(data.TestCaseId.Value, data.CustomFieldId);
+            }
+            else if (data.TestPlanId == null && data.TestCaseId != null && data.StepId != null && data.TestRunId == null)
+            {
+                return GetAttachmentCustomFieldDataForTestCaseStep(data.TestCaseId.Value, data.StepId.Value, data.CustomFieldId);
+            }
+            else if (data.TestPlanId == null && data.TestCaseId == null && data.StepId == null && data.TestRunId != null)
+            {
+                return GetAttachmentCustomFieldDataForTestRun(data.TestRunId.Value, data.CustomFieldId);
+            }
+            else if (data.TestPlanId == null && data.TestCaseId == null && data.StepId != null && data.TestRunId != null)
+            {
+                return GetAttachmentCustomFieldDataForTestRunStep(data.TestRunId.Value, data.StepId.Value, data.CustomFieldId);
+            }
+            else
+            {
+                return new TestAttachmentCustomFieldData();
+            }
         }
 
         public bool? GetCaseLastRunStatus(int caseId, int? planId)
@@ -807,7 +835,9 @@ namespace Solvalix.Gemini.Data.Tests
             {
                 snippet = @"SELECT * FROM gemini_testing_run_steps WHERE testcaseid=:testcaseid AND testrunid IN 
                             (SELECT MAX(testrunid) FROM gemini_testing_runs WHERE (testplanid=:testplanid OR :testplanid = 0) AND testrunid IN 
-                                (SELECT testrunid FROM gemini_testing_run_cases WHERE testcaseid=:testcaseid  ) ORDER BY revised desc)";
+                                (SELECT testrunid FROM gemini_testing_run_cases WHERE testcaseid=:testcaseid  ) AND revised = 
+                                (SELECT MAX(revised) FROM gemini_testing_runs WHERE (testplanid=:testplanid OR :testplanid = 0) AND testrunid IN 
+                                    (SELECT testrunid FROM gemini_testing_run_cases WHERE testcaseid=:testcaseid  )))";
             } 
 
             var query = Session.CreateSQLQuery(snippet);
