@@ -59,6 +59,10 @@ namespace SolvaLix.Gemini.SourceControl.TSVN
                     mods = s.Substring(0, 1).ToUpperInvariant();
                     props = s.Substring(1, 1).ToUpperInvariant();
                     s = s.Substring(2).Trim();
+                    // A copied or renamed item ends with " (from source:rev)", which is not part of the path.
+                    int fromIndex = s.LastIndexOf(" (from ");
+                    if (fromIndex >= 0 && s.EndsWith(")"))
+                        s = s.Substring(0, fromIndex).Trim();
                     var sections = s.Split("/".ToCharArray());
                     string filename, path;
                     // Paths are repository-absolute, so sections[0] is empty and sections[1] is
