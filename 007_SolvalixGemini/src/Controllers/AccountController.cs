@@ -240,6 +240,7 @@ namespace Solvalix.Gemini.Controllers
                 case LoginResult.Success:
                 case LoginResult.RequiresProfileMatched:
                     AuthenticationHelper.LogIn(userAuthenticated, true);
+                    Session["force-password-user"] = userAuthenticated.Id;
                     return RedirectToAction("Password");                    
             }
 
@@ -276,6 +277,13 @@ namespace Solvalix.Gemini.Controllers
         [HttpPost]
         public ActionResult Password(User user, string returnUrl)
         {
+            var pendingPasswordUserId = Session["force-password-user"] as int?;
+
+            if ((!IsAuthenticated || CurrentUser == null || CurrentUser.Entity.Id != user.Id) && pendingPasswordUserId != user.Id)
+            {
+                return Redirect(GeminiApp.Config.Url);
+            }
+
             var userDto = UserManager.Get(user.Id);
 
             if (userDto == null)
@@ -315,6 +323,8 @@ namespace Solvalix.Gemini.Controllers
 
             UserManager.Update(userDto.Entity);
 
+            Session.Remove("force-password-user");
+
             var result = UserManager.AuthenticateRegular(userDto.Entity.IpLastLogin, userDto.Entity.Username, password, out user);
 
             return RegularNext(user, result, returnUrl, true);
@@ -322,6 +332,13 @@ namespace Solvalix.Gemini.Controllers
         [HttpPost]
         public ActionResult MultiFactorAuth(int id, string returnUrl, string onetimepasswordcode, bool rememberMe)
         {
+            var pendingMfaUserId = Session["mfa-user"] as int?;
+
+            if (pendingMfaUserId != id)
+            {
+                return Redirect(GeminiApp.Config.Url);
+            }
+
             var userDto = UserManager.Get(id);
 
             if (userDto == null)
@@ -350,6 +367,7 @@ namespace Solvalix.Gemini.Controllers
                 view.HasSidebar = false;
                 return View("MultifactorAuthentication", view);
             }
+            Session.Remove("mfa-user");
             return RegularNext(userDto.Entity, LoginResult.Success, returnUrl, rememberMe);
         }
 
@@ -1050,6 +1068,7 @@ namespace Solvalix.Gemini.Controllers
                     return View("Login", view);
 
                 case LoginResult.ForceNewPassword:
+                    Session["force-password-user"] = view.User.Id;
                     view.Message = UserManager.GetGeminiPasswordPolicy("", true);
                     return View("ForceNewPassword", view);                    
 
@@ -1062,6 +1081,7 @@ namespace Solvalix.Gemini.Controllers
                     
                     if (UserManager.Get(user.Id).GetSettings().MFASecret.HasValue())
                     {
+                        Session["mfa-user"] = user.Id;
                         return View("MultifactorAuthentication", view);
                     }
                     break;
