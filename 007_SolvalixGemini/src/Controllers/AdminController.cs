@@ -68,6 +68,11 @@ namespace Solvalix.Gemini.Controllers
         /// </summary>
         public ActionResult AuthorizeOAuth(string code, string state)
         {
+            if (!CurrentUser.IsGlobalAdmin)
+            {
+                return GoAway(null);
+            }
+
             var stateParts = state.Split('|');
 
             if (stateParts.Length != 2)
