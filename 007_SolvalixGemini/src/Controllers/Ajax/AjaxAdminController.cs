@@ -73,6 +73,10 @@ namespace Solvalix.Gemini.Controllers.Ajax
 
                 catch { }
             }
+            else
+            {
+                return Json(new JsonResponse { Success = false, Message = "Template is in use by one or more projects", Result = string.Empty });
+            }
 
             return JsonSuccess("");
         }
@@ -499,6 +503,11 @@ namespace Solvalix.Gemini.Controllers.Ajax
 
         public ActionResult SaveAppPermissions(string appGuid, List<int> projects, List<int> canViewAppGroups, List<int> canCreateAppGroups, List<int> canEditAppGroups, List<int> canDeleteAppGroups)
         {
+            if (!CurrentUser.IsGlobalAdmin)
+            {
+                return JsonNoPermissions();
+            }
+
             var permission = PermissionSetManager.GetAppPermissions(appGuid);
 
             if (permission == null)
