@@ -87,6 +87,13 @@ namespace Solvalix.Gemini.Controllers.Ajax
 				return JsonNoPermissions();
 			}
 
+			var document = ProjectDocumentManager.Get(key);
+
+			if (document == null || document.Entity.ProjectId != CurrentProject.Entity.Id)
+			{
+				return JsonNoPermissions();
+			}
+
 			ProjectDocumentManager.Delete(key);
 
 			return JsonSuccess(null, "");
@@ -206,7 +213,7 @@ namespace Solvalix.Gemini.Controllers.Ajax
 
 			var file = ProjectDocumentManager.Get(documentId);
 
-			if (file != null)
+			if (file != null && file.Entity.ProjectId == CurrentProject.Entity.Id)
 			{
 				ProjectDocumentManager.Delete(documentId);
 
@@ -225,7 +232,7 @@ namespace Solvalix.Gemini.Controllers.Ajax
 
 			var folder = ProjectDocumentManager.Get(folderId);
 
-			if (folder != null)
+			if (folder != null && folder.Entity.ProjectId == CurrentProject.Entity.Id)
 			{
 				if (!folder.Entity.IsFolder)
 				{
@@ -249,7 +256,7 @@ namespace Solvalix.Gemini.Controllers.Ajax
 
 			var file = GeminiContext.ProjectDocuments.Get(fileId);
 
-			if (file == null || file.IsNew)
+			if (file == null || file.IsNew || file.ProjectId != CurrentProject.Entity.Id)
 			{
 				return Redirect("~/");
 			}
@@ -690,6 +697,11 @@ namespace Solvalix.Gemini.Controllers.Ajax
 
 			var component = _components.Get(id);
 
+			if (component == null || component.Entity.ProjectId != projectId)
+			{
+				return "No Permissions";
+			}
+
 			SetValue(component.Entity, property, value);
 
 			component = _components.Update(component.Entity);
@@ -768,6 +780,13 @@ namespace Solvalix.Gemini.Controllers.Ajax
 			_components = new ComponentManager(Cache, UserContext, GeminiContext);
 
 			var id = Request["id"].ToInt(0);
+
+			var component = _components.Get(id);
+
+			if (component == null || component.Entity.ProjectId != projectId)
+			{
+				return JsonNoPermissions();
+			}
 
 			_components.Delete(id);
 
@@ -1023,6 +1042,11 @@ namespace Solvalix.Gemini.Controllers.Ajax
 
 			var version = _versions.Get(id);
 
+			if (version == null || version.Entity.ProjectId != projectId)
+			{
+				return "No Permissions";
+			}
+
 			SetValue(version.Entity, property, value);
 
 			version = _versions.Update(version.Entity);
@@ -1123,6 +1147,13 @@ namespace Solvalix.Gemini.Controllers.Ajax
 			_versions = new VersionManager(Cache, UserContext, GeminiContext);
 
 			var id = Request["id"].ToInt(0);
+
+			var version = _versions.Get(id);
+
+			if (version == null || version.Entity.ProjectId != projectId)
+			{
+				return JsonNoPermissions();
+			}
 
 			_versions.Delete(id);
 
