@@ -51,7 +51,7 @@ namespace Solvalix.Gemini.Controllers
                 return JsonNoPermissions();
             }
 
-            if(!CanSeeItem() && Request["email"] == null)
+            if(!CanSeeItem())
             {
                 return JsonNoPermissions();
             }
@@ -118,10 +118,19 @@ namespace Solvalix.Gemini.Controllers
             Issue issue;
             if (issueId2 > 0)
             {
-                issue = GeminiContext.Issues.Get(issueId2.Value);
+                var issueDto = IssueManager.Get(issueId2.Value);
+                if (issueDto == null || !PermissionsManager.CanSeeItem(issueDto.Project, issueDto))
+                {
+                    return JsonNoPermissions();
+                }
+                issue = issueDto.Entity;
             }
             else
             {
+                if (!CanSeeItem())
+                {
+                    return JsonNoPermissions();
+                }
                 issue = CurrentIssue.Entity;
             }
 
@@ -289,6 +298,11 @@ namespace Solvalix.Gemini.Controllers
             if (dto == null)
             {
                 return JsonError("Unable to find file");
+            }
+
+            if (dto.Entity.IssueId != CurrentIssue.Entity.Id)
+            {
+                return JsonNoPermissions();
             }
 
             if (!dto.Entity.CommentId.HasValue)
