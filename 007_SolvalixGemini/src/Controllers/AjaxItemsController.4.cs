@@ -351,7 +351,7 @@ namespace Solvalix.Gemini.Controllers
                                         // "-5" marks a value the user chose to create. Writing the
                                         // new id back into the shared pair means later rows with
                                         // the same text reuse it instead of creating another.
-                                        if (typePair.Key == "-5")
+                                        if (!ReferenceEquals(typePair, null) && typePair.Key == "-5")
                                         {
                                             var cur = new IssueSeverityDto();
                                             cur.Entity.TemplateId = CurrentProject.Template.Id;
@@ -379,7 +379,7 @@ namespace Solvalix.Gemini.Controllers
                                     else if (dataType == ItemAttributeVisibility.Type && !valueTrimmed.IsEmpty())
                                     {
                                         var typePair = listOfTypes.Find(c => string.Compare(c.Value, valueTrimmed, StringComparison.InvariantCultureIgnoreCase) == 0);
-                                        if (typePair.Key == "-5")
+                                        if (!ReferenceEquals(typePair, null) && typePair.Key == "-5")
                                         {
                                             var cur = new IssueTypeDto();
                                             cur.Entity.TemplateId = CurrentProject.Template.Id;
@@ -397,7 +397,7 @@ namespace Solvalix.Gemini.Controllers
                                     else if (dataType == ItemAttributeVisibility.Priority && !valueTrimmed.IsEmpty())
                                     {
                                         var typePair = listOfPriorities.Find(c => string.Compare(c.Value, valueTrimmed, StringComparison.InvariantCultureIgnoreCase) == 0);
-                                        if (typePair.Key == "-5")
+                                        if (!ReferenceEquals(typePair, null) && typePair.Key == "-5")
                                         {
                                             var cur = new IssuePriorityDto();
                                             cur.Entity.TemplateId = CurrentProject.Template.Id;
@@ -413,7 +413,7 @@ namespace Solvalix.Gemini.Controllers
                                     else if (dataType == ItemAttributeVisibility.Status && !valueTrimmed.IsEmpty())
                                     {
                                         var typePair = listOfStatuses.Find(c => string.Compare(c.Value, valueTrimmed, StringComparison.InvariantCultureIgnoreCase) == 0);
-                                        if (typePair.Key == "-5")
+                                        if (!ReferenceEquals(typePair, null) && typePair.Key == "-5")
                                         {
                                             var cur = new IssueStatusDto();
                                             cur.Entity.TemplateId = CurrentProject.Template.Id;
@@ -429,7 +429,7 @@ namespace Solvalix.Gemini.Controllers
                                     else if (dataType == ItemAttributeVisibility.Resolution && !valueTrimmed.IsEmpty())
                                     {
                                         var typePair = listOfResolutions.Find(c => string.Compare(c.Value, valueTrimmed, StringComparison.InvariantCultureIgnoreCase) == 0);
-                                        if (typePair.Key == "-5")
+                                        if (!ReferenceEquals(typePair, null) && typePair.Key == "-5")
                                         {
                                             var cur = new IssueResolution();
                                             cur.Entity.TemplateId = CurrentProject.Template.Id;
@@ -444,7 +444,7 @@ namespace Solvalix.Gemini.Controllers
                                     else if (dataType == ItemAttributeVisibility.FixedInVersion)
                                     {
                                         var typePair = listOfVersions.Find(c => string.Compare(c.Value, valueTrimmed, StringComparison.InvariantCultureIgnoreCase) == 0);
-                                        if (typePair.Key == "-5")
+                                        if (!ReferenceEquals(typePair, null) && typePair.Key == "-5")
                                         {
                                             //Create or get the version.
                                             var ver = listOfAffectedVersions.Find(c => string.Compare(c.Value, valueTrimmed, StringComparison.InvariantCultureIgnoreCase) == 0);
@@ -485,7 +485,7 @@ namespace Solvalix.Gemini.Controllers
                                         {
                                             var val = com.Trim();
                                             var comp = listOfComponents.Find(c => string.Compare(c.Value, val, StringComparison.InvariantCultureIgnoreCase) == 0);
-                                            if (comp.Key == "-5")
+                                            if (!ReferenceEquals(comp, null) && comp.Key == "-5")
                                             {
                                                 var cur = new ComponentDto();
                                                 cur.Entity.ProjectId = CurrentProject.Entity.Id;
@@ -513,7 +513,7 @@ namespace Solvalix.Gemini.Controllers
                                             var val = com.Trim();
                                             var comp = listOfAffectedVersions.Find(c => string.Compare(c.Value, val, StringComparison.InvariantCultureIgnoreCase) == 0);
 
-                                            if (comp.Key == "-5")
+                                            if (!ReferenceEquals(comp, null) && comp.Key == "-5")
                                             {
                                                 //Get matching version from fixed version
                                                 var ver = listOfVersions.Find(c => string.Compare(c.Value, val, StringComparison.InvariantCultureIgnoreCase) == 0);
@@ -562,9 +562,10 @@ namespace Solvalix.Gemini.Controllers
                                         else
                                         {
                                             // Otherwise the first number is the hours and the last
-                                            // number is the minutes, so "2h 30m" gives 2 and 30.
+                                            // number is the minutes, so "2h 30m" gives 2 and 30; a
+                                            // lone number is the hours, so "2h" gives 2 and 0.
                                             var hours = Regex.Match(valueTrimmed, @"\d+").Value.ToInt();
-                                            var minutes = Regex.Match(valueTrimmed, @"\d+(?!\D*\d)").Value.ToInt();
+                                            var minutes = Regex.Matches(valueTrimmed, @"\d+").Count > 1 ? Regex.Match(valueTrimmed, @"\d+(?!\D*\d)").Value.ToInt() : 0;
 
                                             issue.EstimatedHours = hours;
                                             issue.EstimatedMinutes = minutes;
@@ -820,7 +821,7 @@ namespace Solvalix.Gemini.Controllers
 
                                             var multiValue = listOfCustomfields.Find(c => c.Id == item.Key && string.Compare(c.ExistingDataFormatted, valueTrimmed, StringComparison.InvariantCultureIgnoreCase) == 0);
 
-                                            if (multiValue.ExistingData == "-5")
+                                            if (!ReferenceEquals(multiValue, null) && multiValue.ExistingData == "-5")
                                             {
                                                 // Dynamic lists create the missing value in the
                                                 // backing entity. Static lists only add it in memory
@@ -867,7 +868,7 @@ namespace Solvalix.Gemini.Controllers
                                                             {
                                                                 // This chooses the next key after the largest
                                                                 // existing key for the new lookup row.
-                                                                intKey = lookup.Max(s => s.Key).ToInt() + 1;
+                                                                intKey = lookup.Max(s => s.Key.ToInt()) + 1;
                                                             }
 
                                                             GeminiContext.CustomFields.InsertCustomFieldLookupRow(customField.Entity, intKey.ToString(), CurrentProject.Entity.Id, multiValue.ExistingDataFormatted, null);
@@ -902,7 +903,7 @@ namespace Solvalix.Gemini.Controllers
                                             // "-10" marks a value the user chose to leave empty.
                                             // Values already present in the joined text are not
                                             // added twice.
-                                            if (!ReferenceEquals(multiValue, null) && !sb.ToString().Contains(multiValue.ExistingData) && multiValue.ExistingData != "-10")
+                                            if (!ReferenceEquals(multiValue, null) && !sb.ToString().Split('|').Contains(multiValue.ExistingData.Trim('|')) && multiValue.ExistingData != "-10")
                                             {
                                                 //Avoid a double pipe when the existing data already ends with one.
                                                 int indexOfLastPipe = multiValue.ExistingData.IndexOf("|", multiValue.ExistingData.Length - 1);
@@ -918,6 +919,7 @@ namespace Solvalix.Gemini.Controllers
                                             }
                                         }
                                         dataCustomField.ExistingData = sb.ToString();
+                                        existingData.Data = dataCustomField.ExistingData;
                                     }
                                     else
                                     {
@@ -957,7 +959,7 @@ namespace Solvalix.Gemini.Controllers
 
                                                     // The new lookup key is one more than the largest
                                                     // numeric key. For example, keys 1, 2 and 5 give 6.
-                                                    int newKeyId = lookup.Max(s => s.Key.ToInt()) + 1;
+                                                    int newKeyId = lookup.Select(s => s.Key.ToInt()).DefaultIfEmpty(0).Max() + 1;
                                                   
                                                     GeminiContext.CustomFields.InsertCustomFieldLookupRow(customField.Entity, newKeyId.ToString(), CurrentProject.Entity.Id, dataCustomField.ExistingDataFormatted, null);
                                                     
