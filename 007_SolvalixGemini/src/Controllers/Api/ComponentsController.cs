@@ -83,6 +83,13 @@ namespace Solvalix.Gemini.Controllers.Api
 				NotifyUnauthorized("Unauthorized");
 			}
 
+			var existing = ComponentManager.Get(Component.Id);
+
+			if (existing != null && !PermissionsManager.IsInRole(existing.Project.Entity, Permissions.Roles.Project_Review))
+			{
+				NotifyUnauthorized("Unauthorized");
+			}
+
 			return ComponentManager.Update(Component);
 		}
 
