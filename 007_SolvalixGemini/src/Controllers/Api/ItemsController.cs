@@ -140,8 +140,9 @@ namespace Solvalix.Gemini.Controllers.Api
             foreach (var link in links)
             {
                 var item = IssueManager.Get(link.Issue.Id);
+                var otherItem = IssueManager.Get(link.OtherIssue.Id);
 
-                if (PermissionsManager.CanSeeItem(item.Project, item))
+                if (PermissionsManager.CanSeeItem(item.Project, item) && otherItem != null && PermissionsManager.CanSeeItem(otherItem.Project, otherItem))
                 {
                     //we dont want the whole hierarchy
                     link.OtherIssue.Hierarchy = new List<Pair<int, IssueDto>>();
@@ -293,6 +294,9 @@ namespace Solvalix.Gemini.Controllers.Api
                 {
                     var parent = IssueManager.Get(issue.ParentIssueId.Value);
 
+                    if (parent == null || !PermissionsManager.CanSeeItem(parent.Project, parent))
+                        NotifyForbidden("Forbidden");
+
                     if (!parent.Entity.IsParent)
                     {
                         parent.Entity.IsParent = true;
@@ -316,7 +320,7 @@ namespace Solvalix.Gemini.Controllers.Api
                 }
             }
 
-            if (!PermissionsManager.CanEditItem(dbIssue))
+            if (!PermissionsManager.CanEditItem(dbIssue) || (issue.ProjectId != dbIssue.Project.Id && !PermissionsManager.CanCreateItem(project.Entity)))
                 NotifyForbidden("Forbidden");
 
             if (issue.Visibility != ProjectGroup.EVERYONE && issue.Visibility != ProjectGroup.ANONYMOUS && issue.Visibility != ProjectGroup.ASSIGNEECREATOR)
@@ -396,7 +400,7 @@ namespace Solvalix.Gemini.Controllers.Api
             if (comment.ProjectId == 0)
                 comment.ProjectId = item.Entity.ProjectId;
 
-            if (comment.UserId == 0)
+            if (comment.UserId != CurrentUser.Entity.Id)
                 comment.UserId = CurrentUser.Entity.Id;
 
             if (!PermissionsManager.CanDoAction(UserAction.Create, ItemAttributeVisibility.Comments, item.Project, item))
@@ -530,7 +534,7 @@ namespace Solvalix.Gemini.Controllers.Api
             if (item == null)
                 NotifyNotFound("Not Found");
 
-            if (!PermissionsManager.CanDoAction(UserAction.ListCommentsHistory, ItemAttributeVisibility.TimeTracking, item.Project, item))
+            if (!PermissionsManager.CanDoAction(UserAction.Edit, ItemAttributeVisibility.TimeTracking, item.Project, item, timeTracking.Id))
                 NotifyForbidden("Forbidden");
 
             return TimeTrackingManager.Update(timeTracking);
@@ -606,6 +610,11 @@ namespace Solvalix.Gemini.Controllers.Api
         [HttpPut]
         public IssueAttachmentDto IssueAttachmentUpdate(int issueId, IssueAttachment attachment)
         {
+            var existing = IssueManager.IssueAttachmentGet(attachment.Id);
+
+            if (existing == null || existing.Entity.IssueId != attachment.IssueId)
+                NotifyNotFound("Not Found");
+
             var item = IssueManager.Get(attachment.IssueId);
 
             if (!PermissionsManager.CanDoAction(UserAction.Edit, ItemAttributeVisibility.Attachments, item.Project, item))
@@ -918,9 +927,9 @@ namespace Solvalix.Gemini.Controllers.Api
         [System.Web.Mvc.HttpGet, AuthorizeApi]
         public List<IssueDto> GetRepeated()
         {
-            var items = IssueManager.GetRepeated();
+            var items = IssueManager.GetRepeated().FindAll(i => PermissionsManager.CanSeeItem(i.Project, i));
 
-            return items;
+            return SanitizeItems(items);
         }
         #endregion
 
@@ -928,9 +937,9 @@ namespace Solvalix.Gemini.Controllers.Api
         [AuthorizeApi, System.Web.Mvc.HttpGet]
         public List<IssueDto> GetAllByOriginator(string type, string name)
         {
-            var items = IssueManager.GetItemsForOriginator(StringExtensions.ToEnum<IssueOriginatorType>(type, IssueOriginatorType.Api), name);
+            var items = IssueManager.GetItemsForOriginator(StringExtensions.ToEnum<IssueOriginatorType>(type, IssueOriginatorType.Api), name).FindAll(i => PermissionsManager.CanSeeItem(i.Project, i));
 
-            return items;
+            return SanitizeItems(items);
         }
 
         [AuthorizeApi, System.Web.Mvc.HttpGet]
@@ -938,7 +947,10 @@ namespace Solvalix.Gemini.Controllers.Api
         {
             var item = IssueManager.GetLastCreatedIssueForOriginator(StringExtensions.ToEnum<IssueOriginatorType>(type, IssueOriginatorType.Api), name);
 
-            return item;
+            if (item != null && !PermissionsManager.CanSeeItem(item.Project, item))
+                NotifyForbidden("Forbidden");
+
+            return item == null ? null : SanitizeItem(item);
         }
         #endregion
 
