@@ -65,7 +65,13 @@ namespace Solvalix.Gemini.Controllers.Api
 		[Transactionable]
 		public NavigationCard Put(NavigationCard entity)
 		{
-			if ((entity.UserId != CurrentUser.Entity.Id || entity.UserId == null) && !CurrentUser.IsGlobalAdmin)
+			var existing = NavigationCardsManager.Get(entity.Id);
+
+			if (existing == null)
+			{
+				NotifyNotFound("Not Found");
+			}
+			if ((entity.UserId != CurrentUser.Entity.Id || entity.UserId == null || existing.UserId != CurrentUser.Entity.Id) && !CurrentUser.IsGlobalAdmin)
 			{
 				NotifyUnauthorized("Unauthorized");
 			}
