@@ -138,6 +138,18 @@ namespace Solvalix.Gemini.Controllers.Api
 				NotifyUnauthorized("Unauthorized");
 			}
 
+			var existingComponent = ComponentManager.Get(Component.Id);
+
+			if(existingComponent == null)
+			{
+				NotifyNotFound("Not Found");
+			}
+
+			if(!PermissionsManager.IsInRole(existingComponent.Project.Entity, Roles.Leader))
+			{
+				NotifyUnauthorized("Unauthorized");
+			}
+
 			return ComponentManager.Update(Component);
         }
 
@@ -228,6 +240,13 @@ namespace Solvalix.Gemini.Controllers.Api
 			if (!PermissionsManager.IsInRole(project.Entity, Roles.Member))
 			{
 				NotifyUnauthorized("Unauthorized");
+			}
+
+            var existingVersion = VersionManager.Get(Version.Id);
+
+			if (existingVersion == null || existingVersion.Entity.ProjectId != projectId)
+			{
+				NotifyNotFound("Not Found");
 			}
 
             return VersionManager.Update(Version);
