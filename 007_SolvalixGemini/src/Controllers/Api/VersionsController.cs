@@ -72,7 +72,9 @@ namespace Solvalix.Gemini.Controllers.Api
         {
             var projectDto = ProjectManager.Get(Version.ProjectId);
 
-            if (!PermissionsManager.IsInRole(projectDto.Entity, Roles.Member))
+            var existingVersion = VersionManager.Get(Version.Id);
+
+            if (!PermissionsManager.IsInRole(projectDto.Entity, Roles.Member) || (existingVersion != null && !PermissionsManager.IsInRole(existingVersion.Project.Entity, Roles.Member)))
             {
                 NotifyForbidden("Forbidden");
             }
