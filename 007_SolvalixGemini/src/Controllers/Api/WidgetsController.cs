@@ -49,7 +49,10 @@ namespace Solvalix.Gemini.Controllers.Api
             // An existing entry is updated and a missing one created, so repeating the same Put
             // does not make duplicates.
             if (existingItem != null)
+            {
+                data.Id = existingItem.Id;
                 GeminiContext.GlobalConfigurationWidgetStore.Update(data);
+            }
             else
                 GeminiContext.GlobalConfigurationWidgetStore.Create(data);
 
