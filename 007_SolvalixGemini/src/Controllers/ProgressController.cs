@@ -61,9 +61,12 @@ namespace Solvalix.Gemini.Controllers
                     else
                     {
                         var burndown = CurrentCard.Options[ProjectTemplatePageType.Burndown.ToString()].FromJson<BurndownCardModel>();
-                        versionId = burndown.VersionId;
-                        days = burndown.Days;
-                        type = burndown.ItemHour;
+                        if (burndown != null)
+                        {
+                            versionId = burndown.VersionId;
+                            days = burndown.Days;
+                            type = burndown.ItemHour;
+                        }
                     }
 
                     if (versionId != 0)
@@ -458,8 +461,9 @@ namespace Solvalix.Gemini.Controllers
 
             for (int i = 0; i < fields.Count; i++)
             {
-                // Each field is written as "field|flag". A stored order of 1 gives flag 0, and any
-                // other order gives 1.
+                // Each field is written as "field|flag", joined to the previous entry by "|". A stored
+                // order of 1 gives flag 0, and any other order gives 1.
+                if (i > 0) sort_list.Append('|');
                 sort_list.AppendFormat("{0}|{1}", fields[i], orders[i] == 1 ? 0 : 1);
             }
 
