@@ -351,7 +351,7 @@ namespace Solvalix.Gemini.Infrastructure.Api
 
         protected void NotifyError(Exception ex)
         {
-            throw new HttpResponseException(new HttpResponseMessage(HttpStatusCode.InternalServerError) { Content = new StringContent(ex.Message + "\n" + ex.StackTrace) });
+            throw new HttpResponseException(new HttpResponseMessage(HttpStatusCode.InternalServerError) { Content = new StringContent("Internal Server Error") });
         }
 
         protected void NotifyMissingData(string dataFieldName)
