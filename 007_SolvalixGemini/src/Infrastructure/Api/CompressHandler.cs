@@ -15,7 +15,7 @@ namespace Solvalix.Gemini.Infrastructure.Api
             return base.SendAsync(request, cancellationToken).ContinueWith(
                    (responseToCompleteTask) =>
                    {
-                       var response = responseToCompleteTask.Result;
+                       var response = responseToCompleteTask.GetAwaiter().GetResult();
                        if (response != null && response.Content != null && response.RequestMessage != null && response.RequestMessage.Headers != null &&
                            response.RequestMessage.Headers.AcceptEncoding != null && response.RequestMessage.Headers.AcceptEncoding.Count > 0)
                        {
@@ -28,7 +28,7 @@ namespace Solvalix.Gemini.Infrastructure.Api
                        }
                        return response;
                    },
-                   TaskContinuationOptions.OnlyOnRanToCompletion);
+                   TaskContinuationOptions.ExecuteSynchronously);
         }
     }
 }
