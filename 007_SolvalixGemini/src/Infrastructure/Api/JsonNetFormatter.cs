@@ -71,8 +71,9 @@ namespace Solvalix.Gemini.Infrastructure.Api
                         pos = result.IndexOf("\"function()");
                     }
 
-                    using (var jsonTextWriter = new StreamWriter(writeStream))
-                        jsonTextWriter.Write(result);
+                    var jsonTextWriter = new StreamWriter(writeStream);
+                    jsonTextWriter.Write(result);
+                    jsonTextWriter.Flush();
                 }
                 else
                 {
