@@ -887,7 +887,7 @@ namespace Solvalix.Gemini.Infrastructure.Apps
 
                             // Records the file name after the first non-abstract type, so later
                             // loads of the same dll file are skipped by the check above.
-                            if (!loadedAssembly)
+                            if (!_loadedAssemblies.Contains(dll.Name))
                             {
                                 _loadedAssemblies.Add(dll.Name);
                                 loadedAssembly = true;
