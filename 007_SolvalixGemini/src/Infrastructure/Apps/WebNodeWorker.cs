@@ -194,9 +194,17 @@ namespace Solvalix.Gemini.Infrastructure.Apps
                 {
                     // The message key is used as a type name, and a null assembly name makes
                     // Activator look in the calling assembly. A key naming a type that cannot be
-                    // found or created throws here, which stops the rest of this run before the
-                    // delete, so those messages stay queued and are read again on the next pass.
-                    IGeminiJob job = Activator.CreateInstance(null, item.Key).Unwrap() as IGeminiJob;
+                    // found or created is logged and skipped, and its messages are still deleted
+                    // below with the rest.
+                    IGeminiJob job = null;
+                    try
+                    {
+                        job = Activator.CreateInstance(null, item.Key).Unwrap() as IGeminiJob;
+                    }
+                    catch (Exception ex)
+                    {
+                        LogException(ex);
+                    }
 
                     // A type that loads but does not implement IGeminiJob comes back null from the
                     // as cast. It is logged and skipped, and its messages are still deleted below
