@@ -46,7 +46,7 @@ namespace Solvalix.Gemini.Infrastructure
 
                 if (context.Request.Url == null) return;
 
-                var url = context.Request.Url.ToString().ToLower();
+                var url = context.Request.Url.AbsolutePath.ToLower();
 
                 var anonallowed = GeminiApp.Config.AllowAnonymousAccess;
 
@@ -63,8 +63,10 @@ namespace Solvalix.Gemini.Infrastructure
 
                 url = context.Request.Url.AbsolutePath.ToLower();
 
+                var appRoot = VirtualPathUtility.AppendTrailingSlash(context.Request.ApplicationPath ?? "/").ToLower();
+
                 //security free include these
-                if (url.Contains("/mini-profiler-results") || url.Contains("/api/") || url.Contains("/close-ticket/") || url.Contains("assets/") || url.Contains("account/") || url.Contains("/.well-known") || ((url.Contains("/403") || url.Contains("/404") || url.Contains("/500")) && !url.Contains("workspace")))
+                if (url.Contains("/mini-profiler-results") || url.Contains("/api/") || url.Contains("/close-ticket/") || url.Contains("assets/") || url.StartsWith(appRoot + "account/", StringComparison.Ordinal) || url.Contains("/.well-known") || (Regex.IsMatch(url, "^" + Regex.Escape(appRoot) + "(403|404|500)/?$") && !url.Contains("workspace")))
                     return;
 
                 if (!anonallowed && (context.User == null || context.User.Identity == null))
