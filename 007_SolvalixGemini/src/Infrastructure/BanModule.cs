@@ -36,7 +36,7 @@ namespace Solvalix.Gemini.Infrastructure
             if (context.Request.Url == null)
                 return;
 
-            var url = context.Request.Url.ToString().ToLower();
+            var url = context.Request.Url.AbsolutePath.ToLower();
 
             if (!url.Contains("assets") && !url.EndsWith("ban.htm", StringComparison.OrdinalIgnoreCase))
             {
@@ -105,6 +105,9 @@ namespace Solvalix.Gemini.Infrastructure
             string type = "";
             string data = "";
 
+            if (!System.IO.File.Exists(xmldata))
+                return;
+
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.XmlResolver = null;
 
@@ -114,7 +117,7 @@ namespace Solvalix.Gemini.Infrastructure
             {
                 if (node.NodeType != XmlNodeType.Comment)
                 {
-                    if (node.Attributes != null)
+                    if (node.Attributes != null && node.Attributes["type"] != null)
                     {
                         type = node.Attributes["type"].Value.ToLower();
                         data = node.InnerText.ToLower();
