@@ -797,8 +797,8 @@ namespace Solvalix.Gemini.Infrastructure
 
         public List<string> GetQueryStringArray(string keyStartsWith)
         {
-            // Key matching is case-sensitive and by prefix. A key of null would throw here.
-            List<string> keys = new List<string>(Request.QueryString.AllKeys).FindAll(k => k.StartsWith(keyStartsWith));
+            // Key matching is case-sensitive and by prefix. Null keys are skipped.
+            List<string> keys = new List<string>(Request.QueryString.AllKeys).FindAll(k => k != null && k.StartsWith(keyStartsWith));
 
             List<string> data = new List<string>(keys.Count);
 
@@ -1346,7 +1346,8 @@ namespace Solvalix.Gemini.Infrastructure
 
             if (origin != null)
             {
-                if (!UserContext.Url.StartsWith(origin, StringComparison.InvariantCultureIgnoreCase))
+                Uri siteUri;
+                if (!Uri.TryCreate(UserContext.Url, UriKind.Absolute, out siteUri) || string.Compare(origin, siteUri.GetLeftPart(UriPartial.Authority), StringComparison.InvariantCultureIgnoreCase) != 0)
                 {
                     return true;
                 }
