@@ -135,7 +135,8 @@ namespace Solvalix.Gemini.Infrastructure.Breeze
                 }
                 // Reads email data whatever the source, to put the subject into the message.
                 var emaildata = bag.Enquiry.EnquiryData.FromJson<EmailEnquiryData>();
-                bag.Message.Add(emaildata.SubjectLine + " - " + ex.Message);
+                if (bag.Message == null) bag.Message = new List<string>();
+                bag.Message.Add((emaildata != null ? emaildata.SubjectLine + " - " : string.Empty) + ex.Message);
                 return bag;
             }
 
@@ -212,6 +213,7 @@ namespace Solvalix.Gemini.Infrastructure.Breeze
                         {
                             // A failed acknowledgement is logged and reported, but processing
                             // carries on.
+                            if (bag.Message == null) bag.Message = new List<string>();
                             bag.Message.Add(ex.Message);
                             new LogManager(this).LogError(ex, "Breeze Acknowledge error");
                         }
