@@ -48,10 +48,10 @@ namespace Solvalix.Gemini.Infrastructure.Breeze
 			var comment      = new IssueComment();
 			var phoneData    = enquiry.EnquiryData.FromJson<PhoneEnquiryData>();
 
-			// The comment text is taken from the phone description, and the comment is stored
-			// before IssueManager builds the returned dto.
+			// The comment text is taken from the phone description, and IssueManager stores the
+			// comment and builds the returned dto.
 			comment.Comment = phoneData.Description;
-			comment = GeminiContext.IssueComments.Create(comment);
+			comment.IssueId = enquiry.IssueId.Value;
 
 			var commentDto = IssueManager.IssueCommentCreate(comment); 
 			return commentDto;
