@@ -48,10 +48,10 @@ namespace Solvalix.Gemini.Infrastructure.Breeze
 			var comment      = new IssueComment();
 			var smsData = enquiry.EnquiryData.FromJson<SmsEnquiryData>();
 			
-			// The comment text is the SMS message, and the comment is stored before IssueManager
-			// builds the returned dto.
+			// The comment text is the SMS message, and IssueManager stores the comment and builds
+			// the returned dto.
 			comment.Comment = smsData.Message;
-			comment = GeminiContext.IssueComments.Create(comment);
+			comment.IssueId = enquiry.IssueId.Value;
 
 			var commentDto = IssueManager.IssueCommentCreate(comment); 
 			return commentDto;
