@@ -48,10 +48,10 @@ namespace Solvalix.Gemini.Infrastructure.Breeze
 			var comment      = new IssueComment();
 			var websiteData   = enquiry.EnquiryData.FromJson<WebsiteEnquiryData>();
 
-			// Only the message body is used for the comment, and it is stored before IssueManager
-			// builds the returned dto.
+			// Only the message body is used for the comment, and IssueManager stores it and builds
+			// the returned dto.
+			comment.IssueId = enquiry.IssueId.Value;
 			comment.Comment = websiteData.MessageBody;
-			comment = GeminiContext.IssueComments.Create(comment);
 
 			var commentDto = IssueManager.IssueCommentCreate(comment); 
 			return commentDto;
