@@ -66,7 +66,7 @@ namespace Solvalix.Gemini.Infrastructure
 
         public static DateTime LastDayOfWeek(this DateTime dt)
         {
-            var ldow = FirstDayOfWeek(dt).AddDays(7);
+            var ldow = FirstDayOfWeek(dt).AddDays(6);
             return ldow;
         }
 
