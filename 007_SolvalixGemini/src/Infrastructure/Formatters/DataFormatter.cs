@@ -33,11 +33,11 @@ namespace Solvalix.Gemini.Infrastructure.Formatters
             // that parameter, so the value must fit it.
             var info = FormatColumn(userContext, issue, data, column);
 
-            // Handlers that leave FormattedData unset, such as EstimatedEffort, ComponentNames,
-            // Description and Resolution, fall back to the raw value's ToString here. A null value
-            // leaves the cell unformatted.
+            // Handlers that leave FormattedData unset, such as EstimatedEffort, ComponentNames
+            // and Resolution, fall back to the raw value's HTML-encoded ToString here. A null
+            // value leaves the cell unformatted.
             if (info.FormattedData == null && data != null)
-                info.FormattedData = data.ToString();
+                info.FormattedData = Encoder.HtmlEncode(data.ToString());
 
             return info;
         }
@@ -697,6 +697,9 @@ namespace Solvalix.Gemini.Infrastructure.Formatters
             column.Attribute = ItemAttributeVisibility.Description;
             column.headerCssClass = "align-left";
             column.cssClass = "align-left edit-enabled";
+            // The description is stored as HTML (script tags removed) and shows as the item page
+            // shows it.
+            if (data != null) column.FormattedData = data;
 
             return column;
         }
