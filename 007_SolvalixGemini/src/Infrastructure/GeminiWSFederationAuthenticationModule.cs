@@ -214,7 +214,7 @@ namespace Solvalix.Gemini.Infrastructure
 
         public override void RedirectToIdentityProvider(string uniqueId, string returnUrl, bool persist)
         {            
-            if (!returnUrl.EndsWith("/"))
+            if (!returnUrl.EndsWith("/") && !returnUrl.Contains("?"))
             {
                 returnUrl = returnUrl + "/";
             }
