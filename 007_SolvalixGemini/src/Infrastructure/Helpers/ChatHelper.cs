@@ -77,11 +77,11 @@ namespace Solvalix.Gemini.Infrastructure.Helpers
 
             MatchCollection groupleader = issueIdRegex.Matches(value);
 
-            foreach (Match match in groupleader)
+            foreach (Match match in groupleader.Cast<Match>().Reverse())
             {
                 if (match.Success)
                 {
-                    value = value.Replace(match.Value, @"<a href='" + baseUrl + "workspace/0/item/" + match.Groups[2].Value + "' target='_blank'>" + match.Value + "</a>");
+                    value = value.Substring(0, match.Index) + @"<a href='" + baseUrl + "workspace/0/item/" + match.Groups[2].Value + "' target='_blank'>" + match.Value + "</a>" + value.Substring(match.Index + match.Length);
                 }
             }
 
@@ -94,9 +94,9 @@ namespace Solvalix.Gemini.Infrastructure.Helpers
 
             var result = urlRegex.Matches(input);
 
-            foreach (Match match in result)
+            foreach (Match match in result.Cast<Match>().Reverse())
             {
-                input = input.Replace(match.Value, @"<a href='" + match.Value + "' target='_blank'>" + match.Value + "</a>");
+                input = input.Substring(0, match.Index) + @"<a href='" + match.Value + "' target='_blank'>" + match.Value + "</a>" + input.Substring(match.Index + match.Length);
             }
 
             return input;
