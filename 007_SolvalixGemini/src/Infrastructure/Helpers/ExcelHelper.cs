@@ -385,7 +385,7 @@ namespace Solvalix.Gemini.Infrastructure.Helpers
                         cell.Style.Font.UnderlineStyle = UnderlineStyle.Single;
                         cell.Style.Font.Color = System.Drawing.Color.Blue;
 
-                        cell.Formula = string.Format(@"=HYPERLINK(""{0}"", ""{1}"")", colinf.cssClass, colinf.FormattedData);
+                        cell.Formula = string.Format(@"=HYPERLINK(""{0}"", ""{1}"")", EscapeFormulaText(colinf.cssClass), EscapeFormulaText(colinf.FormattedData));
 
                         if (string.Compare(option, "html", StringComparison.InvariantCultureIgnoreCase) == 0)
                         {
@@ -588,11 +588,14 @@ namespace Solvalix.Gemini.Infrastructure.Helpers
             var definitionsRow = appData.Rows[0];
             
             if (appData.NamedRanges["URL"] != null)
-                appData.NamedRanges["URL"].Range.Value = NavigationHelper.GetIssuesPageUrl(card.Id, gridManager.UserContext.Config.Url);
+            {
+                var reportUrl = NavigationHelper.GetIssuesPageUrl(card.Id, gridManager.UserContext.Config.Url);
+                appData.NamedRanges["URL"].Range.Value = reportUrl;
+                appData.Columns[appData.NamedRanges["URL"].Range.FirstColumnIndex].Width = (reportUrl ?? string.Empty).Length * 256;
+            }
             if (appData.NamedRanges["DATE"] != null)
             {
                 appData.NamedRanges["DATE"].Range.Value = DateTime.Now;
-                appData.Columns[appData.NamedRanges["URL"].Range.FirstColumnIndex].Width = gridManager.UserContext.Project.HomePageUrl.Count() * 256;
             }
             if (appData.NamedRanges["NAME"] != null)
                 appData.NamedRanges["NAME"].Range.Value = gridManager.UserContext.User.Fullname;
@@ -1149,7 +1152,7 @@ namespace Solvalix.Gemini.Infrastructure.Helpers
                                 var cell = ws.Cells[r, j];
                                 cell.Style.Font.UnderlineStyle = UnderlineStyle.Single;
                                 cell.Style.Font.Color = System.Drawing.Color.Blue;
-                                cell.Formula = string.Format(@"=HYPERLINK(""{0}"", ""{1}"")", colinf.cssClass, colinf.FormattedData);
+                                cell.Formula = string.Format(@"=HYPERLINK(""{0}"", ""{1}"")", EscapeFormulaText(colinf.cssClass), EscapeFormulaText(colinf.FormattedData));
                                 maxColLength[j] = 12;
                             }
                             else if (colinf.field != null && colinf.field.StartsWith(refFormatTime) && colinf.field.EndsWith("}") && colinf.field.Contains("historydate", StringComparison.InvariantCultureIgnoreCase) && historyAll.Count() > 0)
@@ -1367,6 +1370,11 @@ namespace Solvalix.Gemini.Infrastructure.Helpers
             }           
 
             return ef;
+        }
+
+        private static string EscapeFormulaText(string text)
+        {
+            return text == null ? null : text.Replace("\"", "\"\"");
         }
 
         private static string GetReportTemplatePath(string folder, string template, string extension)
