@@ -81,9 +81,9 @@ namespace Solvalix.Gemini.Infrastructure.Helpers
                 // An unknown or generic content type (such as application/octet-stream) falls back
                 // to matching on the file extension.
                 default:
-                    // The overload already prefixes assetsUrl, so the result here gets assetsUrl
-                    // twice once line 85 adds it again.
-                    path = GetFileAttachmentIconPath(assetsUrl, fileExtension);
+                    // The overload prefixes the URL it is given, so an empty one is passed here and
+                    // assetsUrl is added once below.
+                    path = GetFileAttachmentIconPath("", fileExtension);
                     break;
             }
 
