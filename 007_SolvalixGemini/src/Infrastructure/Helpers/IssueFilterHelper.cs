@@ -1469,7 +1469,7 @@ namespace Solvalix.Gemini.Infrastructure.Helpers
             from = !from.HasValue() || data.Find(i => i.IsSelected) != null ? string.Empty : from;
           
             data.Add(new ListItem() { ItemId = field.ToString(), ItemLabel = label, ItemText = from ,IsSelected=from.HasValue()});
-            data.Add(new ListItem() { ItemId = field + "_to", ItemLabel = label, ItemText = to, IsSelected = from.HasValue() && data.Find(i=>i.IsSelected)==null });
+            data.Add(new ListItem() { ItemId = field + "_to", ItemLabel = label, ItemText = to, IsSelected = to.HasValue() && (from.HasValue() || data.Find(i=>i.IsSelected)==null) });
 
             return GetDateFilter(field.ToString(), label, data);
         }
