@@ -243,7 +243,7 @@ namespace Solvalix.Gemini.Infrastructure.Helpers
                  
         public static string GetAttachmentCustomFieldUrl(int projectId, string projectCode, int issueId, int cardId, string fileName, int customFieldDataId) => GetAttachmentCustomFieldUrl(projectId, projectCode, issueId, cardId, fileName, customFieldDataId, null);
 
-        public static string GetAttachmentCustomFieldUrl(int projectId, string projectCode, int issueId, int cardId, string fileName, int customFieldDataId, DateTime? asOf) => $"{GetIssuePageUrl(projectId, projectCode, issueId, cardId, string.Empty, asOf)}/customfield/attachment?customfielddataid={customFieldDataId}";
+        public static string GetAttachmentCustomFieldUrl(int projectId, string projectCode, int issueId, int cardId, string fileName, int customFieldDataId, DateTime? asOf) => $"{GetIssuePageUrl(projectId, projectCode, issueId, cardId, string.Empty)}/customfield/attachment?customfielddataid={customFieldDataId}{(asOf.HasValue ? "&asof=" + asOf.Value.ToString("yyyy-MM-dd HH:mm:ss") : string.Empty)}";
 
         /// <summary>
         /// The project code is inserted raw here, not escaped, unlike the ProjectDto-based methods.
