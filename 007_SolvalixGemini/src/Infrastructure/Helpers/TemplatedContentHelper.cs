@@ -191,6 +191,7 @@ namespace Solvalix.Gemini.Infrastructure.Helpers
             {
                 //allow the users to manage other projects as well
                 var assignedProjects = content.GetAssociatedProjects();
+                var assignedCount = assignedProjects.Count;
                 // Keeps the existing links to projects the user cannot manage, so a non-admin save
                 // cannot drop them.
                 assignedProjects.RemoveAll(p => controller.PermissionsManager.IsInRole(controller.Cache.Projects.Get(p), Roles.ManageProject));
@@ -199,8 +200,9 @@ namespace Solvalix.Gemini.Infrastructure.Helpers
                 projects.AddRange(assignedProjects);
 
                 // A non-admin must end with at least one project, otherwise the content would
-                // apply to all projects.
-                if (!projects.Any())
+                // apply to all projects, and may not edit content tied only to projects they cannot
+                // manage.
+                if (!projects.Any() || (assignedCount > 0 && assignedProjects.Count == assignedCount))
                     throw new SecurityException("No permissions for saving this templated content");
             }
 
