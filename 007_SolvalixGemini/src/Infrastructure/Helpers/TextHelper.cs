@@ -27,7 +27,7 @@ namespace Solvalix.Gemini.Infrastructure.Helpers
                 string repl = match.Value;
                 // The class check is case-sensitive and must find the word past index 0. A tag
                 // written with class='...' in single quotes gets no change.
-                repl = repl.IndexOf("class", StringComparison.Ordinal) > 0 ? repl.Replace("class=\"", "class=\"no-chosen ") : repl.Replace("select", "select class=\"no-chosen\"");
+                repl = repl.IndexOf("class", StringComparison.Ordinal) > 0 ? repl.Replace("class=\"", "class=\"no-chosen ") : repl.Insert("<select".Length, " class=\"no-chosen\"");
 
                 // This replaces every copy of the tag text, so identical tags found again later in
                 // the loop are matched a second time.
