@@ -29,7 +29,10 @@ namespace Solvalix.Gemini.Infrastructure
                     e.Upgrade();
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Trace.TraceError("Database upgrade failed: {0}", ex);
+            }
         }
     }
 
