@@ -170,7 +170,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                             if(fileName.HasValue())
                             customFieldDto.FormattedData = String.Format("<a href='{0}{1}'>{2}</a>", UserContext.Url,
                                                        Helpers.NavigationHelper.GetAttachmentCustomFieldUrl(issue.Entity.ProjectId,
-                                                        issue.Project.EscapedCode, issue.Id, UserContext.Card.Id, fileName, customField.Id,issue.AsOf), fileName);
+                                                        issue.Project.EscapedCode, issue.Id, UserContext.Card.Id, fileName, customField.Id,issue.AsOf), Microsoft.Security.Application.Encoder.HtmlEncode(fileName));
                             }
 
                         break;
@@ -268,7 +268,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                             // so both "\n" and "\r\n" become CRLF before encoding. The encoder
                             // turns CRLF into "&#13;&#10;", which is then replaced by "<br/>". The
                             // result is that only the break tags, not user text, end up as markup.
-                            customFieldDto.FormattedData = Microsoft.Security.Application.Encoder.HtmlEncode(customField.Data.Replace("\r\n", "<br/>").Replace("\n", "<br/>")
+                            customFieldDto.FormattedData = Microsoft.Security.Application.Encoder.HtmlEncode((customField.Data ?? string.Empty).Replace("\r\n", "<br/>").Replace("\n", "<br/>")
                                                                            .Replace("<br/>", "\r\n"))
                                                                            .Replace("&#13;&#10;", "<br/>");
                         break;
@@ -727,7 +727,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                     // commas are turned into '|' before comparing. The old value is shown with
                     // commas in the log.
                     if (entity.Data != customFieldData.Data.Replace(',', '|'))
-                        issueAuditManager.LogChange(issueAudit, Permissions.ItemAttributeVisibility.Field, customFieldDefinition.Id.ToString(), string.Empty, string.Empty, customFieldDefinition.Name + ": " + entity.Data.Replace("|", ","), customFieldData.Data);
+                        issueAuditManager.LogChange(issueAudit, Permissions.ItemAttributeVisibility.Field, customFieldDefinition.Id.ToString(), string.Empty, string.Empty, customFieldDefinition.Name + ": " + (entity.Data ?? string.Empty).Replace("|", ","), customFieldData.Data);
                                               break;
                 
                 case CustomField.TYPE_DATE:
@@ -864,7 +864,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                     if (logAudit && oldValue != entity.Data)
                     {
                         //in audit log - changed value to be updated to the value of Lookup. Done for formatting in auditHtml
-                        var oldValues = oldValue.TrimEnd('|').Replace("|", ",");
+                        var oldValues = (oldValue ?? string.Empty).TrimEnd('|').Replace("|", ",");
                         var newValue = entity.Data.TrimEnd('|').Replace("|", ",");
 
                         if(!customFieldDefinition.IsStaticLookup)
