@@ -28,12 +28,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                     // added before the throw stay subscribed.
                     try
                     {
-                        // This block does not check result before calling Create. It then sets
-                        // result to the instance it creates.
+                        // This block calls Create only when result is still null, and otherwise
+                        // reuses the shared instance.
                         if (i.Equals(typeof(IIssueAfterListener)))
                         {
-                            IIssueAfterListener plugin = (IIssueAfterListener)Create(t);
-                            result = plugin;
+                            IIssueAfterListener plugin = result == null ? (IIssueAfterListener)Create(t) : result as IIssueAfterListener;
+
+                            if (result == null)
+                            {
+                                // new instance
+                                result = plugin;
+                            }
 
                             AfterIssueCreatedEvent += plugin.AfterCreate;
 
