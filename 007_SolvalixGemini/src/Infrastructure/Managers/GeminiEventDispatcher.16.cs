@@ -215,7 +215,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                         // Feeds this handler's result to the next handler. Without it every
                         // handler would see the original entity and earlier changes would be lost
                         // from their view.
-                        args.User = entity;
+                        args.Entity = entity;
                     }
                 }
             }
