@@ -202,17 +202,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         }
 
         /// <summary>
-        /// Only "Any" reflects the filter; the Pending, Failed and Passed entries are always
-        /// unselected. Their ids are the TestResult enum values as integers.
+        /// Each entry is selected when the filter holds its id; the Pending, Failed and Passed
+        /// ids are the TestResult enum values as integers.
         /// </summary>
         public List<ListItem> GetTesting(TestCaseFilter filter)
         {
             List<int> testfilter = filter.GetTestFilter();
             return new List<ListItem>() {
                 new ListItem { IsSelected = testfilter.Contains(-1), ItemId = (-1).ToString(), ItemText = GetResource(ResourceKeys.Any), ItemLabel = GetResource(ResourceKeys.Any) },
-                new ListItem { IsSelected = false, ItemId = ((int)TestResult.Pending).ToString(), ItemText = GetResource(ResourceKeys.Pending), ItemLabel = GetResource(ResourceKeys.Pending)},
-                new ListItem { IsSelected = false, ItemId =  ((int)TestResult.Failed).ToString(), ItemText = GetResource(ResourceKeys.Failed), ItemLabel = GetResource(ResourceKeys.Failed)},
-                new ListItem { IsSelected = false, ItemId = ((int)TestResult.Passed).ToString(), ItemText = GetResource(ResourceKeys.Passed), ItemLabel = GetResource(ResourceKeys.Passed) }
+                new ListItem { IsSelected = testfilter.Contains((int)TestResult.Pending), ItemId = ((int)TestResult.Pending).ToString(), ItemText = GetResource(ResourceKeys.Pending), ItemLabel = GetResource(ResourceKeys.Pending)},
+                new ListItem { IsSelected = testfilter.Contains((int)TestResult.Failed), ItemId =  ((int)TestResult.Failed).ToString(), ItemText = GetResource(ResourceKeys.Failed), ItemLabel = GetResource(ResourceKeys.Failed)},
+                new ListItem { IsSelected = testfilter.Contains((int)TestResult.Passed), ItemId = ((int)TestResult.Passed).ToString(), ItemText = GetResource(ResourceKeys.Passed), ItemLabel = GetResource(ResourceKeys.Passed) }
             };
         }
 
