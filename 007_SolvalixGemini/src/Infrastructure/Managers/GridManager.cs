@@ -121,6 +121,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                         // real change and the ratio is worked out again. The columns still to be
                         // sized then take up or give back the width the clamp failed to absorb.
                         totalWidth += (newValue - column.width);
+                        numFluidColumns -= column.width;
                         currentRatio = GetCurrentRatio(availableWidth, numFluidColumns, totalWidth);
 
                         newValues[i - 1] = newValue;
