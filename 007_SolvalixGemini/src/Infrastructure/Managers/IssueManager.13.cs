@@ -178,7 +178,9 @@ namespace Solvalix.Gemini.Infrastructure.Managers
             // FieldChanged is parsed as an attribute name, ignoring case.
             ItemAttributeVisibility field = (ItemAttributeVisibility)Enum.Parse(typeof(ItemAttributeVisibility), audit.Entity.FieldChanged, true);
 
-            switch (field)
+            // Custom field entries hold a field id rather than an attribute name, so they always
+            // take the default formatting.
+            switch (audit.Entity.IsCustom ? (ItemAttributeVisibility?)null : field)
             {
                 case ItemAttributeVisibility.Description:
                 case ItemAttributeVisibility.Files:
