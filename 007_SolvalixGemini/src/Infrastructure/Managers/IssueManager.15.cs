@@ -117,8 +117,8 @@ namespace Solvalix.Gemini.Infrastructure.Managers
             {
                 source.Entity.DueDate = null;
             }
-            // This check, the milestone modified date check and the created date check all write
-            // to the same Created field, so failing any one of the three hides the created date.
+            // This check and the created date check both write to the same Created field, so
+            // failing either one hides the created date.
             if (!UserContext.PermissionsManager.CanDoAction(UserAction.View, ItemAttributeVisibility.MStoneCreatedDateIsVisible, source.Project, source))
             {
                 source.Entity.Created = default(DateTime);
@@ -135,7 +135,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
             }
             if (!UserContext.PermissionsManager.CanDoAction(UserAction.View, ItemAttributeVisibility.MStoneModifiedDateIsVisible, source.Project, source))
             {
-                source.Entity.Created = default(DateTime);
+                source.Entity.Revised = default(DateTime);
             }
             if (!UserContext.PermissionsManager.CanDoAction(UserAction.View, ItemAttributeVisibility.EstimatedHoursIsVisible, source.Project, source))
             {
