@@ -260,9 +260,9 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                                 slaStarted = entity.SLAStatusDate == null ? entity.Created.ToUtc(UserContext.User.TimeZone).ToLocal(tz) : entity.SLAStatusDate.Value.ToLocal(tz);
                             }
 
-                            // "Now" falls back to the user's zone only when the SLA has no zone of
-                            // its own.
-                            now = DateTime.UtcNow.ToLocal(tz == null ? UserContext.User.TimeZone : tz);
+                            // "Now" uses the user's zone when the SLA has no zone of its own or is
+                            // 24x7, matching the zone of the start above.
+                            now = DateTime.UtcNow.ToLocal((tz == null || sla.Is24x7) ? UserContext.User.TimeZone : tz);
 
                             // With no calendar, no day is treated as non-working.
                             var calendarDays = calendar == null ? new List<DateTime>() : calendar.CombinedNonWorkingDays;
