@@ -127,7 +127,8 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                 IssueTimeTrackingDto dto = new IssueTimeTrackingDto(time);
 
                 var user = _userManager.Get(time.UserId);
-                dto.Fullname = user.Fullname;
+                if (user != null)
+                    dto.Fullname = user.Fullname;
 
                 if (time.TimeTypeId.HasValue)
                     dto.TimeType = Cache.Meta.TimeTypeGet(time.TimeTypeId.Value).Label;
@@ -154,11 +155,11 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
             // Description, custom field display text and comment text are rewritten in place on
             // the dto, so the call mutates the issue passed in.
-            issue.Entity.Description = linkFinder.Replace(issue.Description, evaluator);
+            issue.Entity.Description = issue.Description == null ? null : linkFinder.Replace(issue.Description, evaluator);
 
-            issue.CustomFields.ForEach(c => c.FormattedData = linkFinder.Replace(c.FormattedData, evaluator));
+            issue.CustomFields.ForEach(c => c.FormattedData = c.FormattedData == null ? null : linkFinder.Replace(c.FormattedData, evaluator));
 
-            issue.Comments.ForEach(c => c.Entity.Comment = linkFinder.Replace(c.Entity.Comment, evaluator));
+            issue.Comments.ForEach(c => c.Entity.Comment = c.Entity.Comment == null ? null : linkFinder.Replace(c.Entity.Comment, evaluator));
         }
 
         private string ProcessLinkQualifier(Match match)
@@ -265,7 +266,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
             // Falls back to project-wide defaults when the chosen type has none; the flag records
             // whether type-specific defaults applied.
-            if (defaults == null && issue.Entity.TypeId != 0)
+            if (defaults == null && (issue.Entity.TypeId != 0 || typeId.HasValue))
             {
                 defaults = project.DefaultValues[null];
                 _hasTypeDefaults = false;
