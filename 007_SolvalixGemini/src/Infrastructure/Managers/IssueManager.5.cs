@@ -397,7 +397,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
             foreach (var file in files)
             {
                 if (!UserContext.PermissionsManager.CanDoAction(UserAction.View, ItemAttributeVisibility.SourceControl,
-                        _projectManager.Get(file.Id).Entity, Get(file.IssueId), 0))
+                        Get(file.IssueId).Project, Get(file.IssueId), 0))
                     continue;
 
                 results.Add(file);
