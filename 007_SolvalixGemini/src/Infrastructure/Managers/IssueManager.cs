@@ -275,6 +275,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
             }
 
             bool isNowClosed = false;
+            DateTime? closedDateStamp = null, resolvedDateStamp = null;
 
             if (entity.StatusId != original.StatusId)
             {
@@ -287,7 +288,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                 if (closedStatuses.Contains(entity.StatusId) && !closedStatuses.Contains(original.StatusId))
                 {
                     entity = GeminiEventDispatcher.Instance.BeforeIssueClosedDispatcher(UserContext, entity, original);
-                    entity.ClosedDate = DateTime.UtcNow;
+                    entity.ClosedDate = closedDateStamp = DateTime.UtcNow;
                     isNowClosed = true;
                 }
                 else if (!closedStatuses.Contains(entity.StatusId))
@@ -307,7 +308,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                 // them.
                 if (finalchecks.Contains(entity.ResolutionId) && !finalchecks.Contains(original.ResolutionId))
                 {
-                    entity.ResolvedDate = DateTime.UtcNow;
+                    entity.ResolvedDate = resolvedDateStamp = DateTime.UtcNow;
                 }
                 else if (!finalchecks.Contains(entity.ResolutionId))
                 {
@@ -332,10 +333,10 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                 entity = GeminiEventDispatcher.Instance.BeforeIssueUpdatedDispatcher(UserContext, entity, original);
             }
 
-            // Dates set above are already UTC, and dates from pre-update handlers are brought to
-            // UTC here before the entity is stored.
-            entity.ClosedDate = entity.ClosedDate.ToUtc(UserContext.User.TimeZone);
-            entity.ResolvedDate = entity.ResolvedDate.ToUtc(UserContext.User.TimeZone);
+            // Dates stamped above are already UTC and are kept; other dates (the caller's, in the
+            // user's zone, or ones the pre-update handler set) are brought to UTC here.
+            if (entity.ClosedDate != closedDateStamp) entity.ClosedDate = entity.ClosedDate.ToUtc(UserContext.User.TimeZone);
+            if (entity.ResolvedDate != resolvedDateStamp) entity.ResolvedDate = entity.ResolvedDate.ToUtc(UserContext.User.TimeZone);
             
             // The cached DTO for this Id is evicted before Convert and Get below, so they do not
             // return stale data.
