@@ -1588,7 +1588,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
             // List<int>.Find returns 0, the default for int, when nothing matches. Comparing its
             // result to 0 therefore means "no match", and this only works because real ids are
             // never 0.
-            if (issueComponents.Find(c => ids.Contains(c)) == 0)
+            if (issueComponents.Find(c => ids.Contains(c)) != 0)
               return false;
           }
         }
@@ -1775,7 +1775,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
       {
         d1 = ParseDateString.GetDateForString(filter.TimeLoggedAfter);
         if (d1 != null)
-          if (issue.TimeEntries.Find(t => t.Entity.EntryDate < d1.Value.Date) == null)
+          if (issue.TimeEntries.Find(t => t.Entity.EntryDate >= d1.Value.Date) == null)
             return false;
       }
 
@@ -1783,7 +1783,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
       {
         d1 = ParseDateString.GetDateForString(filter.TimeLoggedBefore);
         if (d1 != null)
-          if (issue.TimeEntries.Find(t => t.Entity.EntryDate >= d1.Value.AddDays(1).Date) == null)
+          if (issue.TimeEntries.Find(t => t.Entity.EntryDate < d1.Value.AddDays(1).Date) == null)
             return false;
       }
 
@@ -2115,9 +2115,9 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                
               if (customField.Entity.IsCombo)
               {
-                // cfkey.Value is split here, not checkValue, so any "~!" prefix stays on the first
-                // entry.
-                List<string> vals = cfkey.Value.SplitEntries(string.Empty);
+                // checkValue is split here, so any "~!" prefix has already been removed from the
+                // first entry.
+                List<string> vals = checkValue.SplitEntries(string.Empty);
                 bool compareResult = false;
                 foreach (var item in vals)
                 {
@@ -2132,7 +2132,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
               }
               else if (!customField.Entity.CanMultiSelect)
               {
-                List<string>  vals = cfkey.Value.SplitEntries(string.Empty);
+                List<string>  vals = checkValue.SplitEntries(string.Empty);
                 bool compareResult = false;
                 foreach (var item in vals)
                 {
@@ -2147,7 +2147,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
               }
               else
               {
-                List<string> vals = cfkey.Value.SplitEntries(string.Empty);
+                List<string> vals = checkValue.SplitEntries(string.Empty);
                 bool found = false;
                 foreach (var v in vals)
                 {
@@ -2176,8 +2176,8 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
       if (filter.OnlySLAItems)
       {
-        // OnlySLAItems rejects items that carry an SLA id or an SLA resolution.
-        if (issue.Entity.SLAId != null || issue.Entity.SLAResolution != null)
+        // OnlySLAItems rejects items that carry neither an SLA id nor an SLA resolution.
+        if (issue.Entity.SLAId == null && issue.Entity.SLAResolution == null)
           return false;
       }
 
