@@ -394,7 +394,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
             List<IssueStatusDto> moveToStatuses = new List<IssueStatusDto>();
             // StatusGet returns the per-request cached DTO, so setting Disabled below also changes
             // that cached instance for later callers in this request.
-            transitions.ForEach(t => moveToStatuses.Add(StatusGet(t.StatusId)));
+            transitions.ForEach(t => { IssueStatusDto s = StatusGet(t.StatusId); if (s != null) moveToStatuses.Add(s); });
 
             // Only the targets are sorted; the current status stays first in ret.
             moveToStatuses.Sort();
@@ -870,8 +870,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
                 var project = projectManager.Get(proj);
 
-                // Unknown projects are skipped here; the type, priority and severity versions
-                // below dereference the project directly.
+                // Unknown projects are skipped here and in the type, priority and severity versions.
                 if (project != null)
                 {
                     int tempId = project.Entity.TemplateId;
@@ -903,7 +902,12 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                 if (proj == 0)
                     return TypeGetAll();
 
-                int tempId = projectManager.Get(proj).Entity.TemplateId;
+                var project = projectManager.Get(proj);
+
+                if (project == null)
+                    continue;
+
+                int tempId = project.Entity.TemplateId;
 
                 if (types.Find(s => s.Entity.TemplateId == tempId) == null)
                     types.AddRange(TypeGetAll(tempId));
@@ -927,7 +931,12 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                 if (proj == 0)
                     return PriorityGetAll();
 
-                int tempId = projectManager.Get(proj).Entity.TemplateId;
+                var project = projectManager.Get(proj);
+
+                if (project == null)
+                    continue;
+
+                int tempId = project.Entity.TemplateId;
 
                 if (priorities.Find(s => s.Entity.TemplateId == tempId) == null)
                     priorities.AddRange(PriorityGetAll(tempId));
@@ -951,7 +960,12 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                 if (proj == 0)
                     return SeverityGetAll();
 
-                int tempId = projectManager.Get(proj).Entity.TemplateId;
+                var project = projectManager.Get(proj);
+
+                if (project == null)
+                    continue;
+
+                int tempId = project.Entity.TemplateId;
 
                 if (severities.Find(s => s.Entity.TemplateId == tempId) == null)
                     severities.AddRange(SeverityGetAll(tempId));
