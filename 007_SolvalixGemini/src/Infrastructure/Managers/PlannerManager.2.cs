@@ -215,9 +215,8 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                             var label = version.Find(l => string.Compare(l.Label, issue.FixedInVersion, StringComparison.InvariantCultureIgnoreCase) == 0);
                             if (label == null)
                             {
-                                // valueId is still 0 for this property, so an unmatched version
-                                // keys to 0 and not to its id.
-                                objects.Add(valueId);
+                                // An unmatched version keys to its own id.
+                                objects.Add(ver);
                             }
                             else
                             {
@@ -301,9 +300,13 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                        keys.OrderByDescending(x => x.Axis1Key);
                 }
             }
+            else
+            {
+                orderedKeys = keys.OrderBy(x => 0);
+            }
 
-            // ThenBy needs orderedKeys to be non-null, so this step and the final default sort
-            // depend on HasAxis1 being true.
+            // ThenBy needs orderedKeys to be non-null; with no axis it starts from a neutral,
+            // stable order.
             if (HasOrderBy)
             {
                 orderedKeys = IsAscending(PlannerView.OrderBySortDirection) ?
