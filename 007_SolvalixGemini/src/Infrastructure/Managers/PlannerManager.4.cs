@@ -149,9 +149,9 @@ namespace Solvalix.Gemini.Infrastructure.Managers
             else
                 values.Add(new Pair<string, string>(string.Empty, "0"));
 
-            // GetAxisValue returns its input when there is no project, so a null axis1Value would
-            // throw on ToString here.
-            values.Add(new Pair<string, string>(PlannerView.Axis1Property, GetAxisValue(PlannerView.Axis1Property,project,axis1Value).ToString()));
+            // GetAxisValue returns its input when there is no project, so a null axis1Value is
+            // passed on as an empty string rather than mapped.
+            values.Add(new Pair<string, string>(PlannerView.Axis1Property, axis1Value == null ? string.Empty : GetAxisValue(PlannerView.Axis1Property,project,axis1Value).ToString()));
 
             if (HasAxis2)
                 values.Add(new Pair<string, string>(PlannerView.Axis2Property, GetAxisValue(PlannerView.Axis2Property, project, axis2Value).ToString()));
