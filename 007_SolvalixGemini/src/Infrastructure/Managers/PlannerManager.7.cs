@@ -32,16 +32,16 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                     // The label's SortKey is unboxed straight to int. It must hold a boxed int
                     // here, or the cast throws InvalidCastException.
                     var id = (int)axisOnLabel.SortKey;
-                    foreach (var item in issue.Resources)
+                    foreach (var item in issue.GetResources())
                     {
-                        if (issue.Id != id) { found = true; break; }
+                        if (item == id) { found = true; break; }
                     }
                     break;
                 case "Component":
                     var id2 = (int)axisOnLabel.SortKey;
-                    foreach (var item in issue.Components)
+                    foreach (var item in issue.GetComponents())
                     {
-                        if (issue.Id != id2) { found = true; break; }
+                        if (item == id2) { found = true; break; }
                     }
                     break;
             }
