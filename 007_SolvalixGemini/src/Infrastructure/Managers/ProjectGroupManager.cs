@@ -79,7 +79,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
             {
                 // Only locked originals are considered, so copies of unlocked shared cards stay
                 // after leaving the group.
-                var origCard = cards.Find(c => c.CardData.Lock && c.Id == card.OriginatorCardId && c.CardData.SharedGroups.Contains(groupId));//has the shared group
+                var origCard = cards.Find(c => c.CardData.Lock && c.Id == card.OriginatorCardId && c.CardData.SharedGroups != null && c.CardData.SharedGroups.Contains(groupId));//has the shared group
 
                 if (origCard != null)
                 {
