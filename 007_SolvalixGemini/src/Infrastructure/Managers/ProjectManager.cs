@@ -148,9 +148,9 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 				defaults.Values.CommentVisibility = 1;
 
 			// A version id of 0 means no version and is left alone. Only an id that points at a
-			// deleted version is replaced, with the project's first version.
+			// deleted version is replaced, with the project's first version, or 0 if none is left.
 			if (defaults.Values.FixedInVersionId != 0 && Cache.Versions.Get(defaults.Values.FixedInVersionId) == null)
-				defaults.Values.FixedInVersionId = Cache.Versions.GetAll().Find(t => t.ProjectId == defaults.ProjectId).Id;
+				defaults.Values.FixedInVersionId = Cache.Versions.GetAll().Where(t => t.ProjectId == defaults.ProjectId).Select(t => t.Id).FirstOrDefault();
 
 			if (defaults.Values.AffectedVersionIds.Count > 0)
 			{
