@@ -296,7 +296,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                         // With the item list given, the colour follows the assignee's position in
                         // the combined resource list; without it, the id modulo 36 picks one of
                         // the 36 resource classes.
-                        var resourceId = issueDtos != null ? GetColorNumber(assinee != null ? assinee.Entity.Id : 0, issueDtos.SelectMany(i => i.Resources).Select(r => r.User.Entity.Id).ToList()) : assinee.Entity.Id % 36;
+                        var resourceId = issueDtos != null ? GetColorNumber(assinee != null ? assinee.User.Entity.Id : 0, issueDtos.SelectMany(i => i.Resources).Select(r => r.User.Entity.Id).ToList()) : assinee.Entity.Id % 36;
                         color = "resource-" + resourceId;
                     }
                     break;
