@@ -62,7 +62,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         private void LoadLanguage(int languageId)
         {
-            // The store is read here without the lock and checked again inside it, so each
+            // The caller holds the lock, and the store is checked again inside it, so each
             // language is loaded once even when several requests miss together.
             if (!_store.ContainsKey(languageId))
             {
@@ -107,10 +107,12 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         /// <param name="languageId">The language.</param>
         public void Invalidate(int languageId)
         {
-            // Removes outside the lock; the next GetContent call for this language reloads it from
+            // Removes under the lock; the next GetContent call for this language reloads it from
             // the database.
-            if (_store.ContainsKey(languageId)) {
-                _store.Remove(languageId);
+            lock (_sync) {
+                if (_store.ContainsKey(languageId)) {
+                    _store.Remove(languageId);
+                }
             }
         }
 
@@ -136,15 +138,20 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
             var languageId = _languageStore[language.ToLower()];
 
-            if (!_store.ContainsKey(languageId)) {
-                LoadLanguage(languageId);
+            Dictionary<string, TranslationContent> languageTranslation;
+            lock (_sync) {
+                if (!_store.ContainsKey(languageId)) {
+                    LoadLanguage(languageId);
+                }
+
+                languageTranslation = _store[languageId];
             }
 
             // A key missing from a loaded language also gives the default, which may be null.
-            if (!_store[languageId].ContainsKey(key))
+            if (!languageTranslation.ContainsKey(key))
                 return defaultValue;
 
-            return _store[languageId][key].Content;
+            return languageTranslation[key].Content;
         }
     }
 }
