@@ -204,26 +204,23 @@ namespace Solvalix.Gemini.Infrastructure.Managers
             ProjectManager pm = new ProjectManager(this);
             List<int> projectIds;
 
-            if (!_recentProjects.TryGetValue(userId, out projectIds))
+            lock (_recentProjects)
             {
-                lock (_recentProjects)
+                if (!_recentProjects.TryGetValue(userId, out projectIds))
                 {
-                    if (!_recentProjects.TryGetValue(userId, out projectIds))
+                    projectIds = GeminiContext.ProjectAudits.GetUserRecentProjects(userId);
+
+                    var loadedProjects = pm.Get(projectIds);
+
+                    foreach (var project in loadedProjects)
                     {
-                        projectIds = GeminiContext.ProjectAudits.GetUserRecentProjects(userId);
-
-                        var loadedProjects = pm.Get(projectIds);
-
-                        foreach (var project in loadedProjects)
+                        if (!UserContext.PermissionsManager.CanSeeArea(AreaVisibility.Administration, project))
                         {
-                            if (!UserContext.PermissionsManager.CanSeeArea(AreaVisibility.Administration, project))
-                            {
-                                projectIds.Remove(project.Entity.Id);
-                            }
+                            projectIds.Remove(project.Entity.Id);
                         }
-
-                        _recentProjects.Add(userId, projectIds);
                     }
+
+                    _recentProjects.Add(userId, projectIds);
                 }
             }
 
