@@ -680,6 +680,7 @@ namespace Solvalix.Gemini.Infrastructure
                         {
                             newtype.Id = found.Id;
                             _context.Meta.TypeUpdate(newtype);
+                            found = newtype;
                         }
 
                         // Duplicate process labels make Add throw, which rolls back the whole
