@@ -75,7 +75,7 @@ namespace Solvalix.Gemini.Infrastructure.Upgrades
                     }
                 }
             }
-            catch { } //silence errors
+            catch { throw; } //errors reach the caller
         }
     }
 }
