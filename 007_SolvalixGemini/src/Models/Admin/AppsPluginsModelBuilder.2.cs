@@ -68,8 +68,8 @@ namespace Solvalix.Gemini.Models.Admin
         public override string GetProperty(int id, string property)
         {
             var guid = Controller.Request["id"];
-            // The indexer throws if the GUID has never been saved into the switch map.
-            return  GeminiApp.Config.Plugins[guid].ToString();
+            // A GUID that has never been saved into the switch map reports as disabled.
+            return  (GeminiApp.Config.Plugins.ContainsKey(guid) && GeminiApp.Config.Plugins[guid]).ToString();
         }
 
         public override string SaveProperty(int id, string property, string value)
