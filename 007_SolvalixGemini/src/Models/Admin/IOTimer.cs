@@ -111,7 +111,7 @@ namespace Solvalix.Gemini.Models.Admin
         public override string GetProperty(int id, string property)
         {
             var guid = Controller.Request["id"];
-            return GeminiApp.Config.Plugins[guid].ToString();
+            return (GeminiApp.Config.Plugins.ContainsKey(guid) && GeminiApp.Config.Plugins[guid]).ToString();
         }
 
         public override string SaveProperty(int id, string property, string value)
