@@ -129,7 +129,7 @@ namespace Solvalix.Gemini.Models.Admin
             if (!Controller.UserManager.CanDelete(id))
             {
                 StringBuilder errors = new StringBuilder();
-                errors.AppendFormat("Unable to permanently remove {0}. <br/>", user.Fullname);
+                errors.AppendFormat("Unable to permanently remove {0}. <br/>", System.Web.HttpUtility.HtmlEncode(user.Fullname));
 
                 if (stats.Reported > 0)
                 {
@@ -151,7 +151,7 @@ namespace Solvalix.Gemini.Models.Admin
                 return errors.ToString();
             }
 
-            return $"Delete {user.Fullname} from Gemini?";
+            return $"Delete {System.Web.HttpUtility.HtmlEncode(user.Fullname)} from Gemini?";
         }
 
         public override string DeleteAction(int id)
@@ -600,9 +600,8 @@ namespace Solvalix.Gemini.Models.Admin
 
                     projectUser.AdditionalPermissions.AddRange(additionalPerms);
 
-                    // The dictionary indexer throws if the project's template has no item types,
-                    // because no key was added for that template.
-                    var types = templates[p.Entity.TemplateId];
+                    // A template with no item types has no key, so an empty list is used for it.
+                    var types = templates.ContainsKey(p.Entity.TemplateId) ? templates[p.Entity.TemplateId] : new List<IssueTypeDto>();
 
                     //Create Edit View
                     foreach (var it in types)
