@@ -59,7 +59,7 @@ namespace Solvalix.Gemini.Models.Admin
                 labels.Insert(0, new ProjectLabel() { Id = 0, Name = "No Label" });
                 StringBuilder sb = new StringBuilder("{");
                 foreach (var label in labels)
-                    sb.AppendFormat("'{0}':'{1}',", label.Id, label.Name);
+                    sb.AppendFormat("'{0}':'{1}',", label.Id, (label.Name ?? string.Empty).Replace("\\", "\\\\").Replace("'", "\\'"));
                 // Returns an object literal of id-to-name pairs plus a 'selected' key, with 0 when
                 // the project has no label.
                 sb.AppendFormat("'selected': '{0}'}}", project.LabelId.HasValue ? project.LabelId.Value : 0);
