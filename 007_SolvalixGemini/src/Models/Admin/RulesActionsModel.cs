@@ -124,12 +124,12 @@ namespace Solvalix.Gemini.Models.Admin
                             if (sla != null)
                                 value = "SLA to " + sla.Name;
                             else
-                                value = "SLA to " + action.Parameters[1];
+                                value = "SLA to " + (action.Parameters.Count > 1 ? action.Parameters[1] : string.Empty);
                         }
                         else if (value.Equals("resource", StringComparison.InvariantCultureIgnoreCase))
                         {
                             if (action.Parameters.Count > 1)
-                                value += " to " + action.Parameters[1].Replace("-3", "{Current User}").Replace("0", "None");
+                                value += " to " + (action.Parameters[1] == "0" ? "None" : action.Parameters[1].Replace("-3", "{Current User}"));
                         }
                         else if (value.Equals("followers", StringComparison.InvariantCultureIgnoreCase))
                         {
@@ -174,7 +174,7 @@ namespace Solvalix.Gemini.Models.Admin
                         if (sslaTemp != null)
                             value = "to " + sslaTemp.Name + " and clock will be " + apply;
                         else
-                            value = "to " + action.Parameters[0] + " and clock will be " + apply;
+                            value = "to " + (action.Parameters.Count == 0 ? slaId.ToString() : action.Parameters[0]) + " and clock will be " + apply;
 
                         ActionParameters.Add(value);
 
