@@ -147,7 +147,8 @@ namespace Solvalix.Gemini.Models.Admin
             foreach (SLADataModel sla in adminModel.SLAs)
             {
                 // An SLA with no CalendarId is looked up as calendar 0.
-                sla.WorkingDayCalendar = calendarManager.Get(sla.CalendarId.GetValueOrDefault()).Entity;
+                var calendar = calendarManager.Get(sla.CalendarId.GetValueOrDefault());
+                sla.WorkingDayCalendar = calendar != null ? calendar.Entity : null;
             }
 
             // Only rule sets tied to an SLA are candidates for the matches below.
