@@ -342,7 +342,7 @@ namespace Solvalix.Gemini.Models.Admin
                     cf.ListLimiter = Controller.Request["ComponentRestriction"];
                     break;
                 case "U":
-                    cf.ListLimiter = Controller.Request["GroupRestriction"].Split(',').ToDelimited("|");
+                    cf.ListLimiter = (Controller.Request["GroupRestriction"] ?? string.Empty).Split(',').ToDelimited("|");
                     break;
             }
 
