@@ -297,6 +297,8 @@ namespace Solvalix.Gemini.Models.Admin
                         workflow.ReferenceId = templateId;
 
                         workflow.Status = iType.Workflow.Status;
+
+                        workflow.AllowAll = iType.Workflow.AllowAll;
                     }
                     else
                     {
