@@ -70,7 +70,7 @@ namespace Solvalix.Gemini.Models.Admin
             // If sequence numbers are the same value, fall back on alphabetically sorting by title.
             if (x.Field.Label == null)
             {
-                return 1;
+                return y.Field.Label == null ? 0 : 1;
             }
 
             if (y.Field.Label == null)
