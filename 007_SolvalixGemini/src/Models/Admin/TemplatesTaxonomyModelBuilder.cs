@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Web;
 using System.Web.Mvc;
 
 using Solvalix.Foundation.Commons.Extensions;
@@ -102,14 +103,14 @@ namespace Solvalix.Gemini.Models.Admin
 
                 LanguageDto selectedLanguage = languageManager.Get(languageId);
 
-                return string.Format("If you remove item: '{0}'<br/>", ResourceManager.Instance.GetResource(template, selectedLanguage.Code, translationId, Resourcing.TaxonomyNoOverride)) +
-                       string.Format("from the '{0}' {1} template,<br/>'", template, selectedLanguage.Entity.Name) +
-                       string.Format("the language default ({0}) will be used instead.", ResourceManager.Instance.GetResource(selectedLanguage.Code, translationId, Resourcing.TaxonomyNoOverride));
+                return string.Format("If you remove item: '{0}'<br/>", HttpUtility.HtmlEncode(ResourceManager.Instance.GetResource(template, selectedLanguage.Code, translationId, Resourcing.TaxonomyNoOverride))) +
+                       string.Format("from the '{0}' {1} template,<br/>'", HttpUtility.HtmlEncode(template), HttpUtility.HtmlEncode(selectedLanguage.Entity.Name)) +
+                       string.Format("the language default ({0}) will be used instead.", HttpUtility.HtmlEncode(ResourceManager.Instance.GetResource(selectedLanguage.Code, translationId, Resourcing.TaxonomyNoOverride)));
             }
             else
             {
-                return string.Format("If you remove item: '{0}'<br/>", ResourceManager.Instance.GetResource(template, "default", translationId, Resourcing.TaxonomyNoOverride)) +
-                       string.Format("from the '{0}' default template,<br/>'", template) +
+                return string.Format("If you remove item: '{0}'<br/>", HttpUtility.HtmlEncode(ResourceManager.Instance.GetResource(template, "default", translationId, Resourcing.TaxonomyNoOverride))) +
+                       string.Format("from the '{0}' default template,<br/>'", HttpUtility.HtmlEncode(template)) +
                        "it will also be removed from all language variants (if used)";
             }
         }
