@@ -2,6 +2,7 @@ using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Gemini.Commons.Entity;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace Solvalix.Gemini.Models
 {
@@ -262,7 +263,8 @@ namespace Solvalix.Gemini.Models
                         // error during model binding.
                         try
                         {
-                            DateValue = DateTime.Parse(value);
+                            DateTime parsed;
+                            DateValue = _format != null && DateTime.TryParseExact(value, _format, CultureInfo.CurrentCulture, DateTimeStyles.None, out parsed) ? parsed : DateTime.Parse(value);
                         }
                         catch
                         {
