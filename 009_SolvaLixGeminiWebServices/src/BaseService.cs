@@ -247,6 +247,8 @@ namespace SolvaLix.Gemini.WebServices
 
 
 
+            using (webResponse)
+            {
             if (webResponse.StatusCode == HttpStatusCode.OK)
             {
                 if (requestType == RestConstants.RequestType.Delete)
@@ -261,6 +263,7 @@ namespace SolvaLix.Gemini.WebServices
             {
                 ThrowResponseException(webResponse);
                 throw new Exception(webResponse.StatusDescription);
+            }
             }
         }
 
