@@ -87,7 +87,7 @@ namespace SolvaLix.Gemini.WebServices
         /// </summary>
         public UserEN UpdateUserPassword(UserEN user, string password)
         {
-            return GetResponse<UserEN>(String.Format("/api/users.ashx/users/{0}/password/{1}", user.UserID, password), user, RestConstants.RequestType.Put);
+            return GetResponse<UserEN>(String.Format("/api/users.ashx/users/{0}/password/{1}", user.UserID, Uri.EscapeDataString(password)), user, RestConstants.RequestType.Put);
         }
 
         /// <summary>
