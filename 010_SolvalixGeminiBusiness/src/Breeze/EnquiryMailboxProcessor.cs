@@ -306,7 +306,7 @@ namespace Solvalix.Gemini.Business.Breeze
                             emailAttachment.ContentID = attachment.ContentID;
                             emailAttachment.ContentType = attachment.ContentType;
                             emailAttachment.Data = attachment.GetData();
-                            emailAttachment.Embedded = attachment.IsInline || emailData.Body.IndexOf(attachment.ContentID) > -1;
+                            emailAttachment.Embedded = attachment.IsInline || (!string.IsNullOrEmpty(attachment.ContentID) && emailData.Body.IndexOf(attachment.ContentID) > -1);
                             emailAttachment.FileName = attachment.Filename;
 
                             emailData.Attachments.Add(emailAttachment);
@@ -1169,7 +1169,8 @@ namespace Solvalix.Gemini.Business.Breeze
                    imap.SslProtocol == MailBee.Security.SecurityProtocol.Tls12 ||
                    imap.SslProtocol == MailBee.Security.SecurityProtocol.TlsAuto)
                 {
-                    imap.SslMode = MailBee.Security.SslStartupMode.UseStartTlsIfSupported;
+                    // Port 993 speaks TLS from the start; elsewhere STARTTLS is required.
+                    imap.SslMode = mailbox.ServerPort == 993 ? MailBee.Security.SslStartupMode.OnConnect : MailBee.Security.SslStartupMode.UseStartTls;
                 }  
             }
 
