@@ -449,7 +449,7 @@ namespace Solvalix.Gemini.Business
                 var doc = new XmlDocument();
                 doc.Load(HttpContext.Current.Server.MapPath("~/Web.config"));
                 var node = doc.SelectSingleNode("/configuration/system.web/authentication/@mode");
-                configuration.IsWindowsAuthentication = node.Value.Trim().ToLower() == "windows";
+                configuration.IsWindowsAuthentication = node != null && node.Value.Trim().ToLower() == "windows";
                 // The API key is cleared whenever this fallback path is taken.
                 configuration.ApiKey = string.Empty;
             }
