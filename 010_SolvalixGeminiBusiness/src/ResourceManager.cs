@@ -19,7 +19,7 @@ namespace Solvalix.Gemini.Business
 
 		/// <summary>
 		/// One lock guards the singleton and all loads and removals for templates and global
-		/// resources. Reads check the dictionaries without taking the lock.
+		/// resources. Lookups in GetResource also read the dictionaries under the lock.
 		/// </summary>
 		private static object _sync = new object();
         private static Dictionary<string, Dictionary<string, string>> _templates;
@@ -233,23 +233,21 @@ namespace Solvalix.Gemini.Business
             culture = culture.ToLower();
             id = id.ToLower();
 
-            if (!_global.ContainsKey(culture))
+            Dictionary<string, string> document;
+            lock (_sync)
             {
-                lock (_sync)
+                if (!_global.ContainsKey(culture))
                 {
-                    if (!_global.ContainsKey(culture))
-                    {
-                        LoadGlobal(culture);
-                    }
+                    LoadGlobal(culture);
                 }
+                _global.TryGetValue(culture, out document);
             }
-            if (!_global.ContainsKey(culture))
+            if (document == null)
             {
                 // Missing entries come back as "_" plus the lower-cased id, e.g. "_title", rather
                 // than null.
                 return "_" + id;
             }
-            Dictionary<string, string> document = _global[culture];
             if (!document.ContainsKey(id))
             {
                 return "_" + id;
@@ -274,36 +272,31 @@ namespace Solvalix.Gemini.Business
             id = id.ToLower();
             template = template.ToLower();
             string templateKey = GetTemplateKey(template, culture, null);
-            if (!_templates.ContainsKey(templateKey))
+            Dictionary<string, string> document;
+            lock (_sync)
             {
-                lock (_sync)
+                if (!_templates.ContainsKey(templateKey))
                 {
-                    if (!_templates.ContainsKey(templateKey))
-                    {
-                        LoadTemplate(culture, template, false);
-                    }
+                    LoadTemplate(culture, template, false);
                 }
-            }
-            if (!_templates.ContainsKey(templateKey))
-            {
-                // From here the lookup uses the culture-neutral dictionary, which is keyed by the
-                // bare template name.
-                templateKey = template;
-                lock (_sync)
+                if (!_templates.ContainsKey(templateKey))
                 {
+                    // From here the lookup uses the culture-neutral dictionary, which is keyed by the
+                    // bare template name.
+                    templateKey = template;
                     if (!_templates.ContainsKey(templateKey))
                     {
                         LoadTemplate(culture, template, true);
                     }
                 }
+                _templates.TryGetValue(templateKey, out document);
             }
-            if (!_templates.ContainsKey(templateKey) && !_templates.ContainsKey(template))
+            if (document == null)
             {
                 return GetResource(culture, id, options);
             }
 
             string resourceKey = id;
-            Dictionary<string, string> document = _templates[templateKey];
             // Ids missing from the template fall through to the global resources, not to the
             // culture-neutral template.
             if (!document.ContainsKey(resourceKey))
@@ -322,15 +315,9 @@ namespace Solvalix.Gemini.Business
             // Removing the entry makes the next GetResource for this culture reload the files from
             // disk.
             culture = culture.ToLower();
-            if (_global.ContainsKey(culture))
+            lock (_sync)
             {
-                lock (_sync)
-                {
-                    if (_global.ContainsKey(culture))
-                    {
-                        _global.Remove(culture);
-                    }
-                }
+                _global.Remove(culture);
             }
         }
 
@@ -342,15 +329,9 @@ namespace Solvalix.Gemini.Business
             // A null culture selects the culture-neutral entry. Otherwise the key matches the one
             // GetResource builds for the culture-specific template.
             string templateKey = culture == null ? template.EnsureValue().ToLower() : GetTemplateKey(template, culture, null);
-            if (_templates.ContainsKey(templateKey))
+            lock (_sync)
             {
-                lock (_sync)
-                {
-                    if (_templates.ContainsKey(templateKey))
-                    {
-                        _templates.Remove(templateKey);
-                    }
-                }
+                _templates.Remove(templateKey);
             }
         }
 
