@@ -231,8 +231,8 @@ namespace Solvalix.Gemini.Commons.Dto
 
         /// <summary>
         /// Copy constructor. The entity is copied through User's copy constructor, but the lists
-        /// are shared with the source, so changes to one list show in both. IsGlobalAdmin always
-        /// ends up false because the last assignment overrides the copied value.
+        /// are shared with the source, so changes to one list show in both. IsGlobalAdmin is
+        /// copied from the source.
         /// </summary>
         public UserDto(UserDto user)
         {
@@ -245,7 +245,7 @@ namespace Solvalix.Gemini.Commons.Dto
             IsGlobalAdmin = user.IsGlobalAdmin;
             Fullname = user.Fullname;
             CultureInfo = user.CultureInfo;
-            IsGlobalAdmin = false;
+            IsGlobalAdmin = user.IsGlobalAdmin;
         }
 
         public int Compare(object x, object y)
