@@ -122,7 +122,7 @@ namespace SolvaLix.Gemini.Commons.Entity
 			}
 			else if(!String.IsNullOrEmpty(this.RecurrenceRule))
 			{
-				this.RecurrenceState = AppointmentEN.RecurrenceStates.Occurence;
+				this.RecurrenceState = AppointmentEN.RecurrenceStates.Master;
 			}
 		}
 		#endregion
