@@ -238,7 +238,7 @@ namespace Solvalix.Gemini.Commons.Entity
 
         /// <summary>
         /// Parses a pipe list into ints, dropping defaultValue, empty entries and anything that
-        /// does not parse. With defaultValue -1, "-1|4|7|" becomes "|-1|4|7|", then "4|7|", then
+        /// does not parse. With defaultValue -1, "-1|4|7|" becomes "|-1|4|7|", then "|4|7|", then
         /// [4, 7]. A source equal to defaultValue alone gives an empty list.
         /// </summary>
         public List<int> SplitEntries(string source, int defaultValue)
@@ -257,9 +257,9 @@ namespace Solvalix.Gemini.Commons.Entity
                 return new List<int>();
             }
 
-            // Replace removes every "|d|" but not overlapping ones; "|0|0|" leaves "0|", which is
-            // then parsed as an entry.
-            source = source.Trim().Replace(string.Format("|{0}|", defaultValue), string.Empty);
+            // Replace turns every "|d|" into "|" but not overlapping ones; "|0|0|" leaves "|0|",
+            // whose 0 is then parsed as an entry.
+            source = source.Trim().Replace(string.Format("|{0}|", defaultValue), "|");
             
             var vals = source.Split(new char[] { '|' });
             var list = new List<int>(vals.Length);
@@ -281,8 +281,8 @@ namespace Solvalix.Gemini.Commons.Entity
 
         /// <summary>
         /// String form of the split, used for sort field names; with an empty defaultValue the
-        /// Format calls give "|" and "||", so leading and doubled pipes are removed and blank
-        /// entries are dropped.
+        /// Format calls give "|" and "||", so doubled pipes become one and blank entries are
+        /// dropped.
         /// </summary>
         public List<string> SplitEntries(string source, string defaultValue)
         {
@@ -300,7 +300,7 @@ namespace Solvalix.Gemini.Commons.Entity
                 return new List<string>();
             }
 
-            source = source.Trim().Replace(string.Format("|{0}|", defaultValue), string.Empty);
+            source = source.Trim().Replace(string.Format("|{0}|", defaultValue), "|");
             var vals = source.Split(new char[] { '|' });
             var list = new List<string>(vals.Length);
 
