@@ -125,14 +125,12 @@ public string FileSize
 				if (value != null)
 				{
 					//Strip path from filename
-					int iSlash = value.LastIndexOf("\\");
+					int iSlash = m_strFileName.LastIndexOf("\\");
 					// A backslash at position 0 is not treated as a separator, so the full name is
 					// kept in that case.
 					if (iSlash > 0)
 					{
-						// The slash index is taken from the untruncated value but applied to the
-						// truncated name, so both agree only while the name fits the 200-character
-						// limit.
+						// The slash index is taken from the truncated name it is applied to.
 						m_strShortFileName = m_strFileName.Substring(iSlash+1);
 					}
 					else
