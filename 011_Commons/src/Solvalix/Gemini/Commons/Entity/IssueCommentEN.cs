@@ -117,8 +117,8 @@ namespace SolvaLix.Gemini.Commons.Entity
         }
 
         /// <summary>
-        /// Unrestricted means visibility 1 for the global group, or any visibility aimed at a
-        /// single user; every other combination counts as restricted.
+        /// Unrestricted means visibility 1 for the global group; every other combination,
+        /// including any visibility aimed at a single user, counts as restricted.
         /// </summary>
         public virtual bool HasRestrictedVisibility
         {
@@ -128,7 +128,7 @@ namespace SolvaLix.Gemini.Commons.Entity
                     return false;
                 }
                 if (m_VisibilityMemberType == GeminiConstant.SecurityMemberType.User) {
-                    return false;
+                    return true;
                 }
 
                 return true;
