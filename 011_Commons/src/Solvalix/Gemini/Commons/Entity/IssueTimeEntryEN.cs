@@ -50,6 +50,7 @@ namespace SolvaLix.Gemini.Commons.Entity
 			this.m_iMinutes = source.m_iMinutes;
 			this.m_strComment = source.m_strComment;
 			this.m_dtTimeDate = source.m_dtTimeDate;
+			this.m_iTimeTypeid = source.m_iTimeTypeid;
 			this.m_dtDateCreated = source.m_dtDateCreated;
 			this.m_esState = source.m_esState;
 		}
