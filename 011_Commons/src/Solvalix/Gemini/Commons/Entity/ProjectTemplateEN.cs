@@ -577,9 +577,18 @@ namespace SolvaLix.Gemini.Commons.Entity
             m_SourceURL = ptData.SourceURL;
             m_TemplateCreationDate = ptData.TemplateCreationDate;
             // The copy is stamped with the running product's information, not the source
-            // template's. The item lists are not copied and stay null, so their getters throw on
-            // this copy until they are assigned.
+            // template's. The item lists are not copied and start empty on this copy.
             m_ProductInformation = GeminiHelper.GetProductInformation();
+
+            m_Components = new List<ComponentEN>();
+            m_Versions = new List<VersionEN>();
+            m_MileStones = new List<MilestoneEN>();
+            m_CustomFields = new List<CustomFieldEN>();
+            m_Issues = new List<IssueEN>();
+            m_ProjectAttributes = new List<ProjectAttributeEN>();
+            m_ProjectVersionAttributes = new List<ProjectVersionAttributeEN>();
+            m_VersionAttributesValue = new List<VersionAttributeValueEN>();
+            m_Users = new List<UserEN>();
 
             // The source getters return sorted copies, so these lists are sorted arrays of their
             // own and are not shared with ptData.
