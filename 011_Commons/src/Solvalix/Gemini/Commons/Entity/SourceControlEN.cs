@@ -156,12 +156,19 @@ namespace SolvaLix.Gemini.Commons.Entity
         }
 
         /// <summary>
-        /// Uses the base hash, which does not follow the fields that Equals compares. Hashed
-        /// collections may therefore not treat equal entries as the same key.
+        /// Combines the hashes of name, path and repository, the fields that Equals compares,
+        /// so hashed collections treat equal entries as the same key.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + (m_strFileName == null ? 0 : m_strFileName.GetHashCode());
+                hash = hash * 31 + (m_strFilePath == null ? 0 : m_strFilePath.GetHashCode());
+                hash = hash * 31 + (m_strSourceControlRepository == null ? 0 : m_strSourceControlRepository.GetHashCode());
+                return hash;
+            }
         }
 
         #endregion
