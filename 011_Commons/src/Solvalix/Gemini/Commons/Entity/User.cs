@@ -239,6 +239,10 @@ namespace Solvalix.Gemini.Commons.Entity
             ADFSSID = source.ADFSSID;
 
             LockUserValuesFromADSync = source.LockUserValuesFromADSync;
+
+            Experience = source.Experience;
+
+            DefaultOrganizationId = source.DefaultOrganizationId;
         }
 
         /// <summary>
