@@ -775,14 +775,14 @@ namespace SolvaLix.Gemini.Commons.Entity
                 return true;
 
             // Visibility 1 on a global group is treated as open to all, because group 1 is the
-            // Everyone group (see GlobalRole_Everyone). This path skips the group checks and the
-            // ViewProject check, but it still applies the view-own-only rule.
+            // Everyone group (see GlobalRole_Everyone). This path skips the group checks, but it
+            // still applies the view-own-only rule and the ViewProject check.
             if (issue.Visibility == 1 && issue.VisibilityMemberType == GeminiConstant.SecurityMemberType.GlobalGroup)
             {
                 // Under view-own-only, an issue is visible only to its reporter or an assignee.
                 if (ProjectRole_ViewOwnIssuesOnly(issue.ProjectID) && issue.ReportedBy != UserID && !issue.IsAssignedTo(UserID))
                     return false;
-                return true;
+                return ProjectRole_ViewProject(issue.ProjectID);
             }
 
             // Otherwise Visibility holds a group ID, read by VisibilityMemberType. A global group
