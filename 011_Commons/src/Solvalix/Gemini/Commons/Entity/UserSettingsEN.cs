@@ -68,7 +68,7 @@ namespace SolvaLix.Gemini.Commons.Entity {
 		}
 
 		public override int GetHashCode() {
-			return base.GetHashCode();
+			return m_iUserID.GetHashCode() ^ (m_strSettingsName == null ? 0 : m_strSettingsName.GetHashCode());
 		}
 	}
 }
