@@ -145,9 +145,9 @@ namespace SolvaLix.Gemini.Commons
             {
                 serializer.Serialize(stream, ieData);
                 // GetBuffer returns the whole internal buffer, which can be longer than the
-                // serialized data and end in zero bytes; ToArray would return only the written
+                // serialized data and end in zero bytes; ToArray returns only the written
                 // length.
-                return stream.GetBuffer();                 
+                return stream.ToArray();                 
             }       
         }
 
