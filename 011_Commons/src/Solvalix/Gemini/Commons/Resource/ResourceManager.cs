@@ -206,7 +206,7 @@ namespace SolvaLix.Gemini.Commons.Resource
         /// </summary>
         private static bool LoadOverrideResource(IDictionary htResource, string strCulture, string strCacheKey)
         {
-            var strOverrideFile = $"{LanguageFilePath}/{strCulture}/Override.xml";
+            var strOverrideFile = $"{OverrideLanguagePath}/{strCulture}/Override.xml";
             strOverrideFile = strOverrideFile.Replace("/", "\\");
             var xml = new XmlDocument();
             try
@@ -228,14 +228,13 @@ namespace SolvaLix.Gemini.Commons.Resource
                 }
             }
 
-            PutInCache(strCacheKey, htResource, strOverrideFile);
             return LoadResource(htResource, strCulture, strCacheKey);
         }
 
         private static XmlDocument LoadOverrideResourceXML(string strCulture)
         {
             var xml = new XmlDocument();
-            var strLanguageFile = $"{LanguageFilePath}/{strCulture}/Override.xml";
+            var strLanguageFile = $"{OverrideLanguagePath}/{strCulture}/Override.xml";
             strLanguageFile = strLanguageFile.Replace("/", "\\");
             if (File.Exists(strLanguageFile))
             {
