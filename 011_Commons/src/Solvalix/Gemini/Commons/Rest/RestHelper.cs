@@ -20,9 +20,9 @@ namespace SolvaLix.Gemini.Commons.Rest
             {
                 details.PathInfo = info.Substring(1);
             }
-            if (info.EndsWith("/"))
+            if (details.PathInfo.EndsWith("/"))
             {
-                details.PathInfo = info.Substring(0, info.Length - 1);
+                details.PathInfo = details.PathInfo.Substring(0, details.PathInfo.Length - 1);
             }
             // An empty path becomes "empty", so Parameters always has at least one element.
             if (string.IsNullOrEmpty(info))
