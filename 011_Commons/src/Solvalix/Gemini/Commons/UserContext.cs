@@ -95,7 +95,7 @@ namespace Solvalix.Gemini.Commons
         {
             get
             {
-                if (Card.Id == 0)
+                if (Card.Id != 0)
                     return Url + "workspace/" + Card.UrlId + '/';
 
                 return Url + "project/" + Project.Entity.Id + '/';
