@@ -12,7 +12,7 @@ namespace Solvalix.Gemini.Commons.Utility
 
         public int Minutes { get { return _totalMins % 60; } }
 
-        public string Display { get { return string.Format("{0}:{1}", Hours, Minutes); } }
+        public string Display { get { return string.Format("{0}:{1:00}", Hours, Minutes); } }
 
         public LoggedTimeViewer(int hours, int mins)
         {
