@@ -80,7 +80,7 @@ namespace Solvalix.Gemini.Caching
             // Once loaded, this instance answers from the field and no longer reads the shared
             // cache, until a write or invalidate clears it.
             if (_entities != null)
-                return _entities;
+                return new List<T>(_entities);
 
             var entities = _cacheManager.Get<List<T>>(_cacheKey + "All");
 
