@@ -67,11 +67,10 @@ namespace Solvalix.Gemini.Caching
 
         public virtual List<IssueStatus> StatusGet()
         {
-            // The first call after a miss returns a copy, but later calls return this field
-            // itself, so a caller that changes the returned list changes the in-memory cache for
-            // everyone using this instance until the next add or invalidate clears it.
+            // Every call returns a copy, so a caller that changes the returned list does not
+            // change the in-memory cache for others using this instance.
             if (_statuses != null)
-                return _statuses;
+                return new List<IssueStatus>(_statuses);
 
             var entities = _cacheManager.Get<List<IssueStatus>>(_statusCacheKey + "All");
 
@@ -88,7 +87,7 @@ namespace Solvalix.Gemini.Caching
 
             _statuses = entities;
             // A copy is returned here so that the caller's list and the in-memory field are
-            // separate objects; only this first load makes that copy, and a hit above does not.
+            // separate objects, in the same way as a hit above.
             return new List<IssueStatus>(entities);
         }
 
@@ -106,9 +105,8 @@ namespace Solvalix.Gemini.Caching
             // cache, where another process may have written newer entries, and not taken from a
             // list this instance may have kept.
             _statuses = null;
-            // The list read here may still be the same object held in _statuses by the time the
-            // lines below run, so the update below changes that object before StatusAdd clears the
-            // field and writes the list back.
+            // The list read here is a copy of the one held in _statuses, so the update below
+            // changes only that copy before StatusAdd clears the field and writes the list back.
             var statuses = StatusGet();
 
             if (statuses == null)
@@ -200,7 +198,7 @@ namespace Solvalix.Gemini.Caching
         public virtual List<IssueResolution> ResolutionGet()
         {
             if (_resolutions != null)
-                return _resolutions;
+                return new List<IssueResolution>(_resolutions);
 
             var entities = _cacheManager.Get<List<IssueResolution>>(_resolutionCacheKey + "All");
 
@@ -300,7 +298,7 @@ namespace Solvalix.Gemini.Caching
         public virtual List<IssueType> TypeGet()
         {
             if (_types != null)
-                return _types;
+                return new List<IssueType>(_types);
 
             var entities = _cacheManager.Get<List<IssueType>>(_typeCacheKey + "All");
 
@@ -399,7 +397,7 @@ namespace Solvalix.Gemini.Caching
         public virtual List<IssuePriority> PriorityGet()
         {
             if (_priority != null)
-                return _priority;
+                return new List<IssuePriority>(_priority);
 
             var entities = _cacheManager.Get<List<IssuePriority>>(_priorityCacheKey + "All");
 
@@ -498,7 +496,7 @@ namespace Solvalix.Gemini.Caching
         public virtual List<IssueSeverity> SeverityGet()
         {
             if (_sevrity != null)
-                return _sevrity;
+                return new List<IssueSeverity>(_sevrity);
 
             var entities = _cacheManager.Get<List<IssueSeverity>>(_severityCacheKey + "All");
 
@@ -593,7 +591,7 @@ namespace Solvalix.Gemini.Caching
         public virtual List<IssueLinkType> LinkTypeGet()
         {
             if (_linkType != null)
-                return _linkType;
+                return new List<IssueLinkType>(_linkType);
 
             var entities = _cacheManager.Get<List<IssueLinkType>>(_linkTypeCacheKey + "All");
 
@@ -684,7 +682,7 @@ namespace Solvalix.Gemini.Caching
         public virtual List<TimeType> TimeTypeGet()
         {
             if (_timeType != null)
-                return _timeType;
+                return new List<TimeType>(_timeType);
 
             var entities = _cacheManager.Get<List<TimeType>>(_timeTypeCacheKey + "All");
 
@@ -779,7 +777,7 @@ namespace Solvalix.Gemini.Caching
         public virtual List<TestTypeOLD> TestTypeGet()
         {
             if (_testType != null)
-                return _testType;
+                return new List<TestTypeOLD>(_testType);
 
             var entities = _cacheManager.Get<List<TestTypeOLD>>(_testTypeCacheKey + "All");
 
