@@ -41,7 +41,7 @@ namespace Solvalix.Gemini.Caching
         public List<AppPermissions> GetAppPermissions()
         {
             if (_appPermissions != null)
-                return _appPermissions;
+                return new List<AppPermissions>(_appPermissions);
 
             var entities = _cacheManager.Get<List<AppPermissions>>(AppPermissionsCacheKey);
 
