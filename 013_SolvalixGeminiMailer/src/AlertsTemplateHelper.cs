@@ -143,7 +143,7 @@ namespace Solvalix.Gemini.Mailer
             List<AlertTemplate> matchingTypeTemplates = allTemplatesForType.FindAll(option => option.GetAssociatedProjects().Contains(projectId));
 
             // get a template with matching language selected
-            AlertTemplate template = matchingTypeTemplates.FirstOrDefault(t => t.LanguageId == languageId) ?? allTemplatesForType.FirstOrDefault(t=>t.LanguageId == languageId) ?? matchingTypeTemplates.FirstOrDefault(t => !t.LanguageId.HasValue);
+            AlertTemplate template = matchingTypeTemplates.FirstOrDefault(t => t.LanguageId == languageId) ?? allTemplatesForType.FirstOrDefault(t=> languageId.HasValue && t.LanguageId == languageId) ?? matchingTypeTemplates.FirstOrDefault(t => !t.LanguageId.HasValue);
             if (template == null)
             {
                 // Last stored fallback is a template tied to no project, whatever its language; if
@@ -338,8 +338,8 @@ namespace Solvalix.Gemini.Mailer
 
                 case AlertTemplateType.PasswordReset:
                 {
-                    // Reads ResetLink, so the model passed must expose a property of that name.
-                    return @"Please click this link @Model.ResetLink to change your password. (From default template from code, (this message in () to be removed!!))";
+                    // Reads ResetUrl, so the model passed must expose a property of that name.
+                    return @"Please click this link @Model.ResetUrl to change your password. (From default template from code, (this message in () to be removed!!))";
                 }
             }
 
