@@ -65,7 +65,7 @@ namespace Solvalix.Gemini.Mailer.OAuth.TokenProviders
             var token = _flow.LoadTokenAsync(accountTokenId, new CancellationToken()).Result;
 
             //Assuming 15 minutes is used for GoogleAuth (see Session 144) when server tasks automatically exchange Google refesh token for short lived access token
-            if (token.IssuedUtc.AddSeconds(token.ExpiresInSeconds ?? 0) < DateTime.UtcNow.AddMinutes(-15)) // Refresh token requested by Google for each smtp send & inbox check. Google throttles this at 250 refesh tokens per 24 hours and can create an out of memory condition which will degrade Gemini.
+            if (token.IssuedUtc.AddSeconds(token.ExpiresInSeconds ?? 0) < DateTime.UtcNow.AddMinutes(15)) // Refresh token requested by Google for each smtp send & inbox check. Google throttles this at 250 refesh tokens per 24 hours and can create an out of memory condition which will degrade Gemini.
             {
                 // A missing expiry counts as zero seconds, making the token expire at its issue
                 // time.
