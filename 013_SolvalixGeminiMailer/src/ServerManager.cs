@@ -63,9 +63,11 @@ namespace Solvalix.Gemini.Mailer
             {
                 var xOAuthKey = _provider.AquireXOAuthKey(smtpDetails.AccountName); // Provide email account to AquireXOAuthKey
                 // With OAuth the account is passed as null and the key stands in as the password;
-                // the SSL settings from GetSmtpServer are not applied.
+                // the SSL settings from GetSmtpServer are not applied: TLS starts on connect on port
+                // 465 and by STARTTLS elsewhere.
                 var server = new SmtpServer(smtpDetails.Server, null, xOAuthKey, AuthenticationMethods.SaslOAuth2);
                 server.Port = smtpDetails.Port;
+                server.SslMode = server.Port == 465 ? SslStartupMode.OnConnect : SslStartupMode.UseStartTls;
                 mailer.SmtpServers.Add(server);
             }
             else

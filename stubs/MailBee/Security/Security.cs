@@ -29,7 +29,8 @@ namespace MailBee.Security
     {
         Manual = 0,
         OnConnect,
-        UseStartTlsIfSupported
+        UseStartTlsIfSupported,
+        UseStartTls
     }
 
     internal static class TlsSettings
@@ -42,6 +43,8 @@ namespace MailBee.Security
                     return SecureSocketOptions.SslOnConnect;
                 case SslStartupMode.UseStartTlsIfSupported:
                     return SecureSocketOptions.StartTlsWhenAvailable;
+                case SslStartupMode.UseStartTls:
+                    return SecureSocketOptions.StartTls;
                 default:
                     return port == 465 || port == 993 || port == 995 ? SecureSocketOptions.SslOnConnect : SecureSocketOptions.None;
             }
