@@ -220,7 +220,7 @@ namespace Solvalix.Foundation.Commons.Extensions
                 return list;
             }
 
-            source = source.Trim().Replace("|" + defaultValue + "|", string.Empty);
+            source = source.Trim().Replace("|" + defaultValue + "|", "|");
 
             foreach (var entry in source.Split('|'))
             {
