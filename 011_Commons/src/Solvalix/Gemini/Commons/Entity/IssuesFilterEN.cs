@@ -527,10 +527,10 @@ namespace SolvaLix.Gemini.Commons.Entity {
 			else if(strTarget == strDefaultValue)
 				return new string[0];
 
-			// Every "|marker|" is removed. For example, "|0|4|" becomes "4|", and "3|0|5" becomes
-			// "35", which merges its neighbours into one entry. The trimming here happens after
+			// Every "|marker|" becomes "|". For example, "|0|4|" becomes "|4|", and "3|0|5" becomes
+			// "3|5", keeping its neighbours apart. The trimming here happens after
 			// the leading-marker check above.
-			string strTemp=strTarget.Trim().Replace(string.Format("|{0}|", strDefaultValue), "");
+			string strTemp=strTarget.Trim().Replace(string.Format("|{0}|", strDefaultValue), "|");
 			string[] arrIDs=strTemp.Split('|');
 			ArrayList arrList=new ArrayList();
 			foreach(string strID in arrIDs) {
