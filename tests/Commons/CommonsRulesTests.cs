@@ -13,7 +13,7 @@ namespace Gemini.Tests.Commons
         [Fact]
         public void A_saved_filter_keeps_its_negations_and_system_filter_and_drops_any_markers()
         {
-            var filter = new IssuesFilter { Projects = "0|4|7", Components = "-1|12|", SystemFilter = IssuesFilter.SystemFilterTypes.ClearIssues };
+            var filter = new IssuesFilter { Projects = "0|4|7", Components = "-1|12|", Resources = "3|-1|5|", SystemFilter = IssuesFilter.SystemFilterTypes.ClearIssues };
             filter.ComponentsNot = true;
 
             var saved = filter.ToJson().FromJson<IssuesFilter>();
@@ -22,6 +22,8 @@ namespace Gemini.Tests.Commons
             Assert.False(saved.ProjectsNot);
             Assert.Equal(new List<int> { 4, 7 }, saved.GetProjects());
             Assert.Equal(new List<int> { 12 }, saved.GetComponents());
+            // A marker between two ids goes alone, leaving both ids apart.
+            Assert.Equal(new List<int> { 3, 5 }, saved.GetResources());
             // The repository reads ClearIssues; the stored number is RecentlyClosedIssues' (15).
             Assert.Equal(15, (int)saved.SystemFilter);
         }
