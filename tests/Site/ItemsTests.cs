@@ -280,5 +280,25 @@ namespace Gemini.Tests.Site
                 Assert.False((bool)Ajax(browser, "project/" + projectId + "/items/importdata", "filename", filename)["success"]);
             });
         }
+
+        [Fact]
+        public void Import_reads_an_estimate_with_one_number_as_hours()
+        {
+            WithProject(new[] { "Before one", "Before two", "Before three" }, (api, browser, projectId, ids) =>
+            {
+                var file = new MultipartFormDataContent();
+                file.Add(new StringContent(projectId.ToString()), "projects");
+                file.Add(new ByteArrayContent(Encoding.UTF8.GetBytes("Title,Estimate\nImported estimate,2h\n")), "file", "estimate.csv");
+                var columns = JObject.Parse(Body(browser.PostAsync("project/" + projectId + "/items/getimportdatafields?option=mapvalues", file).Result));
+                var filename = Regex.Match((string)columns["msg"], "name=\"filename\" value=\"([^\"]+)\"").Groups[1].Value;
+                Assert.True((bool)Ajax(browser, "project/" + projectId + "/items/getimportdatafields?option=mapextra", "filename", filename, "projects", projectId.ToString(),
+                    "colums[]", ((int)ItemAttributeVisibility.Title).ToString(), "colums[]", ((int)ItemAttributeVisibility.EstimatedTime).ToString())["success"]);
+                Assert.Equal(1, (int)Ajax(browser, "project/" + projectId + "/items/importdata", "filename", filename)["imported"]);
+
+                var item = Json(api.GetAsync("api/items/" + Filter(browser, projectId, "&Keywords=Imported").Single()).Result)["BaseEntity"];
+                Assert.Equal(2, (int)item["EstimatedHours"]);
+                Assert.Equal(0, (int)item["EstimatedMinutes"]);
+            });
+        }
     }
 }
