@@ -191,6 +191,35 @@ namespace Gemini.Tests.Web
         }
 
         [Fact]
+        public void A_phone_enquiry_naming_an_item_key_comments_on_that_item()
+        {
+            var code = "EQ" + new Random().Next(1000, 9999);
+            var project = Manager<ProjectManager>().Create(new Project { Code = code, Name = "Enquiries " + code, TemplateId = 1, LeadId = 1 });
+            var item = Manager<IssueManager>().Create(new Issue { ProjectId = project.Entity.Id, Title = "Phone line" }, false);
+            GeminiApp.Cache().Projects.Invalidate();
+            ProcessBag bag = null;
+            try
+            {
+                bag = Manager<EnquiryManager>().Process(new Enquiry
+                {
+                    Source = EnquirySource.Phone, ProjectId = project.Entity.Id, Received = DateTime.UtcNow,
+                    EnquiryData = new PhoneEnquiryData { Title = "[" + item.IssueKey + "] Call back", Description = "Called about the line." }.ToJson()
+                });
+
+                Assert.False(bag.Abort, string.Join("; ", bag.Message));
+                Assert.Equal(item.Entity.Id, bag.Comment.Entity.IssueId);
+                var comments = _context.IssueComments.GetAll(item.Entity.Id);
+                Assert.Single(comments);
+                Assert.Equal("Called about the line.", comments[0].Comment);
+            }
+            finally
+            {
+                if (bag != null && bag.Enquiry != null) _context.Enquiries.Delete(bag.Enquiry.Id);
+                Manager<ProjectManager>().Delete(project.Entity.Id);
+            }
+        }
+
+        [Fact]
         public void An_enquiry_with_no_project_and_no_item_key_is_refused()
         {
             var bag = Manager<EnquiryManager>().Process(Email(new EnquiryMailbox("No project"), "Question " + Guid.NewGuid().ToString("N"), "<p>Hello</p>"));
