@@ -44,6 +44,30 @@ namespace Gemini.Tests.Site
         }
 
         [Fact]
+        public void The_user_list_of_a_project_asks_for_sign_in_first()
+        {
+            using (var api = Api())
+            {
+                var projectId = CreateProject(api, NewCode("SA"));
+                try
+                {
+                    using (var browser = Browser())
+                    {
+                        // The list the item's follower box reads (its path holds "account/"), asked for without signing in.
+                        var response = browser.GetAsync("project/" + projectId + "/account/getusersdropdown?term=adm").Result;
+
+                        Assert.Equal("/account/login", PathOf(response));
+                        Assert.Contains("name=\"regular-password\"", Body(response));
+                    }
+                }
+                finally
+                {
+                    DeleteProject(api, projectId);
+                }
+            }
+        }
+
+        [Fact]
         public void Administrator_signs_in_to_the_dashboard_that_lists_the_projects_and_signs_out()
         {
             // A project made through the site's REST API, as the administrator (password hash as the secret)
