@@ -243,7 +243,7 @@ namespace Solvalix.Gemini.Infrastructure.Formatters
                         // null, so the dispatcher falls back to ToString. For example, "12|34"
                         // links with source=12-34 and shows PLAN-12.
                         if(list.Count > 1)
-                            column.FormattedData = string.Format("<a href='{0}?source={1}&id={2}'>PLAN-{3}</a>", NavigationHelper.GetIssueUrl(userContext, 0, "ALL", list[0], issue.AsOf), Encoder.HtmlAttributeEncode(Encoder.UrlEncode(issue.Entity.OriginatorData.Replace("|", "-"))), issue.Entity.Id, list[0]);
+                            column.FormattedData = string.Format("<a href='{0}{4}source={1}&id={2}'>PLAN-{3}</a>", NavigationHelper.GetIssueUrl(userContext, 0, "ALL", list[0], issue.AsOf), Encoder.HtmlAttributeEncode(Encoder.UrlEncode(issue.Entity.OriginatorData.Replace("|", "-"))), issue.Entity.Id, list[0], issue.AsOf.HasValue ? "&" : "?");
                         break;
                     default:
                         //email
