@@ -1,8 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
+using Ionic.Zip;
+using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Foundation.Data;
 using Solvalix.Gemini;
+using Solvalix.Gemini.Commons.Entity.ProjectTemplates;
 using Solvalix.Gemini.Contracts;
 using Solvalix.Gemini.Infrastructure;
 using Unity;
@@ -70,6 +74,62 @@ namespace Gemini.Tests.Web
                 File.Delete(Path.Combine(Templates, key + ".zip"));
                 if (Directory.Exists(Path.Combine(Templates, key))) Directory.Delete(Path.Combine(Templates, key), true);
                 if (Directory.Exists(Path.Combine(Images, key))) Directory.Delete(Path.Combine(Images, key), true);
+            }
+        }
+
+        [Fact]
+        public void A_package_loaded_again_over_its_installed_template_keeps_the_new_colour_of_a_type_sharing_a_screen()
+        {
+            var key = "again" + new Random().Next(1000, 9999);
+            var context = GeminiApp.GeminiContext();
+            var template = new ProjectTemplateExporter(context).GetTemplate(context.ProjectTemplates.Get(1).Id).ToJson().FromJson<Template>();
+            template.TemplateKey = key;
+            template.Name = "Again " + key;
+
+            // A second process that uses the first one's screen.
+            var shared = template.Process[0].ToJson().FromJson<Process>();
+            shared.Label = "Shared";
+            shared.Color = "#aaaaaa";
+            shared.TheScreen.UseFromProcessRef = template.Process[0].Label;
+            template.Process.Add(shared);
+
+            Directory.CreateDirectory(Templates);
+            try
+            {
+                Package(template);
+                new ProjectTemplateImporter(GeminiApp.GeminiContext()).LoadTemplates();
+                new SessionManager().CloseSession();
+
+                // The same key again with the shared type in a new colour: an update of the installed template.
+                Directory.Delete(Path.Combine(Templates, key), true);
+                shared.Color = "#123456";
+                Package(template);
+                new ProjectTemplateImporter(GeminiApp.GeminiContext()).LoadTemplates();
+                new SessionManager().CloseSession();
+
+                var installed = GeminiApp.GeminiContext().ProjectTemplates.GetAll().Find(t => t.TemplateKey == key);
+                var types = GeminiApp.GeminiContext().Meta.TypeGet().FindAll(t => t.TemplateId == installed.Id);
+                var type = types.Find(t => t.Label == "Shared");
+                Assert.Equal("#123456", type.Color);
+                Assert.Equal(types.Find(t => t.Label == template.Process[0].Label).Id, type.Screen.ReferenceId);
+            }
+            finally
+            {
+                var installed = GeminiApp.GeminiContext().ProjectTemplates.GetAll().Find(t => t.TemplateKey == key);
+                if (installed != null) GeminiApp.GeminiContext().ProjectTemplates.Delete(installed.Id);
+                File.Delete(Path.Combine(Templates, key + ".zip"));
+                if (Directory.Exists(Path.Combine(Templates, key))) Directory.Delete(Path.Combine(Templates, key), true);
+                if (Directory.Exists(Path.Combine(Images, key))) Directory.Delete(Path.Combine(Images, key), true);
+            }
+        }
+
+        /// <summary>The template's package (its manifest only) in the templates folder, as the exporter writes one.</summary>
+        private static void Package(Template template)
+        {
+            using (var zip = new ZipFile())
+            {
+                zip.AddEntry("template.manifest", template.ToJson(), Encoding.UTF8);
+                zip.Save(Path.Combine(Templates, template.TemplateKey + ".zip"));
             }
         }
     }
