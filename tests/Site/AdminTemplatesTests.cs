@@ -283,6 +283,29 @@ namespace Gemini.Tests.Site
             }
         }
 
+        [Fact]
+        public void SLA_with_no_calendar_is_listed()
+        {
+            var name = NewCode("Sla");
+
+            using (var browser = AdminBrowser())
+            {
+                Ajax(browser, "configure/RulesSLA/SLA/savedata", new Dictionary<string, string> { { "id", "0" }, { "Name", name }, { "Description", "" }, { "Time", "04:00" }, { "Is24x7", "true" } });
+
+                try
+                {
+                    Assert.Contains("<td>" + name + "</td>", Page(browser, "RulesSLA", "SLA", ""));
+                }
+                finally
+                {
+                    // The id from the rule editor's SLA choices, which do not go through the SLA list
+                    var choices = (string)Ajax(browser, "configure/RulesSLA/Rules/editor?t=afv&action-field=sla")["Result"]["Message"];
+                    var slaId = System.Text.RegularExpressions.Regex.Match(choices, "<option value=\"(\\d+)\">" + name + "<").Groups[1].Value;
+                    Post(browser, "configure/RulesSLA/SLA/delete?id=" + slaId, new Dictionary<string, string>());
+                }
+            }
+        }
+
         /// <summary>The site's folder (007_SolvalixGemini) of this checkout, where the site reads template packages.</summary>
         static string SiteRoot()
         {
