@@ -92,9 +92,10 @@ namespace Solvalix.Gemini.Mailer
 
             if (smtpDetails.UseSSL == true)
             {
-                // Direct SSL on connect is the default; the TLS choices below switch to STARTTLS
-                // when the server offers it.
+                // Direct SSL on connect is the default; the TLS choices below require STARTTLS,
+                // except on port 465, which speaks TLS from the start.
                 smtpServerConfig.SslMode = SslStartupMode.OnConnect;
+                var tlsMode = smtpDetails.Port == 465 ? SslStartupMode.OnConnect : SslStartupMode.UseStartTls;
                 switch(smtpDetails.SslProtocol)
                 {
                     case SmtpSslMode.auto:
@@ -108,19 +109,19 @@ namespace Solvalix.Gemini.Mailer
                         break;
                     case SmtpSslMode.tls10:
                         smtpServerConfig.SslProtocol = SecurityProtocol.Tls1;
-                        smtpServerConfig.SslMode = SslStartupMode.UseStartTlsIfSupported;
+                        smtpServerConfig.SslMode = tlsMode;
                         break;
                     case SmtpSslMode.tls11:
                         smtpServerConfig.SslProtocol = SecurityProtocol.Tls11;
-                        smtpServerConfig.SslMode = SslStartupMode.UseStartTlsIfSupported;
+                        smtpServerConfig.SslMode = tlsMode;
                         break;
                     case SmtpSslMode.tls12:
                         smtpServerConfig.SslProtocol = SecurityProtocol.Tls12;
-                        smtpServerConfig.SslMode = SslStartupMode.UseStartTlsIfSupported;
+                        smtpServerConfig.SslMode = tlsMode;
                         break;
                     case SmtpSslMode.all:
                         smtpServerConfig.SslProtocol = SecurityProtocol.Tls1 | SecurityProtocol.Tls11 | SecurityProtocol.Tls12;
-                        smtpServerConfig.SslMode = SslStartupMode.UseStartTlsIfSupported;
+                        smtpServerConfig.SslMode = tlsMode;
                         break;
                 }
             }
