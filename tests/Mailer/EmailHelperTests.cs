@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using Solvalix.Gemini.Commons;
+using Solvalix.Gemini.Commons.Dto.System;
+using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Mailer;
 using Xunit;
 
@@ -70,6 +73,18 @@ namespace Gemini.Tests.Mailer
 
             Assert.False(sent);
             Assert.NotEqual(string.Empty, log.Trim());
+        }
+
+        [Fact]
+        public void A_password_reset_with_no_stored_template_renders_the_reset_link()
+        {
+            // As the site's password reminder does when no reset template is stored.
+            var helper = new AlertsTemplateHelper(new List<AlertTemplate>(), "http://localhost/", (List<LanguageDto>)null);
+            var template = helper.FindTemplateForProject(AlertTemplateType.ResetPassword, 1, 1);
+
+            var body = helper.GenerateHtml(template, new AlertTypePasswordResetModel { ResetUrl = "http://localhost/account/password/reset?z=abc" }, false);
+
+            Assert.Contains("http://localhost/account/password/reset?z=abc", body);
         }
     }
 }
