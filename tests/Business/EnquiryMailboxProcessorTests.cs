@@ -98,6 +98,21 @@ namespace Gemini.Tests.Business
         }
 
         [Fact]
+        public void An_imap_mailbox_set_to_tls_reads_nothing_from_a_server_without_starttls()
+        {
+            // The local dovecot offers no TLS, so the mailbox must not sign in over the plain connection.
+            Deliver();
+            var mailbox = Mailbox(MailboxMode.IMAP, 1143);
+            mailbox.UseSsl = true;
+            mailbox.SslMode = "Tls12";
+            var log = string.Empty;
+            var read = new EnquiryMailboxProcessor("http://127.0.0.1/", null).Process(mailbox, new HashSet<string>(), ref log);
+
+            Assert.Empty(read.Key);
+            Assert.NotEqual(string.Empty, log.Trim());
+        }
+
+        [Fact]
         public void A_wrong_password_reads_nothing_and_logs_the_refusal()
         {
             var log = string.Empty;
