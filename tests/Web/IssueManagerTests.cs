@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using Solvalix.Foundation.Data;
+using Solvalix.Gemini;
+using Solvalix.Gemini.Commons;
+using Solvalix.Gemini.Commons.Entity;
+using Solvalix.Gemini.Commons.Permissions;
+using Solvalix.Gemini.Contracts;
+using Solvalix.Gemini.Contracts.Business;
+using Solvalix.Gemini.Data.Users;
+using Solvalix.Gemini.Infrastructure.Managers;
+using Unity;
+using Xunit;
+
+namespace Gemini.Tests.Web
+{
+    /// <summary>
+    /// Closed and resolved dates on gemini_test, as IssueManager.Update stores them for a user whose time zone is not
+    /// UTC: the item page hands Update the item as Get gave it (dates in the user's zone).
+    /// </summary>
+    public class IssueManagerTests : IDisposable
+    {
+        private readonly IGeminiContext _context;
+
+        public IssueManagerTests()
+        {
+            GeminiApp.RefreshConfig(Site.Container.Resolve<IConfiguration>().Get());
+            // The site's App_Data/expletive.xml is empty; its reader builds the path with backslashes that only the
+            // site's MONO_IOMAP resolves, so the tests give the cache the same empty list.
+            GeminiApp.Cache().Expletives.ExpletivesAdd(new List<string>());
+            _context = GeminiApp.GeminiContext();
+        }
+
+        public void Dispose()
+        {
+            new SessionManager().CloseSession();
+        }
+
+        /// <summary>A manager of the user, built as BaseApiController builds one.</summary>
+        private T Manager<T>(User entity) where T : BaseManager
+        {
+            var cache = GeminiApp.Cache();
+            var user = GeminiApp.BuildUserContext(entity);
+            user.Url = "http://127.0.0.1/";
+            user.IsAuthenticated = true;
+            var meta = new MetaManager(cache, user, _context);
+            user.PermissionsManager = new PermissionsManager(user.User, meta.TypeGetAll(), new PermissionSetManager(meta).GetAll(), new OrganizationManager(meta).GetAll(), GeminiApp.Config.HelpDeskModeGroup, false, true);
+            return (T)Activator.CreateInstance(typeof(T), cache, user, _context);
+        }
+
+        [Fact]
+        public void Closing_and_resolving_an_item_stores_the_time_in_utc_and_a_later_edit_keeps_it()
+        {
+            var admin = new UserRepository().Get(1);
+            admin.Timezone = "Asia/Tokyo"; // UTC+9 all year
+            var code = "CD" + new Random().Next(1000, 9999);
+            var project = Manager<ProjectManager>(admin).Create(new Project { Code = code, Name = "Dates " + code, TemplateId = 1, LeadId = 1 });
+            try
+            {
+                var issues = Manager<IssueManager>(admin);
+                var meta = Manager<MetaManager>(admin);
+                var id = issues.Create(new Issue { ProjectId = project.Entity.Id, Title = "Closed in Tokyo" }, false).Entity.Id;
+
+                var before = DateTime.UtcNow.AddMinutes(-1);
+                var item = issues.Get(id).Entity;
+                item.StatusId = meta.StatusGetAll(1).Find(s => s.Entity.IsFinal).Entity.Id;
+                item.ResolutionId = meta.ResolutionGetAll(1).Find(r => r.IsResolved).Id;
+                issues.Update(item);
+                new SessionManager().CloseSession();
+
+                var stored = _context.Issues.Get(id);
+                Assert.InRange(stored.ClosedDate.Value, before, DateTime.UtcNow.AddMinutes(1));
+                Assert.InRange(stored.ResolvedDate.Value, before, DateTime.UtcNow.AddMinutes(1));
+
+                // A later edit of the closed item (a title, a comment) stores the dates it read unchanged.
+                issues = Manager<IssueManager>(admin);
+                item = issues.Get(id).Entity;
+                item.Title = "Edited in Tokyo";
+                issues.Update(item);
+                new SessionManager().CloseSession();
+
+                var edited = _context.Issues.Get(id);
+                Assert.Equal(stored.ClosedDate, edited.ClosedDate);
+                Assert.Equal(stored.ResolvedDate, edited.ResolvedDate);
+            }
+            finally
+            {
+                Manager<ProjectManager>(admin).Delete(project.Entity.Id);
+            }
+        }
+    }
+}
