@@ -65,7 +65,7 @@ namespace Solvalix.Gemini.Data.Tests
 
         public List<Issue> GetRunCases(int runId)
         {
-            return _testCaseRepository.Find(string.Format("SELECT c from TestCase c, TestRunCase trc WHERE trc.TestRunId = {0} AND trc.TestCaseId = c.Id ORDER BY c.Id", runId));
+            return _testCaseRepository.Find(string.Format("SELECT c from Issue c, TestRunCase trc WHERE trc.TestRunId = {0} AND trc.TestCaseId = c.Id ORDER BY c.Id", runId));
         }
 
         public override void Delete(int id)
@@ -206,7 +206,7 @@ namespace Solvalix.Gemini.Data.Tests
         {
             var issueRepo = new RepositoryImpl<Issue, UserContext>();
             issueRepo.Context = Context;
-            return issueRepo.Find(string.Format("SELECT issue from Issue issue, TestCaseTestIssue i, TestCase c, TestPlanTestCase tpc WHERE tpc.TestPlanId = {0} AND c.Id = i.TestCaseId  AND tpc.TestCaseId = c.Id AND issue.Id = i.IssueId ORDER BY issue.Id", planId));
+            return issueRepo.Find(string.Format("SELECT issue from Issue issue, TestCaseTestIssue i, Issue c, TestPlanTestCase tpc WHERE tpc.TestPlanId = {0} AND c.Id = i.TestCaseId  AND tpc.TestCaseId = c.Id AND issue.Id = i.IssueId ORDER BY issue.Id", planId));
         }
 
         public List<Issue> GetCaseIssues(int caseId)
@@ -223,7 +223,7 @@ namespace Solvalix.Gemini.Data.Tests
 
         public List<TestCaseTestIssue> TestCaseTestIssueGetAllByPlan(int planId)
         {
-            return _testCaseIssueRepository.Find(string.Format("SELECT i from TestCaseTestIssue i, TestCase c, TestPlanTestCase tpc WHERE tpc.TestPlanId = {0} AND c.Id = i.TestCaseId  AND tpc.TestCaseId = c.TestCaseId ORDER BY tpc.TestCaseOrder", planId));
+            return _testCaseIssueRepository.Find(string.Format("SELECT i from TestCaseTestIssue i, Issue c, TestPlanTestCase tpc WHERE tpc.TestPlanId = {0} AND c.Id = i.TestCaseId  AND tpc.TestCaseId = c.Id ORDER BY tpc.TestCaseOrder", planId));
         }
 
         public TestCaseTestIssue TestCaseTestIssueCreate(TestCaseTestIssue entity)
