@@ -5,10 +5,11 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 {
     public sealed partial class GeminiEventDispatcher
     {
-        // The handler lists behind the events that GeminiEventDispatcher.2, .3, .6, .7 and .11.cs declare with
-        // add/remove accessors. Each event's accessors and its raiser use the field named here.
+        // The handler lists behind the events that GeminiEventDispatcher.ProjectEvents, .CardLabelQueueEvents,
+        // .TemplateDocumentViewEvents, .IssueEvents and .ScreenRuleSlaEvents declare with add/remove accessors.
+        // Each event's accessors and its raiser use the field named here.
 
-        // GeminiEventDispatcher.2.cs
+        // GeminiEventDispatcher.ProjectEvents.cs
         private Action<CustomFieldEventArgs> bvn; // AfterCustomFieldCreatedEvent
         private Action<CustomFieldEventArgs> bvo; // AfterCustomFieldUpdatedEvent
         private Action<CustomFieldEventArgs> bvp; // AfterCustomFieldDeletedEvent
@@ -32,7 +33,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         private Action<ComponentEventArgs> bwh; // AfterComponentDeletedEvent
         private BeforeComponentDelegate bwi; // BeforeComponentCreatedEvent
 
-        // GeminiEventDispatcher.3.cs
+        // GeminiEventDispatcher.CardLabelQueueEvents.cs
         private BeforeComponentDelegate bwj; // BeforeComponentUpdatedEvent
         private BeforeComponentDelegate bwk; // BeforeComponentDeletedEvent
         private Action<NavigationCardEventArgs> bwl; // AfterNavigationCardCreatedEvent
@@ -55,7 +56,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         private BeforeEnquiryQueueDelegate bxc; // BeforeEnquiryQueueDeletedEvent
         private Action<EnquirySmtpServerEventArgs> bxd; // AfterEnquirySmtpServerCreatedEvent
 
-        // GeminiEventDispatcher.6.cs
+        // GeminiEventDispatcher.TemplateDocumentViewEvents.cs
         private Action<ProjectTemplateEventArgs> byt; // AfterProjectTemplateCreatedEvent
         private Action<ProjectTemplateEventArgs> byu; // AfterProjectTemplateUpdatedEvent
         private Action<ProjectTemplateEventArgs> byv; // AfterProjectTemplateDeletedEvent
@@ -78,7 +79,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         private Action<IssueEventArgs> bzm; // AfterIssueUpdatedEvent
         private Action<IssueEventArgs> bzn; // AfterIssueDeletedEvent
 
-        // GeminiEventDispatcher.7.cs
+        // GeminiEventDispatcher.IssueEvents.cs
         private Action<IssueEventArgs> bzo; // AfterIssueStatusChangeEvent
         private Action<IssueEventArgs> bzp; // AfterIssueResolutionChangeEvent
         private Action<IssueCommentEventArgs> bzq; // AfterIssueCommentedEvent
@@ -102,7 +103,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         private BeforeIssueDtoDelegate cai; // BeforeIssueCopyEvent
         private BeforeIssueDtoDelegate caj; // CopyIssueCompleteEvent
 
-        // GeminiEventDispatcher.11.cs
+        // GeminiEventDispatcher.ScreenRuleSlaEvents.cs
         private GeminiEventDispatcher.BeforeOrganizationDelegate ccr; // BeforeOrganizationDeletedEvent
         private Action<ScreenEventArgs> ccs; // AfterScreenCreatedEvent
         private Action<ScreenEventArgs> cct; // AfterScreenUpdatedEvent
