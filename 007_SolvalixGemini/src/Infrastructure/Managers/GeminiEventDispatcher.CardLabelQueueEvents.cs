@@ -17,16 +17,16 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         {
             // Delegate += builds a new combined delegate and assigns it back; this is not atomic,
             // so concurrent subscriptions from different threads can lose a handler.
-            add { bwj += value; }
+            add { _beforeComponentUpdatedEvent += value; }
             // Removing a handler that was never added leaves the field unchanged, and removing the
             // last one sets it back to null.
-            remove { bwj -= value; }
+            remove { _beforeComponentUpdatedEvent -= value; }
         }
 
         public event BeforeComponentDelegate BeforeComponentDeletedEvent
         {
-            add { bwk += value; }
-            remove { bwk -= value; }
+            add { _beforeComponentDeletedEvent += value; }
+            remove { _beforeComponentDeletedEvent -= value; }
         }
 
         /// <summary>
@@ -35,20 +35,20 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         /// </summary>
         public event Action<NavigationCardEventArgs> AfterNavigationCardCreatedEvent
         {
-            add { bwl += value; }
-            remove { bwl -= value; }
+            add { _afterNavigationCardCreatedEvent += value; }
+            remove { _afterNavigationCardCreatedEvent -= value; }
         }
 
         public event Action<NavigationCardEventArgs> AfterNavigationCardUpdatedEvent
         {
-            add { bwm += value; }
-            remove { bwm -= value; }
+            add { _afterNavigationCardUpdatedEvent += value; }
+            remove { _afterNavigationCardUpdatedEvent -= value; }
         }
 
         public event Action<NavigationCardEventArgs> AfterNavigationCardDeletedEvent
         {
-            add { bwn += value; }
-            remove { bwn -= value; }
+            add { _afterNavigationCardDeletedEvent += value; }
+            remove { _afterNavigationCardDeletedEvent -= value; }
         }
 
         /// <summary>
@@ -57,92 +57,92 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         /// </summary>
         public event BeforeNavigationCardDelegate BeforeNavigationCardCreatedEvent
         {
-            add { bwo += value; }
-            remove { bwo -= value; }
+            add { _beforeNavigationCardCreatedEvent += value; }
+            remove { _beforeNavigationCardCreatedEvent -= value; }
         }
 
         public event BeforeNavigationCardDelegate BeforeNavigationCardUpdatedEvent
         {
-            add { bwp += value; }
-            remove { bwp -= value; }
+            add { _beforeNavigationCardUpdatedEvent += value; }
+            remove { _beforeNavigationCardUpdatedEvent -= value; }
         }
 
         public event BeforeNavigationCardDelegate BeforeNavigationCardDeletedEvent
         {
-            add { bwq += value; }
-            remove { bwq -= value; }
+            add { _beforeNavigationCardDeletedEvent += value; }
+            remove { _beforeNavigationCardDeletedEvent -= value; }
         }
 
         public event Action<ProjectLabelEventArgs> AfterProjectLabelCreatedEvent
         {
-            add { bwr += value; }
-            remove { bwr -= value; }
+            add { _afterProjectLabelCreatedEvent += value; }
+            remove { _afterProjectLabelCreatedEvent -= value; }
         }
 
         public event Action<ProjectLabelEventArgs> AfterProjectLabelUpdatedEvent
         {
-            add { bws += value; }
-            remove { bws -= value; }
+            add { _afterProjectLabelUpdatedEvent += value; }
+            remove { _afterProjectLabelUpdatedEvent -= value; }
         }
 
         public event Action<ProjectLabelEventArgs> AfterProjectLabelDeletedEvent
         {
-            add { bwt += value; }
-            remove { bwt -= value; }
+            add { _afterProjectLabelDeletedEvent += value; }
+            remove { _afterProjectLabelDeletedEvent -= value; }
         }
 
         public event BeforeProjectLabelDelegate BeforeProjectLabelCreatedEvent
         {
-            add { bwu += value; }
-            remove { bwu -= value; }
+            add { _beforeProjectLabelCreatedEvent += value; }
+            remove { _beforeProjectLabelCreatedEvent -= value; }
         }
 
         public event BeforeProjectLabelDelegate BeforeProjectLabelUpdatedEvent
         {
-            add { bwv += value; }
-            remove { bwv -= value; }
+            add { _beforeProjectLabelUpdatedEvent += value; }
+            remove { _beforeProjectLabelUpdatedEvent -= value; }
         }
 
         public event BeforeProjectLabelDelegate BeforeProjectLabelDeletedEvent
         {
-            add { bww += value; }
-            remove { bww -= value; }
+            add { _beforeProjectLabelDeletedEvent += value; }
+            remove { _beforeProjectLabelDeletedEvent -= value; }
         }
 
         public event Action<EnquiryQueueEventArgs> AfterEnquiryQueueCreatedEvent
         {
-            add { bwx += value; }
-            remove { bwx -= value; }
+            add { _afterEnquiryQueueCreatedEvent += value; }
+            remove { _afterEnquiryQueueCreatedEvent -= value; }
         }
 
         public event Action<EnquiryQueueEventArgs> AfterEnquiryQueueUpdatedEvent
         {
-            add { bwy += value; }
-            remove { bwy -= value; }
+            add { _afterEnquiryQueueUpdatedEvent += value; }
+            remove { _afterEnquiryQueueUpdatedEvent -= value; }
         }
 
         public event Action<EnquiryQueueEventArgs> AfterEnquiryQueueDeletedEvent
         {
-            add { bwz += value; }
-            remove { bwz -= value; }
+            add { _afterEnquiryQueueDeletedEvent += value; }
+            remove { _afterEnquiryQueueDeletedEvent -= value; }
         }
 
         public event BeforeEnquiryQueueDelegate BeforeEnquiryQueueCreatedEvent
         {
-            add { bxa += value; }
-            remove { bxa -= value; }
+            add { _beforeEnquiryQueueCreatedEvent += value; }
+            remove { _beforeEnquiryQueueCreatedEvent -= value; }
         }
 
         public event BeforeEnquiryQueueDelegate BeforeEnquiryQueueUpdatedEvent
         {
-            add { bxb += value; }
-            remove { bxb -= value; }
+            add { _beforeEnquiryQueueUpdatedEvent += value; }
+            remove { _beforeEnquiryQueueUpdatedEvent -= value; }
         }
 
         public event BeforeEnquiryQueueDelegate BeforeEnquiryQueueDeletedEvent
         {
-            add { bxc += value; }
-            remove { bxc -= value; }
+            add { _beforeEnquiryQueueDeletedEvent += value; }
+            remove { _beforeEnquiryQueueDeletedEvent -= value; }
         }
 
         /// <summary>
@@ -151,8 +151,8 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         /// </summary>
         public event Action<EnquirySmtpServerEventArgs> AfterEnquirySmtpServerCreatedEvent
         {
-            add { bxd += value; }
-            remove { bxd -= value; }
+            add { _afterEnquirySmtpServerCreatedEvent += value; }
+            remove { _afterEnquirySmtpServerCreatedEvent -= value; }
         }
     }
 }

@@ -10,120 +10,120 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         // Each event's accessors and its raiser use the field named here.
 
         // GeminiEventDispatcher.ProjectEvents.cs
-        private Action<CustomFieldEventArgs> bvn; // AfterCustomFieldCreatedEvent
-        private Action<CustomFieldEventArgs> bvo; // AfterCustomFieldUpdatedEvent
-        private Action<CustomFieldEventArgs> bvp; // AfterCustomFieldDeletedEvent
-        private BeforeCustomFieldDelegate bvq; // BeforeCustomFieldCreatedEvent
-        private BeforeCustomFieldDelegate bvr; // BeforeCustomFieldUpdatedEvent
-        private BeforeCustomFieldDelegate bvs; // BeforeCustomFieldDeletedEvent
-        private Action<ProjectEventArgs> bvt; // AfterProjectCreatedEvent
-        private Action<ProjectEventArgs> bvu; // AfterProjectUpdatedEvent
-        private Action<ProjectEventArgs> bvv; // AfterProjectDeletedEvent
-        private BeforeProjectDelegate bvw; // BeforeProjectCreatedEvent
-        private BeforeProjectDelegate bvx; // BeforeProjectUpdatedEvent
-        private BeforeProjectDelegate bvy; // BeforeProjectDeletedEvent
-        private Action<VersionEventArgs> bvz; // AfterVersionCreatedEvent
-        private Action<VersionEventArgs> bwa; // AfterVersionUpdatedEvent
-        private Action<VersionEventArgs> bwb; // AfterVersionDeletedEvent
-        private BeforeVersionDelegate bwc; // BeforeVersionCreatedEvent
-        private BeforeVersionDelegate bwd; // BeforeVersionUpdatedEvent
-        private BeforeVersionDelegate bwe; // BeforeVersionDeletedEvent
-        private Action<ComponentEventArgs> bwf; // AfterComponentCreatedEvent
-        private Action<ComponentEventArgs> bwg; // AfterComponentUpdatedEvent
-        private Action<ComponentEventArgs> bwh; // AfterComponentDeletedEvent
-        private BeforeComponentDelegate bwi; // BeforeComponentCreatedEvent
+        private Action<CustomFieldEventArgs> _afterCustomFieldCreatedEvent;
+        private Action<CustomFieldEventArgs> _afterCustomFieldUpdatedEvent;
+        private Action<CustomFieldEventArgs> _afterCustomFieldDeletedEvent;
+        private BeforeCustomFieldDelegate _beforeCustomFieldCreatedEvent;
+        private BeforeCustomFieldDelegate _beforeCustomFieldUpdatedEvent;
+        private BeforeCustomFieldDelegate _beforeCustomFieldDeletedEvent;
+        private Action<ProjectEventArgs> _afterProjectCreatedEvent;
+        private Action<ProjectEventArgs> _afterProjectUpdatedEvent;
+        private Action<ProjectEventArgs> _afterProjectDeletedEvent;
+        private BeforeProjectDelegate _beforeProjectCreatedEvent;
+        private BeforeProjectDelegate _beforeProjectUpdatedEvent;
+        private BeforeProjectDelegate _beforeProjectDeletedEvent;
+        private Action<VersionEventArgs> _afterVersionCreatedEvent;
+        private Action<VersionEventArgs> _afterVersionUpdatedEvent;
+        private Action<VersionEventArgs> _afterVersionDeletedEvent;
+        private BeforeVersionDelegate _beforeVersionCreatedEvent;
+        private BeforeVersionDelegate _beforeVersionUpdatedEvent;
+        private BeforeVersionDelegate _beforeVersionDeletedEvent;
+        private Action<ComponentEventArgs> _afterComponentCreatedEvent;
+        private Action<ComponentEventArgs> _afterComponentUpdatedEvent;
+        private Action<ComponentEventArgs> _afterComponentDeletedEvent;
+        private BeforeComponentDelegate _beforeComponentCreatedEvent;
 
         // GeminiEventDispatcher.CardLabelQueueEvents.cs
-        private BeforeComponentDelegate bwj; // BeforeComponentUpdatedEvent
-        private BeforeComponentDelegate bwk; // BeforeComponentDeletedEvent
-        private Action<NavigationCardEventArgs> bwl; // AfterNavigationCardCreatedEvent
-        private Action<NavigationCardEventArgs> bwm; // AfterNavigationCardUpdatedEvent
-        private Action<NavigationCardEventArgs> bwn; // AfterNavigationCardDeletedEvent
-        private BeforeNavigationCardDelegate bwo; // BeforeNavigationCardCreatedEvent
-        private BeforeNavigationCardDelegate bwp; // BeforeNavigationCardUpdatedEvent
-        private BeforeNavigationCardDelegate bwq; // BeforeNavigationCardDeletedEvent
-        private Action<ProjectLabelEventArgs> bwr; // AfterProjectLabelCreatedEvent
-        private Action<ProjectLabelEventArgs> bws; // AfterProjectLabelUpdatedEvent
-        private Action<ProjectLabelEventArgs> bwt; // AfterProjectLabelDeletedEvent
-        private BeforeProjectLabelDelegate bwu; // BeforeProjectLabelCreatedEvent
-        private BeforeProjectLabelDelegate bwv; // BeforeProjectLabelUpdatedEvent
-        private BeforeProjectLabelDelegate bww; // BeforeProjectLabelDeletedEvent
-        private Action<EnquiryQueueEventArgs> bwx; // AfterEnquiryQueueCreatedEvent
-        private Action<EnquiryQueueEventArgs> bwy; // AfterEnquiryQueueUpdatedEvent
-        private Action<EnquiryQueueEventArgs> bwz; // AfterEnquiryQueueDeletedEvent
-        private BeforeEnquiryQueueDelegate bxa; // BeforeEnquiryQueueCreatedEvent
-        private BeforeEnquiryQueueDelegate bxb; // BeforeEnquiryQueueUpdatedEvent
-        private BeforeEnquiryQueueDelegate bxc; // BeforeEnquiryQueueDeletedEvent
-        private Action<EnquirySmtpServerEventArgs> bxd; // AfterEnquirySmtpServerCreatedEvent
+        private BeforeComponentDelegate _beforeComponentUpdatedEvent;
+        private BeforeComponentDelegate _beforeComponentDeletedEvent;
+        private Action<NavigationCardEventArgs> _afterNavigationCardCreatedEvent;
+        private Action<NavigationCardEventArgs> _afterNavigationCardUpdatedEvent;
+        private Action<NavigationCardEventArgs> _afterNavigationCardDeletedEvent;
+        private BeforeNavigationCardDelegate _beforeNavigationCardCreatedEvent;
+        private BeforeNavigationCardDelegate _beforeNavigationCardUpdatedEvent;
+        private BeforeNavigationCardDelegate _beforeNavigationCardDeletedEvent;
+        private Action<ProjectLabelEventArgs> _afterProjectLabelCreatedEvent;
+        private Action<ProjectLabelEventArgs> _afterProjectLabelUpdatedEvent;
+        private Action<ProjectLabelEventArgs> _afterProjectLabelDeletedEvent;
+        private BeforeProjectLabelDelegate _beforeProjectLabelCreatedEvent;
+        private BeforeProjectLabelDelegate _beforeProjectLabelUpdatedEvent;
+        private BeforeProjectLabelDelegate _beforeProjectLabelDeletedEvent;
+        private Action<EnquiryQueueEventArgs> _afterEnquiryQueueCreatedEvent;
+        private Action<EnquiryQueueEventArgs> _afterEnquiryQueueUpdatedEvent;
+        private Action<EnquiryQueueEventArgs> _afterEnquiryQueueDeletedEvent;
+        private BeforeEnquiryQueueDelegate _beforeEnquiryQueueCreatedEvent;
+        private BeforeEnquiryQueueDelegate _beforeEnquiryQueueUpdatedEvent;
+        private BeforeEnquiryQueueDelegate _beforeEnquiryQueueDeletedEvent;
+        private Action<EnquirySmtpServerEventArgs> _afterEnquirySmtpServerCreatedEvent;
 
         // GeminiEventDispatcher.TemplateDocumentViewEvents.cs
-        private Action<ProjectTemplateEventArgs> byt; // AfterProjectTemplateCreatedEvent
-        private Action<ProjectTemplateEventArgs> byu; // AfterProjectTemplateUpdatedEvent
-        private Action<ProjectTemplateEventArgs> byv; // AfterProjectTemplateDeletedEvent
-        private BeforeProjectTemplateDelegate byw; // BeforeProjectTemplateCreatedEvent
-        private BeforeProjectTemplateDelegate byx; // BeforeProjectTemplateUpdatedEvent
-        private BeforeProjectTemplateDelegate byy; // BeforeProjectTemplateDeletedEvent
-        private Action<ProjectDocumentEventArgs> byz; // AfterProjectDocumentCreatedEvent
-        private Action<ProjectDocumentEventArgs> bza; // AfterProjectDocumentUpdatedEvent
-        private Action<ProjectDocumentEventArgs> bzb; // AfterProjectDocumentDeletedEvent
-        private BeforeProjectDocumentDelegate bzc; // BeforeProjectDocumentCreatedEvent
-        private BeforeProjectDocumentDelegate bzd; // BeforeProjectDocumentUpdatedEvent
-        private BeforeProjectDocumentDelegate bze; // BeforeProjectDocumentDeletedEvent
-        private Action<SharedViewEventArgs> bzf; // AfterSharedViewCreatedEvent
-        private Action<SharedViewEventArgs> bzg; // AfterSharedViewUpdatedEvent
-        private Action<SharedViewEventArgs> bzh; // AfterSharedViewDeletedEvent
-        private BeforeSharedViewDelegate bzi; // BeforeSharedViewCreatedEvent
-        private BeforeSharedViewDelegate bzj; // BeforeSharedViewUpdatedEvent
-        private BeforeSharedViewDelegate bzk; // BeforeSharedViewDeletedEvent
-        private Action<IssueEventArgs> bzl; // AfterIssueCreatedEvent
-        private Action<IssueEventArgs> bzm; // AfterIssueUpdatedEvent
-        private Action<IssueEventArgs> bzn; // AfterIssueDeletedEvent
+        private Action<ProjectTemplateEventArgs> _afterProjectTemplateCreatedEvent;
+        private Action<ProjectTemplateEventArgs> _afterProjectTemplateUpdatedEvent;
+        private Action<ProjectTemplateEventArgs> _afterProjectTemplateDeletedEvent;
+        private BeforeProjectTemplateDelegate _beforeProjectTemplateCreatedEvent;
+        private BeforeProjectTemplateDelegate _beforeProjectTemplateUpdatedEvent;
+        private BeforeProjectTemplateDelegate _beforeProjectTemplateDeletedEvent;
+        private Action<ProjectDocumentEventArgs> _afterProjectDocumentCreatedEvent;
+        private Action<ProjectDocumentEventArgs> _afterProjectDocumentUpdatedEvent;
+        private Action<ProjectDocumentEventArgs> _afterProjectDocumentDeletedEvent;
+        private BeforeProjectDocumentDelegate _beforeProjectDocumentCreatedEvent;
+        private BeforeProjectDocumentDelegate _beforeProjectDocumentUpdatedEvent;
+        private BeforeProjectDocumentDelegate _beforeProjectDocumentDeletedEvent;
+        private Action<SharedViewEventArgs> _afterSharedViewCreatedEvent;
+        private Action<SharedViewEventArgs> _afterSharedViewUpdatedEvent;
+        private Action<SharedViewEventArgs> _afterSharedViewDeletedEvent;
+        private BeforeSharedViewDelegate _beforeSharedViewCreatedEvent;
+        private BeforeSharedViewDelegate _beforeSharedViewUpdatedEvent;
+        private BeforeSharedViewDelegate _beforeSharedViewDeletedEvent;
+        private Action<IssueEventArgs> _afterIssueCreatedEvent;
+        private Action<IssueEventArgs> _afterIssueUpdatedEvent;
+        private Action<IssueEventArgs> _afterIssueDeletedEvent;
 
         // GeminiEventDispatcher.IssueEvents.cs
-        private Action<IssueEventArgs> bzo; // AfterIssueStatusChangeEvent
-        private Action<IssueEventArgs> bzp; // AfterIssueResolutionChangeEvent
-        private Action<IssueCommentEventArgs> bzq; // AfterIssueCommentedEvent
-        private Action<IssueEventArgs> bzr; // AfterIssueAssignedEvent
-        private Action<IssueEventArgs> bzs; // AfterIssueClosedEvent
-        private Action<IssueEventArgs> bzt; // AfterIssueWatcherEvent
-        private Action<IssueDtoEventArgs> bzu; // AfterIssueDtoCreatedEvent
-        private Action<IssueDtoEventArgs> bzv; // AfterIssueDtoUpdatedEvent
-        private Action<IssueDtoEventArgs> bzw; // AfterIssueDtoCopyEvent
-        private BeforeIssueDelegate bzx; // BeforeIssueCreatedEvent
-        private BeforeIssueDelegate bzy; // BeforeIssueUpdatedEvent
-        private BeforeIssueDelegate bzz; // BeforeIssueDeletedEvent
-        private BeforeIssueDelegate caa; // BeforeIssueStatusChangeEvent
-        private BeforeIssueDelegate cab; // BeforeIssueResolutionChangeEvent
-        private BeforeIssueDelegate cac; // BeforeIssueAssignedEvent
-        private BeforeIssueDelegate cad; // BeforeIssueClosedEvent
-        private BeforeIssueDelegate cae; // BeforeIssueWatcherEvent
-        private BeforeIssueCommentDelegate caf; // BeforeIssueCommentedEvent
-        private BeforeIssueDtoDelegate cag; // BeforeIssueDtoCreatedEvent
-        private BeforeIssueDtoDelegate cah; // BeforeIssueDtoUpdatedEvent
-        private BeforeIssueDtoDelegate cai; // BeforeIssueCopyEvent
-        private BeforeIssueDtoDelegate caj; // CopyIssueCompleteEvent
+        private Action<IssueEventArgs> _afterIssueStatusChangeEvent;
+        private Action<IssueEventArgs> _afterIssueResolutionChangeEvent;
+        private Action<IssueCommentEventArgs> _afterIssueCommentedEvent;
+        private Action<IssueEventArgs> _afterIssueAssignedEvent;
+        private Action<IssueEventArgs> _afterIssueClosedEvent;
+        private Action<IssueEventArgs> _afterIssueWatcherEvent;
+        private Action<IssueDtoEventArgs> _afterIssueDtoCreatedEvent;
+        private Action<IssueDtoEventArgs> _afterIssueDtoUpdatedEvent;
+        private Action<IssueDtoEventArgs> _afterIssueDtoCopyEvent;
+        private BeforeIssueDelegate _beforeIssueCreatedEvent;
+        private BeforeIssueDelegate _beforeIssueUpdatedEvent;
+        private BeforeIssueDelegate _beforeIssueDeletedEvent;
+        private BeforeIssueDelegate _beforeIssueStatusChangeEvent;
+        private BeforeIssueDelegate _beforeIssueResolutionChangeEvent;
+        private BeforeIssueDelegate _beforeIssueAssignedEvent;
+        private BeforeIssueDelegate _beforeIssueClosedEvent;
+        private BeforeIssueDelegate _beforeIssueWatcherEvent;
+        private BeforeIssueCommentDelegate _beforeIssueCommentedEvent;
+        private BeforeIssueDtoDelegate _beforeIssueDtoCreatedEvent;
+        private BeforeIssueDtoDelegate _beforeIssueDtoUpdatedEvent;
+        private BeforeIssueDtoDelegate _beforeIssueCopyEvent;
+        private BeforeIssueDtoDelegate _copyIssueCompleteEvent;
 
         // GeminiEventDispatcher.ScreenRuleSlaEvents.cs
-        private GeminiEventDispatcher.BeforeOrganizationDelegate ccr; // BeforeOrganizationDeletedEvent
-        private Action<ScreenEventArgs> ccs; // AfterScreenCreatedEvent
-        private Action<ScreenEventArgs> cct; // AfterScreenUpdatedEvent
-        private Action<ScreenEventArgs> ccu; // AfterScreenDeletedEvent
-        private GeminiEventDispatcher.BeforeScreenDelegate ccv; // BeforeScreenCreatedEvent
-        private GeminiEventDispatcher.BeforeScreenDelegate ccw; // BeforeScreenUpdatedEvent
-        private GeminiEventDispatcher.BeforeScreenDelegate ccx; // BeforeScreenDeletedEvent
-        private Action<RulesActionsEventArgs> ccy; // AfterRulesActionsCreatedEvent
-        private Action<RulesActionsEventArgs> ccz; // AfterRulesActionsUpdatedEvent
-        private Action<RulesActionsEventArgs> cda; // AfterRulesActionsDeletedEvent
-        private GeminiEventDispatcher.BeforeRulesActionsDelegate cdb; // BeforeRulesActionsCreatedEvent
-        private GeminiEventDispatcher.BeforeRulesActionsDelegate cdc; // BeforeRulesActionsUpdatedEvent
-        private GeminiEventDispatcher.BeforeRulesActionsDelegate cdd; // BeforeRulesActionsDeletedEvent
-        private Action<SLAEventArgs> cde; // AfterSLACreatedEvent
-        private Action<SLAEventArgs> cdf; // AfterSLAUpdatedEvent
-        private Action<SLAEventArgs> cdg; // AfterSLADeletedEvent
-        private GeminiEventDispatcher.BeforeSLADelegate cdh; // BeforeSLACreatedEvent
-        private GeminiEventDispatcher.BeforeSLADelegate cdi; // BeforeSLAUpdatedEvent
-        private GeminiEventDispatcher.BeforeSLADelegate cdj; // BeforeSLADeletedEvent
-        private Action<WorkingDayCalendarEventArgs> cdk; // AfterWorkingDayCalendarCreatedEvent
-        private Action<WorkingDayCalendarEventArgs> cdl; // AfterWorkingDayCalendarUpdatedEvent
+        private GeminiEventDispatcher.BeforeOrganizationDelegate _beforeOrganizationDeletedEvent;
+        private Action<ScreenEventArgs> _afterScreenCreatedEvent;
+        private Action<ScreenEventArgs> _afterScreenUpdatedEvent;
+        private Action<ScreenEventArgs> _afterScreenDeletedEvent;
+        private GeminiEventDispatcher.BeforeScreenDelegate _beforeScreenCreatedEvent;
+        private GeminiEventDispatcher.BeforeScreenDelegate _beforeScreenUpdatedEvent;
+        private GeminiEventDispatcher.BeforeScreenDelegate _beforeScreenDeletedEvent;
+        private Action<RulesActionsEventArgs> _afterRulesActionsCreatedEvent;
+        private Action<RulesActionsEventArgs> _afterRulesActionsUpdatedEvent;
+        private Action<RulesActionsEventArgs> _afterRulesActionsDeletedEvent;
+        private GeminiEventDispatcher.BeforeRulesActionsDelegate _beforeRulesActionsCreatedEvent;
+        private GeminiEventDispatcher.BeforeRulesActionsDelegate _beforeRulesActionsUpdatedEvent;
+        private GeminiEventDispatcher.BeforeRulesActionsDelegate _beforeRulesActionsDeletedEvent;
+        private Action<SLAEventArgs> _afterSLACreatedEvent;
+        private Action<SLAEventArgs> _afterSLAUpdatedEvent;
+        private Action<SLAEventArgs> _afterSLADeletedEvent;
+        private GeminiEventDispatcher.BeforeSLADelegate _beforeSLACreatedEvent;
+        private GeminiEventDispatcher.BeforeSLADelegate _beforeSLAUpdatedEvent;
+        private GeminiEventDispatcher.BeforeSLADelegate _beforeSLADeletedEvent;
+        private Action<WorkingDayCalendarEventArgs> _afterWorkingDayCalendarCreatedEvent;
+        private Action<WorkingDayCalendarEventArgs> _afterWorkingDayCalendarUpdatedEvent;
     }
 }

@@ -11,22 +11,22 @@ namespace Solvalix.Gemini.Infrastructure.Managers
     {
         public IssueDto BeforeIssueCreatedDispatcher(UserContext user,IssueDto issue)
         {
-            return RaiseBeforeIssue(user, issue, cag, (IssueDto)null);
+            return RaiseBeforeIssue(user, issue, _beforeIssueDtoCreatedEvent, (IssueDto)null);
         }
 
         public IssueDto BeforeIssueUpdatedDispatcher(UserContext user, IssueDto issue, IssueDto previous)
         {
-            return RaiseBeforeIssue(user, issue, cah, previous);
+            return RaiseBeforeIssue(user, issue, _beforeIssueDtoUpdatedEvent, previous);
         }
 
         public IssueDto BeforeIssueCopyDispatcher(UserContext user, IssueDto issue)
         {
-            return RaiseBeforeIssue(user, issue, cai, (IssueDto)null);
+            return RaiseBeforeIssue(user, issue, _beforeIssueCopyEvent, (IssueDto)null);
         }
 
         public IssueDto CopyIssueCompleteDispatcher(UserContext user, IssueDto previous, IssueDto newIssue)
         {
-            return RaiseBeforeIssue(user, newIssue, caj, previous);
+            return RaiseBeforeIssue(user, newIssue, _copyIssueCompleteEvent, previous);
         }
 
         /// <summary>
@@ -62,39 +62,39 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterIssueCreatedDispatcher(UserContext user, Issue issue, Issue previous)
         {
-            RaiseAfterIssue(user, issue, previous, bzl);
+            RaiseAfterIssue(user, issue, previous, _afterIssueCreatedEvent);
         }
 
         public void AfterIssueCopyDispatcher(UserContext user, IssueDto previous, IssueDto newIssue)
         {
-            RaiseAfterIssue(user, newIssue, bzw, previous);
+            RaiseAfterIssue(user, newIssue, _afterIssueDtoCopyEvent, previous);
         }
 
         public void AfterIssueUpdatedDispatcher(UserContext user, Issue issue, Issue previous)
         {
-            RaiseAfterIssue(user, issue, previous, bzm);
+            RaiseAfterIssue(user, issue, previous, _afterIssueUpdatedEvent);
         }
 
         public void AfterIssueDeletedDispatcher(UserContext user,Issue issue)
         {
             // A deleted issue has no later state, so the issue is passed as both the current and
             // the previous value.
-            RaiseAfterIssue(user, issue, issue, bzn);
+            RaiseAfterIssue(user, issue, issue, _afterIssueDeletedEvent);
         }
 
         public void AfterIssueStatusChangeDispatcher(UserContext user, Issue issue, Issue previous)
         {
-            RaiseAfterIssue(user, issue, previous, bzo);
+            RaiseAfterIssue(user, issue, previous, _afterIssueStatusChangeEvent);
         }
 
         public void AfterIssueResolutionChangeDispatcher(UserContext user, Issue issue, Issue previous)
         {
-            RaiseAfterIssue(user, issue, previous, bzp);
+            RaiseAfterIssue(user, issue, previous, _afterIssueResolutionChangeEvent);
         }
 
         public void AfterIssueCommentedDispatcher(UserContext user, IssueComment comment, IssueDto issue)
         {
-            var del = bzq;
+            var del = _afterIssueCommentedEvent;
 
             if (del != null && del.GetInvocationList().Length > 0)
             {
@@ -120,17 +120,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterIssueAssignedDispatcher(UserContext user, Issue issue, Issue previous)
         {
-            RaiseAfterIssue(user, issue, previous, bzr);
+            RaiseAfterIssue(user, issue, previous, _afterIssueAssignedEvent);
         }
 
         public void AfterIssueClosedDispatcher(UserContext user, Issue issue, Issue previous)
         {
-            RaiseAfterIssue(user, issue, previous, bzs);
+            RaiseAfterIssue(user, issue, previous, _afterIssueClosedEvent);
         }
 
         public void AfterIssueWatcherDispatcher(UserContext user, int iWatcherUserID, Issue issue, Issue previous)
         {
-            RaiseAfterIssue(user, issue, previous, bzt);
+            RaiseAfterIssue(user, issue, previous, _afterIssueWatcherEvent);
         }
 
         /// <summary>
@@ -185,29 +185,29 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public Issue BeforeIssueCreatedDispatcher(UserContext user, Issue issue, Issue previous)
         {
-            return RaiseBeforeIssue(user, issue, previous, bzx);
+            return RaiseBeforeIssue(user, issue, previous, _beforeIssueCreatedEvent);
         }
 
         public Issue BeforeIssueUpdatedDispatcher(UserContext user, Issue issue, Issue previous)
         {
-            return RaiseBeforeIssue(user, issue, previous, bzy);
+            return RaiseBeforeIssue(user, issue, previous, _beforeIssueUpdatedEvent);
         }
 
         public Issue BeforeIssueDeletedDispatcher(UserContext user, Issue issue)
         {
             // As with the "after" delete event, the issue stands for both the current and the
             // previous value.
-            return RaiseBeforeIssue(user, issue, issue, bzz);
+            return RaiseBeforeIssue(user, issue, issue, _beforeIssueDeletedEvent);
         }
 
         public Issue BeforeIssueStatusChangeDispatcher(UserContext user, Issue issue, Issue previous)
         {
-            return RaiseBeforeIssue(user, issue, previous, caa);
+            return RaiseBeforeIssue(user, issue, previous, _beforeIssueStatusChangeEvent);
         }
 
         public Issue BeforeIssueResolutionChangeDispatcher(UserContext user, Issue issue, Issue previous)
         {
-            return RaiseBeforeIssue(user, issue, previous, cab);
+            return RaiseBeforeIssue(user, issue, previous, _beforeIssueResolutionChangeEvent);
         }
 
         /// <summary>
@@ -216,7 +216,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         /// </summary>
         public IssueComment BeforeIssueCommentedDispatcher(UserContext user, IssueComment comment, IssueDto issue)
         {
-            var del = caf;
+            var del = _beforeIssueCommentedEvent;
 
             if (del != null && del.GetInvocationList().Length > 0)
             {
@@ -252,17 +252,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public Issue BeforeIssueAssignedDispatcher(UserContext user, Issue issue, Issue previous)
         {
-            return RaiseBeforeIssue(user, issue, previous, cac);
+            return RaiseBeforeIssue(user, issue, previous, _beforeIssueAssignedEvent);
         }
 
         public Issue BeforeIssueClosedDispatcher(UserContext user, Issue issue, Issue previous)
         {
-            return RaiseBeforeIssue(user, issue, previous, cad);
+            return RaiseBeforeIssue(user, issue, previous, _beforeIssueClosedEvent);
         }
 
         public Issue BeforeIssueWatcherDispatcher(UserContext user, int iWatcherUserID, Issue issue, Issue previous)
         {
-            return RaiseBeforeIssue(user, issue, previous, cae);
+            return RaiseBeforeIssue(user, issue, previous, _beforeIssueWatcherEvent);
         }
         
         /// <summary>
@@ -294,17 +294,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         {
             // On creation there is no earlier state, so the new queue is given as its own previous
             // value. The delete events below do the same.
-            RaiseAfter(bwx, user, entity, entity);
+            RaiseAfter(_afterEnquiryQueueCreatedEvent, user, entity, entity);
         }
 
         public void AfterUpdated(Solvalix.Gemini.Commons.Entity.User user, EnquiryQueue entity, EnquiryQueue previous)
         {
-            RaiseAfter(bwy, user, entity, previous);
+            RaiseAfter(_afterEnquiryQueueUpdatedEvent, user, entity, previous);
         }
 
         public void AfterDeleted(Solvalix.Gemini.Commons.Entity.User user, EnquiryQueue entity)
         {
-            RaiseAfter(bwz, user, entity, entity);
+            RaiseAfter(_afterEnquiryQueueDeletedEvent, user, entity, entity);
         }
 
         /// <summary>
@@ -345,17 +345,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         {
             // The entity is passed as both current and previous because a new queue has no earlier
             // state.
-            return RaiseBefore(user, entity, entity, bxa);
+            return RaiseBefore(user, entity, entity, _beforeEnquiryQueueCreatedEvent);
         }
 
         public EnquiryQueue BeforeUpdated(Solvalix.Gemini.Commons.Entity.User user, EnquiryQueue entity, EnquiryQueue previous)
         {
-            return RaiseBefore(user, entity, previous, bxb);
+            return RaiseBefore(user, entity, previous, _beforeEnquiryQueueUpdatedEvent);
         }
 
         public EnquiryQueue BeforeDeleted(Solvalix.Gemini.Commons.Entity.User user, EnquiryQueue entity)
         {
-            return RaiseBefore(user, entity, entity, bxc);
+            return RaiseBefore(user, entity, entity, _beforeEnquiryQueueDeletedEvent);
         }
         private void RaiseAfter(Action<EnquirySmtpServerEventArgs> del, Solvalix.Gemini.Commons.Entity.User user, EnquirySmtpServer entity, EnquirySmtpServer previous)
         {
@@ -380,7 +380,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterCreated(Solvalix.Gemini.Commons.Entity.User user, EnquirySmtpServer entity)
         {
-            RaiseAfter(bxd, user, entity, entity);
+            RaiseAfter(_afterEnquirySmtpServerCreatedEvent, user, entity, entity);
         }
 
         public void AfterUpdated(Solvalix.Gemini.Commons.Entity.User user, EnquirySmtpServer entity, EnquirySmtpServer previous)

@@ -25,41 +25,41 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         /// </summary>
         public event Action<IssueEventArgs> AfterIssueStatusChangeEvent
         {
-            add { bzo += value; }
+            add { _afterIssueStatusChangeEvent += value; }
             // Removal drops only the last matching subscription, and removing a handler that was
             // never added does nothing. A lambda written again at the remove site is a new
             // delegate and will not match the one that was added.
-            remove { bzo -= value; }
+            remove { _afterIssueStatusChangeEvent -= value; }
         }
 
         public event Action<IssueEventArgs> AfterIssueResolutionChangeEvent
         {
-            add { bzp += value; }
-            remove { bzp -= value; }
+            add { _afterIssueResolutionChangeEvent += value; }
+            remove { _afterIssueResolutionChangeEvent -= value; }
         }
 
         public event Action<IssueCommentEventArgs> AfterIssueCommentedEvent
         {
-            add { bzq += value; }
-            remove { bzq -= value; }
+            add { _afterIssueCommentedEvent += value; }
+            remove { _afterIssueCommentedEvent -= value; }
         }
 
         public event Action<IssueEventArgs> AfterIssueAssignedEvent
         {
-            add { bzr += value; }
-            remove { bzr -= value; }
+            add { _afterIssueAssignedEvent += value; }
+            remove { _afterIssueAssignedEvent -= value; }
         }
 
         public event Action<IssueEventArgs> AfterIssueClosedEvent
         {
-            add { bzs += value; }
-            remove { bzs -= value; }
+            add { _afterIssueClosedEvent += value; }
+            remove { _afterIssueClosedEvent -= value; }
         }
 
         public event Action<IssueEventArgs> AfterIssueWatcherEvent
         {
-            add { bzt += value; }
-            remove { bzt -= value; }
+            add { _afterIssueWatcherEvent += value; }
+            remove { _afterIssueWatcherEvent -= value; }
         }
 
         /// <summary>
@@ -68,20 +68,20 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         /// </summary>
         public event Action<IssueDtoEventArgs> AfterIssueDtoCreatedEvent
         {
-            add { bzu += value; }
-            remove { bzu -= value; }
+            add { _afterIssueDtoCreatedEvent += value; }
+            remove { _afterIssueDtoCreatedEvent -= value; }
         }
 
         public event Action<IssueDtoEventArgs> AfterIssueDtoUpdatedEvent
         {
-            add { bzv += value; }
-            remove { bzv -= value; }
+            add { _afterIssueDtoUpdatedEvent += value; }
+            remove { _afterIssueDtoUpdatedEvent -= value; }
         }
 
         public event Action<IssueDtoEventArgs> AfterIssueDtoCopyEvent
         {
-            add { bzw += value; }
-            remove { bzw -= value; }
+            add { _afterIssueDtoCopyEvent += value; }
+            remove { _afterIssueDtoCopyEvent -= value; }
         }
 
         /// <summary>
@@ -90,74 +90,74 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         /// </summary>
         public event BeforeIssueDelegate BeforeIssueCreatedEvent
         {
-            add { bzx += value; }
-            remove { bzx -= value; }
+            add { _beforeIssueCreatedEvent += value; }
+            remove { _beforeIssueCreatedEvent -= value; }
         }
 
         public event BeforeIssueDelegate BeforeIssueUpdatedEvent
         {
-            add { bzy += value; }
-            remove { bzy -= value; }
+            add { _beforeIssueUpdatedEvent += value; }
+            remove { _beforeIssueUpdatedEvent -= value; }
         }
 
         public event BeforeIssueDelegate BeforeIssueDeletedEvent
         {
-            add { bzz += value; }
-            remove { bzz -= value; }
+            add { _beforeIssueDeletedEvent += value; }
+            remove { _beforeIssueDeletedEvent -= value; }
         }
 
         public event BeforeIssueDelegate BeforeIssueStatusChangeEvent
         {
-            add { caa += value; }
-            remove { caa -= value; }
+            add { _beforeIssueStatusChangeEvent += value; }
+            remove { _beforeIssueStatusChangeEvent -= value; }
         }
 
         public event BeforeIssueDelegate BeforeIssueResolutionChangeEvent
         {
-            add { cab += value; }
-            remove { cab -= value; }
+            add { _beforeIssueResolutionChangeEvent += value; }
+            remove { _beforeIssueResolutionChangeEvent -= value; }
         }
 
         public event BeforeIssueDelegate BeforeIssueAssignedEvent
         {
-            add { cac += value; }
-            remove { cac -= value; }
+            add { _beforeIssueAssignedEvent += value; }
+            remove { _beforeIssueAssignedEvent -= value; }
         }
 
         public event BeforeIssueDelegate BeforeIssueClosedEvent
         {
-            add { cad += value; }
-            remove { cad -= value; }
+            add { _beforeIssueClosedEvent += value; }
+            remove { _beforeIssueClosedEvent -= value; }
         }
 
         public event BeforeIssueDelegate BeforeIssueWatcherEvent
         {
-            add { cae += value; }
-            remove { cae -= value; }
+            add { _beforeIssueWatcherEvent += value; }
+            remove { _beforeIssueWatcherEvent -= value; }
         }
 
         public event BeforeIssueCommentDelegate BeforeIssueCommentedEvent
         {
-            add { caf += value; }
-            remove { caf -= value; }
+            add { _beforeIssueCommentedEvent += value; }
+            remove { _beforeIssueCommentedEvent -= value; }
         }
 
         public event BeforeIssueDtoDelegate BeforeIssueDtoCreatedEvent
         {
-            add { cag += value; }
-            remove { cag -= value; }
+            add { _beforeIssueDtoCreatedEvent += value; }
+            remove { _beforeIssueDtoCreatedEvent -= value; }
         }
 
         public event BeforeIssueDtoDelegate BeforeIssueDtoUpdatedEvent
         {
-            add { cah += value; }
-            remove { cah -= value; }
+            add { _beforeIssueDtoUpdatedEvent += value; }
+            remove { _beforeIssueDtoUpdatedEvent -= value; }
         }
 
         public event BeforeIssueDtoDelegate BeforeIssueCopyEvent
         {
-            add { cai += value; }
-            remove { cai -= value; }
+            add { _beforeIssueCopyEvent += value; }
+            remove { _beforeIssueCopyEvent -= value; }
         }
 
         /// <summary>
@@ -166,8 +166,8 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         /// </summary>
         public event BeforeIssueDtoDelegate CopyIssueCompleteEvent
         {
-            add { caj += value; }
-            remove { caj -= value; }
+            add { _copyIssueCompleteEvent += value; }
+            remove { _copyIssueCompleteEvent -= value; }
         }
     }
 }

@@ -57,7 +57,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         {
             // On create there is no earlier state, so the new entity is passed as both entity and
             // previous.
-            return RaiseBefore(user, entity, entity, bzc);
+            return RaiseBefore(user, entity, entity, _beforeProjectDocumentCreatedEvent);
 
         }
 
@@ -65,14 +65,14 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         {
             // Only updates pass a distinct previous, so handlers can compare the old and new
             // values.
-            return RaiseBefore(user, entity, previous, bzd);
+            return RaiseBefore(user, entity, previous, _beforeProjectDocumentUpdatedEvent);
 
         }
 
         public ProjectDocument BeforeDeleted(User user, ProjectDocument entity)
         {
             // On delete the entity being removed is also passed as previous.
-            return RaiseBefore(user, entity, entity, bze);
+            return RaiseBefore(user, entity, entity, _beforeProjectDocumentDeletedEvent);
         }
 
         /// <summary>
@@ -109,19 +109,19 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public InstalledProjectTemplate BeforeCreated(User user, InstalledProjectTemplate entity)
         {
-            return RaiseBefore(user, entity, entity, byw);
+            return RaiseBefore(user, entity, entity, _beforeProjectTemplateCreatedEvent);
 
         }
 
         public InstalledProjectTemplate BeforeUpdated(User user, InstalledProjectTemplate entity, InstalledProjectTemplate previous)
         {
-            return RaiseBefore(user, entity, previous, byx);
+            return RaiseBefore(user, entity, previous, _beforeProjectTemplateUpdatedEvent);
 
         }
 
         public InstalledProjectTemplate BeforeDeleted(User user, InstalledProjectTemplate entity)
         {
-            return RaiseBefore(user, entity, entity, byy);
+            return RaiseBefore(user, entity, entity, _beforeProjectTemplateDeletedEvent);
         }
 
         /// <summary>
@@ -153,21 +153,21 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         public void AfterCreated(User user, InstalledProjectTemplate entity)
         {
             // On create, entity and previous are the same object.
-            RaiseAfter(byt,
+            RaiseAfter(_afterProjectTemplateCreatedEvent,
                 user, entity, entity);
         }
 
         public void AfterUpdated(User user, InstalledProjectTemplate entity, InstalledProjectTemplate previous)
         {
             // Only updates pass a distinct previous.
-            RaiseAfter(byu,
+            RaiseAfter(_afterProjectTemplateUpdatedEvent,
                 user, entity, previous);
         }
 
         public void AfterDeleted(User user, InstalledProjectTemplate entity)
         {
             // On delete, entity and previous are the same object.
-            RaiseAfter(byv,
+            RaiseAfter(_afterProjectTemplateDeletedEvent,
                 user, entity, entity);
         }
 

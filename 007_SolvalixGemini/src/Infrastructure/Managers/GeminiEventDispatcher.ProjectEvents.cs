@@ -18,128 +18,128 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         {
             // Each event keeps its own handler field, and the add and remove of an event must use
             // the same field or a handler could never be unsubscribed.
-            add { Subscribe(ref bvn, value); }
-            remove { Unsubscribe(ref bvn, value); }
+            add { Subscribe(ref _afterCustomFieldCreatedEvent, value); }
+            remove { Unsubscribe(ref _afterCustomFieldCreatedEvent, value); }
         }
 
         public event Action<CustomFieldEventArgs> AfterCustomFieldUpdatedEvent
         {
-            add { Subscribe(ref bvo, value); }
-            remove { Unsubscribe(ref bvo, value); }
+            add { Subscribe(ref _afterCustomFieldUpdatedEvent, value); }
+            remove { Unsubscribe(ref _afterCustomFieldUpdatedEvent, value); }
         }
 
         public event Action<CustomFieldEventArgs> AfterCustomFieldDeletedEvent
         {
-            add { Subscribe(ref bvp, value); }
-            remove { Unsubscribe(ref bvp, value); }
+            add { Subscribe(ref _afterCustomFieldDeletedEvent, value); }
+            remove { Unsubscribe(ref _afterCustomFieldDeletedEvent, value); }
         }
 
         public event BeforeCustomFieldDelegate BeforeCustomFieldCreatedEvent
         {
-            add { Subscribe(ref bvq, value); }
-            remove { Unsubscribe(ref bvq, value); }
+            add { Subscribe(ref _beforeCustomFieldCreatedEvent, value); }
+            remove { Unsubscribe(ref _beforeCustomFieldCreatedEvent, value); }
         }
 
         public event BeforeCustomFieldDelegate BeforeCustomFieldUpdatedEvent
         {
-            add { Subscribe(ref bvr, value); }
-            remove { Unsubscribe(ref bvr, value); }
+            add { Subscribe(ref _beforeCustomFieldUpdatedEvent, value); }
+            remove { Unsubscribe(ref _beforeCustomFieldUpdatedEvent, value); }
         }
 
         public event BeforeCustomFieldDelegate BeforeCustomFieldDeletedEvent
         {
-            add { Subscribe(ref bvs, value); }
-            remove { Unsubscribe(ref bvs, value); }
+            add { Subscribe(ref _beforeCustomFieldDeletedEvent, value); }
+            remove { Unsubscribe(ref _beforeCustomFieldDeletedEvent, value); }
         }
 
         public event Action<ProjectEventArgs> AfterProjectCreatedEvent
         {
-            add { Subscribe(ref bvt, value); }
-            remove { Unsubscribe(ref bvt, value); }
+            add { Subscribe(ref _afterProjectCreatedEvent, value); }
+            remove { Unsubscribe(ref _afterProjectCreatedEvent, value); }
         }
 
         public event Action<ProjectEventArgs> AfterProjectUpdatedEvent
         {
-            add { Subscribe(ref bvu, value); }
-            remove { Unsubscribe(ref bvu, value); }
+            add { Subscribe(ref _afterProjectUpdatedEvent, value); }
+            remove { Unsubscribe(ref _afterProjectUpdatedEvent, value); }
         }
 
         public event Action<ProjectEventArgs> AfterProjectDeletedEvent
         {
-            add { Subscribe(ref bvv, value); }
-            remove { Unsubscribe(ref bvv, value); }
+            add { Subscribe(ref _afterProjectDeletedEvent, value); }
+            remove { Unsubscribe(ref _afterProjectDeletedEvent, value); }
         }
 
         public event BeforeProjectDelegate BeforeProjectCreatedEvent
         {
-            add { Subscribe(ref bvw, value); }
-            remove { Unsubscribe(ref bvw, value); }
+            add { Subscribe(ref _beforeProjectCreatedEvent, value); }
+            remove { Unsubscribe(ref _beforeProjectCreatedEvent, value); }
         }
 
         public event BeforeProjectDelegate BeforeProjectUpdatedEvent
         {
-            add { Subscribe(ref bvx, value); }
-            remove { Unsubscribe(ref bvx, value); }
+            add { Subscribe(ref _beforeProjectUpdatedEvent, value); }
+            remove { Unsubscribe(ref _beforeProjectUpdatedEvent, value); }
         }
 
         public event BeforeProjectDelegate BeforeProjectDeletedEvent
         {
-            add { Subscribe(ref bvy, value); }
-            remove { Unsubscribe(ref bvy, value); }
+            add { Subscribe(ref _beforeProjectDeletedEvent, value); }
+            remove { Unsubscribe(ref _beforeProjectDeletedEvent, value); }
         }
 
         public event Action<VersionEventArgs> AfterVersionCreatedEvent
         {
-            add { Subscribe(ref bvz, value); }
-            remove { Unsubscribe(ref bvz, value); }
+            add { Subscribe(ref _afterVersionCreatedEvent, value); }
+            remove { Unsubscribe(ref _afterVersionCreatedEvent, value); }
         }
 
         public event Action<VersionEventArgs> AfterVersionUpdatedEvent
         {
-            add { Subscribe(ref bwa, value); }
-            remove { Unsubscribe(ref bwa, value); }
+            add { Subscribe(ref _afterVersionUpdatedEvent, value); }
+            remove { Unsubscribe(ref _afterVersionUpdatedEvent, value); }
         }
 
         public event Action<VersionEventArgs> AfterVersionDeletedEvent
         {
-            add { Subscribe(ref bwb, value); }
-            remove { Unsubscribe(ref bwb, value); }
+            add { Subscribe(ref _afterVersionDeletedEvent, value); }
+            remove { Unsubscribe(ref _afterVersionDeletedEvent, value); }
         }
 
         public event BeforeVersionDelegate BeforeVersionCreatedEvent
         {
-            add { Subscribe(ref bwc, value); }
-            remove { Unsubscribe(ref bwc, value); }
+            add { Subscribe(ref _beforeVersionCreatedEvent, value); }
+            remove { Unsubscribe(ref _beforeVersionCreatedEvent, value); }
         }
 
         public event BeforeVersionDelegate BeforeVersionUpdatedEvent
         {
-            add { Subscribe(ref bwd, value); }
-            remove { Unsubscribe(ref bwd, value); }
+            add { Subscribe(ref _beforeVersionUpdatedEvent, value); }
+            remove { Unsubscribe(ref _beforeVersionUpdatedEvent, value); }
         }
 
         public event BeforeVersionDelegate BeforeVersionDeletedEvent
         {
-            add { Subscribe(ref bwe, value); }
-            remove { Unsubscribe(ref bwe, value); }
+            add { Subscribe(ref _beforeVersionDeletedEvent, value); }
+            remove { Unsubscribe(ref _beforeVersionDeletedEvent, value); }
         }
 
         public event Action<ComponentEventArgs> AfterComponentCreatedEvent
         {
-            add { Subscribe(ref bwf, value); }
-            remove { Unsubscribe(ref bwf, value); }
+            add { Subscribe(ref _afterComponentCreatedEvent, value); }
+            remove { Unsubscribe(ref _afterComponentCreatedEvent, value); }
         }
 
         public event Action<ComponentEventArgs> AfterComponentUpdatedEvent
         {
-            add { Subscribe(ref bwg, value); }
-            remove { Unsubscribe(ref bwg, value); }
+            add { Subscribe(ref _afterComponentUpdatedEvent, value); }
+            remove { Unsubscribe(ref _afterComponentUpdatedEvent, value); }
         }
 
         public event Action<ComponentEventArgs> AfterComponentDeletedEvent
         {
-            add { Subscribe(ref bwh, value); }
-            remove { Unsubscribe(ref bwh, value); }
+            add { Subscribe(ref _afterComponentDeletedEvent, value); }
+            remove { Unsubscribe(ref _afterComponentDeletedEvent, value); }
         }
 
         /// <summary>
@@ -147,8 +147,8 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         /// </summary>
         public event BeforeComponentDelegate BeforeComponentCreatedEvent
         {
-            add { Subscribe(ref bwi, value); }
-            remove { Unsubscribe(ref bwi, value); }
+            add { Subscribe(ref _beforeComponentCreatedEvent, value); }
+            remove { Unsubscribe(ref _beforeComponentCreatedEvent, value); }
         }
 
         #endregion

@@ -110,7 +110,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
             return this.RaiseBefore (user, entity, previous, this.BeforeOrganizationUpdatedEvent);
         }
         public Solvalix.Gemini.Commons.Entity.Security.Organization BeforeDeleted (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.Security.Organization entity) {
-            return this.RaiseBefore (user, entity, entity, this.ccr);
+            return this.RaiseBefore (user, entity, entity, this._beforeOrganizationDeletedEvent);
         }
         /// <summary>
         /// Notifies the enabled handlers after a rules-and-actions change. They share one args
@@ -129,13 +129,13 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
             }
         }
         public void AfterCreated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.RulesActions entity) {
-            this.RaiseAfter (this.ccy, user, entity, entity);
+            this.RaiseAfter (this._afterRulesActionsCreatedEvent, user, entity, entity);
         }
         public void AfterUpdated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.RulesActions entity, Solvalix.Gemini.Commons.Entity.SLA.RulesActions previous) {
-            this.RaiseAfter (this.ccz, user, entity, previous);
+            this.RaiseAfter (this._afterRulesActionsUpdatedEvent, user, entity, previous);
         }
         public void AfterDeleted (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.RulesActions entity) {
-            this.RaiseAfter (this.cda, user, entity, entity);
+            this.RaiseAfter (this._afterRulesActionsDeletedEvent, user, entity, entity);
         }
         /// <summary>
         /// Same chain as the organization overload. Each enabled handler sees the previous
@@ -163,13 +163,13 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
             return entity;
         }
         public Solvalix.Gemini.Commons.Entity.SLA.RulesActions BeforeCreated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.RulesActions entity) {
-            return this.RaiseBefore (user, entity, entity, this.cdb);
+            return this.RaiseBefore (user, entity, entity, this._beforeRulesActionsCreatedEvent);
         }
         public Solvalix.Gemini.Commons.Entity.SLA.RulesActions BeforeUpdated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.RulesActions entity, Solvalix.Gemini.Commons.Entity.SLA.RulesActions previous) {
-            return this.RaiseBefore (user, entity, previous, this.cdc);
+            return this.RaiseBefore (user, entity, previous, this._beforeRulesActionsUpdatedEvent);
         }
         public Solvalix.Gemini.Commons.Entity.SLA.RulesActions BeforeDeleted (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.RulesActions entity) {
-            return this.RaiseBefore (user, entity, entity, this.cdd);
+            return this.RaiseBefore (user, entity, entity, this._beforeRulesActionsDeletedEvent);
         }
         /// <summary>
         /// Notifies the enabled handlers after an SLA change through PluginDelegateInvoker.
@@ -187,13 +187,13 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
             }
         }
         public void AfterCreated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.SLAData entity) {
-            this.RaiseAfter (this.cde, user, entity, entity);
+            this.RaiseAfter (this._afterSLACreatedEvent, user, entity, entity);
         }
         public void AfterUpdated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.SLAData entity, Solvalix.Gemini.Commons.Entity.SLA.SLAData previous) {
-            this.RaiseAfter (this.cdf, user, entity, previous);
+            this.RaiseAfter (this._afterSLAUpdatedEvent, user, entity, previous);
         }
         public void AfterDeleted (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.SLAData entity) {
-            this.RaiseAfter (this.cdg, user, entity, entity);
+            this.RaiseAfter (this._afterSLADeletedEvent, user, entity, entity);
         }
         /// <summary>
         /// Chain of "before" handlers for service level agreements. The returned SLA is the one to
@@ -219,13 +219,13 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
             return sla;
         }
         public Solvalix.Gemini.Commons.Entity.SLA.SLAData BeforeCreated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.SLAData entity) {
-            return this.RaiseBefore (user, entity, entity, this.cdh);
+            return this.RaiseBefore (user, entity, entity, this._beforeSLACreatedEvent);
         }
         public Solvalix.Gemini.Commons.Entity.SLA.SLAData BeforeUpdated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.SLAData entity, Solvalix.Gemini.Commons.Entity.SLA.SLAData previous) {
-            return this.RaiseBefore (user, entity, previous, this.cdi);
+            return this.RaiseBefore (user, entity, previous, this._beforeSLAUpdatedEvent);
         }
         public Solvalix.Gemini.Commons.Entity.SLA.SLAData BeforeDeleted (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.SLAData entity) {
-            return this.RaiseBefore (user, entity, entity, this.cdj);
+            return this.RaiseBefore (user, entity, entity, this._beforeSLADeletedEvent);
         }
         /// <summary>
         /// Notifies the enabled handlers after a calendar change, with one args object shared by
@@ -244,10 +244,10 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
             }
         }
         public void AfterCreated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.WorkingDayCalendar entity) {
-            this.RaiseAfter (this.cdk, user, entity, entity);
+            this.RaiseAfter (this._afterWorkingDayCalendarCreatedEvent, user, entity, entity);
         }
         public void AfterUpdated (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.WorkingDayCalendar entity, Solvalix.Gemini.Commons.Entity.SLA.WorkingDayCalendar previous) {
-            this.RaiseAfter (this.cdl, user, entity, previous);
+            this.RaiseAfter (this._afterWorkingDayCalendarUpdatedEvent, user, entity, previous);
         }
         public void AfterDeleted (Solvalix.Gemini.Commons.Entity.User user, Solvalix.Gemini.Commons.Entity.SLA.WorkingDayCalendar entity) {
             this.RaiseAfter (this.AfterWorkingDayCalendarDeletedEvent, user, entity, entity);
@@ -420,13 +420,13 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
         /// entity overloads, which repeat the entity as "previous".
         /// </summary>
         public void AfterIssueCreatedDispatcher (Solvalix.Gemini.Commons.UserContext user, Solvalix.Gemini.Commons.Dto.IssueDto issue) {
-            this.RaiseAfterIssue (user, issue, this.bzu, null);
+            this.RaiseAfterIssue (user, issue, this._afterIssueDtoCreatedEvent, null);
         }
         /// <summary>
         /// For updates, previous lets handlers compare the old issue with the new one.
         /// </summary>
         public void AfterIssueUpdatedDispatcher (Solvalix.Gemini.Commons.UserContext user, Solvalix.Gemini.Commons.Dto.IssueDto issue, Solvalix.Gemini.Commons.Dto.IssueDto previous) {
-            this.RaiseAfterIssue (user, issue, this.bzv, previous);
+            this.RaiseAfterIssue (user, issue, this._afterIssueDtoUpdatedEvent, previous);
         }
         /// <summary>
         /// Chain of "before" handlers for issues. Each enabled handler gets the issue returned by

@@ -17,23 +17,23 @@ namespace Solvalix.Gemini.Infrastructure.Managers
             // Each event stores its handlers in its own field, so subscribing to one operation
             // never affects another. Adding the same handler twice registers it twice, and it then
             // runs twice for each raise.
-            add { byt += value; }
+            add { _afterProjectTemplateCreatedEvent += value; }
             // Removing a handler takes out its last registration only. Removing a handler that was
             // never added leaves the list unchanged and throws nothing. When the last handler is
             // removed, the field becomes null.
-            remove { byt -= value; }
+            remove { _afterProjectTemplateCreatedEvent -= value; }
         }
 
         public event Action<ProjectTemplateEventArgs> AfterProjectTemplateUpdatedEvent
         {
-            add { byu += value; }
-            remove { byu -= value; }
+            add { _afterProjectTemplateUpdatedEvent += value; }
+            remove { _afterProjectTemplateUpdatedEvent -= value; }
         }
 
         public event Action<ProjectTemplateEventArgs> AfterProjectTemplateDeletedEvent
         {
-            add { byv += value; }
-            remove { byv -= value; }
+            add { _afterProjectTemplateDeletedEvent += value; }
+            remove { _afterProjectTemplateDeletedEvent -= value; }
         }
 
         public event BeforeProjectTemplateDelegate BeforeProjectTemplateCreatedEvent
@@ -41,20 +41,20 @@ namespace Solvalix.Gemini.Infrastructure.Managers
             // The Before events use a separate delegate type from the After events, so a plugin
             // cannot pass an After handler to a Before event. The compiler rejects the mismatched
             // signature.
-            add { byw += value; }
-            remove { byw -= value; }
+            add { _beforeProjectTemplateCreatedEvent += value; }
+            remove { _beforeProjectTemplateCreatedEvent -= value; }
         }
 
         public event BeforeProjectTemplateDelegate BeforeProjectTemplateUpdatedEvent
         {
-            add { byx += value; }
-            remove { byx -= value; }
+            add { _beforeProjectTemplateUpdatedEvent += value; }
+            remove { _beforeProjectTemplateUpdatedEvent -= value; }
         }
 
         public event BeforeProjectTemplateDelegate BeforeProjectTemplateDeletedEvent
         {
-            add { byy += value; }
-            remove { byy -= value; }
+            add { _beforeProjectTemplateDeletedEvent += value; }
+            remove { _beforeProjectTemplateDeletedEvent -= value; }
         }
 
         /*
@@ -64,38 +64,38 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         {
             // Document handlers receive ProjectDocumentEventArgs rather than the template
             // arguments. A handler written for templates therefore cannot be attached here.
-            add { byz += value; }
-            remove { byz -= value; }
+            add { _afterProjectDocumentCreatedEvent += value; }
+            remove { _afterProjectDocumentCreatedEvent -= value; }
         }
 
         public event Action<ProjectDocumentEventArgs> AfterProjectDocumentUpdatedEvent
         {
-            add { bza += value; }
-            remove { bza -= value; }
+            add { _afterProjectDocumentUpdatedEvent += value; }
+            remove { _afterProjectDocumentUpdatedEvent -= value; }
         }
 
         public event Action<ProjectDocumentEventArgs> AfterProjectDocumentDeletedEvent
         {
-            add { bzb += value; }
-            remove { bzb -= value; }
+            add { _afterProjectDocumentDeletedEvent += value; }
+            remove { _afterProjectDocumentDeletedEvent -= value; }
         }
 
         public event BeforeProjectDocumentDelegate BeforeProjectDocumentCreatedEvent
         {
-            add { bzc += value; }
-            remove { bzc -= value; }
+            add { _beforeProjectDocumentCreatedEvent += value; }
+            remove { _beforeProjectDocumentCreatedEvent -= value; }
         }
 
         public event BeforeProjectDocumentDelegate BeforeProjectDocumentUpdatedEvent
         {
-            add { bzd += value; }
-            remove { bzd -= value; }
+            add { _beforeProjectDocumentUpdatedEvent += value; }
+            remove { _beforeProjectDocumentUpdatedEvent -= value; }
         }
 
         public event BeforeProjectDocumentDelegate BeforeProjectDocumentDeletedEvent
         {
-            add { bze += value; }
-            remove { bze -= value; }
+            add { _beforeProjectDocumentDeletedEvent += value; }
+            remove { _beforeProjectDocumentDeletedEvent -= value; }
         }
 
         /*
@@ -104,38 +104,38 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public event Action<SharedViewEventArgs> AfterSharedViewCreatedEvent
         {
-            add { bzf += value; }
-            remove { bzf -= value; }
+            add { _afterSharedViewCreatedEvent += value; }
+            remove { _afterSharedViewCreatedEvent -= value; }
         }
 
         public event Action<SharedViewEventArgs> AfterSharedViewUpdatedEvent
         {
-            add { bzg += value; }
-            remove { bzg -= value; }
+            add { _afterSharedViewUpdatedEvent += value; }
+            remove { _afterSharedViewUpdatedEvent -= value; }
         }
 
         public event Action<SharedViewEventArgs> AfterSharedViewDeletedEvent
         {
-            add { bzh += value; }
-            remove { bzh -= value; }
+            add { _afterSharedViewDeletedEvent += value; }
+            remove { _afterSharedViewDeletedEvent -= value; }
         }
 
         public event BeforeSharedViewDelegate BeforeSharedViewCreatedEvent
         {
-            add { bzi += value; }
-            remove { bzi -= value; }
+            add { _beforeSharedViewCreatedEvent += value; }
+            remove { _beforeSharedViewCreatedEvent -= value; }
         }
 
         public event BeforeSharedViewDelegate BeforeSharedViewUpdatedEvent
         {
-            add { bzj += value; }
-            remove { bzj -= value; }
+            add { _beforeSharedViewUpdatedEvent += value; }
+            remove { _beforeSharedViewUpdatedEvent -= value; }
         }
 
         public event BeforeSharedViewDelegate BeforeSharedViewDeletedEvent
         {
-            add { bzk += value; }
-            remove { bzk -= value; }
+            add { _beforeSharedViewDeletedEvent += value; }
+            remove { _beforeSharedViewDeletedEvent -= value; }
         }
 
         /*
@@ -145,20 +145,20 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         {
             // Issues have only After events. There is no Before hook to subscribe to ahead of an
             // issue being created, updated or deleted.
-            add { bzl += value; }
-            remove { bzl -= value; }
+            add { _afterIssueCreatedEvent += value; }
+            remove { _afterIssueCreatedEvent -= value; }
         }
 
         public event Action<IssueEventArgs> AfterIssueUpdatedEvent
         {
-            add { bzm += value; }
-            remove { bzm -= value; }
+            add { _afterIssueUpdatedEvent += value; }
+            remove { _afterIssueUpdatedEvent -= value; }
         }
 
         public event Action<IssueEventArgs> AfterIssueDeletedEvent
         {
-            add { bzn += value; }
-            remove { bzn -= value; }
+            add { _afterIssueDeletedEvent += value; }
+            remove { _afterIssueDeletedEvent -= value; }
         }
     }
 }

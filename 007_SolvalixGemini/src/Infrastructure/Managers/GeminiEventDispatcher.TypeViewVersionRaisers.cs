@@ -274,17 +274,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterCreated(User user, SharedView entity)
         {
-            RaiseAfter(bzf, user, entity, entity);
+            RaiseAfter(_afterSharedViewCreatedEvent, user, entity, entity);
         }
 
         public void AfterUpdated(User user, SharedView entity, SharedView previous)
         {
-            RaiseAfter(bzg, user, entity, previous);
+            RaiseAfter(_afterSharedViewUpdatedEvent, user, entity, previous);
         }
 
         public void AfterDeleted(User user, SharedView entity)
         {
-            RaiseAfter(bzh, user, entity, entity);
+            RaiseAfter(_afterSharedViewDeletedEvent, user, entity, entity);
         }
       
         /// <summary>
@@ -319,17 +319,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public SharedView BeforeCreated(User user, SharedView entity)
         {
-            return RaiseBefore(user, entity, entity, bzi);
+            return RaiseBefore(user, entity, entity, _beforeSharedViewCreatedEvent);
         }
 
         public SharedView BeforeUpdated(User user, SharedView entity, SharedView previous)
         {
-            return RaiseBefore(user, entity, previous, bzj);
+            return RaiseBefore(user, entity, previous, _beforeSharedViewUpdatedEvent);
         }
 
         public SharedView BeforeDeleted(User user, SharedView entity)
         {
-            return RaiseBefore(user, entity, entity, bzk);
+            return RaiseBefore(user, entity, entity, _beforeSharedViewDeletedEvent);
         }
 
         /// <summary>
@@ -438,17 +438,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterCreated(User user, Solvalix.Gemini.Commons.Entity.Version entity)
         {
-            RaiseAfter(bvz, user, entity, entity);
+            RaiseAfter(_afterVersionCreatedEvent, user, entity, entity);
         }
 
         public void AfterUpdated(User user, Solvalix.Gemini.Commons.Entity.Version entity, Solvalix.Gemini.Commons.Entity.Version previous)
         {
-            RaiseAfter(bwa, user, entity, previous);
+            RaiseAfter(_afterVersionUpdatedEvent, user, entity, previous);
         }
 
         public void AfterDeleted(User user, Solvalix.Gemini.Commons.Entity.Version entity)
         {
-            RaiseAfter(bwb, user, entity, entity);
+            RaiseAfter(_afterVersionDeletedEvent, user, entity, entity);
         }
       
         /// <summary>
@@ -483,17 +483,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public Solvalix.Gemini.Commons.Entity.Version BeforeCreated(User user, Solvalix.Gemini.Commons.Entity.Version entity)
         {
-            return RaiseBefore(user, entity, entity, bwc);
+            return RaiseBefore(user, entity, entity, _beforeVersionCreatedEvent);
         }
 
         public Solvalix.Gemini.Commons.Entity.Version BeforeUpdated(User user, Solvalix.Gemini.Commons.Entity.Version entity, Solvalix.Gemini.Commons.Entity.Version previous)
         {
-            return RaiseBefore(user, entity, previous, bwd);
+            return RaiseBefore(user, entity, previous, _beforeVersionUpdatedEvent);
         }
 
         public Solvalix.Gemini.Commons.Entity.Version BeforeDeleted(User user, Solvalix.Gemini.Commons.Entity.Version entity)
         {
-            return RaiseBefore(user, entity, entity, bwe);
+            return RaiseBefore(user, entity, entity, _beforeVersionDeletedEvent);
         }
 
         /// <summary>
@@ -519,17 +519,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterCreated(User user, Component entity)
         {
-            RaiseAfter(bwf, user, entity, entity);
+            RaiseAfter(_afterComponentCreatedEvent, user, entity, entity);
         }
 
         public void AfterUpdated(User user, Component entity, Component previous)
         {
-            RaiseAfter(bwg, user, entity, previous);
+            RaiseAfter(_afterComponentUpdatedEvent, user, entity, previous);
         }
 
         public void AfterDeleted(User user, Component entity)
         {
-            RaiseAfter(bwh, user, entity, entity);
+            RaiseAfter(_afterComponentDeletedEvent, user, entity, entity);
         }
       
         /// <summary>
@@ -564,17 +564,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public Component BeforeCreated(User user, Component entity)
         {
-            return RaiseBefore(user, entity, entity, bwi);
+            return RaiseBefore(user, entity, entity, _beforeComponentCreatedEvent);
         }
 
         public Component BeforeUpdated(User user, Component entity, Component previous)
         {
-            return RaiseBefore(user, entity, previous, bwj);
+            return RaiseBefore(user, entity, previous, _beforeComponentUpdatedEvent);
         }
 
         public Component BeforeDeleted(User user, Component entity)
         {
-            return RaiseBefore(user, entity, entity, bwk);
+            return RaiseBefore(user, entity, entity, _beforeComponentDeletedEvent);
         }
 
         /// <summary>

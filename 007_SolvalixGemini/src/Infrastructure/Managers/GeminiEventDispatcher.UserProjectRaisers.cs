@@ -265,17 +265,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterCreated(User user, CustomField entity)
         {
-            RaiseAfter(bvn, user, entity, entity);
+            RaiseAfter(_afterCustomFieldCreatedEvent, user, entity, entity);
         }
 
         public void AfterUpdated(User user, CustomField entity, CustomField previous)
         {
-            RaiseAfter(bvo, user, entity, previous);
+            RaiseAfter(_afterCustomFieldUpdatedEvent, user, entity, previous);
         }
 
         public void AfterDeleted(User user, CustomField entity)
         {
-            RaiseAfter(bvp, user, entity, entity);
+            RaiseAfter(_afterCustomFieldDeletedEvent, user, entity, entity);
         }
 
         /// <summary>
@@ -307,17 +307,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public CustomField BeforeCreated(User user, CustomField entity)
         {
-            return RaiseBefore(user, entity, entity, bvq);
+            return RaiseBefore(user, entity, entity, _beforeCustomFieldCreatedEvent);
         }
 
         public CustomField BeforeUpdated(User user, CustomField entity, CustomField previous)
         {
-            return RaiseBefore(user, entity, previous, bvr);
+            return RaiseBefore(user, entity, previous, _beforeCustomFieldUpdatedEvent);
         }
 
         public CustomField BeforeDeleted(User user, CustomField entity)
         {
-            return RaiseBefore(user, entity, entity, bvs);
+            return RaiseBefore(user, entity, entity, _beforeCustomFieldDeletedEvent);
         }
 
         #endregion
@@ -340,17 +340,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterCreated(User user, NavigationCard entity)
         {
-            RaiseAfter(bwl, user, entity, entity);
+            RaiseAfter(_afterNavigationCardCreatedEvent, user, entity, entity);
         }
 
         public void AfterUpdated(User user, NavigationCard entity, NavigationCard previous)
         {
-            RaiseAfter(bwm, user, entity, previous);
+            RaiseAfter(_afterNavigationCardUpdatedEvent, user, entity, previous);
         }
 
         public void AfterDeleted(User user, NavigationCard entity)
         {
-            RaiseAfter(bwn, user, entity, entity);
+            RaiseAfter(_afterNavigationCardDeletedEvent, user, entity, entity);
         }
 
         /// <summary>
@@ -382,17 +382,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public NavigationCard BeforeCreated(User user, NavigationCard entity)
         {
-            return RaiseBefore(user, entity, entity, bwo);
+            return RaiseBefore(user, entity, entity, _beforeNavigationCardCreatedEvent);
         }
 
         public NavigationCard BeforeUpdated(User user, NavigationCard entity, NavigationCard previous)
         {
-            return RaiseBefore(user, entity, previous, bwp);
+            return RaiseBefore(user, entity, previous, _beforeNavigationCardUpdatedEvent);
         }
 
         public NavigationCard BeforeDeleted(User user, NavigationCard entity)
         {
-            return RaiseBefore(user, entity, entity, bwq);
+            return RaiseBefore(user, entity, entity, _beforeNavigationCardDeletedEvent);
         }
 
         #endregion
@@ -414,17 +414,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterCreated(User user, Project entity)
         {
-            RaiseAfter(bvt, user, entity, entity);
+            RaiseAfter(_afterProjectCreatedEvent, user, entity, entity);
         }
 
         public void AfterUpdated(User user, Project entity, Project previous)
         {
-            RaiseAfter(bvu, user, entity, previous);
+            RaiseAfter(_afterProjectUpdatedEvent, user, entity, previous);
         }
 
         public void AfterDeleted(User user, Project entity)
         {
-            RaiseAfter(bvv, user, entity, entity);
+            RaiseAfter(_afterProjectDeletedEvent, user, entity, entity);
         }
 
         /// <summary>
@@ -456,17 +456,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public Project BeforeCreated(User user, Project entity)
         {
-            return RaiseBefore(user, entity, entity, bvw);
+            return RaiseBefore(user, entity, entity, _beforeProjectCreatedEvent);
         }
 
         public Project BeforeUpdated(User user, Project entity, Project previous)
         {
-            return RaiseBefore(user, entity, previous, bvx);
+            return RaiseBefore(user, entity, previous, _beforeProjectUpdatedEvent);
         }
 
         public Project BeforeDeleted(User user, Project entity)
         {
-            return RaiseBefore(user, entity, entity, bvy);
+            return RaiseBefore(user, entity, entity, _beforeProjectDeletedEvent);
         }
 
         #endregion
@@ -489,17 +489,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterCreated(User user, ProjectLabel entity)
         {
-            RaiseAfter(bwr, user, entity, entity);
+            RaiseAfter(_afterProjectLabelCreatedEvent, user, entity, entity);
         }
 
         public void AfterUpdated(User user, ProjectLabel entity, ProjectLabel previous)
         {
-            RaiseAfter(bws, user, entity, previous);
+            RaiseAfter(_afterProjectLabelUpdatedEvent, user, entity, previous);
         }
 
         public void AfterDeleted(User user, ProjectLabel entity)
         {
-            RaiseAfter(bwt, user, entity, entity);
+            RaiseAfter(_afterProjectLabelDeletedEvent, user, entity, entity);
         }
 
         /// <summary>
@@ -531,17 +531,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public ProjectLabel BeforeCreated(User user, ProjectLabel entity)
         {
-            return RaiseBefore(user, entity, entity, bwu);
+            return RaiseBefore(user, entity, entity, _beforeProjectLabelCreatedEvent);
         }
 
         public ProjectLabel BeforeUpdated(User user, ProjectLabel entity, ProjectLabel previous)
         {
-            return RaiseBefore(user, entity, previous, bwv);
+            return RaiseBefore(user, entity, previous, _beforeProjectLabelUpdatedEvent);
         }
 
         public ProjectLabel BeforeDeleted(User user, ProjectLabel entity)
         {
-            return RaiseBefore(user, entity, entity, bww);
+            return RaiseBefore(user, entity, entity, _beforeProjectLabelDeletedEvent);
         }
 
         #endregion
@@ -563,17 +563,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
         public void AfterCreated(User user, ProjectDocument entity)
         {
-            RaiseAfter(byz, user, entity, entity);
+            RaiseAfter(_afterProjectDocumentCreatedEvent, user, entity, entity);
         }
 
         public void AfterUpdated(User user, ProjectDocument entity, ProjectDocument previous)
         {
-            RaiseAfter(bza, user, entity, previous);
+            RaiseAfter(_afterProjectDocumentUpdatedEvent, user, entity, previous);
         }
 
         public void AfterDeleted(User user, ProjectDocument entity)
         {
-            RaiseAfter(bzb, user, entity, entity);
+            RaiseAfter(_afterProjectDocumentDeletedEvent, user, entity, entity);
         }
         #endregion
     }
