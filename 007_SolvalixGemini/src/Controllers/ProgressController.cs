@@ -134,7 +134,7 @@ namespace Solvalix.Gemini.Controllers
             {
                 if (CurrentCard.Options.ContainsKey(ProjectTemplatePageType.Burndown.ToString()))
                 {
-                    //bz345 - attempt conversion only when not direct versionid else we won't get to 95
+                    //attempt conversion only when not direct versionid else we won't get to 95
                     if (CurrentCard.Options[ProjectTemplatePageType.Burndown.ToString()].ToInt() == 0)
                     {
                         var modelJson = CurrentCard.Options[ProjectTemplatePageType.Burndown.ToString()].FromJson<BurndownCardModel>();

@@ -29,7 +29,7 @@ namespace Solvalix.Gemini.Models.Admin
 
             foreach (var cf in fields)
             {
-                //nbug 11621 - custom fields in and out of projects are returned, this checks for and resolves duplicates
+                //custom fields in and out of projects are returned, this checks for and resolves duplicates
                 if (comboFields.Find(c => c.Entity.Name.Equals(cf.Entity.Name, StringComparison.InvariantCultureIgnoreCase)) == null)
                 {
                     comboFields.Add(cf);
