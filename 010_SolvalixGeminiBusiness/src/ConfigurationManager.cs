@@ -169,7 +169,7 @@ namespace Solvalix.Gemini.Business
                         break;
                     case GeminiConfigurationOption.NewUserResetPassword:
                         // An unparseable value falls back to UserResetsAfterFirstLogin.
-                        configuration.NewUserResetPassword = (GeminiConfigurationOptionNewUserResetPassword)item.SettingValue.ToEnum(GeminiConfigurationOptionNewUserResetPassword.UserResetsAfterFirstLogin);
+                        configuration.NewUserResetPassword = item.SettingValue.ToEnum(GeminiConfigurationOptionNewUserResetPassword.UserResetsAfterFirstLogin);
                         break;
                     case GeminiConfigurationOption.SSOPasswordType:
                         configuration.SSOPasswordType = item.SettingValue;

@@ -302,7 +302,7 @@ namespace Solvalix.Gemini.Data.Projects
                     list[index].TotalEstimatedMinutes = item.TotalEstimatedMinutes;
                     // Whole hours from the logged minutes are added to the logged hours. For
                     // example, 5 h and 130 min give 7 h.
-                    list[index].TotalLoggedHours = item.TotalLoggedMinutes > 0 ? item.TotalLoggedHours + (int)Math.Floor(item.TotalLoggedMinutes / 60d) : (int?)item.TotalLoggedHours;
+                    list[index].TotalLoggedHours = item.TotalLoggedMinutes > 0 ? item.TotalLoggedHours + (int)Math.Floor(item.TotalLoggedMinutes / 60d) : item.TotalLoggedHours;
                     // The logged hours, in minutes, are added to the logged minutes. For example,
                     // 5 h and 130 min give 430 min, so this field is a full total in minutes, not
                     // a remainder.

@@ -120,7 +120,7 @@ namespace Solvalix.Gemini.Infrastructure
         public bool IsHelpDeskMode()
         {
             return GeminiContext.PermissionsManager.IsInGroup(GeminiContext.Config.HelpDeskModeGroup,
-                    (int?)GeminiContext.Project.Entity.Id);
+                    GeminiContext.Project.Entity.Id);
         }
 
         public bool CanSeeProjectArea(AreaVisibility area)

@@ -146,7 +146,7 @@ namespace Solvalix.Gemini.Infrastructure
                 string validIssuerThumbpritn = "";
                 // load the federation metadata document
                 MetadataSerializer serializer = new MetadataSerializer();
-                MetadataBase metadata = (MetadataBase)serializer.ReadMetadata(XmlReader.Create(GeminiApp.Config.ADFSFederationMetadata));
+                MetadataBase metadata = serializer.ReadMetadata(XmlReader.Create(GeminiApp.Config.ADFSFederationMetadata));
 
                 EntityDescriptor entityDescriptor = (EntityDescriptor)metadata;
                 issuer = GetIssuer(entityDescriptor);

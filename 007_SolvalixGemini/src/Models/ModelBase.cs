@@ -599,7 +599,7 @@ namespace Solvalix.Gemini.Models
         /// </summary>
         public FolderItem(ProjectDocumentDto document)
         {
-            Id = (int)document.Entity.Id;
+            Id = document.Entity.Id;
             title = document.Entity.Name;
             isFolder = document.Entity.IsFolder;
             key = document.Entity.Id.ToString();

@@ -279,12 +279,12 @@ namespace Solvalix.Gemini.Controllers.Ajax
 
             if (Config.Enable2FA)
             {
-                var validationKey = Request["validationKey"] as string;
+                var validationKey = Request["validationKey"];
                 
                 // An existing secret is never replaced from the request. Only a user without one
                 // adopts the key that GetProfileModel generated and the form posted back.
                 if (!settings.MFASecret.HasValue())
-                    settings.MFASecret = Request["customerSecretKey"] as string;
+                    settings.MFASecret = Request["customerSecretKey"];
 
                 UserManager.CheckOnetimePasswordCode(settings.MFASecret, validationKey, out passwordError);
             }

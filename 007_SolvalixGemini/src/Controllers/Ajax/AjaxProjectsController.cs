@@ -165,8 +165,8 @@ namespace Solvalix.Gemini.Controllers.Ajax
 				file.ContentLength = (int)Request.Files[0].InputStream.Length;
 				file.ContentType = Request.Files[0].ContentType;
 
-				var data = new byte[(int)file.ContentLength];
-				Request.Files[0].InputStream.Read(data, 0, (int)file.ContentLength);
+				var data = new byte[file.ContentLength];
+				Request.Files[0].InputStream.Read(data, 0, file.ContentLength);
 
 				file.Data = data;
 			}
@@ -177,8 +177,8 @@ namespace Solvalix.Gemini.Controllers.Ajax
 				file.ContentType = ContentHelper.GetFileContentType(Solvalix.Foundation.Utility.Helpers.FileHelper.GetFileExtension(qqfile));
 				file.Name = qqfile;
 
-				var data = new byte[(int)file.ContentLength];
-				Request.InputStream.Read(data, 0, (int)file.ContentLength);
+				var data = new byte[file.ContentLength];
+				Request.InputStream.Read(data, 0, file.ContentLength);
 
 				file.Data = data;
 			}

@@ -24,7 +24,7 @@ namespace Solvalix.Gemini.Controllers.Api
 	    [AuthorizeApi]
 		public CalendarDto Get(int id)
         {
-            return ((BaseManager<WorkingDayCalendar, CalendarDto, ICalendars, ICalendarCache>)CalendarManager).Get(id);
+            return CalendarManager.Get(id);
         }
 
         [AuthorizeApi]

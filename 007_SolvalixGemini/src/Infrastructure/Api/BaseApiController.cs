@@ -235,7 +235,7 @@ namespace Solvalix.Gemini.Infrastructure.Api
             UserContext = new UserContext
             {
                 User = CurrentUser,
-                ResourceManager = (IResourceManager)Business.ResourceManager.Instance,
+                ResourceManager = Business.ResourceManager.Instance,
                 Config = GeminiApp.Config,
                 Url = HttpHelper.GetWebsiteUrl(),
                 AssetsUrl = GeminiApp.Config.CDN.HasValue() ? GeminiApp.Config.CDN : HttpHelper.GetWebsiteUrl("assets").TrimEnd('/')

@@ -165,7 +165,7 @@ namespace Solvalix.Gemini.Infrastructure.Apps
                             _instance._connectionString = ConfigurationManager.ConnectionStrings[((HibernateConfiguration)ConfigurationManager.GetSection("hibernate-configuration")).SessionFactory.Properties["connection.connection_string_name"]].ConnectionString;
 
                             SQLService.Instance.ConnectionString = _instance._connectionString;
-                            LogService.Logger = (IGeminiLogger)GeminiApp.LogManager();
+                            LogService.Logger = GeminiApp.LogManager();
 
                             // get a reference to the scheduler
                             ISchedulerFactory schedulerFactory = new Quartz.Impl.StdSchedulerFactory();

@@ -882,7 +882,7 @@ namespace Solvalix.Gemini.Infrastructure.Helpers
                                 hourConsumed = true;
                             }
 
-                            var value = (object)new object();
+                            var value = new object();
 
                             if (getTimeReport && item.TimeEntries.Count > 0)
                             { 

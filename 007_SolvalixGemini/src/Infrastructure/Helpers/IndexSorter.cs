@@ -97,8 +97,8 @@ namespace Solvalix.Gemini.Infrastructure.Helpers
             }
             else
             {
-                var xv = (int)x.Sequence;
-                var yv = (int)y.Sequence;
+                var xv = x.Sequence;
+                var yv = y.Sequence;
 
                 result = xv.CompareTo(yv);
             }
@@ -130,8 +130,8 @@ namespace Solvalix.Gemini.Infrastructure.Helpers
             }
             else
             {
-                var xv = (string)x.Label;
-                var yv = (string)y.Label;
+                var xv = x.Label;
+                var yv = y.Label;
 
                 result = xv.CompareTo(yv);
             }

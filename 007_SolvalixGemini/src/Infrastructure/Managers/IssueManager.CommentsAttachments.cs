@@ -247,7 +247,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
             {
                 // Attachments the user may not view are skipped, not reported.
                 if (!UserContext.PermissionsManager.CanDoAction(UserAction.View, ItemAttributeVisibility.Attachment,
-                        _projectManager.Get((int?) attachment.ProjectId).Entity, Get(attachment.IssueId), 0))
+                        _projectManager.Get(attachment.ProjectId).Entity, Get(attachment.IssueId), 0))
                     continue;
 
                 results.Add(Convert(attachment));

@@ -494,7 +494,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                     case ItemAttributeVisibility.ReportedBy:
                         {
                             //user
-                            var users = (Cache.Users as IBaseCache<User>).GetAll();
+                            var users = Cache.Users.GetAll();
                             var userDtos = _userManager.GetActiveUsers(true, 100);
 
                             // With fewer than 100 cached users, a plain combo box lists the first

@@ -300,7 +300,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
             // The unassigned entry is shown when no resource filter is set, or when the filter
             // explicitly includes id 0.
             if (ids.Count == 0 || ids.Contains(0))
-                AddLabelForBench(map, "Resource", BENCH_INT, UserContext.GetResource(ResourceKeys.ResourceUnassigned) as string);
+                AddLabelForBench(map, "Resource", BENCH_INT, UserContext.GetResource(ResourceKeys.ResourceUnassigned));
 
             // Resources from several projects can repeat. Deduplication is by id rather than
             // label, so different people with the same name stay apart.
@@ -327,7 +327,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
             var map = new List<LabelIndex>();
             var ids = TransformedFilter.GetComponents();
             if (ids.Count == 0 || ids.Contains(0))
-                AddLabelForBench(map, "Component", BENCH_INT, UserContext.GetResource(ResourceKeys.Unassigned) as string);
+                AddLabelForBench(map, "Component", BENCH_INT, UserContext.GetResource(ResourceKeys.Unassigned));
 
             var components = new ComponentManager(this).GetProjectsComponents(TransformedFilter.ProjectsIn, false);
             foreach (var component in components)
@@ -351,7 +351,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
             var versions = new VersionManager(this).GetProjectsVersions(projects, false).FindAll(v => !v.Entity.Archived);
             var ids = TransformedFilter.GetVersions();
             if (ids.Count == 0 || ids.Contains(0))
-                AddLabelForBench(map, "FixedInVersion", -1, UserContext.GetResource(ResourceKeys.VersionUnscheduled) as string);
+                AddLabelForBench(map, "FixedInVersion", -1, UserContext.GetResource(ResourceKeys.VersionUnscheduled));
 
             foreach (var version in versions)
             {

@@ -172,7 +172,7 @@ namespace Solvalix.Gemini.Models.Admin
 
 			BreezeReplyAddressesEditModel model = new BreezeReplyAddressesEditModel();
 			model.Email = editEmail;
-			model.Projects = new MultiSelectList(Controller.ProjectManager.GetAll(), "Entity.Id", "Entity.Name", (System.Collections.IEnumerable)editEmail.Projects);
+			model.Projects = new MultiSelectList(Controller.ProjectManager.GetAll(), "Entity.Id", "Entity.Name", editEmail.Projects);
 
 			return BaseController.RenderPartialViewToString(Controller, "~/Views/Admin/Menu/Breeze/Editors/ReplyAddresses.cshtml", model);
 		}

@@ -153,7 +153,7 @@ namespace Solvalix.Gemini.Models.Admin
 
             // Event handlers may replace or change the configuration before it is stored, so
             // everything below uses the returned object.
-            config = (GeminiConfiguration)GeminiEventDispatcher.Instance.BeforeUpdated(Controller.UserContext.User.Entity, config, configOld);
+            config = GeminiEventDispatcher.Instance.BeforeUpdated(Controller.UserContext.User.Entity, config, configOld);
 
             // One item is reused for every setting; each Update call is given the id and value set
             // just before it.

@@ -252,7 +252,7 @@ namespace SolvaLix.Gemini.Commons.Entity
       {
         if (m_iTimeTypeid == null)
         {
-          return (int?)null;
+          return null;
         }
         
         return m_iTimeTypeid.Value;        
@@ -347,8 +347,8 @@ namespace SolvaLix.Gemini.Commons.Entity
       int iMins = 0;
       int iMinsInWorkingDay = GetMinutesInWorkingDay();
       int iMinsWorked = (iHoursWorked * 60) + iMinutesWorked;
-      decimal dMinsInWorkingDay = ((decimal)(iMinsInWorkingDay));
-      decimal dMinutesWorked = (decimal)(iMinsWorked);
+      decimal dMinsInWorkingDay = iMinsInWorkingDay;
+      decimal dMinutesWorked = iMinsWorked;
       decimal resDays = decimal.Divide(dMinutesWorked, dMinsInWorkingDay);
       iDaysWorked = (int)decimal.Truncate(resDays);
       decimal iHrsLeft = decimal.Remainder(dMinutesWorked, dMinsInWorkingDay);
@@ -460,8 +460,8 @@ namespace SolvaLix.Gemini.Commons.Entity
         diff = total2 - total1;
       }
 
-      int newH = (int)decimal.Truncate((decimal)(diff / 60));
-      int newM = (int)decimal.Remainder((decimal)diff, 60);
+      int newH = (int)decimal.Truncate(diff / 60);
+      int newM = (int)decimal.Remainder(diff, 60);
 
       tsDiff[0] = newH;
       tsDiff[1] = newM;

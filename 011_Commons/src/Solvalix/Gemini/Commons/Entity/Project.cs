@@ -158,10 +158,10 @@ namespace Solvalix.Gemini.Commons.Entity
         /// </summary>
         public int Compare(Project x, Project y)
         {
-            if ((object)x == null)
+            if (x == null)
                 return 1;
 
-            if ((object)y == null)
+            if (y == null)
                 return -1;
 
             return x.Name.CompareTo(y.Name);

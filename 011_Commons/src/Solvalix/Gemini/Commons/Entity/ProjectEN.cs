@@ -254,7 +254,7 @@ namespace SolvaLix.Gemini.Commons.Entity
       set
       {
         // 0 is stored as null, so an id of 0 never reads back as 0.
-        m_ProjectLabelId = (value == 0 ? (int?)null : value);
+        m_ProjectLabelId = (value == 0 ? null : value);
       }
     }
 

@@ -137,7 +137,7 @@ namespace SolvaLix.Gemini.Commons.Resource
             {
                 if (node.NodeType != XmlNodeType.Comment)
                 {
-                    if (!htResource.Contains((object)node.Attributes["name"].Value))
+                    if (!htResource.Contains(node.Attributes["name"].Value))
                     {
                         htResource[node.Attributes["name"].Value] = node.InnerText;
                     }
