@@ -20,8 +20,7 @@ namespace Solvalix.Gemini.Business
 
         public override InstalledProjectTemplate Get(int id)
         {
-            var result = base.Get(id);
-            return result;
+            return base.Get(id);
         }
 
         /// <summary>
@@ -30,8 +29,7 @@ namespace Solvalix.Gemini.Business
         /// </summary>
         public override List<InstalledProjectTemplate> GetAll()
         {
-            var result = Repository.GetAll();
-            return result;
+            return Repository.GetAll();
         }
     }
 }

@@ -127,16 +127,14 @@ namespace Solvalix.Gemini.Infrastructure
 
         public static string LongYearMonth(this DateTime dt)
         {
-            var result = dt.Year + "/" + dt.Month.ToString().PadLeft(2, '0');
-            return result;
+            return dt.Year + "/" + dt.Month.ToString().PadLeft(2, '0');
         }
 
         public static string ShortYearMonth(this DateTime dt)
         {
             // This takes the last two digits of the year and pads the month, so month 3 becomes
             // "03". A year with fewer than four digits makes Substring throw.
-            var result = dt.Year.ToString().Substring(2, 2) + "/" + dt.Month.ToString().PadLeft(2, '0');
-            return result;
+            return dt.Year.ToString().Substring(2, 2) + "/" + dt.Month.ToString().PadLeft(2, '0');
         }
         /// <summary>
 		/// Returns collection of days between two dates
@@ -159,8 +157,7 @@ namespace Solvalix.Gemini.Infrastructure
         {
             // Both end months are counted, so the result includes the month of that.
             var daysInBetween = Enumerable.Range(0, that.TotalMonths(dt));
-            var result = daysInBetween.Select(p => dt.Date.AddMonths(p));
-            return result;
+            return daysInBetween.Select(p => dt.Date.AddMonths(p));
         }
     }
 }

@@ -283,26 +283,22 @@ namespace Solvalix.Gemini.Infrastructure.Breeze
 
         public List<Enquiry> GetAll()
         {
-            var ret = GeminiContext.Enquiries.GetAll();
-            return ret;
+            return GeminiContext.Enquiries.GetAll();
         }
 
         public Enquiry Get(int id)
         {
-            var ret = GeminiContext.Enquiries.Get(id);
-            return ret;
+            return GeminiContext.Enquiries.Get(id);
         }
 
         public List<Enquiry> Get(string messageId)
         {
-            var ret = GeminiContext.Enquiries.Get(messageId);
-            return ret;
+            return GeminiContext.Enquiries.Get(messageId);
         }
 
         public Enquiry Update(Enquiry enquiry)
         {
-            var ret = GeminiContext.Enquiries.Update(enquiry);
-            return ret;
+            return GeminiContext.Enquiries.Update(enquiry);
         }
 
         public void Delete(int id)

@@ -375,8 +375,7 @@ namespace Solvalix.Gemini.Models.Admin
 
                 BreezeMailboxEditModel model = GetEditModel(mailbox);
 
-                string s = Infrastructure.BaseController.RenderPartialViewToString(Controller, "~/Views/Admin/Menu/Breeze/Editors/Mailbox.cshtml", model);
-                return s;
+                return Infrastructure.BaseController.RenderPartialViewToString(Controller, "~/Views/Admin/Menu/Breeze/Editors/Mailbox.cshtml", model);
             }
         }
 
@@ -430,8 +429,7 @@ namespace Solvalix.Gemini.Models.Admin
 
             try
             {
-                var output = Infrastructure.Helpers.BreezeHelper.GetImapFolders(mailbox, GeminiApp.Config.Url);
-                return output;
+                return Infrastructure.Helpers.BreezeHelper.GetImapFolders(mailbox, GeminiApp.Config.Url);
             }
             catch (Exception ex)
             {

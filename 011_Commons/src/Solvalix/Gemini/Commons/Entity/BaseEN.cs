@@ -62,8 +62,7 @@ namespace SolvaLix.Gemini.Commons.Entity
 		protected static string GetMaxString(string s) {
 			int iMaxLen = 25;
 			if (s.Length > iMaxLen) {
-				string strRetVal = String.Format("{0}...", s.Substring(0, iMaxLen));
-				return strRetVal;
+				return String.Format("{0}...", s.Substring(0, iMaxLen));
 			} else {
 				return s;
 			}
