@@ -1255,7 +1255,7 @@ namespace Solvalix.Gemini
 			var cache = Container.Resolve<ICacheContainer>(new ResolverOverride[] { });
 
 			// Matches active users who belong to project group 2. Returns null when none exist.
-			return cache.Users.Find(u => u.Active && u.ProjectGroups.Where(p => p.ProjectGroupId == 2 && p.UserId == u.Id).Any());
+			return cache.Users.Find(u => u.Active && u.ProjectGroups.Where(p => p.ProjectGroupId == Constants.GlobalGroupAdministrators && p.UserId == u.Id).Any());
 		}
 
         /// <summary>

@@ -29,7 +29,7 @@ namespace Solvalix.Gemini.Infrastructure
 
                 user = users.Get(user.Id);
                 
-                var findgroup = user.GetProjectGroups().Find(g => g.ProjectGroupId == 2);
+                var findgroup = user.GetProjectGroups().Find(g => g.ProjectGroupId == Commons.Constants.GlobalGroupAdministrators);
 
                 var checkbool = findgroup == null ? false : true;
                 

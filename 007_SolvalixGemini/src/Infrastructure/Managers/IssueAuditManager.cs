@@ -153,15 +153,15 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                     // Stopped text instead of a colour name. They are checked on the "after" value
                     // first, so moving from one of them to the other logs the new state rather
                     // than Resumed.
-                    if (after.Entity.SLAStatus == 998)
+                    if (after.Entity.SLAStatus == Constants.SLAStatusPauseClock)
                     {
                         LogChange(audit, Commons.Permissions.ItemAttributeVisibility.SLA, string.Empty, "Paused", string.Empty, "Paused");
                     }
-                    else if (after.Entity.SLAStatus == 999)
+                    else if (after.Entity.SLAStatus == Constants.SLAStatusStopClock)
                     {
                         LogChange(audit, Commons.Permissions.ItemAttributeVisibility.SLA, string.Empty, "Stopped", string.Empty, "Stopped");
                     }
-                    else if (before.Entity.SLAStatus == 999 || before.Entity.SLAStatus == 998)
+                    else if (before.Entity.SLAStatus == Constants.SLAStatusStopClock || before.Entity.SLAStatus == Constants.SLAStatusPauseClock)
                     {
                         LogChange(audit, Commons.Permissions.ItemAttributeVisibility.SLA, string.Empty, "Resumed", string.Empty, "Resumed");
                     }

@@ -278,7 +278,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                             // 102. This lets the display tell "out of hours" apart from the plain
                             // status. A null status stays null.
                             if (DateHelper.IsInHours(sla, calendarDays) == false)
-                                issueDto.SlaStatusCode = issueDto.Entity.SLAStatus == null ? null : 100 + issueDto.Entity.SLAStatus;
+                                issueDto.SlaStatusCode = issueDto.Entity.SLAStatus == null ? null : Constants.SLAStatusOutHoursClock + issueDto.Entity.SLAStatus;
                                
                             break;
                     }

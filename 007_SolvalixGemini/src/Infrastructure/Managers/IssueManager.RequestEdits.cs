@@ -826,7 +826,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers {
                                     if (request.Form["switchsla-clock"] == "1") {
                                         issue.SLAStatusTimePassed = 0;
                                         issue.SLAStatusDate = System.DateTime.UtcNow;
-                                        issue.SLAStatus = 3;
+                                        issue.SLAStatus = Constants.SLAStatusGreen;
                                     }
                                 }
 

@@ -57,7 +57,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                 return null;
 
             user.Fullname = NameFormatter.Fullname(entity);
-            user.IsGlobalAdmin = entity.GetProjectGroups().Find(g => g.ProjectGroupId == 2) != null;
+            user.IsGlobalAdmin = entity.GetProjectGroups().Find(g => g.ProjectGroupId == Constants.GlobalGroupAdministrators) != null;
 
             if (Cache != null)
             {
@@ -1342,7 +1342,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
             UserDto userDto = SetDefaultLanguageAndCulture(new UserDto(entity));
 
             userDto.Fullname = NameFormatter.Fullname(entity);
-            userDto.IsGlobalAdmin = entity.GetProjectGroups().Find(g => g.ProjectGroupId == 2) != null;
+            userDto.IsGlobalAdmin = entity.GetProjectGroups().Find(g => g.ProjectGroupId == Constants.GlobalGroupAdministrators) != null;
 
             return userDto;
         }
