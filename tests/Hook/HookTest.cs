@@ -28,7 +28,7 @@ namespace Gemini.Tests.Hook
 
             // The hook as built by the solution, copied so that its settings can point at this test's server
             configuration = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name;
-            string built = Path.Combine(repoRoot, "005_SolvaLixGeminiSourceControlTSVN", "bin", configuration, "net48");
+            string built = Path.Combine(repoRoot, "SolvaLix.Gemini.SourceControl.TSVN", "bin", configuration, "net48");
             Directory.CreateDirectory(Path.Combine(root, "hook"));
             foreach (string file in Directory.GetFiles(built))
                 File.Copy(file, Path.Combine(root, "hook", Path.GetFileName(file)));

@@ -101,7 +101,7 @@ namespace Gemini.Tests.Site
                 finally
                 {
                     Action(browser, "configure/logo/save", "logo", "none");
-                    File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "007_SolvalixGemini", "assets", "images", "logo", name));
+                    File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "Solvalix.Gemini", "assets", "images", "logo", name));
                 }
                 Assert.DoesNotContain("assets/images/logo/", Body(browser.GetAsync("configure").Result));
             }
@@ -129,7 +129,7 @@ namespace Gemini.Tests.Site
                 {
                     Text(browser, "configure/System/Translations/saveproperty", "id", "InvalidCredentials", "property", "Translation_" + language, "value", "");
                     // The first edit made the override file of the installed language; it holds no text now
-                    var overrides = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "007_SolvalixGemini", "App_Data", "languages", "en-us", "resource.override.xml");
+                    var overrides = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "Solvalix.Gemini", "App_Data", "languages", "en-us", "resource.override.xml");
                     if (File.Exists(overrides) && !File.ReadAllText(overrides).Contains("<item")) File.Delete(overrides);
                 }
                 using (var visitor = Browser())

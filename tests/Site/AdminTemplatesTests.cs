@@ -306,16 +306,16 @@ namespace Gemini.Tests.Site
             }
         }
 
-        /// <summary>The site's folder (007_SolvalixGemini) of this checkout, where the site reads template packages.</summary>
+        /// <summary>The site's folder (Solvalix.Gemini) of this checkout, where the site reads template packages.</summary>
         static string SiteRoot()
         {
             for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
             {
-                var site = Path.Combine(dir.FullName, "007_SolvalixGemini");
+                var site = Path.Combine(dir.FullName, "Solvalix.Gemini");
                 if (Directory.Exists(site)) return site;
             }
 
-            throw new DirectoryNotFoundException("007_SolvalixGemini above " + AppContext.BaseDirectory);
+            throw new DirectoryNotFoundException("Solvalix.Gemini above " + AppContext.BaseDirectory);
         }
     }
 }

@@ -319,7 +319,7 @@ namespace Gemini.Tests.Site
             var api = Api();
             var name = NewCode("rep");
             var userId = CreateUser(api, name, "secret1", "mailtest@" + name + ".example");
-            var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../007_SolvalixGemini/App_Data/reports/" + name + ".xlsx");
+            var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../Solvalix.Gemini/App_Data/reports/" + name + ".xlsx");
             try
             {
                 var user = Browser(true);

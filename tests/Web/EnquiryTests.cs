@@ -67,8 +67,8 @@ namespace Gemini.Tests.Web
         private static string Notification(string type)
         {
             var folder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(folder.FullName, "007_SolvalixGemini"))) folder = folder.Parent;
-            return File.ReadAllText(Path.Combine(folder.FullName, "007_SolvalixGemini", "App_Data", "notifications", type + ".html"));
+            while (!Directory.Exists(Path.Combine(folder.FullName, "Solvalix.Gemini"))) folder = folder.Parent;
+            return File.ReadAllText(Path.Combine(folder.FullName, "Solvalix.Gemini", "App_Data", "notifications", type + ".html"));
         }
 
         private static Enquiry Email(EnquiryMailbox mailbox, string subject, string body)
