@@ -1,15 +1,9 @@
 using System;
-using System.Collections.Generic;
 using Solvalix.Foundation.Data;
 using Solvalix.Gemini;
-using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Entity;
-using Solvalix.Gemini.Commons.Permissions;
-using Solvalix.Gemini.Contracts;
-using Solvalix.Gemini.Contracts.Business;
 using Solvalix.Gemini.Data.Users;
 using Solvalix.Gemini.Infrastructure.Managers;
-using Unity;
 using Xunit;
 
 namespace Gemini.Tests.Web
@@ -18,36 +12,8 @@ namespace Gemini.Tests.Web
     /// Closed and resolved dates on gemini_test, as IssueManager.Update stores them for a user whose time zone is not
     /// UTC: the item page hands Update the item as Get gave it (dates in the user's zone).
     /// </summary>
-    public class IssueManagerTests : IDisposable
+    public class IssueManagerTests : ManagerTests
     {
-        private readonly IGeminiContext _context;
-
-        public IssueManagerTests()
-        {
-            GeminiApp.RefreshConfig(Site.Container.Resolve<IConfiguration>().Get());
-            // The site's App_Data/expletive.xml is empty; its reader builds the path with backslashes that only the
-            // site's MONO_IOMAP resolves, so the tests give the cache the same empty list.
-            GeminiApp.Cache().Expletives.ExpletivesAdd(new List<string>());
-            _context = GeminiApp.GeminiContext();
-        }
-
-        public void Dispose()
-        {
-            new SessionManager().CloseSession();
-        }
-
-        /// <summary>A manager of the user, built as BaseApiController builds one.</summary>
-        private T Manager<T>(User entity) where T : BaseManager
-        {
-            var cache = GeminiApp.Cache();
-            var user = GeminiApp.BuildUserContext(entity);
-            user.Url = "http://127.0.0.1/";
-            user.IsAuthenticated = true;
-            var meta = new MetaManager(cache, user, _context);
-            user.PermissionsManager = new PermissionsManager(user.User, meta.TypeGetAll(), new PermissionSetManager(meta).GetAll(), new OrganizationManager(meta).GetAll(), GeminiApp.Config.HelpDeskModeGroup, false, true);
-            return (T)Activator.CreateInstance(typeof(T), cache, user, _context);
-        }
-
         [Fact]
         public void Closing_and_resolving_an_item_stores_the_time_in_utc_and_a_later_edit_keeps_it()
         {

@@ -1,11 +1,8 @@
 using System;
-using System.Collections.Generic;
 using Solvalix.Foundation.Data;
 using Solvalix.Gemini;
 using Solvalix.Gemini.Commons;
 using Solvalix.Gemini.Commons.Entity;
-using Solvalix.Gemini.Commons.Permissions;
-using Solvalix.Gemini.Contracts;
 using Solvalix.Gemini.Contracts.Business;
 using Solvalix.Gemini.Data.Users;
 using Solvalix.Gemini.Extensibility.Events;
@@ -23,36 +20,8 @@ namespace Gemini.Tests.Web
     /// (IWebNodes.AddDataOnAllNodesButMe), and one pass of WebNodeWorker, run as TimerJobManager runs it every 5 s,
     /// marks the workspace badge, clears the named cache and tells the other node that the workspaces changed.
     /// </summary>
-    public class WebNodeTests : IDisposable
+    public class WebNodeTests : ManagerTests
     {
-        private readonly IGeminiContext _context;
-
-        public WebNodeTests()
-        {
-            GeminiApp.RefreshConfig(Site.Container.Resolve<IConfiguration>().Get());
-            // The site's App_Data/expletive.xml is empty; its reader builds the path with backslashes that only the
-            // site's MONO_IOMAP resolves, so the tests give the cache the same empty list.
-            GeminiApp.Cache().Expletives.ExpletivesAdd(new List<string>());
-            _context = GeminiApp.GeminiContext();
-        }
-
-        public void Dispose()
-        {
-            new SessionManager().CloseSession();
-        }
-
-        /// <summary>A manager of the user, built as BaseApiController (and, for the system account, TimerJobManager) builds one.</summary>
-        private T Manager<T>(User entity) where T : BaseManager
-        {
-            var cache = GeminiApp.Cache();
-            var user = GeminiApp.BuildUserContext(entity);
-            user.Url = "http://127.0.0.1/";
-            user.IsAuthenticated = true;
-            var meta = new MetaManager(cache, user, _context);
-            user.PermissionsManager = new PermissionsManager(user.User, meta.TypeGetAll(), new PermissionSetManager(meta).GetAll(), new OrganizationManager(meta).GetAll(), GeminiApp.Config.HelpDeskModeGroup, false, true);
-            return (T)Activator.CreateInstance(typeof(T), cache, user, _context);
-        }
-
         [Fact]
         public void An_item_event_marks_the_workspace_badge_and_a_cache_row_from_another_node_clears_that_cache()
         {
