@@ -270,6 +270,10 @@ namespace Gemini.Tests.Site
                     var tables = Page(browser, "RulesSLA", "SLA", "");
                     slaId = int.Parse(System.Text.RegularExpressions.Regex.Match(tables, "<tr data-id=\"(\\d+)\">\\s*<td>" + name + " SLA<").Groups[1].Value);
                     ruleId = int.Parse(System.Text.RegularExpressions.Regex.Match(rules, "<tr data-id=\"(\\d+)\">\\s*<td>" + name + " rule<").Groups[1].Value);
+
+                    // A calendar in use can still be deleted; its SLA stays listed.
+                    Post(browser, "configure/RulesSLA/Calendar/delete?id=" + calendarId, new Dictionary<string, string>());
+                    Assert.Contains(name + " SLA", Page(browser, "RulesSLA", "SLA", ""));
                 }
                 finally
                 {
@@ -280,29 +284,6 @@ namespace Gemini.Tests.Site
 
                 Assert.DoesNotContain(Rest(api, "api/sla/calendar"), c => (string)c["BaseEntity"]["Name"] == name);
                 Assert.DoesNotContain(name, Page(browser, "RulesSLA", "Rules", ""));
-            }
-        }
-
-        [Fact]
-        public void SLA_with_no_calendar_is_listed()
-        {
-            var name = NewCode("Sla");
-
-            using (var browser = AdminBrowser())
-            {
-                Ajax(browser, "configure/RulesSLA/SLA/savedata", new Dictionary<string, string> { { "id", "0" }, { "Name", name }, { "Description", "" }, { "Time", "04:00" }, { "Is24x7", "true" } });
-
-                try
-                {
-                    Assert.Contains("<td>" + name + "</td>", Page(browser, "RulesSLA", "SLA", ""));
-                }
-                finally
-                {
-                    // The id from the rule editor's SLA choices, which do not go through the SLA list
-                    var choices = (string)Ajax(browser, "configure/RulesSLA/Rules/editor?t=afv&action-field=sla")["Result"]["Message"];
-                    var slaId = System.Text.RegularExpressions.Regex.Match(choices, "<option value=\"(\\d+)\">" + name + "<").Groups[1].Value;
-                    Post(browser, "configure/RulesSLA/SLA/delete?id=" + slaId, new Dictionary<string, string>());
-                }
             }
         }
 
