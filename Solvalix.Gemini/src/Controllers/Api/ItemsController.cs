@@ -400,8 +400,7 @@ namespace Solvalix.Gemini.Controllers.Api
             if (comment.ProjectId == 0)
                 comment.ProjectId = item.Entity.ProjectId;
 
-            if (comment.UserId != CurrentUser.Entity.Id)
-                comment.UserId = CurrentUser.Entity.Id;
+            comment.UserId = CurrentUser.Entity.Id;
 
             if (!PermissionsManager.CanDoAction(UserAction.Create, ItemAttributeVisibility.Comments, item.Project, item))
                 NotifyForbidden("Forbidden");

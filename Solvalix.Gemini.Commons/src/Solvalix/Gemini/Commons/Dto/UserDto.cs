@@ -245,7 +245,6 @@ namespace Solvalix.Gemini.Commons.Dto
             IsGlobalAdmin = user.IsGlobalAdmin;
             Fullname = user.Fullname;
             CultureInfo = user.CultureInfo;
-            IsGlobalAdmin = user.IsGlobalAdmin;
         }
 
         public int Compare(object x, object y)

@@ -127,10 +127,6 @@ namespace SolvaLix.Gemini.Commons.Entity
                 if (m_Visibility == 1 && m_VisibilityMemberType == GeminiConstant.SecurityMemberType.GlobalGroup) {
                     return false;
                 }
-                if (m_VisibilityMemberType == GeminiConstant.SecurityMemberType.User) {
-                    return true;
-                }
-
                 return true;
             }
         }
