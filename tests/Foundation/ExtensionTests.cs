@@ -1,4 +1,5 @@
 using Solvalix.Foundation.Commons.Extensions;
+using Solvalix.Foundation.Utility.Helpers;
 using System;
 using System.Collections.Generic;
 using Xunit;
@@ -58,6 +59,16 @@ namespace Gemini.Tests.Foundation
             Assert.Equal(new DateTime(2024, 3, 2, 10, 0, 0), utc.ToLocal(zone));
             Assert.Equal(utc, utc.ToLocal(zone).ToUtc(zone));
             Assert.Null(((DateTime?)null).ToLocal(zone));
+        }
+
+        [Fact]
+        public void Markup_with_an_event_handler_is_not_safe()
+        {
+            Assert.True(HtmlHelper.IsSafe("<p>Hi <b>there</b></p><table border=\"1\"><tr><td colspan=\"2\">1</td></tr></table>"));
+            Assert.True(HtmlHelper.IsSafe("<font color=\"red\">Red</font>"));
+
+            Assert.False(HtmlHelper.IsSafe("<p onclick=\"go()\">Hi</p>"));
+            Assert.False(HtmlHelper.IsSafe("<b\nonmouseover = \"go()\">Hi</b>"));
         }
     }
 }

@@ -19,13 +19,21 @@ namespace Solvalix.Foundation.Utility.Helpers
         /// </summary>
         public static bool IsSafe(string s)
         {
-            // Normalisation runs before any match. The text is uppercased (the hex marker `&#X`
-            // back to `&#x`, as the patterns spell it), then spaces, some space escapes and line
-            // breaks are removed, so `<s c r i p t>` becomes `<SCRIPT>`. All later comparisons
+            // Normalisation runs before the keyword matches. The text is uppercased (the hex marker
+            // `&#X` back to `&#x`, as the patterns spell it), then spaces, some space escapes and
+            // line breaks are removed, so `<s c r i p t>` becomes `<SCRIPT>`. All later comparisons
             // are therefore against uppercase text. A null input throws.
             s = s.ToUpper();
             s = s.Replace("&#X", "&#x");
             s = s.Trim();
+
+            // An event-handler attribute (`<P ONCLICK=`) on any tag is found before the space or
+            // line break that parts it from the tag name is removed.
+            if (Regex.IsMatch(s, @"<[A-Z][^>]*[\s/""']ON[A-Z]+\s*="))
+            {
+                return false;
+            }
+
             s = s.Replace(" ", "");
             s = s.Replace("%20", "");
             s = s.Replace("&#x20;", "");
