@@ -68,6 +68,31 @@ namespace Gemini.Tests.Site
         }
 
         [Fact]
+        public void A_posted_facebook_profile_signs_nobody_in_while_facebook_sign_in_is_off()
+        {
+            using (var api = Api())
+            {
+                var name = NewCode("fb");
+                var userId = CreateUser(api, name, "pass-" + name, name + "@example.com");
+                try
+                {
+                    using (var browser = Browser())
+                    {
+                        // The fields the Facebook script posts, naming the user's e-mail address
+                        var answer = Json(Post(browser, "account/registerfb", "user[verified]", "true", "user[email]", name + "@example.com", "user[link]", "https://www.facebook.com/" + name));
+
+                        Assert.False((bool)answer["Success"]);
+                        Assert.Equal("/account/login", PathOf(browser.GetAsync("dashboard").Result));
+                    }
+                }
+                finally
+                {
+                    DeleteUser(api, userId);
+                }
+            }
+        }
+
+        [Fact]
         public void Administrator_signs_in_to_the_dashboard_that_lists_the_projects_and_signs_out()
         {
             // A project made through the site's REST API, as the administrator (password hash as the secret)

@@ -739,7 +739,8 @@ namespace Solvalix.Gemini.Controllers
             var updated = Request.Form["user[updated_time]"];
 
 
-            if (verified.HasValue() && verified.ToBool())
+            // The profile is the browser's word, not checked with Facebook: it signs in only where Facebook sign-in is on
+            if (Config.EnableFacebookIntegration && verified.HasValue() && verified.ToBool())
             {
                 User user = null;
 
