@@ -240,13 +240,15 @@ namespace Gemini.Tests.Site
                     set = int.Parse(Regex.Match(page, "<tr data-id=\"(\\d+)\">\\s*<td>" + name + "</td>").Groups[1].Value);
                     Assert.True((bool)Ajax(admin, "configure/People/Permissions/savedata", "PermissionSetId", set.ToString(), "CanViewProject_Global", "1", "AssignedProjects", projectId.ToString())["Success"]);
                     var folder = (int)Ajax(admin, url + "rename", "key", "-1", "name", "Shared", "parent", "")["Result"]["data"]["BaseEntity"]["Id"];
+                    var file = (int)Upload(admin, url, folder, "shared.txt", new byte[] { 1 })["documentId"];
 
                     SignIn(user, name, "pw");
                     var shown = Body(user.GetAsync(url).Result);
                     Assert.Contains(">Shared</a>", shown);
                     Assert.DoesNotContain(url + "rename", shown);
                     foreach (var refused in new[] { Ajax(user, url + "rename", "key", "-1", "name", "Mine", "parent", ""), Ajax(user, url + "rename", "key", folder.ToString(), "name", "Mine"),
-                        Upload(user, url, folder, "mine.txt", new byte[] { 1 }), Ajax(user, url + "deletefolder", "folderId", folder.ToString()), Ajax(user, url + "delete", "key", folder.ToString()) })
+                        Upload(user, url, folder, "mine.txt", new byte[] { 1 }), Ajax(user, url + "deletefolder", "folderId", folder.ToString()), Ajax(user, url + "delete", "key", folder.ToString()),
+                        Ajax(user, url + "savedescription", "fileId", file.ToString(), "description", "Mine") })
                     {
                         Assert.Equal("No Permissions", (string)refused["Message"]);
                     }

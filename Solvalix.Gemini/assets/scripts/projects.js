@@ -72,6 +72,7 @@
         Gemini.get(url + 'getfoldercontents?key=' + id, function (response) {
             Gemini.put('#document-files', Gemini.pick(response));
             var select = document.getElementById('document-file');
+            if (!select) return;
             select.innerHTML = '';
             page.querySelectorAll('#document-files tr[data-id]').forEach(function (row) {
                 select.add(new Option(row.querySelector('a.document').textContent, row.getAttribute('data-id')));

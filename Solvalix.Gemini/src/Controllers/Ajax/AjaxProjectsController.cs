@@ -271,7 +271,7 @@ namespace Solvalix.Gemini.Controllers.Ajax
 
 		public ActionResult SaveDescription(int fileId, string description)
 		{
-			if (!CanSeeProjectArea(AreaVisibility.Documents))
+			if (!CanSeeProjectArea(AreaVisibility.Documents) || !PermissionsManager.IsInRole(CurrentProject.Entity, Roles.Admin))
 			{
 				return JsonNoPermissions();
 			}
