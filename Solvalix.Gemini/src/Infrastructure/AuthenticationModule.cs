@@ -58,7 +58,8 @@ namespace Solvalix.Gemini.Infrastructure
                     return;
                 }
 
-                if (context.Request.Headers["Request-for-PDF"] != null)
+                // Only the server's own requests (a page renderer on this machine) pass on this header
+                if (context.Request.Headers["Request-for-PDF"] != null && context.Request.IsLocal)
                     return;
 
                 url = context.Request.Url.AbsolutePath.ToLower();

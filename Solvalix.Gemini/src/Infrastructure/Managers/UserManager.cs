@@ -710,9 +710,17 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                 }
                 sessionManager.Set(loginModel, SessionKey.LoginAttempts);
 
-                if (user.Id > 0 && attemptCount > 0 && attemptCount >= GeminiApp.Config.AccountLockoutThreshold)
+                if (user.Id > 0)
                 {
-                    user.Locked = true;
+                    // The user's own count locks the account, whatever session the attempts came in; locking starts it again
+                    var settings = user.Settings.FromJson<UserSettings>() ?? new UserSettings();
+                    settings.LoginAttempts++;
+                    if (settings.LoginAttempts >= GeminiApp.Config.AccountLockoutThreshold)
+                    {
+                        user.Locked = true;
+                        settings.LoginAttempts = 0;
+                    }
+                    user.Settings = settings.ToJson();
                     GeminiContext.Users.Update(user);
                     Cache.Users.Invalidate();
                 }
@@ -723,6 +731,9 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
                 if (user.Id > 0)
                 {
+                    var settings = user.Settings.FromJson<UserSettings>() ?? new UserSettings();
+                    settings.LoginAttempts = 0;
+                    user.Settings = settings.ToJson();
                     user.Locked = false;
                     GeminiContext.Users.Update(user);
                 }

@@ -84,6 +84,12 @@ namespace Solvalix.Gemini.Commons.Entity
 
         public string MFASecret { get; set; }
 
+        /// <summary>
+        /// Failed sign-ins since the last one that succeeded or locked the account, kept with the user so a new session
+        /// does not start the count again.
+        /// </summary>
+        public int LoginAttempts { get; set; }
+
         public override bool IsValidForCreate()
         {
             return true;
