@@ -1,16 +1,21 @@
 using System;
+using System.Collections.Generic;
 using Solvalix.Foundation.Data;
 using Solvalix.Gemini;
+using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Entity;
+using Solvalix.Gemini.Commons.Meta;
 using Solvalix.Gemini.Data.Users;
 using Solvalix.Gemini.Infrastructure.Managers;
+using Solvalix.Gemini.Models.Admin;
 using Xunit;
 
 namespace Gemini.Tests.Web
 {
     /// <summary>
     /// Closed and resolved dates on gemini_test, as IssueManager.Update stores them for a user whose time zone is not
-    /// UTC: the item page hands Update the item as Get gave it (dates in the user's zone).
+    /// UTC: the item page hands Update the item as Get gave it (dates in the user's zone); and the status an item
+    /// keeps when it moves to a project of another template.
     /// </summary>
     public class IssueManagerTests : ManagerTests
     {
@@ -53,6 +58,21 @@ namespace Gemini.Tests.Web
             {
                 Manager<ProjectManager>(admin).Delete(project.Entity.Id);
             }
+        }
+
+        [Fact]
+        public void Moving_an_item_to_a_template_without_its_status_gives_it_the_new_projects_default_status()
+        {
+            var admin = new UserRepository().Get(1);
+            var issues = Manager<IssueManager>(admin);
+            var open = Manager<MetaManager>(admin).StatusGetAll(1)[0].Entity.Id;
+            var locked = new List<ScreenFieldOptionsModel> { new ScreenFieldOptionsModel { Field = new ScreenField { Id = "State", Type = ScreenField.FieldType.System } } };
+
+            // The new project's template (999, no template's id) has no statuses.
+            issues.UserContext.Issue = new IssueDto(new Issue { StatusId = open }, new Project { TemplateId = 999 });
+            var moved = issues.MoveProjectCopyValues(locked, new ProjectDefaultValuesData { StatusId = 77 }, false, new IssueDto(new Issue { StatusId = open }, new Project { TemplateId = 1 }));
+
+            Assert.Equal(77, moved.Entity.StatusId);
         }
     }
 }

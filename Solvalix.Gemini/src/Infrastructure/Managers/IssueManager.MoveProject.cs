@@ -101,7 +101,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
                             // Resolution, type, priority, severity and status are matched by label
                             // in the new template; an unmatched label keeps the new issue's
-                            // current id.
+                            // current id (for status, the new project's default status).
                             var newResolution = newIssueResolutions.Find(s => String.Compare(s.Entity.Label, oldResolution.Label, StringComparison.InvariantCultureIgnoreCase) == 0);
                             if (newResolution == null)
                             {
@@ -191,11 +191,11 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                             {
                                 continue;
                             }
-                            // StatusId is set to the old raw id before the lookup, so if the old
-                            // status or the new template's status list is missing, the new issue
-                            // keeps the old template's status id. It is replaced only when a
-                            // status with a matching label is found.
-                            UserContext.Issue.Entity.StatusId = oldIssue.Entity.StatusId;
+                            // StatusId is set to the new project's default status before the
+                            // lookup, so if the old status, the new template's status list or a
+                            // status with a matching label is missing, the new issue still holds
+                            // a status of the new template.
+                            UserContext.Issue.Entity.StatusId = defaultValues.StatusId;
                             var oldStatus = _metaManager.StatusGet(oldIssue.Entity.StatusId);
                             var newIssueStatus = _metaManager.StatusGetAll(UserContext.Issue.Project.TemplateId);
                             if (oldStatus == null || newIssueStatus == null || newIssueStatus.Count <= 0)
