@@ -174,14 +174,14 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                                                 totals.Remaining += remaining;
                                             }
 
+                                            totals.Complete += issue.PercentComplete;
                                             completeRollup++;
                                         }
                                     }
 
-                                    // Complete is never added to inside the loop, so this divides
-                                    // whatever value SwimLaneTotals starts with by the number of
-                                    // matched issues. When no item matched an issue in
-                                    // _filteredIssues, it is 0.
+                                    // Complete is the average percent complete of the matched
+                                    // issues. When no item matched an issue in _filteredIssues, it
+                                    // is 0.
                                     totals.Complete = completeRollup > 0 ? totals.Complete / completeRollup : 0;
                                 }
                                 swimLaneTotals.Add(totals);
@@ -239,13 +239,12 @@ namespace Solvalix.Gemini.Infrastructure.Managers
                                     totals.Remaining += remaining;
                                 }
 
+                                totals.Complete += issue.PercentComplete;
                                 completeRollup++;
                             }
-
-                            // This runs once per item, so Complete is divided again on every pass,
-                            // each time by the running count.
-                            totals.Complete = completeRollup > 0 ? totals.Complete / completeRollup : 0;
                         }
+
+                        totals.Complete = completeRollup > 0 ? totals.Complete / completeRollup : 0;
                     }
                     swimLaneTotals.Add(totals);
                 }
