@@ -5,6 +5,10 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
+using Solvalix.Gemini.Commons;
+using Solvalix.Gemini.Commons.Dto;
+using Solvalix.Gemini.Commons.Entity;
+using Solvalix.Gemini.Infrastructure.Helpers;
 using Xunit;
 using static Gemini.Tests.Site.SiteClient;
 
@@ -198,6 +202,9 @@ namespace Gemini.Tests.Site
                 Assert.DoesNotContain("data-watcher=", Parts(Get(s.Browser, s.Item + "deletewatcher?issueid=" + s.A + "&userid=" + admin))["Watchers"]);
                 Assert.Contains("data-watcher=\"mailtest@example.com\"", Parts(Ajax(s.Browser, s.Item + "addwatcher/" + s.A, "email", "mailtest@example.com"))["Watchers"]);
                 Assert.DoesNotContain("data-watcher=", Parts(Ajax(s.Browser, s.Item + "deletewatcher?issueid=" + s.A, "email", "mailtest@example.com"))["Watchers"]);
+                // The follow address of an item follows it for the signed-in user
+                var follow = NavigationHelper.GetFollowUrl(new UserContext(), new IssueDto(new Issue { Id = s.B, ProjectId = s.ProjectId }, new Project { Id = s.ProjectId }));
+                Assert.Contains("data-watcher=\"" + admin + "\"", Parts(Get(s.Browser, follow))["Watchers"]);
 
                 var pinned = (int)Get(s.Browser, s.Item + "togglepin/" + s.A)["Result"]["data"]["PinCount"];
                 Assert.Contains("data-pinned=\"true\"", Parts(Get(s.Browser, s.Item + "addwatcher/" + s.A + "/0"))["Watchers"]);

@@ -263,10 +263,10 @@ namespace Solvalix.Gemini.Infrastructure.Helpers
         public static string GetDocumentsDownloadUrl(ProjectDto project, ProjectDocument entity, string baseUrl = "") => $"{GetDocumentsPageUrl(project,baseUrl)}/download/{entity.Id}";
 
         /// <summary>
-        /// Both route segments are interpolated as empty strings and the issue is not used, so
-        /// every call returns userContext.Url followed by "/follow//".
+        /// The item's watch link for the signed-in user (item/addwatcher/{issueid}/0), which
+        /// follows the issue or, if the user already follows it, stops following it.
         /// </summary>
-        public static string GetFollowUrl(UserContext userContext, IssueDto issue) => $"{userContext.Url}/follow/{""}/{""}";
+        public static string GetFollowUrl(UserContext userContext, IssueDto issue) => $"{userContext.Url}project/{issue.Entity.ProjectId}/item/addwatcher/{issue.Entity.Id}/0";
 
         
     }
