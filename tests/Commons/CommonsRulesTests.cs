@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Web;
 using Solvalix.Foundation.Commons.Enums;
 using Solvalix.Foundation.Commons.Extensions;
 using Solvalix.Gemini.Commons.Entity;
@@ -52,6 +55,25 @@ namespace Gemini.Tests.Commons
             Assert.True(trial.HasBreeze());
             Assert.True(trial.IsGeminiTrial());
             Assert.False(trial.IsGeminiPersonal());
+        }
+
+        [Fact]
+        public void The_older_api_helper_writes_a_request_and_its_header_as_xml()
+        {
+            // The older REST API's helper is in the hook's copy of the commons assembly.
+            var root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "Gemini.sln")))
+                root = Path.GetDirectoryName(root.TrimEnd('/'));
+            var configuration = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name;
+            var commons = Assembly.Load(File.ReadAllBytes(Path.Combine(root, "Solvalix.Gemini.Commons", "bin.SolvaLix", configuration, "net48", "SolvaLix.Gemini.Commons.dll")));
+            var helper = commons.GetType("SolvaLix.Gemini.Commons.Rest.RestHelper");
+            var context = new HttpContext(new HttpRequest("", "http://localhost/api/issues.ashx", "a=1"), new HttpResponse(TextWriter.Null));
+
+            Assert.Contains("<method>GET</method>", (string)helper.GetMethod("HttpHeaderXml").Invoke(null, new object[] { context.Request }));
+            var details = helper.GetMethod("GetRequestDetails").Invoke(null, new object[] { context });
+            var xml = (string)helper.GetMethod("RequestXml").Invoke(null, new[] { details });
+            Assert.Contains("<QueryString>a=1</QueryString>", xml);
+            Assert.Contains("<method>GET</method>", xml);
         }
     }
 }

@@ -23,9 +23,9 @@ namespace SolvaLix.Gemini.Commons.Rest
         /// Keys are lower-cased by RestHelper.GetHttpHeader; server variable keys keep their
         /// original case.
         /// </summary>
-        [XmlArray("headers")]
+        [XmlIgnore]
         public Dictionary<string, string> Headers;
-        [XmlArray("servervariables")]
+        [XmlIgnore]
         public Dictionary<string, string> ServerVariables;
     }
 }

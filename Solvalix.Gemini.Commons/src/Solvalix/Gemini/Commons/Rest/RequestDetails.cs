@@ -15,6 +15,7 @@ namespace SolvaLix.Gemini.Commons.Rest
     [XmlType("request")]
     public class RequestDetails
     {
+        [XmlIgnore]
         public HttpContext Context;
         [XmlElement("PathInfo")]
         public string PathInfo;
@@ -22,7 +23,7 @@ namespace SolvaLix.Gemini.Commons.Rest
         public string Method;
         [XmlElement("QueryString")]
         public string QueryString;
-        [XmlElement("QueryStringCollection")]
+        [XmlIgnore]
         public NameValueCollection QueryStringCollection;
         [XmlElement("IsAuthenticated")]
         public bool IsAuthenticated = false;
@@ -38,7 +39,7 @@ namespace SolvaLix.Gemini.Commons.Rest
         public List<string> Parameters;
         [XmlElement("PreConditions")]
         public List<string> PreConditions;
-        [XmlElement("QueryOptions")]
+        [XmlIgnore]
         public Dictionary<string, string> QueryOptions;
         [XmlElement("HttpHeader")]
         public HttpHeader Header;
