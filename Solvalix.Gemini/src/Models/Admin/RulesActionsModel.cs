@@ -80,9 +80,6 @@ namespace Solvalix.Gemini.Models.Admin
                         // With no parameters an empty string is added, so the action still gets a
                         // summary entry.
                         ActionParameters.Add(action.Parameters.Count == 0 ? string.Empty : action.Parameters[0]);
-                        // The rule-set id goes at position 1 of the whole list, not after this
-                        // action's entry.
-                        ActionParameters.Insert(1, ra.Id.ToString());
                         break;
                     case Commons.Entity.SLA.Action.ActionType.SendNotification:
                         // The first parameter holds the recipients and the second, if present, a
