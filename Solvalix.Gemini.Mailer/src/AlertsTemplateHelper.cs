@@ -75,10 +75,11 @@ namespace Solvalix.Gemini.Mailer
                     model = GetAlertTypeGenericTemplateModel(issue, recepient);
                     break;
                 case AlertTemplateType.Watches:
+                    model = new AlertTypeWatchersTemplateModel { GeminiUrl = GeminiUrl, TheItemsUpdated = new List<IssueDto> { issue } };
                     break;
             }
             // Stamped after the switch so every template, including the base model used for
-            // Watches, can print the running version.
+            // any type not listed, can print the running version.
             model.Version = GeminiVersion.Version;
             // A recipient whose language code matches no active language gets id 0 rather than
             // null, so the null-language filter below does not match it first.
@@ -118,9 +119,10 @@ namespace Solvalix.Gemini.Mailer
                 case AlertTemplateType.Generic:
                     model = GetAlertTypeGenericTemplateModel(issue, recepient);
                     break;
-                // Watches and any type not listed keep the base model, so a template that reads
-                // TheItem or LinkViewItem will fail to render.
+                // Any type not listed keeps the base model, so a template that reads TheItem or
+                // LinkViewItem will fail to render.
                 case AlertTemplateType.Watches:
+                    model = new AlertTypeWatchersTemplateModel { GeminiUrl = GeminiUrl, TheItemsUpdated = new List<IssueDto> { issue } };
                     break;
             }
             model.Version = GeminiVersion.Version;

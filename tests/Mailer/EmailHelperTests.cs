@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using Solvalix.Gemini.Commons;
+using Solvalix.Gemini.Commons.Dto;
 using Solvalix.Gemini.Commons.Dto.System;
 using Solvalix.Gemini.Commons.Entity;
 using Solvalix.Gemini.Mailer;
@@ -85,6 +86,18 @@ namespace Gemini.Tests.Mailer
             var body = helper.GenerateHtml(template, new AlertTypePasswordResetModel { ResetUrl = "http://localhost/account/password/reset?z=abc" }, false);
 
             Assert.Contains("http://localhost/account/password/reset?z=abc", body);
+        }
+
+        [Fact]
+        public void A_watches_alert_counts_and_lists_the_changed_item()
+        {
+            var helper = new AlertsTemplateHelper(new List<AlertTemplate>(), "http://localhost/", (List<LanguageDto>)null);
+            var issue = new IssueDto();
+            issue.Entity.Id = 7;
+
+            Assert.Contains("You have 1 changes", helper.Build(AlertTemplateType.Watches, issue, new UserDto()).Value);
+            var shipped = new AlertTemplate { AlertType = AlertTemplateType.Watches, Content = "@Model.ChangeCount @foreach (var item in Model.TheItemsUpdated) { @Model.ItemUrl(item) }" };
+            Assert.Contains("1 http://localhost/workspace/0/item/7", helper.Build(shipped, issue, new UserDto()).Value);
         }
     }
 }
