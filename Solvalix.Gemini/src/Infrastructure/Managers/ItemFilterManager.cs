@@ -1435,7 +1435,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
 
       if (filter.SystemFilter == IssuesFilter.SystemFilterTypes.DueToday)
       {
-        if (issue.Entity.DueDate == null || issue.Entity.DueDate.Value < DateTime.UtcNow.ClearTime())
+        if (issue.Entity.DueDate == null || issue.Entity.DueDate.Value < DateTime.UtcNow.ClearTime() || issue.Entity.DueDate.Value >= DateTime.UtcNow.ClearTime().AddDays(1))
           return false;
       }
 
@@ -1464,10 +1464,10 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         if (issue.Entity.DueDate == null)
           return false;
 
-        // Overdue accepts only due dates falling within the single day before today's midnight in
-        // UTC, with both ends excluded. For example, with today at 2000-01-10 00:00, only dates
-        // strictly between 01-09 00:00 and 01-10 00:00 pass.
-        if (issue.Entity.DueDate.Value >= now || issue.Entity.DueDate.Value <= now.AddDays(-1))
+        // Overdue accepts, as the data store's late items filter does, every due date before
+        // tomorrow's midnight in UTC. For example, with today at 2000-01-10 00:00, dates before
+        // 01-11 00:00 pass.
+        if (issue.Entity.DueDate.Value >= now.AddDays(1))
           return false;
       }
       else if (filter.SystemFilter == IssuesFilter.SystemFilterTypes.DueTomorrow)
@@ -1475,9 +1475,9 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         if (issue.Entity.DueDate == null)
           return false;
 
-        // DueTomorrow excludes both bounds. A date exactly at midnight today or midnight tomorrow
-        // does not pass.
-        if (issue.Entity.DueDate.Value <= now || issue.Entity.DueDate.Value >= now.AddDays(1))
+        // DueTomorrow accepts dates from midnight tomorrow, included, to midnight the day after,
+        // excluded.
+        if (issue.Entity.DueDate.Value < now.AddDays(1) || issue.Entity.DueDate.Value >= now.AddDays(2))
           return false;
       }
       else if (filter.SystemFilter == IssuesFilter.SystemFilterTypes.DueInTwoDays)
@@ -1493,10 +1493,10 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         if (issue.Entity.DueDate == null)
           return false;
 
-        // DueNextWeek accepts dates strictly between today+1 and today+8. DueIn2Weeks uses today+2
-        // to today+9, DueIn2WeekPlus uses today+1 to today+15, and DueNextMonth uses today+1 to
-        // today+31.
-        if (issue.Entity.DueDate.Value >= now.AddDays(8) || issue.Entity.DueDate.Value <= now.AddDays(1))
+        // DueNextWeek accepts dates from today+1, included, to today+8, excluded, and DueNextMonth
+        // from today+1 to today+31. DueIn2Weeks accepts dates strictly between today+2 and
+        // today+9, and DueIn2WeekPlus strictly between today+1 and today+15.
+        if (issue.Entity.DueDate.Value >= now.AddDays(8) || issue.Entity.DueDate.Value < now.AddDays(1))
           return false;
       }
       else if (filter.SystemFilter == IssuesFilter.SystemFilterTypes.DueIn2Weeks)
@@ -1520,7 +1520,7 @@ namespace Solvalix.Gemini.Infrastructure.Managers
         if (issue.Entity.DueDate == null)
           return false;
 
-        if (issue.Entity.DueDate.Value >= now.AddDays(31) || issue.Entity.DueDate.Value <= now.AddDays(1))
+        if (issue.Entity.DueDate.Value >= now.AddDays(31) || issue.Entity.DueDate.Value < now.AddDays(1))
           return false;
       }
       else if (filter.SystemFilter == IssuesFilter.SystemFilterTypes.Opened)
